@@ -1,0 +1,205 @@
+namespace CoOpSpRpG {
+/// <summary>
+/// Hex MD5 fingerprints of ship colour data, plus helpers that pack Color arrays to and from RGBA
+/// byte arrays.
+/// </summary>
+public static class CRYPTO
+{
+	private static string streamToMD5(System.IO.Stream stream)
+	{
+		// Rewinds so the hash covers everything written so far. The stream is closed afterwards
+		// and cannot be reused.
+		stream.Position = 0L;
+		System.Security.Cryptography.MD5CryptoServiceProvider mD5CryptoServiceProvider = new System.Security.Cryptography.MD5CryptoServiceProvider();
+		mD5CryptoServiceProvider.ComputeHash(stream);
+		stream.Close();
+		// Hash is read after ComputeHash and gives 16 bytes. Formatting with X2 turns that into 32
+		// uppercase hex characters.
+		byte[] hash = mD5CryptoServiceProvider.Hash;
+		System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+		foreach (byte value in hash)
+		{
+			stringBuilder.Append(string.Format("{0:X2}", value));
+		}
+		return stringBuilder.ToString();
+	}
+
+	/// <summary>
+	/// The top layer adds only RGB, so changing alpha there alone leaves the hash the same. Null
+	/// optional layers are skipped rather than written as empty.
+	/// </summary>
+	public static string makeShipHash(Microsoft.Xna.Framework.Color[] topD, Microsoft.Xna.Framework.Color[] emitD, Microsoft.Xna.Framework.Color[] specD, Microsoft.Xna.Framework.Color[] bumpD)
+	{
+		System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+		using (System.IO.BinaryWriter binaryWriter = new System.IO.BinaryWriter(memoryStream))
+		{
+			// topD must not be null. The loop has no null guard, unlike the optional layers.
+			foreach (Microsoft.Xna.Framework.Color color in topD)
+			{
+				binaryWriter.Write(color.R);
+				binaryWriter.Write(color.G);
+				binaryWriter.Write(color.B);
+			}
+			if (emitD != null)
+			{
+				foreach (Microsoft.Xna.Framework.Color color2 in emitD)
+				{
+					binaryWriter.Write(color2.R);
+					binaryWriter.Write(color2.G);
+					binaryWriter.Write(color2.B);
+					binaryWriter.Write(color2.A);
+				}
+			}
+			if (specD != null)
+			{
+				foreach (Microsoft.Xna.Framework.Color color3 in specD)
+				{
+					binaryWriter.Write(color3.R);
+					binaryWriter.Write(color3.G);
+					binaryWriter.Write(color3.B);
+					binaryWriter.Write(color3.A);
+				}
+			}
+			if (bumpD != null)
+			{
+				foreach (Microsoft.Xna.Framework.Color color4 in bumpD)
+				{
+					binaryWriter.Write(color4.R);
+					binaryWriter.Write(color4.G);
+					binaryWriter.Write(color4.B);
+					binaryWriter.Write(color4.A);
+				}
+			}
+			// The hash is taken inside the using block because disposing the writer also closes
+			// memoryStream.
+			return streamToMD5(memoryStream);
+		}
+	}
+
+	/// <summary>
+	/// Same layout as makeShipHash, with botD's RGB written right after topD. Both topD and botD
+	/// are required.
+	/// </summary>
+	public static string makeAllHash(Microsoft.Xna.Framework.Color[] topD, Microsoft.Xna.Framework.Color[] botD, Microsoft.Xna.Framework.Color[] emitD, Microsoft.Xna.Framework.Color[] specD, Microsoft.Xna.Framework.Color[] bumpD)
+	{
+		System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+		using (System.IO.BinaryWriter binaryWriter = new System.IO.BinaryWriter(memoryStream))
+		{
+			foreach (Microsoft.Xna.Framework.Color color in topD)
+			{
+				binaryWriter.Write(color.R);
+				binaryWriter.Write(color.G);
+				binaryWriter.Write(color.B);
+			}
+			foreach (Microsoft.Xna.Framework.Color color2 in botD)
+			{
+				binaryWriter.Write(color2.R);
+				binaryWriter.Write(color2.G);
+				binaryWriter.Write(color2.B);
+			}
+			if (emitD != null)
+			{
+				foreach (Microsoft.Xna.Framework.Color color3 in emitD)
+				{
+					binaryWriter.Write(color3.R);
+					binaryWriter.Write(color3.G);
+					binaryWriter.Write(color3.B);
+					binaryWriter.Write(color3.A);
+				}
+			}
+			if (specD != null)
+			{
+				foreach (Microsoft.Xna.Framework.Color color4 in specD)
+				{
+					binaryWriter.Write(color4.R);
+					binaryWriter.Write(color4.G);
+					binaryWriter.Write(color4.B);
+					binaryWriter.Write(color4.A);
+				}
+			}
+			if (bumpD != null)
+			{
+				foreach (Microsoft.Xna.Framework.Color color5 in bumpD)
+				{
+					binaryWriter.Write(color5.R);
+					binaryWriter.Write(color5.G);
+					binaryWriter.Write(color5.B);
+					binaryWriter.Write(color5.A);
+				}
+			}
+			return streamToMD5(memoryStream);
+		}
+	}
+
+	public static string makeHash(byte[] data)
+	{
+		System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+		using (System.IO.BinaryWriter binaryWriter = new System.IO.BinaryWriter(memoryStream))
+		{
+			foreach (byte value in data)
+			{
+				binaryWriter.Write(value);
+			}
+			return streamToMD5(memoryStream);
+		}
+	}
+
+	/// <summary>
+	/// Hashes RGB only, so it matches the bottom-layer section used by makeAllHash.
+	/// </summary>
+	public static string makeHash(Microsoft.Xna.Framework.Color[] botD)
+	{
+		System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+		using (System.IO.BinaryWriter binaryWriter = new System.IO.BinaryWriter(memoryStream))
+		{
+			foreach (Microsoft.Xna.Framework.Color color in botD)
+			{
+				binaryWriter.Write(color.R);
+				binaryWriter.Write(color.G);
+				binaryWriter.Write(color.B);
+			}
+			return streamToMD5(memoryStream);
+		}
+	}
+
+	public static Microsoft.Xna.Framework.Color[] bytesToColor(byte[] bytes)
+	{
+		// Four bytes per colour. A trailing remainder of 1 to 3 bytes is dropped, so 10 bytes give
+		// 2 colours.
+		Microsoft.Xna.Framework.Color[] array = new Microsoft.Xna.Framework.Color[bytes.Length / 4];
+		int num = 0;
+		for (int i = 0; i < array.Length; i++)
+		{
+			array[i].R = bytes[num];
+			num++;
+			array[i].G = bytes[num];
+			num++;
+			array[i].B = bytes[num];
+			num++;
+			array[i].A = bytes[num];
+			num++;
+		}
+		return array;
+	}
+
+	public static byte[] colorsToBytes(Microsoft.Xna.Framework.Color[] colors)
+	{
+		// The inverse of bytesToColor, in the order R, G, B, A. For example, 3 colours give 12
+		// bytes.
+		byte[] array = new byte[colors.Length * 4];
+		int num = 0;
+		foreach (Microsoft.Xna.Framework.Color color in colors)
+		{
+			array[num] = color.R;
+			num++;
+			array[num] = color.G;
+			num++;
+			array[num] = color.B;
+			num++;
+			array[num] = color.A;
+			num++;
+		}
+		return array;
+	}
+}
+}

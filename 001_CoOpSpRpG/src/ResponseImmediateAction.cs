@@ -1,0 +1,7 @@
+namespace CoOpSpRpG
+{
+    /// <summary>
+    /// Parameterless callback with no return value.
+    /// </summary>
+    public delegate void ResponseImmediateAction();
+}

@@ -1,0 +1,7 @@
+namespace CoOpSpRpG
+{
+    /// <summary>
+    /// Passes the Ship instance that died.
+    /// </summary>
+    public delegate void ShipDied(Ship ship);
+}

@@ -1,0 +1,7 @@
+namespace CoOpSpRpG
+{
+    /// <summary>
+    /// Parameterless, no-result callback, the same shape as ResponseImmediateAction.
+    /// </summary>
+    public delegate void SimpleEvent();
+}

@@ -1,0 +1,7 @@
+namespace CoOpSpRpG
+{
+    /// <summary>
+    /// Same signature as RelayStationDeath: a single ulong id.
+    /// </summary>
+    public delegate void SmallPirateDeath(ulong id);
+}

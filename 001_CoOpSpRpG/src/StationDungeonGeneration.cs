@@ -1,0 +1,7 @@
+namespace CoOpSpRpG
+{
+    /// <summary>
+    /// Passes the Station instance that was generated.
+    /// </summary>
+    public delegate void StationDungeonGeneration(Station generated);
+}
