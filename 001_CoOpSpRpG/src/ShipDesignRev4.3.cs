@@ -11,88 +11,8 @@ using System.Threading;
 
 namespace CoOpSpRpG
 {
-    public class ShipDesignRev4 : Screen
+    public partial class ShipDesignRev4 : Screen
     {
-        private bool shouldDrawConsoleConnections = false;
-
-        private ToolState currentToolState;
-        private ToolState lastToolState;
-
-        private WidgetCodex widgetCodex;
-        private GuiElement stat_gen_can;
-        private ScrollCanvas statsMenu;
-        private GuiElement stat_reactor_can;
-        private GuiElement stat_shield_can;
-        private GuiElement stat_engines_can;
-        private GuiElement stat_sensors_can;
-
-        private Label pageLabel;
-        private Label lab_crew;
-
-        private List<string> contextControlsFirst = new List<string>();
-        private List<string> contextControlsSecond = new List<string>();
-        private string pageText = "1";
-        private ImageButton nextPage;
-        private ModuleBrush currentModuleBrush;
-        private ModuleBrush mirrorModuleBrush;
-        private Color brushColor = Color.Transparent;
-        private List<ModuleBrush> tileBrushes = new List<ModuleBrush>();
-
-        internal int designWidth;
-        internal ModTile[] tiles;
-        internal Color[] top;
-        private HashSet<Module> modules;
-        internal HighlightingManager highlightingManager;
-
-
-        private Dictionary<string, Dictionary<string, List<ModSelector>>> categories;
-
-
-        private StatManager statManager;
-
-        private int screenHeight;
-
-        private int numCrew;
-        private string currentCategory;
-        private ModMenuList modMenu;
-        private ShipDesignScreenType ScreenType;
-        private Queue<ModSelector> loadQueue;
-        private ModSelector selected;
-        private HashSet<int> selectedIndices = new HashSet<int>();
-        //hold ship attribute widgets
-        private Label lab_beamDamage;
-        private Label lab_beamCost;
-        private Label lab_beamRange;
-        private Label lab_beamRealigment;
-        private Label lab_beamCharge;
-        private Label lab_beamIntensity;
-        private Label lab_beamEffectA;
-        private TextBoxStatic tex_beamEffectA;
-        private Label lab_beamEffectB;
-        private TextBoxStatic tex_beamEffectB;
-
-        private Label[] beamTypesLabs;
-        private IconAnimated[] beamTypesIcos;
-        private GuiElement beamCanvas;
-        private GuiElement reactorCanvas;
-        private Label lab_reactorMaximumOutput;
-        private Label lab_reactorOptimalOutput;
-        private Label lab_reactorMaximumHeatOutput;
-        private Label lab_reactorOptimalHeatOutput;
-        private Label lab_reactorThermalCap;
-        private Label lab_reactorOutputs;
-        private Label lab_reactorConnectedHeatDissipation;
-        private Label lab_reactorConnectedCapacity;
-        private Label lab_coreNodes;
-        private GuiElement inspectButton;
-        private GuiElement multiselectButton;
-        private GuiElement eyedropperButton;
-        private GuiElement moduleUnlockButton;
-
-        private bool isAudioEnabled = true;
-        private HashSet<int> inspectedModuleTileIndices = new HashSet<int>();
-        private GuiElement stat_resource_can;
-
 
         private void OpenCodex(object sender)
         {

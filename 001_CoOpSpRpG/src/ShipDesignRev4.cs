@@ -220,7 +220,7 @@ namespace CoOpSpRpG
             pageTextPos,
             pageTextOrigin;
 
-        private string pageText;
+        private string pageText = "1";
 
         private bool canPlace = false,
             wasButtonClicked = false,
@@ -246,7 +246,7 @@ namespace CoOpSpRpG
 
         bool areBrushesOverlapping = false;
 
-        List<ModuleBrush> tileBrushes;
+        List<ModuleBrush> tileBrushes = new List<ModuleBrush>();
 
         internal int designWidth, designHeight;
         internal Color[] design;
@@ -414,7 +414,7 @@ namespace CoOpSpRpG
 
         int contextHelpScreenOff;
 
-        bool isAudioEnabled;
+        bool isAudioEnabled = true;
 
         GuiElement stat_resource_can;
 
