@@ -66,7 +66,7 @@ namespace CoOpSpRpG
         public string _name;
         public byte health = 255;
 
-        public AimingBehaviorType aimingBehaviorPreference = AimingBehaviorType.strictAiming;
+        public AimingBehaviorType aimingBehaviorPreference = AimingBehaviorType.None;
 
         public Vector2 velocity = Vector2.Zero;
 

@@ -16,18 +16,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 namespace CoOpSpRpG.Ai.Combat
 {
     /// <summary>
-    /// How an AI ship picks the spot on an enemy hull to aim at. Each member's inline note
-    /// describes its intended selection style.
-    /// </summary>
-    public enum AimingBehaviorType
-    { 
-        Randomized /* Random Pixel of the target with a healthy pixel value, refresh every few seconds */,
-        FocusFire /* Randomized, but keep shooting at the same pixel while it stays healthy */,
-        TargetWeapons /* Aim at turrets and launchers, engage the most dangerous guns first*/,
-        TargetPropulsion /* Target engines and attitude jets, cancel the ship's ability to run */
-    }
-
-    /// <summary>
     /// This class handles Aiming behaviors for turrets, beams and missile launchers whenever the ship has a target so that the ship does not instantly hit or miss everything every time.
     /// </summary>
     public class AimingBehavior
