@@ -498,26 +498,26 @@ namespace CoOpSpRpG
                     tip.setDescription("some stuff in here");
                     break;
 
-                case BiomeType.domum:
+                case BiomeType.domum_nebula:
                     tip.tip = "Domum belt";
                     tip.setDescription("Rich fertile land with an abundance of the low value bulk minerals needed for a massive terraforming operation. This area was under active prospecting when terraforming operations were shut down.");
                     break;
 
-                case BiomeType.grey:
+                case BiomeType.grey_nebula:
                     tip.tip = "Grey belt";
                     tip.setDescription("Bigger pockets of valuable resources and lower quantities of bulk materials made this belt less desirable for terraforming operations and more beneficial for commerce and the production of goods and services for terraforming workers.");
                     break;
 
-                case BiomeType.wolf:
+                case BiomeType.wolf_nebula:
                     tip.tip = "Wolf nebula";
                     tip.setDescription("Originally a mineral rich asteroid belt, this region was drained of all valuable minerals during the early stages of terraforming. The process used genetically engineered synthetic crystals to transform the larger asteroids into inert crystalline husks and clouds of red dust which block nearly all useful solar radiation.");
                     break;
-                case BiomeType.infested:
+                case BiomeType.infested_nebula:
                     tip.tip = "Infested nebula";
                     tip.setDescription("This mysterious region has been labeled as totally off limits by the SSC and all information regarding it is classified top secret.");
                     break;
 
-                case BiomeType.outer:
+                case BiomeType.outer_nebula:
                     tip.tip = "Outer belt";
                     tip.setDescription("The outer limits of the system, these vast ice fields at the edge of insterstellar space seem to indicate that the local star may have had a more violent past.");
                     break;

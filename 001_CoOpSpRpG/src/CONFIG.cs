@@ -69,7 +69,7 @@ namespace CoOpSpRpG
         public static float maxSpeed = 300;
         public static float maxRotation = 3.4f;
         public static float dotScaleMult = 1;
-        public static BackdropRenderQuality backdropQuality = BackdropRenderQuality.full;
+        public static BackdropRenderQuality backdropQuality = BackdropRenderQuality.ultra;
 
 
         public static WindowMode windowMode = WindowMode.borderless;
@@ -652,7 +652,7 @@ namespace CoOpSpRpG
 
             arrowDragging = true;
 
-            backdropQuality = BackdropRenderQuality.full;
+            backdropQuality = BackdropRenderQuality.ultra;
 
             interiorLight = InteriorQuality.high;
 

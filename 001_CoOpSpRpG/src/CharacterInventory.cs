@@ -395,14 +395,14 @@ namespace CoOpSpRpG
             // dialog exists. clearLogEntryOverlay, kicked and shutdown unsubscribe the handler, so
             // every way the overlay closes must pass through one of them.
             SCREEN_MANAGER.game.winForm.KeyPress += Window_TextInput;
-            baseCanvas = new Canvas("dialog under", SCREEN_MANAGER.white, 40, SCREEN_MANAGER.Device.Viewport.Height / 2 - 110, 0, 0, 420, 224, SortType.secondOnTop);
+            baseCanvas = new Canvas("dialog under", SCREEN_MANAGER.white, 40, SCREEN_MANAGER.Device.Viewport.Height / 2 - 110, 0, 0, 420, 224, SortType.vertical);
             baseCanvas.addLabel("Create log entry with the following attributes", SCREEN_MANAGER.FF14, 8, 6, 412, 40, CONFIG.textColorMedium);
             baseCanvas.addLabel("Name: " + name, SCREEN_MANAGER.FF14, 8, 6, 412, 40, CONFIG.textColorMedium);
             baseCanvas.addLabel("Description:", SCREEN_MANAGER.FF14, 8, 6, 412, 40, CONFIG.textColorMedium);
             // inputField is assigned only here. InputChar reads inputField.hasFocus without a null
             // check, so it must only be reachable while this handler is subscribed.
             inputField = (InputField)baseCanvas.AddInputField("", SCREEN_MANAGER.white, 4, 8, 412, 32, null, SCREEN_MANAGER.FF14, CONFIG.textBrightColor, TextInputType.textFull);
-            GuiElement buttons = baseCanvas.AddCanvas("button canvas", SCREEN_MANAGER.white, 0, 8, 220, 30, SortType.background);
+            GuiElement buttons = baseCanvas.AddCanvas("button canvas", SCREEN_MANAGER.white, 0, 8, 220, 30, SortType.horizontal);
             buttons.AddButton("Submit", SCREEN_MANAGER.white, 2, 2, 106, 26,submitAction,SCREEN_MANAGER.FF14,CONFIG.textBrightColor);
             buttons.AddButton("Close", SCREEN_MANAGER.white, 2, 2, 106, 26, closeAction, SCREEN_MANAGER.FF14, CONFIG.textBrightColor);
         }

@@ -142,9 +142,9 @@ namespace CoOpSpRpG
         {
             int width = 574;
             int height = 324;
-            baseCanvas = new Canvas("base", SCREEN_MANAGER.white, SCREEN_MANAGER.Device.Viewport.Width / 2 - (width / 2), SCREEN_MANAGER.Device.Viewport.Height / 2 - (height / 2), 0, 0, width, height, SortType.leftToRight);
+            baseCanvas = new Canvas("base", SCREEN_MANAGER.white, SCREEN_MANAGER.Device.Viewport.Width / 2 - (width / 2), SCREEN_MANAGER.Device.Viewport.Height / 2 - (height / 2), 0, 0, width, height, SortType.horizontal);
             baseCanvas.AddProgressBar("", 10, 80, width - messageCount, 32, SCREEN_MANAGER.FF14, 100, CONFIG.iconCyan);
-            GuiElement buttonWrap = baseCanvas.AddCanvas("button wrap", SCREEN_MANAGER.white, 0, 0, width, 32, SortType.centered);
+            GuiElement buttonWrap = baseCanvas.AddCanvas("button wrap", SCREEN_MANAGER.white, 0, 0, width, 32, SortType.none);
             buttonWrap.AddButton("Hack", SCREEN_MANAGER.white, 10, 0, 134, 32);
             buttonWrap.AddButton("Abort", SCREEN_MANAGER.white, width - 10 - 134 - 10, 0, 134, 32);
         }

@@ -109,21 +109,21 @@ namespace CoOpSpRpG
         void CreateElements()
         {
             baseCanvas = new Canvas("base", SCREEN_MANAGER.white, SCREEN_MANAGER.Device.Viewport.Width / 2 - width/2,
-                SCREEN_MANAGER.Device.Viewport.Height / 2 - height/2, 0, 0, width, height, SortType.Vertical);
+                SCREEN_MANAGER.Device.Viewport.Height / 2 - height/2, 0, 0, width, height, SortType.vertical);
 
-            GuiElement header = baseCanvas.AddCanvas("Label wrap", SCREEN_MANAGER.white, 0, 0, width, 28, SortType.NoSort);
+            GuiElement header = baseCanvas.AddCanvas("Label wrap", SCREEN_MANAGER.white, 0, 0, width, 28, SortType.horizontal);
             Label headerText = (Label)header.AddLabel("Schematic decryption ready", SCREEN_MANAGER.FF14, 10, 2, 60, 24, CONFIG.textBrightColor,
-                VerticalAlignment.Bottom, 0, HorizontalAlignment.Left, 0);
+                VerticalAlignment.bottom, 0, HorizontalAlignment.left, 0);
 
-            GuiElement nextHash = baseCanvas.AddCanvas("Label wrap", SCREEN_MANAGER.white, 0, 200, width, 22, SortType.NoSort, CONFIG.transparentBlack);
+            GuiElement nextHash = baseCanvas.AddCanvas("Label wrap", SCREEN_MANAGER.white, 0, 200, width, 22, SortType.horizontal, CONFIG.transparentBlack);
             nextHash.AddLabel("Hash: ", SCREEN_MANAGER.FF12reg, 10, 0, 60, messageCount, CONFIG.textBrightColor,
-                VerticalAlignment.Bottom, 0, HorizontalAlignment.Left, 0);
+                VerticalAlignment.bottom, 0, HorizontalAlignment.left, 0);
             nextHash.AddLabel("DASdW5--d4sdACAS546weqw89-ewASDascac ", SCREEN_MANAGER.FF12, 10, 0, 60, messageCount, CONFIG.textBrightColor,
-                VerticalAlignment.Bottom, 0, HorizontalAlignment.Left, 0);
+                VerticalAlignment.bottom, 0, HorizontalAlignment.left, 0);
 
             progressbar = (ProgressBar)baseCanvas.AddProgressBar("", 10, 2, width - messageCount, 32, SCREEN_MANAGER.FF14, 100, CONFIG.iconCyan);
 
-            GuiElement buttons = baseCanvas.AddCanvas("button wrap", SCREEN_MANAGER.white, 0, 4, width, 28, SortType.NoSort, CONFIG.transparentBlack);
+            GuiElement buttons = baseCanvas.AddCanvas("button wrap", SCREEN_MANAGER.white, 0, 4, width, 28, SortType.horizontal, CONFIG.transparentBlack);
             buttons.AddButton("Hack", SCREEN_MANAGER.white, 10, 0, 
                 134, 28, Action_StartHack, 
                 SCREEN_MANAGER.FF14, CONFIG.textBrightColor);

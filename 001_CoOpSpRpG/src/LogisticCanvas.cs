@@ -346,7 +346,7 @@ namespace CoOpSpRpG
             GuiElement variantCanvas = optionCanvas.AddCanvas("Variant selector", SCREEN_MANAGER.GameArt[156], 0, 0, 230, 30, SortType.horizontal, Color.White, new Rectangle(0, 71, 230, 30));
 
             ((AdvancedButton)variantCanvas.AddAdvancedButton("", SCREEN_MANAGER.GameArt[156], new Rectangle(0, 35, 46, 30), new Rectangle(0, 0, 46, 30), 0, 0, 46, 30, nextSelectedVariant, SCREEN_MANAGER.FF10, Color.White)).highAlpha = 255;
-            nameLabel = (Label)variantCanvas.AddLabel("Default", SCREEN_MANAGER.FF16, 0, 0, 138, 30, Color.White, VerticalAlignment.middle, 0, HorizontalAlignment.midle);
+            nameLabel = (Label)variantCanvas.AddLabel("Default", SCREEN_MANAGER.FF16, 0, 0, 138, 30, Color.White, VerticalAlignment.center, 0, HorizontalAlignment.center);
             ((AdvancedButton)variantCanvas.AddAdvancedButton("", SCREEN_MANAGER.GameArt[156], new Rectangle(184, 35, 46, 30), new Rectangle(184, 0, 46, 30), 0, 0, 46, 30, prevSelectedVariant, SCREEN_MANAGER.FF10, Color.White)).highAlpha = 255;
 
             menuCanvas = optionCanvas.AddCanvas("Option buttons canvas", SCREEN_MANAGER.white, 0, 2, 230, 30, SortType.none, CONFIG.transparentBlack);
@@ -368,8 +368,8 @@ namespace CoOpSpRpG
             // card.
             variantCanvas = selectorCanvas.AddCanvas("Resource spawn base", SCREEN_MANAGER.white, 5, 780-312, 230, 60, SortType.vertical);
             optionCanvas = variantCanvas.AddCanvas("price canvas", SCREEN_MANAGER.white, 0, 0, 230, 30, SortType.horizontal, CONFIG.transparentBlack);
-            optionCanvas.AddLabel("Capacity required", SCREEN_MANAGER.FF14, 0, 0, 40, 30, CONFIG.textColorMedium, VerticalAlignment.middle, 0, HorizontalAlignment.left, 6);
-            priceLabel = (Label)optionCanvas.AddLabel("0", SCREEN_MANAGER.FF14, 0, 0, 190, 30, Color.White, VerticalAlignment.middle, 0, HorizontalAlignment.right, 6);
+            optionCanvas.AddLabel("Capacity required", SCREEN_MANAGER.FF14, 0, 0, 40, 30, CONFIG.textColorMedium, VerticalAlignment.center, 0, HorizontalAlignment.left, 6);
+            priceLabel = (Label)optionCanvas.AddLabel("0", SCREEN_MANAGER.FF14, 0, 0, 190, 30, Color.White, VerticalAlignment.center, 0, HorizontalAlignment.right, 6);
 
             variantCanvas.AddButton("Build", SCREEN_MANAGER.white, 0, 0, 230, 30, ClickSpawn, SCREEN_MANAGER.FF20, CONFIG.textBrightColor);
             #endregion

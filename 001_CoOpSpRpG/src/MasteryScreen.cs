@@ -140,7 +140,7 @@ namespace CoOpSpRpG
         {
             baseCanvas = new List<GuiElement>();
             // Pinned to the body's bottom-right corner, 80x40 inset inside it.
-            baseCanvas.Add(new Canvas("Close Canvas", SCREEN_MANAGER.white, ((screenWidth / 2) + (bodyWidth / 2) - 80), ((screenHeight / 2) + (bodyHeight / 2) - 80), 0, 0, 80, 40, SortType.Zed, new Color(0,0,0,0)));
+            baseCanvas.Add(new Canvas("Close Canvas", SCREEN_MANAGER.white, ((screenWidth / 2) + (bodyWidth / 2) - 80), ((screenHeight / 2) + (bodyHeight / 2) - 80), 0, 0, 80, 40, SortType.vertical, new Color(0,0,0,0)));
             closeCanvas = baseCanvas.Last();
             baseCanvas.Last().AddButton("Close", SCREEN_MANAGER.white, 0, 0, 80, 40, GoInsideAction, SCREEN_MANAGER.FF16, CONFIG.textBrightColor);
 
@@ -151,18 +151,18 @@ namespace CoOpSpRpG
             Color standardLabelColor = new Color(186, 186, 186, 255);
             Color labelColor = new Color(233, 233, 233, 255);
             int baseHeight = 32;
-            baseCanvas.Add(new Canvas("Body", SCREEN_MANAGER.white, ((screenWidth / 2) - (bodyWidth / 2)), ((screenHeight / 2) - (bodyHeight / 2)), 0, 0, bodyWidth, bodyHeight, SortType.Bif, CONFIG.transparentBlack));
+            baseCanvas.Add(new Canvas("Body", SCREEN_MANAGER.white, ((screenWidth / 2) - (bodyWidth / 2)), ((screenHeight / 2) - (bodyHeight / 2)), 0, 0, bodyWidth, bodyHeight, SortType.horizontal, CONFIG.transparentBlack));
             bodyCanvas = baseCanvas.Last();
             
 
-            GuiElement topLeft = bodyCanvas.AddCanvas("Left details", SCREEN_MANAGER.white, 0, 550, slabWidth, 200, SortType.Zed, new Color(0, 0, 0, 0));
-            GuiElement rowCanvas = topLeft.AddCanvas("Rank Canvas", SCREEN_MANAGER.white, 0, 0, slabWidth, baseHeight, SortType.Bif, new Color(192, 250, 255, 30));
-            rowCanvas.AddLabel("Available points:", SCREEN_MANAGER.FF16, 4, 0, (slabWidth / 2) - 4, baseHeight, standardLabelColor, VerticalAlignment.Center, 0, HorizontalAlignment.Left, 0);
-            availableLabel = (Label)rowCanvas.AddLabel("0", SCREEN_MANAGER.FF20, 0, 0, (slabWidth / 2), baseHeight, labelColor, VerticalAlignment.Center, 0, HorizontalAlignment.Right, 4);
+            GuiElement topLeft = bodyCanvas.AddCanvas("Left details", SCREEN_MANAGER.white, 0, 550, slabWidth, 200, SortType.vertical, new Color(0, 0, 0, 0));
+            GuiElement rowCanvas = topLeft.AddCanvas("Rank Canvas", SCREEN_MANAGER.white, 0, 0, slabWidth, baseHeight, SortType.horizontal, new Color(192, 250, 255, 30));
+            rowCanvas.AddLabel("Available points:", SCREEN_MANAGER.FF16, 4, 0, (slabWidth / 2) - 4, baseHeight, standardLabelColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 0);
+            availableLabel = (Label)rowCanvas.AddLabel("0", SCREEN_MANAGER.FF20, 0, 0, (slabWidth / 2), baseHeight, labelColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 4);
             // Placed in the same parent as the row above, offset 4 pixels down.
-            rowCanvas = topLeft.AddCanvas("Rank Canvas", SCREEN_MANAGER.white, 0, 4, slabWidth, baseHeight, SortType.Bif, new Color(192, 250, 255, 30));
-            rowCanvas.AddLabel("Spent points:", SCREEN_MANAGER.FF16, 4, 0, (slabWidth / 2) - 4, baseHeight, standardLabelColor, VerticalAlignment.Center, 0, HorizontalAlignment.Left, 0);
-            spentLabel = (Label)rowCanvas.AddLabel("0", SCREEN_MANAGER.FF20, 0, 0, (slabWidth / 2), baseHeight, labelColor, VerticalAlignment.Center, 0, HorizontalAlignment.Right, 4);
+            rowCanvas = topLeft.AddCanvas("Rank Canvas", SCREEN_MANAGER.white, 0, 4, slabWidth, baseHeight, SortType.horizontal, new Color(192, 250, 255, 30));
+            rowCanvas.AddLabel("Spent points:", SCREEN_MANAGER.FF16, 4, 0, (slabWidth / 2) - 4, baseHeight, standardLabelColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 0);
+            spentLabel = (Label)rowCanvas.AddLabel("0", SCREEN_MANAGER.FF20, 0, 0, (slabWidth / 2), baseHeight, labelColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 4);
             
             CHARACTER_DATA.exp = CHARACTER_DATA.exp;
         }

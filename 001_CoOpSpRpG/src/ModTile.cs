@@ -145,7 +145,7 @@ namespace CoOpSpRpG
         {
             // Only the four orthogonal neighbours count; a tile touching something only diagonally
             // reports none.
-            ModTile temp = neighbors[(Byte)Direction.above];
+            ModTile temp = neighbors[(Byte)Direction.up];
             // A neighbour counts only when it is repairable and still has hp above zero.
             if (temp != null && temp.repairable && temp.A > 0)
             { return true; }
@@ -155,7 +155,7 @@ namespace CoOpSpRpG
             temp = neighbors[(Byte)Direction.right];
             if (temp != null && temp.repairable && temp.A > 0)
             { return true; }
-            temp = neighbors[(Byte)Direction.below];
+            temp = neighbors[(Byte)Direction.down];
             if (temp != null && temp.repairable && temp.A > 0)
             { return true; }
 
@@ -174,10 +174,10 @@ namespace CoOpSpRpG
             // The strict less-than check stops the recursion, since a tile already set to val is
             // never entered again. For example, with val 5, tiles already at 5 or more stop the
             // spread.
-            if (neighbors[(Byte)Direction.above] != null && neighbors[(Byte)Direction.above].V < val)
+            if (neighbors[(Byte)Direction.up] != null && neighbors[(Byte)Direction.up].V < val)
             {
                 // Each step recurses, so a very large connected structure means a deep call stack.
-                neighbors[(Byte)Direction.above].recurseBreakFlag(val);
+                neighbors[(Byte)Direction.up].recurseBreakFlag(val);
             }
             if (neighbors[(Byte)Direction.left] != null && neighbors[(Byte)Direction.left].V < val)
             {
@@ -187,9 +187,9 @@ namespace CoOpSpRpG
             {
                 neighbors[(Byte)Direction.right].recurseBreakFlag(val);
             }
-            if (neighbors[(Byte)Direction.below] != null && neighbors[(Byte)Direction.below].V < val)
+            if (neighbors[(Byte)Direction.down] != null && neighbors[(Byte)Direction.down].V < val)
             {
-                neighbors[(Byte)Direction.below].recurseBreakFlag(val);
+                neighbors[(Byte)Direction.down].recurseBreakFlag(val);
             }
         }
 

@@ -91,7 +91,7 @@ namespace CoOpSpRpG
             //turrets
             int hitCheckStart = 144;
             var tempElement2 = elementPointer.AddCanvas("Turret selector wrap", SCREEN_MANAGER.white, 0, 0, 270, baseSubHeight, SortType.vertical, Color.TransparentBlack);
-            tempElement2.AddCanvas("Turret header", SCREEN_MANAGER.white, 0, 0, 270, 30, SortType.rigidOffsetWidth);
+            tempElement2.AddCanvas("Turret header", SCREEN_MANAGER.white, 0, 0, 270, 30, SortType.none);
 
             var tempElement3 = tempElement2.AddCanvas("Inner wrap", SCREEN_MANAGER.white, 0, 1, 270, baseSubHeight - 30 - 1, SortType.vertical);
             // The filter wrap is hitCheckStart tall, and the scroll area below it is shortened by
@@ -99,7 +99,7 @@ namespace CoOpSpRpG
             var hitCheck = tempElement2.AddCanvas("Filters wrap", SCREEN_MANAGER.white, 0, 0, 270, hitCheckStart, SortType.vertical);
             
             var hitCheckElement = hitCheck.AddCanvas("Wrap turret filter", SCREEN_MANAGER.white, 0, 0, 270, 16, SortType.horizontal);
-            hitCheckElement.AddLabel("Mounts", SCREEN_MANAGER.FF12, 0, 0, 60, 16, CONFIG.textBrightColor, VerticalAlignment.middle, 0, HorizontalAlignment.left, 8);
+            hitCheckElement.AddLabel("Mounts", SCREEN_MANAGER.FF12, 0, 0, 60, 16, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 8);
             hitCheckElement.AddCheckBoxAdv("All", SCREEN_MANAGER.white, SCREEN_MANAGER.white, 0, 0, 30, 14, null, SCREEN_MANAGER.FF12, CONFIG.textBrightColor);
             hitCheckElement.AddCheckBoxAdv("None", SCREEN_MANAGER.white, SCREEN_MANAGER.white, 1, 0, 44, 14, null, SCREEN_MANAGER.FF12, CONFIG.textBrightColor);
 
@@ -115,13 +115,13 @@ namespace CoOpSpRpG
 
             //mounts
             var tempElement4 = elementPointer.AddCanvas("Mount selector wrap", SCREEN_MANAGER.white, 2, 0, 270, baseSubHeight, SortType.vertical, Color.TransparentBlack);
-            tempElement4.AddCanvas("Mount header", SCREEN_MANAGER.white, 0, 0, 270, 30, SortType.rigidOffsetWidth);
+            tempElement4.AddCanvas("Mount header", SCREEN_MANAGER.white, 0, 0, 270, 30, SortType.none);
 
             tempElement3 = tempElement4.AddCanvas("Inner wrap", SCREEN_MANAGER.white, 0, 1, 270, baseSubHeight - 30 - 1, SortType.vertical);
             hitCheck = tempElement4.AddCanvas("Filters wrap", SCREEN_MANAGER.white, 0, 0, 270, hitCheckStart, SortType.vertical);
 
             hitCheckElement = hitCheck.AddCanvas("Wrap Mount filter", SCREEN_MANAGER.white, 0, 0, 270, 16, SortType.horizontal);
-            hitCheckElement.AddLabel("Mounts", SCREEN_MANAGER.FF12, 0, 0, 60, 16, CONFIG.textBrightColor, VerticalAlignment.middle, 0, HorizontalAlignment.left, 8);
+            hitCheckElement.AddLabel("Mounts", SCREEN_MANAGER.FF12, 0, 0, 60, 16, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 8);
             hitCheckElement.AddCheckBoxAdv("All", SCREEN_MANAGER.white, SCREEN_MANAGER.white, 0, 0, 30, 14, null, SCREEN_MANAGER.FF12, CONFIG.textBrightColor);
             hitCheckElement.AddCheckBoxAdv("None", SCREEN_MANAGER.white, SCREEN_MANAGER.white, 1, 0, 44, 14, null, SCREEN_MANAGER.FF12, CONFIG.textBrightColor);
 
@@ -139,14 +139,14 @@ namespace CoOpSpRpG
 
 
             //options parent
-            var optionsParent = elementPointer.AddCanvas("Turret selector wrap", SCREEN_MANAGER.white, 4, 31, 405, baseSubHeight - 31, SortType.rigidOffsetWidth);
+            var optionsParent = elementPointer.AddCanvas("Turret selector wrap", SCREEN_MANAGER.white, 4, 31, 405, baseSubHeight - 31, SortType.none);
 
             //parent of selector
             var selectEC = optionsParent.AddCanvas("Options", SCREEN_MANAGER.white, 4, 4, 140, 53, SortType.vertical);
 
             //widget
             var parentEC = elementPointer.AddCanvas("Management wrap", SCREEN_MANAGER.white, 0, 0, 225, baseSubHeight, SortType.vertical, Color.TransparentBlack);
-            parentEC.AddCanvas("Management header", SCREEN_MANAGER.white, 0, 0, 225, 30, SortType.rigidOffsetWidth);
+            parentEC.AddCanvas("Management header", SCREEN_MANAGER.white, 0, 0, 225, 30, SortType.none);
 
             var frontWep = parentEC.AddCanvas("Inner wrap", SCREEN_MANAGER.white, 0, 1, 225, baseSubHeight - 30 - 1, SortType.vertical);
 

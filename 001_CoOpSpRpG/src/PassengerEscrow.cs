@@ -37,7 +37,7 @@ namespace CoOpSpRpG
             tip.tip = name;
             tip.setDescription("Passenger wants transport to this location.");
             tip.addStat("Reward", type.ToString(), true);
-            if (type == TaxiRewardType.Info)
+            if (type == TaxiRewardType.credits)
             {
                 tip.cost = SCREEN_MANAGER.formatCreditString(credits);
             }
@@ -75,7 +75,7 @@ namespace CoOpSpRpG
             tip.tip = name;
             tip.setDescription("Passenger wants transport to this location.");
             tip.addStat("Reward", type.ToString(), true);
-            if (type == TaxiRewardType.Info)
+            if (type == TaxiRewardType.credits)
             {
                 tip.cost = SCREEN_MANAGER.formatCreditString(credits);
             }

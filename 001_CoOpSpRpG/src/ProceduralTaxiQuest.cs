@@ -118,7 +118,7 @@ namespace CoOpSpRpG
             tip.tip = name;
             tip.setDescription("Deliver your passenger.");
             tip.addStat("Reward", rewardType.ToString(), true);
-            if (rewardType == TaxiRewardType.mass_credits)
+            if (rewardType == TaxiRewardType.credits)
             {
                 tip.cost = SCREEN_MANAGER.formatCreditString(creditValue);
             }
@@ -163,7 +163,7 @@ namespace CoOpSpRpG
             tip.tip = name;
             tip.setDescription("Deliver your passenger.");
             tip.addStat("Reward", rewardType.ToString(), true);
-            if (rewardType == TaxiRewardType.mass_credits)
+            if (rewardType == TaxiRewardType.credits)
             {
                 tip.cost = SCREEN_MANAGER.formatCreditString(creditValue);
             }
@@ -556,7 +556,7 @@ namespace CoOpSpRpG
 
 
             string reward = "";
-            if (rewardType == TaxiRewardType.mass_credits)
+            if (rewardType == TaxiRewardType.credits)
             {
                 reward = "I've transferred the credits I owe you.";
                 // Credits are paid when the dialogue opens, not when it closes.

@@ -241,7 +241,7 @@ namespace CoOpSpRpG
             Color rankColor = new Color(233, 233, 233, 255);
             // The header sits 92 px above the bar and the body 76 px (52 + 24) below it. resize
             // repeats these offsets, so both places must change together.
-            baseCanvas.Add(new Canvas("Header", SCREEN_MANAGER.white, screenWidth / 2 - bodyWidth / 2, screenHeight / 3 - 92, 0, 0, bodyWidth, 30, SortType.positional));
+            baseCanvas.Add(new Canvas("Header", SCREEN_MANAGER.white, screenWidth / 2 - bodyWidth / 2, screenHeight / 3 - 92, 0, 0, bodyWidth, 30, SortType.vertical));
             this.headerCanvas = baseCanvas.Last();
             rankLabel = (Label)headerCanvas.AddLabel("Accolyte", SCREEN_MANAGER.FF20, 0, 0, bodyWidth, 32, rankColor, VerticalAlignment.center, 0, HorizontalAlignment.center, 0);
             headerCanvas.AddLabel(this.factionName, SCREEN_MANAGER.FF20, 0, 0, bodyWidth, 40, this.textColor, VerticalAlignment.center, 0, HorizontalAlignment.center, 0);
@@ -251,20 +251,20 @@ namespace CoOpSpRpG
             this.baseCanvas.Add(new Canvas("Body", SCREEN_MANAGER.white, screenWidth / 2 - bodyWidth / 2, screenHeight / 3 + 52 + 24, 0, 0, bodyWidth, bodyHeight, SortType.horizontal, CONFIG.transparentBlack));
             bodyCanvas = baseCanvas.Last();
             int itemHeight = 32;
-            GuiElement leftDetails = bodyCanvas.AddCanvas("Left details", SCREEN_MANAGER.white, 0, 0, rightDetailsWidth - 2, 200, SortType.positional, new Color(0, 0, 0, 75));
+            GuiElement leftDetails = bodyCanvas.AddCanvas("Left details", SCREEN_MANAGER.white, 0, 0, rightDetailsWidth - 2, 200, SortType.vertical, new Color(0, 0, 0, 75));
             GuiElement rankPanel = leftDetails.AddCanvas("Rank Canvas", SCREEN_MANAGER.white, 2, 0, leftDetailsWidth, itemHeight, SortType.horizontal, CONFIG.transparentBlack);
             rankPanel.AddLabel("Next Rank:", SCREEN_MANAGER.FF16, 0, 0, leftDetailsWidth / 2, itemHeight, labelColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 0);
             nextRankLabel = (Label)rankPanel.AddLabel("Commander", SCREEN_MANAGER.FF20, 0, 0, leftDetailsWidth / 2, itemHeight, this.textColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 0);
             GuiElement rewardPanel = leftDetails.AddCanvas("Reward Canvas", SCREEN_MANAGER.white, 2, 0, leftDetailsWidth, itemHeight, SortType.horizontal, CONFIG.transparentBlack);
             rewardPanel.AddLabel("Next Reward:", SCREEN_MANAGER.FF16, 0, 0, leftDetailsWidth / 2, itemHeight, labelColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 0);
             rewardLabel = (Label)rewardPanel.AddLabel("Tunning kit", SCREEN_MANAGER.FF16, 0, 0, leftDetailsWidth / 2, itemHeight, rankColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 0);
-            GuiElement rightDetails = bodyCanvas.AddCanvas("Right details", SCREEN_MANAGER.white, 2, 0, bodyWidth - rightDetailsWidth, 200, SortType.positional, new Color(0, 0, 0, 65));
+            GuiElement rightDetails = bodyCanvas.AddCanvas("Right details", SCREEN_MANAGER.white, 2, 0, bodyWidth - rightDetailsWidth, 200, SortType.vertical, new Color(0, 0, 0, 65));
             String rankDetailText = "Ut tempus purus at lorem. Pellentesque sapien. Phasellus et lorem id felis nonummy placerat. Integer rutrum, orci vestibulum ullamcorper ultricies, lacus quam ultricies odio, vitae placerat pede sem sit amet enim. Nullam lectus justo, vulputate eget mollis sed, tempor sed magna. Nullam faucibus mi quis velit. Aenean vel massa quis mauris vehicula lacinia. Aliquam erat volutpat. Etiam commodo dui eget wisi. Donec ipsum massa, ullamcorper in, auctor et, scelerisque sed, est. ";
             rightDetails.AddTextBox(rankDetailText, SCREEN_MANAGER.FF12reg, 0, 0, bodyWidth - rightDetailsWidth, 200, new Color(131,142,143,255), VerticalAlignment.top, 0, 0.2f, 5f, 0.2f);
 
 
             //Close button on body right bottom corner
-            baseCanvas.Add(new Canvas("Close Canvas", SCREEN_MANAGER.white, screenWidth / 2 + bodyWidth / 2 - 80, screenHeight / 2 + bodyHeight / 2, 0, 0, 80, 40, SortType.positional, new Color(0, 0, 0, 0)));
+            baseCanvas.Add(new Canvas("Close Canvas", SCREEN_MANAGER.white, screenWidth / 2 + bodyWidth / 2 - 80, screenHeight / 2 + bodyHeight / 2, 0, 0, 80, 40, SortType.vertical, new Color(0, 0, 0, 0)));
             closeCanvas = baseCanvas.Last();
             baseCanvas.Last().AddButton("Close", SCREEN_MANAGER.white, 0, 0, 80, 40, new BasicButton.ClickEvent(GoInsideAction), SCREEN_MANAGER.FF16, CONFIG.textBrightColor);
 
@@ -287,7 +287,7 @@ namespace CoOpSpRpG
             //headder           
             Color labelColor = new Color(186, 186, 186, 255);
             Color rankColor = new Color(233, 233, 233, 255);
-            baseCanvas.Add(new Canvas("Header", SCREEN_MANAGER.white, screenWidth / 2 - bodyWidth / 2, screenHeight / 3 - 92, 0, 0, bodyWidth, 30, SortType.positional));
+            baseCanvas.Add(new Canvas("Header", SCREEN_MANAGER.white, screenWidth / 2 - bodyWidth / 2, screenHeight / 3 - 92, 0, 0, bodyWidth, 30, SortType.vertical));
             this.headerCanvas = baseCanvas.Last();
             headerCanvas.AddLabel(this.factionName, SCREEN_MANAGER.FF20, 0, 0, bodyWidth, 40, this.textColor, VerticalAlignment.center, 0, HorizontalAlignment.center, 0);
 
@@ -295,13 +295,13 @@ namespace CoOpSpRpG
             this.baseCanvas.Add(new Canvas("Body", SCREEN_MANAGER.white, screenWidth / 2 - bodyWidth / 2, screenHeight / 3 + 52 + 24, 0, 0, bodyWidth, bodyHeight, SortType.horizontal, CONFIG.transparentBlack));
             bodyCanvas = baseCanvas.Last();
             // With no left panel, the details box takes the full body width.
-            GuiElement rightDetails = bodyCanvas.AddCanvas("Right details", SCREEN_MANAGER.white, 2, 0, bodyWidth, 200, SortType.positional, new Color(0, 0, 0, 65));
+            GuiElement rightDetails = bodyCanvas.AddCanvas("Right details", SCREEN_MANAGER.white, 2, 0, bodyWidth, 200, SortType.vertical, new Color(0, 0, 0, 65));
             String rankDetailText = "Ut tempus purus at lorem. Pellentesque sapien. Phasellus et lorem id felis nonummy placerat. Integer rutrum, orci vestibulum ullamcorper ultricies, lacus quam ultricies odio, vitae placerat pede sem sit amet enim. Nullam lectus justo, vulputate eget mollis sed, tempor sed magna. Nullam faucibus mi quis velit. Aenean vel massa quis mauris vehicula lacinia. Aliquam erat volutpat. Etiam commodo dui eget wisi. Donec ipsum massa, ullamcorper in, auctor et, scelerisque sed, est. ";
             rightDetails.AddTextBox(rankDetailText, SCREEN_MANAGER.FF12reg, 0, 0, bodyWidth, 200, new Color(131, 142, 143, 255), VerticalAlignment.top, 0, 0.2f, 5f, 0.2f);
 
 
             //Close button on body right bottom corner
-            baseCanvas.Add(new Canvas("Close Canvas", SCREEN_MANAGER.white, screenWidth / 2 + bodyWidth / 2 - 80, screenHeight / 2 + bodyHeight / 2, 0, 0, 80, 40, SortType.positional, new Color(0, 0, 0, 0)));
+            baseCanvas.Add(new Canvas("Close Canvas", SCREEN_MANAGER.white, screenWidth / 2 + bodyWidth / 2 - 80, screenHeight / 2 + bodyHeight / 2, 0, 0, 80, 40, SortType.vertical, new Color(0, 0, 0, 0)));
             closeCanvas = baseCanvas.Last();
             baseCanvas.Last().AddButton("Close", SCREEN_MANAGER.white, 0, 0, 80, 40, new BasicButton.ClickEvent(GoInsideAction), SCREEN_MANAGER.FF16, CONFIG.textBrightColor);
 

@@ -105,10 +105,10 @@ namespace CoOpSpRpG
             SRC.Width = 60;
             SRC.Height = 60;
             entryBase.AddCanvas("Icon", SCREEN_MANAGER.GameArt[154],
-            0, 0, height, height, SortType.Center, Color.White, SRC);
+            0, 0, height, height, SortType.vertical, Color.White, SRC);
 
             var resbox = entryBase.AddCanvas("Name Prog canvas", SCREEN_MANAGER.white,
-            0, 0, width - height - barGap, height, SortType.center);
+            0, 0, width - height - barGap, height, SortType.vertical);
 
             
             if (research != null)

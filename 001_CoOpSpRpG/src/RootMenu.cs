@@ -53,7 +53,7 @@ namespace CoOpSpRpG
 
         private void createElements()
         {
-            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.white, 10, 20, 0, 0, 230, 600, SortType.down_then_across));
+            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.white, 10, 20, 0, 0, 230, 600, SortType.vertical));
         }
 
         private void addTestButtons()

@@ -689,19 +689,19 @@ namespace CoOpSpRpG
             // If no background quality radio is set, the code falls back to Full.
             if (settings_BCG_Full.state)
             {
-                CONFIG.backdropQuality = BackdropRenderQuality.Full;
+                CONFIG.backdropQuality = BackdropRenderQuality.ultra;
             }
             else if (settings_BCG_Limited.state)
             {
-                CONFIG.backdropQuality = BackdropRenderQuality.Limited;
+                CONFIG.backdropQuality = BackdropRenderQuality.medium;
             }
             else if (settings_BCG_Low.state)
             {
-                CONFIG.backdropQuality = BackdropRenderQuality.Low;
+                CONFIG.backdropQuality = BackdropRenderQuality.potato;
             }
             else
             {
-                CONFIG.backdropQuality = BackdropRenderQuality.Full;
+                CONFIG.backdropQuality = BackdropRenderQuality.ultra;
             }
 
             CONFIG.autoSave = settings_Autosave.state;
@@ -795,29 +795,29 @@ namespace CoOpSpRpG
             // or Low.
             switch (CONFIG.backdropQuality)
             {
-                case BackdropRenderQuality.Full:
+                case BackdropRenderQuality.ultra:
                     settings_BCG_Full.state = true;
                     settings_BCG_Limited.state = false;
                     settings_BCG_Low.state = false;
                     break;
                 //intermingle
-                case BackdropRenderQuality.UltraLimited:
+                case BackdropRenderQuality.high:
                     settings_BCG_Full.state = true;
                     settings_BCG_Limited.state = false;
                     settings_BCG_Low.state = false;
                     break;
-                case BackdropRenderQuality.Limited:
+                case BackdropRenderQuality.medium:
                     settings_BCG_Full.state = false;
                     settings_BCG_Limited.state = true;
                     settings_BCG_Low.state = false;
                     break;
                 //intermingle
-                case BackdropRenderQuality.Reduced:
+                case BackdropRenderQuality.low:
                     settings_BCG_Full.state = false;
                     settings_BCG_Limited.state = true;
                     settings_BCG_Low.state = false;
                     break;
-                case BackdropRenderQuality.Low:
+                case BackdropRenderQuality.potato:
                     settings_BCG_Full.state = false;
                     settings_BCG_Limited.state = false;
                     settings_BCG_Low.state = true;

@@ -795,7 +795,7 @@ namespace CoOpSpRpG
                         {
                             if (oldMouse.LeftButton == ButtonState.Released)
                             {
-                                if (currentToolState == ToolState.inspect || currentToolState == ToolState.none || currentToolState == ToolState.multiselect)
+                                if (currentToolState == ToolState.inspect || currentToolState == ToolState.empty || currentToolState == ToolState.multiselect)
                                 {
                                     isLeftMouseHeld = true;
                                     if (isPathingConduits())
@@ -1233,7 +1233,7 @@ namespace CoOpSpRpG
                     {
                         if (!actionPerformed && !wasButtonClicked && !wasButtonHovered)
                         {
-                            if ((currentToolState == ToolState.inspect || currentToolState == ToolState.none))
+                            if ((currentToolState == ToolState.inspect || currentToolState == ToolState.empty))
                             {
                                 // Pressing on an empty cell with nothing else to do plays a
                                 // feedback sound. mouseIndex is valid here because this block only
@@ -1252,7 +1252,7 @@ namespace CoOpSpRpG
                     {
                         if (!actionPerformed2 && !wasButtonClicked && !wasButtonHovered)
                         {
-                            if ((currentToolState == ToolState.inspect || currentToolState == ToolState.none || currentToolState == ToolState.multiselect))
+                            if ((currentToolState == ToolState.inspect || currentToolState == ToolState.empty || currentToolState == ToolState.multiselect))
                             {
                                 if (isAudioEnabled)
                                 {

@@ -55,7 +55,7 @@ namespace CoOpSpRpG
         private bool shouldDrawConsoleConnections = false;
         private Color clearColor = new Color(8, 12, 14);
         private ToolState currentToolState;
-        private ToolState lastToolState = ToolState.None;
+        private ToolState lastToolState = ToolState.empty;
         private KeyboardState oldState;
         private MouseState oldMouse;
         private Vector3 mouseWorldPos = Vector3.Zero;

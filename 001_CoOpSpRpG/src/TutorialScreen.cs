@@ -91,7 +91,7 @@ namespace CoOpSpRpG {
 
             pageWrap = underlay.AddCanvas("page wrap", SCREEN_MANAGER.white, 0, 0, pageWidth, 618, SortType.horizontal, new Color(0, 0, 0, .54f));
             GuiElement promptWrap = underlay.AddCanvas("pagging wrap", SCREEN_MANAGER.white, 0, 0, pageWidth, 46, SortType.horizontal, new Color(0, 0, 0, .54f));
-            promptLabel = (Label)promptWrap.AddLabel("-Press [SPACE] to continue-", SCREEN_MANAGER.FF16, 0, 0, pageWidth, 46, Color.White,VerticalAlignment.Middle,0, HorizontalAlignment.Centered, 0);
+            promptLabel = (Label)promptWrap.AddLabel("-Press [SPACE] to continue-", SCREEN_MANAGER.FF16, 0, 0, pageWidth, 46, Color.White,VerticalAlignment.center,0, HorizontalAlignment.center, 0);
             List<Canvas> imageList = new List<Canvas>();
             GuiElement currentPage;
 
@@ -128,7 +128,7 @@ namespace CoOpSpRpG {
             int frameHeight = 26;
             GuiElement headerWrap = underlay.AddCanvas("header wrap", SCREEN_MANAGER.white, 0, 0, width, frameHeight, SortType.horizontal, CONFIG.transparentBlack);
             headerWrap.AddCanvas("Left", SCREEN_MANAGER.MenuArt[295], 0, 0, 16, frameHeight, SortType.none, Color.White, new Rectangle(0, 0, 16, 26));
-            headerWrap.AddCanvas("Middle", SCREEN_MANAGER.MenuArt[295], 0, 0, width - 16 - 33, frameHeight, SortType.none, Color.White, new Rectangle(17, 0, 6, 26)).AddLabel(name, SCREEN_MANAGER.FF14, 0, 0, width - 16 - 33, frameHeight, CONFIG.textBrightColor, VerticalAlignment.Middle, 0, HorizontalAlignment.Centered,2);
+            headerWrap.AddCanvas("Middle", SCREEN_MANAGER.MenuArt[295], 0, 0, width - 16 - 33, frameHeight, SortType.none, Color.White, new Rectangle(17, 0, 6, 26)).AddLabel(name, SCREEN_MANAGER.FF14, 0, 0, width - 16 - 33, frameHeight, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.center,2);
             var close = (BasicButton)headerWrap.AddButton("Close", SCREEN_MANAGER.MenuArt[296], 2, 0, 31, frameHeight, Close);
             close.baseColor = Color.White;
             close.highAlpha = 255;

@@ -262,7 +262,7 @@ namespace CoOpSpRpG
         {
             // The legend is anchored 20 px above the bottom edge. resizeGui repeats this placement
             // after a viewport change.
-            this.baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.white, 20, screenHeight - legendHeight - 20, 0, 0, legendWidth, legendHeight, SortType.PixelPerfect));
+            this.baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.white, 20, screenHeight - legendHeight - 20, 0, 0, legendWidth, legendHeight, SortType.vertical));
             GuiElement state = this.baseCanvas.Last();
 
             // Only the first button uses a y offset of 0. The rest use 4, presumably a gap below
@@ -526,11 +526,11 @@ namespace CoOpSpRpG
                 {
                     iconBatches.Add(batch);
 
-                    if(batch.techniques.ContainsKey(WaywardExtensions.TechniqueType.MaskedTiling))
+                    if(batch.techniques.ContainsKey(WaywardExtensions.TechniqueType.tiled_masked))
                         maskedTiled.Add(batch);
-                    if(batch.techniques.ContainsKey(WaywardExtensions.TechniqueType.ScaleFit))
+                    if(batch.techniques.ContainsKey(WaywardExtensions.TechniqueType.draw_scaled_to_fit))
                         scaleFit.Add(batch);
-                    if(batch.techniques.ContainsKey(WaywardExtensions.TechniqueType.Normal))
+                    if(batch.techniques.ContainsKey(WaywardExtensions.TechniqueType.draw_centered))
                         drawnSimple.Add(batch);
 
                     iconsToLoad.Enqueue(batch);
@@ -1391,7 +1391,7 @@ namespace CoOpSpRpG
             {
                 if(b.loaded)
                 {
-                    List<WaywardExtensions.IconTechnique> techniques = b.getDrawables(WaywardExtensions.TechniqueType.ScaleFit);
+                    List<WaywardExtensions.IconTechnique> techniques = b.getDrawables(WaywardExtensions.TechniqueType.draw_scaled_to_fit);
                     if(techniques != null)
                     {
                         foreach(WaywardExtensions.IconTechnique t in techniques)
@@ -1410,7 +1410,7 @@ namespace CoOpSpRpG
             {
                 if(b.loaded)
                 {
-                    List<WaywardExtensions.IconTechnique> techniques = b.getDrawables(WaywardExtensions.TechniqueType.Normal);
+                    List<WaywardExtensions.IconTechnique> techniques = b.getDrawables(WaywardExtensions.TechniqueType.draw_centered);
                     if(techniques != null)
                     {
                         foreach(WaywardExtensions.IconTechnique t in techniques)
@@ -1440,7 +1440,7 @@ namespace CoOpSpRpG
             {
                 if(b.loaded)
                 {
-                    List<WaywardExtensions.IconTechnique> techniques = b.getDrawables(WaywardExtensions.TechniqueType.ScaleFit);
+                    List<WaywardExtensions.IconTechnique> techniques = b.getDrawables(WaywardExtensions.TechniqueType.draw_scaled_to_fit);
                     if(techniques != null)
                     {
                         foreach(WaywardExtensions.IconTechnique t in techniques)
@@ -1474,7 +1474,7 @@ namespace CoOpSpRpG
             {
                 if(b.loaded)
                 {
-                    List<WaywardExtensions.IconTechnique> techniques = b.getDrawables(WaywardExtensions.TechniqueType.MaskedTiling);
+                    List<WaywardExtensions.IconTechnique> techniques = b.getDrawables(WaywardExtensions.TechniqueType.tiled_masked);
                     if(techniques != null)
                     {
                         foreach(WaywardExtensions.IconTechnique t in techniques)

@@ -49,7 +49,7 @@ namespace CoOpSpRpG
                         }
                         // The last argument is a preset rather than the float size used by the
                         // other ballistic sizes, so this overload carries its own look.
-                        hitAnim.set(source.position, source.velocity, 0.30f, WeaponHitPreset.Normal);
+                        hitAnim.set(source.position, source.velocity, 0.30f, WeaponHitPreset.machineShell);
                         session.newAnims.Enqueue(hitAnim);
                         break;
                     }
@@ -211,7 +211,7 @@ namespace CoOpSpRpG
                         }
                         // The three charged railgun tiers share the RailBig preset and differ only
                         // in scale: 1.7, then 2.25, then 2.9.
-                        hitAnim.set(source.position, source.velocity, 1.7f, WeaponHitPreset.RailBig);
+                        hitAnim.set(source.position, source.velocity, 1.7f, WeaponHitPreset.largeChargedRail);
                         session.newAnims.Enqueue(hitAnim);
 
                         break;
@@ -232,7 +232,7 @@ namespace CoOpSpRpG
                             hitAnim = new PooledHitAnim();
                             hitAnim.visible = true;
                         }
-                        hitAnim.set(source.position, source.velocity, 2.25f, WeaponHitPreset.RailBig);
+                        hitAnim.set(source.position, source.velocity, 2.25f, WeaponHitPreset.largeChargedRail);
                         session.newAnims.Enqueue(hitAnim);
 
                         break;
@@ -253,7 +253,7 @@ namespace CoOpSpRpG
                             hitAnim = new PooledHitAnim();
                             hitAnim.visible = true;
                         }
-                        hitAnim.set(source.position, source.velocity, 2.9f, WeaponHitPreset.RailBig);
+                        hitAnim.set(source.position, source.velocity, 2.9f, WeaponHitPreset.largeChargedRail);
                         session.newAnims.Enqueue(hitAnim);
 
                         break;
@@ -296,7 +296,7 @@ namespace CoOpSpRpG
                             hitAnim = new PooledHitAnim();
                             hitAnim.visible = true;
                         }
-                        hitAnim.set(source.position, source.velocity, 0.55f, WeaponHitPreset.DrillBig);
+                        hitAnim.set(source.position, source.velocity, 0.55f, WeaponHitPreset.drill);
                         session.newAnims.Enqueue(hitAnim);
                         break;
                     }

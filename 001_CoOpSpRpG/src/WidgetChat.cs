@@ -76,7 +76,7 @@ namespace CoOpSpRpG
 
             // The whole panel hangs off this one underlay, so Resize and the fade only need to
             // touch baseUnderlay.
-            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.GameArt[171], xWrap, yWrap, 0, 0, contentWidth, contentHeight, SortType.verticalTransparent, Color.White));
+            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.GameArt[171], xWrap, yWrap, 0, 0, contentWidth, contentHeight, SortType.vertical, Color.White));
             baseUnderlay = baseCanvas.Last();
 
             GuiElement settingsUnderlay = baseUnderlay.AddCanvas("Settings underlay", SCREEN_MANAGER.white, 0, 0, contentWidth, height, SortType.vertical, CONFIG.transparentBlack);

@@ -83,7 +83,7 @@ namespace CoOpSpRpG
             Color standardLabelBack = new Color(174, 250, 255, 210);
 
             //this is the base can that gets moved around with the whole group
-            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.white, marginLeft, marginTop, 0, 0, width, size, SortType.baseInt, CONFIG.transparentBlack));
+            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.white, marginLeft, marginTop, 0, 0, width, size, SortType.vertical, CONFIG.transparentBlack));
             baseUnder = baseCanvas.Last();
 
             //make our players
@@ -113,7 +113,7 @@ namespace CoOpSpRpG
             int contextWidth = 120;
 
             //make a context menu
-            baseCanvas.Add(new Canvas("context", SCREEN_MANAGER.white, -200, -200, 0, 0, contextWidth, 64, SortType.baseInt, CONFIG.transparentBlack));
+            baseCanvas.Add(new Canvas("context", SCREEN_MANAGER.white, -200, -200, 0, 0, contextWidth, 64, SortType.vertical, CONFIG.transparentBlack));
             // The context menu lives off-screen at -200,-200 when not in use. CloseContext puts it
             // back there.
             contextUnder = baseCanvas.Last();
@@ -124,9 +124,9 @@ namespace CoOpSpRpG
 
 
             //create a player selection underlay
-            baseCanvas.Add(new Canvas("Player selection", SCREEN_MANAGER.white, marginLeft, marginTop, 0, 0, 344, 508, SortType.baseInt, new Color(48,62,63,75)));
+            baseCanvas.Add(new Canvas("Player selection", SCREEN_MANAGER.white, marginLeft, marginTop, 0, 0, 344, 508, SortType.vertical, new Color(48,62,63,75)));
             playerSelUnder = baseCanvas.Last();
-            GuiElement partyOptions = playerSelUnder.AddCanvas("options", SCREEN_MANAGER.white, 0, 0, 344, 20, SortType.no);
+            GuiElement partyOptions = playerSelUnder.AddCanvas("options", SCREEN_MANAGER.white, 0, 0, 344, 20, SortType.horizontal);
             partyOptions.AddButton("Refresh", SCREEN_MANAGER.white, 200, 0, 80, 20, RefreshList, null, SCREEN_MANAGER.FF14, CONFIG.textBrightColor);
             partyOptions.AddButton("Close", SCREEN_MANAGER.white, 2, 0, 60, 20, CloseSelection, null, SCREEN_MANAGER.FF14, CONFIG.textBrightColor);
             // The scroll area fills what is left of the 508 px panel: 508 - 20 - 2 = 486 px.

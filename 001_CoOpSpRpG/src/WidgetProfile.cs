@@ -61,7 +61,7 @@ namespace CoOpSpRpG
         {
             inputFieldList = new List<GuiElement>();
 
-            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.white, 500, 500, 0, 0, menuWidth, menuHeight, SortType.verticalTransparent,
+            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.white, 500, 500, 0, 0, menuWidth, menuHeight, SortType.vertical,
                 new Color(14, 18, 19, 245)));
 
             profileCanvas = baseCanvas.Last();
@@ -70,7 +70,7 @@ namespace CoOpSpRpG
 
             scrollCanvas = (ScrollCanvas)(baseCanvas.Last().AddScrollCanvas("save scroll", SCREEN_MANAGER.white, 0, 2, menuWidth, menuHeight - 40 - 2, SortType.vertical));
 
-            baseCanvas.Add(new Canvas("new profile can", SCREEN_MANAGER.white, 600, 600, 0, 0, 300, 80, SortType.verticalTransparent,
+            baseCanvas.Add(new Canvas("new profile can", SCREEN_MANAGER.white, 600, 600, 0, 0, 300, 80, SortType.vertical,
                 new Color(14, 18, 19, 245)));
 
             // This is overwritten below with the delete dialog. It holds the new-profile canvas
@@ -89,13 +89,13 @@ namespace CoOpSpRpG
             active = true;
 
             //Del menu
-            baseCanvas.Add(new Canvas("delete profile can", SCREEN_MANAGER.white, 600, 600, 0, 0, 300, 80 + 28, SortType.verticalTransparent,
+            baseCanvas.Add(new Canvas("delete profile can", SCREEN_MANAGER.white, 600, 600, 0, 0, 300, 80 + 28, SortType.vertical,
                 new Color(14, 18, 19, 245)));
 
             delProfileCanvas = baseCanvas.Last();
             canvas = baseCanvas.Last();
 
-            delProfileCanvas.AddLabel("Type DELETE and confirm", SCREEN_MANAGER.FF14, 0, 0, 300, 28, CONFIG.textBrightColor, VerticalAlignment.Center, 0, HorizontalAlignment.Left, 5);
+            delProfileCanvas.AddLabel("Type DELETE and confirm", SCREEN_MANAGER.FF14, 0, 0, 300, 28, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 5);
             inputFieldList.Add(canvas.AddInputField("", SCREEN_MANAGER.white, 0, 0, 300, 40, null, SCREEN_MANAGER.FF14, CONFIG.textBrightColor, TextInputType.chars));
 
             canvas = canvas.AddCanvas("new profile options", SCREEN_MANAGER.white, 0, 0, 300, 40, SortType.vertical);

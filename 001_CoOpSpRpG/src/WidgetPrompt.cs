@@ -107,19 +107,19 @@ namespace CoOpSpRpG
             int buttonWidth = windowWidth / 2;
 
             //create a base underlay
-            baseCanvas.Add(new Canvas("Underlay can", SCREEN_MANAGER.white, centerX, centerY, 0, 0, windowWidth, windowHeight, SortType.baseInt, new Color(14, 18, 19, 190)));
+            baseCanvas.Add(new Canvas("Underlay can", SCREEN_MANAGER.white, centerX, centerY, 0, 0, windowWidth, windowHeight, SortType.vertical, new Color(14, 18, 19, 190)));
             // Element 0 of baseCanvas is the yes/no panel. Close and accept code reaches it
             // through that index.
             baseUnderlay = baseCanvas.Last();
 
             //create the text label
-            this.textLabel = (Label)baseUnderlay.AddLabel("Confirm?", SCREEN_MANAGER.FF14, 0, 0, windowWidth, 28, CONFIG.textBrightColor, anchor: VerticalAlignment.middle, horizontalAlignment: HorizontalAlignment.middle, textFade: 4);
+            this.textLabel = (Label)baseUnderlay.AddLabel("Confirm?", SCREEN_MANAGER.FF14, 0, 0, windowWidth, 28, CONFIG.textBrightColor, anchor: VerticalAlignment.center, horizontalAlignment: HorizontalAlignment.center, textFade: 4);
 
             //start a cannn
             GuiElement associatedCan = baseCanvas.Last();
 
             //first create the base can
-            associatedCan = (associatedCan).AddCanvas("Options can", SCREEN_MANAGER.white, 0, 0, windowWidth, 40, SortType.no);
+            associatedCan = (associatedCan).AddCanvas("Options can", SCREEN_MANAGER.white, 0, 0, windowWidth, 40, SortType.horizontal);
 
             //make some buttons
             associatedCan.AddButton("Confirm", SCREEN_MANAGER.white, 0, 0, buttonWidth, 40, this.AcceptFunction, SCREEN_MANAGER.FF16, CONFIG.textBrightColor);
@@ -128,7 +128,7 @@ namespace CoOpSpRpG
 
 
             //create a base underlay
-            baseCanvas.Add(new Canvas("Underlay text can", SCREEN_MANAGER.white, centerX, centerY, 0, 0, windowWidth, windowHeight+28, SortType.baseInt, new Color(14, 18, 19, 190)));
+            baseCanvas.Add(new Canvas("Underlay text can", SCREEN_MANAGER.white, centerX, centerY, 0, 0, windowWidth, windowHeight+28, SortType.vertical, new Color(14, 18, 19, 190)));
             // Element 1 of baseCanvas is the text-entry panel. It is 28 px taller to make room for
             // the input row.
             baseTextUnderlay = baseCanvas.Last();
@@ -137,13 +137,13 @@ namespace CoOpSpRpG
             associatedCan = baseCanvas.Last();
 
             //create the text label
-            this.textLabel = (Label)baseTextUnderlay.AddLabel("Confirm?", SCREEN_MANAGER.FF14, 0, 0, windowWidth, 28, CONFIG.textBrightColor, anchor: VerticalAlignment.middle, horizontalAlignment: HorizontalAlignment.middle, textFade: 4);
+            this.textLabel = (Label)baseTextUnderlay.AddLabel("Confirm?", SCREEN_MANAGER.FF14, 0, 0, windowWidth, 28, CONFIG.textBrightColor, anchor: VerticalAlignment.center, horizontalAlignment: HorizontalAlignment.center, textFade: 4);
 
             //start the text input
             inputField = (InputField)associatedCan.AddInputField("", SCREEN_MANAGER.white, 0, 0, windowWidth, 28, null, SCREEN_MANAGER.FF12reg, CONFIG.textBrightColor, TextInputType.textFull);
 
             //first create the base can
-            associatedCan = (associatedCan).AddCanvas("Options can", SCREEN_MANAGER.white, 0, 0, windowWidth, 40, SortType.no);
+            associatedCan = (associatedCan).AddCanvas("Options can", SCREEN_MANAGER.white, 0, 0, windowWidth, 40, SortType.horizontal);
 
             //make some buttons
             associatedCan.AddButton("Confirm", SCREEN_MANAGER.white, 0, 0, buttonWidth, 40, this.AcceptFunction, SCREEN_MANAGER.FF16, CONFIG.textBrightColor);

@@ -86,8 +86,8 @@ namespace CoOpSpRpG
             baseButton = (HighlightButton)lastCanvas.AddHighlightButton(null, SCREEN_MANAGER.GameArt[191], 0, 0, bWidth, bHeight, ToggleResources, new Rectangle(0, 45, 130, 45), Rectangle.Empty, new Rectangle(0, 0, 130, 45), Color.White, Color.White);
             baseButton.hasIcon = false;
 
-            creditLabel = (Label)lastCanvas.AddLabel("", SCREEN_MANAGER.FF12, 0, 0, bWidth, 23, CONFIG.textBrightColor, VerticalAlignment.Middle, 0, HorizontalAlignment.Right, 23);
-            capLabel    = (Label)lastCanvas.AddLabel("", SCREEN_MANAGER.FF12, 0, 23, bWidth, 23, CONFIG.textBrightColor, VerticalAlignment.Middle, 0, HorizontalAlignment.Right, 23);
+            creditLabel = (Label)lastCanvas.AddLabel("", SCREEN_MANAGER.FF12, 0, 0, bWidth, 23, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 23);
+            capLabel    = (Label)lastCanvas.AddLabel("", SCREEN_MANAGER.FF12, 0, 23, bWidth, 23, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 23);
 
             // Canvas 1 starts right after the 130px base canvas and lays its 45px buttons out
             // horizontally, so which buttons exist decides their positions.
@@ -143,20 +143,20 @@ namespace CoOpSpRpG
             // The deploy button calls UseDeploy, and the teleport button below calls UseHearth, so
             // the label next to each button and the method it triggers must be read together.
             deployButton = (HighlightButton)deployCanvas.AddHighlightButton(null, SCREEN_MANAGER.MenuArt[295], 0, 0, 187, 55, UseDeploy, Rectangle.Empty, new Rectangle(0, 503, 187, 55), new Rectangle(0, 393, 187, 55), CONFIG.transparentBlack, CONFIG.transparentBlack);
-            deployCanvas.AddLabel("Deploy station", SCREEN_MANAGER.FF12, 0, 0, bWidth, 27, CONFIG.textBrightColor, VerticalAlignment.Middle, 0, HorizontalAlignment.Left, 4);
-            deployTimerLabel = (Label)deployCanvas.AddLabel("30m 00s", SCREEN_MANAGER.FF12, 0, 29, bWidth, 26, gloombliss2, VerticalAlignment.Middle, 0, HorizontalAlignment.Left, 4);
+            deployCanvas.AddLabel("Deploy station", SCREEN_MANAGER.FF12, 0, 0, bWidth, 27, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 4);
+            deployTimerLabel = (Label)deployCanvas.AddLabel("30m 00s", SCREEN_MANAGER.FF12, 0, 29, bWidth, 26, gloombliss2, VerticalAlignment.center, 0, HorizontalAlignment.left, 4);
 
             heartCanvas             = stationUnder.AddCanvas("", SCREEN_MANAGER.white, 460, 204, 187, 55, SortType.none, CONFIG.transparentBlack);
             heartButton = (HighlightButton)heartCanvas.AddHighlightButton(null, SCREEN_MANAGER.MenuArt[295], 0, 0, 187, 55, UseHearth, Rectangle.Empty, new Rectangle(0, 558, 187, 55), new Rectangle(0, 393, 187, 55), CONFIG.transparentBlack, CONFIG.transparentBlack);
-            heartCanvas.AddLabel("Teleport to Station", SCREEN_MANAGER.FF12, 0, 0, bWidth, 27, CONFIG.textBrightColor, VerticalAlignment.Middle, 0, HorizontalAlignment.Left, 4);
-            heartTimerLabel = (Label)heartCanvas.AddLabel("Ready", SCREEN_MANAGER.FF12, 0, 29, bWidth, 26, gloombliss2, VerticalAlignment.Middle, 0, HorizontalAlignment.Left, 4);
+            heartCanvas.AddLabel("Teleport to Station", SCREEN_MANAGER.FF12, 0, 0, bWidth, 27, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 4);
+            heartTimerLabel = (Label)heartCanvas.AddLabel("Ready", SCREEN_MANAGER.FF12, 0, 29, bWidth, 26, gloombliss2, VerticalAlignment.center, 0, HorizontalAlignment.left, 4);
 
             // heartCanvas is reassigned here, so the field keeps only the research canvas; the
             // teleport canvas stays reachable only through stationUnder.
             heartCanvas                   = stationUnder.AddCanvas("", SCREEN_MANAGER.white, 460, 110, 187, 55, SortType.none, CONFIG.transparentBlack);
             ResearchButton                = (HighlightButton)heartCanvas.AddHighlightButton(null, SCREEN_MANAGER.MenuArt[295], 0, 0, 187, 55, SwitchToResearch, Rectangle.Empty, new Rectangle(0, 448, 187, 55), new Rectangle(0, 393, 187, 55), CONFIG.transparentBlack, CONFIG.transparentBlack);
-            heartCanvas.AddLabel("Research Lab", SCREEN_MANAGER.FF12, 0, 0, bWidth, 27, CONFIG.textBrightColor, VerticalAlignment.Middle, 0, HorizontalAlignment.Left, 4);
-            ResearchTimerLabel = (Label)heartCanvas.AddLabel("Stand by", SCREEN_MANAGER.FF12, 0, 29, bWidth, 26, gloombliss2, VerticalAlignment.Middle, 0, HorizontalAlignment.Left, 4);
+            heartCanvas.AddLabel("Research Lab", SCREEN_MANAGER.FF12, 0, 0, bWidth, 27, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 4);
+            ResearchTimerLabel = (Label)heartCanvas.AddLabel("Stand by", SCREEN_MANAGER.FF12, 0, 29, bWidth, 26, gloombliss2, VerticalAlignment.center, 0, HorizontalAlignment.left, 4);
 
             #endregion
             // The panel is built visible and hidden immediately, so it starts closed.
@@ -307,7 +307,7 @@ namespace CoOpSpRpG
             {
                 GuiElement Category = tutorialCanvas.AddCanvas("Category canvas", art, 0, 0, tutorialCanvasWidth - 13, buttonHeight, SortType.horizontal, Color.White);
 
-                Category.AddLabel(item1.Key, SCREEN_MANAGER.FF14, 0, 0, total - buttonHeight, buttonHeight, CONFIG.textBrightColor, VerticalAlignment.Middle, 0, HorizontalAlignment.Left, 4);
+                Category.AddLabel(item1.Key, SCREEN_MANAGER.FF14, 0, 0, total - buttonHeight, buttonHeight, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 4);
 
                 Canvas innerCanvas = (Canvas)tutorialCanvas.AddCanvas("Category inner canvas", SCREEN_MANAGER.white, 0, 0, tutorialCanvasWidth - 13, 80, SortType.vertical);
 

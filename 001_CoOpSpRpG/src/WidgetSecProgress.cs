@@ -73,7 +73,7 @@ namespace CoOpSpRpG
             // bar's lower edge.
             baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.GameArt[176], startX+570, startY + 37, 0, 0, 97, 21, SortType.horizontal, Color.White));
             coordUnder = baseCanvas.Last();
-            coordLabel = (Label)coordUnder.AddLabel("", SCREEN_MANAGER.FF12, 3, 0, 97, 21, CONFIG.textBrightColor, VerticalAlignment.Middle, 1);
+            coordLabel = (Label)coordUnder.AddLabel("", SCREEN_MANAGER.FF12, 3, 0, 97, 21, CONFIG.textBrightColor, VerticalAlignment.center, 1);
 
             researchIconDestination = new Rectangle(startX, startY, 542, 50);
         }

@@ -348,13 +348,13 @@ namespace CoOpSpRpG
 			// post_enumFading as Full and fading as Limited, so saving from this dialog stores
 			// those two as post_enumAlpha and filtering.
 			if( settings_BCG_Full.state )
-				CONFIG.backdropQuality = BackdropRenderQuality.post_enumAlpha;
+				CONFIG.backdropQuality = BackdropRenderQuality.ultra;
 			else if( settings_BCG_Limited.state )
-				CONFIG.backdropQuality = BackdropRenderQuality.filtering;
+				CONFIG.backdropQuality = BackdropRenderQuality.medium;
 			else if( settings_BCG_Low.state )
-				CONFIG.backdropQuality = BackdropRenderQuality.none;
+				CONFIG.backdropQuality = BackdropRenderQuality.potato;
 			else
-				CONFIG.backdropQuality = BackdropRenderQuality.post_enumAlpha;
+				CONFIG.backdropQuality = BackdropRenderQuality.ultra;
 
 			CONFIG.uiScale = settings_guiScale.currentValue;
 
@@ -450,27 +450,27 @@ namespace CoOpSpRpG
 			// all three boxes as they were.
 			switch( CONFIG.backdropQuality )
 			{
-				case BackdropRenderQuality.post_enumAlpha:
+				case BackdropRenderQuality.ultra:
 					settings_BCG_Full.state = true;
 					settings_BCG_Limited.state = false;
 					settings_BCG_Low.state = false;
 					break;
-				case BackdropRenderQuality.post_enumFading:
+				case BackdropRenderQuality.high:
 					settings_BCG_Full.state = true;
 					settings_BCG_Limited.state = false;
 					settings_BCG_Low.state = false;
 					break;
-				case BackdropRenderQuality.filtering:
+				case BackdropRenderQuality.medium:
 					settings_BCG_Full.state = false;
 					settings_BCG_Limited.state = true;
 					settings_BCG_Low.state = false;
 					break;
-				case BackdropRenderQuality.fading:
+				case BackdropRenderQuality.low:
 					settings_BCG_Full.state = false;
 					settings_BCG_Limited.state = true;
 					settings_BCG_Low.state = false;
 					break;
-				case BackdropRenderQuality.none:
+				case BackdropRenderQuality.potato:
 					settings_BCG_Full.state = false;
 					settings_BCG_Limited.state = false;
 					settings_BCG_Low.state = true;

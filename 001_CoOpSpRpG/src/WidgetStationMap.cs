@@ -137,7 +137,7 @@ namespace CoOpSpRpG
         {
             GuiElement headerWrap = underlay.AddCanvas("header wrap", SCREEN_MANAGER.white, 0, 0, width, height, SortType.horizontal, CONFIG.transparentBlack);
             headerWrap.AddCanvas("Left", SCREEN_MANAGER.MenuArt[295], 0, 0, 16, height, SortType.none, Color.White, new Rectangle(0, 0, 16, 26));
-            headerWrap.AddCanvas("Middle", SCREEN_MANAGER.MenuArt[295], 0, 0, width - 16 - 33, height, SortType.none,Color.White, new Rectangle(17, 0, 6, 26)).AddLabel(name, SCREEN_MANAGER.FF14, 0, 0, width - 16 - 33, height, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.middle, 2);
+            headerWrap.AddCanvas("Middle", SCREEN_MANAGER.MenuArt[295], 0, 0, width - 16 - 33, height, SortType.none,Color.White, new Rectangle(17, 0, 6, 26)).AddLabel(name, SCREEN_MANAGER.FF14, 0, 0, width - 16 - 33, height, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.center, 2);
             BasicButton closeButton = (BasicButton)headerWrap.AddButton("Close", SCREEN_MANAGER.MenuArt[296], 2, 0, 31, 26, Close);
             closeButton.baseColor = Color.White;
 

@@ -59,17 +59,17 @@ namespace CoOpSpRpG
             centerY = 600;
 
             //set up the main canvas
-            baseCanvas.Add(new Canvas("base", SCREEN_MANAGER.white, centerX - windowWidth / 2, centerY - windowHeight / 2, 0, 0, windowWidth, windowHeight, SortType.baseInt, CONFIG.transparentBlack));
+            baseCanvas.Add(new Canvas("base", SCREEN_MANAGER.white, centerX - windowWidth / 2, centerY - windowHeight / 2, 0, 0, windowWidth, windowHeight, SortType.vertical, CONFIG.transparentBlack));
             underlay = baseCanvas.Last();
 
             //create a window header
             CreateWindowHeader(this.underlay, tutorialTemplate.name, windowWidth);
 
             //start a wrp to store all the pages
-            pageWrap = underlay.AddCanvas("page wrap", SCREEN_MANAGER.white, 0, 0, windowWidth, pageHeight, SortType.no, new Color(0f, 0f, 0f, 0.54f));
+            pageWrap = underlay.AddCanvas("page wrap", SCREEN_MANAGER.white, 0, 0, windowWidth, pageHeight, SortType.horizontal, new Color(0f, 0f, 0f, 0.54f));
 
             //add in a pagus underlay
-            underlay.AddCanvas("pagging wrap", SCREEN_MANAGER.white, 0, 0, windowWidth, 46, SortType.no, new Color(0f, 0f, 0f, 0.54f));
+            underlay.AddCanvas("pagging wrap", SCREEN_MANAGER.white, 0, 0, windowWidth, 46, SortType.horizontal, new Color(0f, 0f, 0f, 0.54f));
 
             //preload our images
             List<Canvas> images = new List<Canvas>();
@@ -79,7 +79,7 @@ namespace CoOpSpRpG
             {
 
                 //make a page element
-                GuiElement newPage = pageWrap.AddCanvas("tutorial Page", SCREEN_MANAGER.white, pageMargin, 0, tutorialTemplate.pageWidth, pageHeight, SortType.baseInt, new Color(0f, 0f, 0f, 0.54f));
+                GuiElement newPage = pageWrap.AddCanvas("tutorial Page", SCREEN_MANAGER.white, pageMargin, 0, tutorialTemplate.pageWidth, pageHeight, SortType.vertical, new Color(0f, 0f, 0f, 0.54f));
 
                 //start at 618 px for the height of the page, since that's what we have to work with for the page
                 int textHeight = 618;
@@ -89,7 +89,7 @@ namespace CoOpSpRpG
                 {
 
                     //set up the image
-                    images.Add((Canvas)newPage.AddCanvas(tutorialTemplate.images[i], SCREEN_MANAGER.white, 0, 0, tutorialTemplate.pageWidth, 256, SortType.parentAnchor));
+                    images.Add((Canvas)newPage.AddCanvas(tutorialTemplate.images[i], SCREEN_MANAGER.white, 0, 0, tutorialTemplate.pageWidth, 256, SortType.none));
 
                     //shrink the text heigh
                     textHeight -= 256;
@@ -135,13 +135,13 @@ namespace CoOpSpRpG
             int headerHeight = 26;
 
             //get a new panel
-            GuiElement headerPanel = underlay.AddCanvas("header wrap", SCREEN_MANAGER.white, 0, 0, width, headerHeight, SortType.no, CONFIG.transparentBlack);
+            GuiElement headerPanel = underlay.AddCanvas("header wrap", SCREEN_MANAGER.white, 0, 0, width, headerHeight, SortType.horizontal, CONFIG.transparentBlack);
 
             //get the frame pieces
-            headerPanel.AddCanvas("Left", SCREEN_MANAGER.MenuArt[295], 0, 0, 16, headerHeight, SortType.parentAnchor, Color.White, new Rectangle(0, 0, 16, 26));
+            headerPanel.AddCanvas("Left", SCREEN_MANAGER.MenuArt[295], 0, 0, 16, headerHeight, SortType.none, Color.White, new Rectangle(0, 0, 16, 26));
             // The middle strip stretches a 6 px slice to fill the width minus the 16 px left cap
             // and the 33 px reserved on the right for the close button.
-            headerPanel.AddCanvas("Middle", SCREEN_MANAGER.MenuArt[295], 0, 0, width - 16 - 33, headerHeight, SortType.parentAnchor, Color.White, new Rectangle(17, 0, 6, 26)).AddLabel(name, SCREEN_MANAGER.FF14, 0, 0, width - 16 - 33, headerHeight, CONFIG.textBrightColor, VerticalAlignment.middle, 0, HorizontalAlignment.middle, 2);
+            headerPanel.AddCanvas("Middle", SCREEN_MANAGER.MenuArt[295], 0, 0, width - 16 - 33, headerHeight, SortType.none, Color.White, new Rectangle(17, 0, 6, 26)).AddLabel(name, SCREEN_MANAGER.FF14, 0, 0, width - 16 - 33, headerHeight, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.center, 2);
             // The close button is added after the middle strip, so the header lays it out last on
             // the right.
             BasicButton closerButton = (BasicButton)headerPanel.AddButton("Close", SCREEN_MANAGER.MenuArt[296], 2, 0, 31, 26, Close);
