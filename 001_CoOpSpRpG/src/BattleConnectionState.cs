@@ -318,6 +318,8 @@ namespace CoOpSpRpG
   {
     patch,
     extinguish,
+    incendium,
+    SMALL_AMMO,
   }
   public enum ConversationState : byte
   {

@@ -70,9 +70,9 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.small_crescent, 0.3f);
             template.configurations.Add(OreSpawnerType.small_line, 0.3f);
 
-            // Registered under asteroidIron. GetTemplate also returns this template for any type
+            // Registered under iron_small. GetTemplate also returns this template for any type
             // that is not registered.
-            AddTemplate(DepositeType.asteroidIron, template);
+            AddTemplate(DepositeType.iron_small, template);
 
             //:- TEMPLATE B BEGIN -: Iron_Asteroid_Field
             template = new DepositeTemplate();
@@ -94,7 +94,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.medium_cluster, 0.3f);
             template.configurations.Add(OreSpawnerType.medium_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidIronOreField, template);
+            AddTemplate(DepositeType.iron_medium, template);
 
             //:- TEMPLATE C BEGIN -: Iron_Asteroid_Truss
             template = new DepositeTemplate();
@@ -127,8 +127,8 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.large_cluster, 0.3f);
             template.configurations.Add(OreSpawnerType.large_crescent, 0.3f);
 
-            // Registered under asteroidIronTruss.
-            AddTemplate(DepositeType.asteroidIronTruss, template);
+            // Registered under iron_large.
+            AddTemplate(DepositeType.iron_large, template);
 
             //:- TEMPLATE D BEGIN -: Gold_Asteroid_Clump
             template = new DepositeTemplate();
@@ -160,7 +160,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.small_crescent, 0.3f);
             template.configurations.Add(OreSpawnerType.small_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidGold, template);
+            AddTemplate(DepositeType.gold_small, template);
 
             //:- TEMPLATE E BEGIN -: Gold_Asteroid_Field
             template = new DepositeTemplate();
@@ -190,7 +190,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.medium_cluster, 0.3f);
             template.configurations.Add(OreSpawnerType.medium_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidGoldOreField, template);
+            AddTemplate(DepositeType.gold_medium, template);
 
             //:- TEMPLATE F BEGIN -: Gold/Iron_Asteroid_Mix_Field
             template = new DepositeTemplate();
@@ -214,7 +214,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.small_crescent, 0.3f);
             template.configurations.Add(OreSpawnerType.small_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidIronGoldMix, template);
+            AddTemplate(DepositeType.iron_gold_small, template);
 
             //:- TEMPLATE G BEGIN -: Ithacit_Asteroid_Clump
             template = new DepositeTemplate();
@@ -243,7 +243,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.small_crescent, 0.3f);
             template.configurations.Add(OreSpawnerType.small_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidIthacit, template);
+            AddTemplate(DepositeType.ithacit_small, template);
 
             //:- TEMPLATE H BEGIN -: Iron_Asteroid_Micro_Field
             template = new DepositeTemplate();
@@ -265,8 +265,8 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.small_cluster, 0.3f);
             template.configurations.Add(OreSpawnerType.small_line, 0.3f);
 
-            // Registered under asteroidIronMicro.
-            AddTemplate(DepositeType.asteroidIronMicro, template);
+            // Registered under iron_starter.
+            AddTemplate(DepositeType.iron_starter, template);
 
             //:- TEMPLATE I BEGIN -: Titanium_Asteroid_Clump
             template = new DepositeTemplate();
@@ -294,7 +294,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.small_crescent, 0.3f);
             template.configurations.Add(OreSpawnerType.small_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidTitanium, template);
+            AddTemplate(DepositeType.titanium_small, template);
 
             //:- TEMPLATE J BEGIN -: Titanium_Asteroid_Field
             template = new DepositeTemplate();
@@ -328,7 +328,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.medium_cluster, 0.3f);
             template.configurations.Add(OreSpawnerType.medium_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidTitaniumOreField, template);
+            AddTemplate(DepositeType.titanium_medium, template);
 
             //:- TEMPLATE K BEGIN -: Titanium_Asteroid_Truss
             template = new DepositeTemplate();
@@ -361,7 +361,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.large_cluster, 0.3f);
             template.configurations.Add(OreSpawnerType.large_crescent, 0.3f);
 
-            AddTemplate(DepositeType.asteroidTitaniumTruss, template);
+            AddTemplate(DepositeType.titanium_large, template);
 
             //:- TEMPLATE L BEGIN -: Rhodium_Asteroid_Clump
             template = new DepositeTemplate();
@@ -384,7 +384,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.small_crescent, 0.3f);
             template.configurations.Add(OreSpawnerType.small_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidRhodium, template);
+            AddTemplate(DepositeType.rhodium_small, template);
 
             //:- TEMPLATE M BEGIN -: Rhodium_Asteroid_Field
             template = new DepositeTemplate();
@@ -410,7 +410,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.medium_cluster, 0.3f);
             template.configurations.Add(OreSpawnerType.medium_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidRhodiumOreField, template);
+            AddTemplate(DepositeType.rhodium_medium, template);
 
             //:- TEMPLATE N BEGIN -: Rhodium_Asteroid_Truss
             template = new DepositeTemplate();
@@ -440,7 +440,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.large_cluster, 0.3f);
             template.configurations.Add(OreSpawnerType.large_crescent, 0.3f);
 
-            AddTemplate(DepositeType.asteroidRhodiumTruss, template);
+            AddTemplate(DepositeType.rhodium_large, template);
 
             //:- TEMPLATE O BEGIN -: Mitraxit_Asteroid_Clump
             template = new DepositeTemplate();
@@ -460,7 +460,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.small_crescent, 0.3f);
             template.configurations.Add(OreSpawnerType.small_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidMitraxit, template);
+            AddTemplate(DepositeType.mitraxit_small, template);
 
             //:- TEMPLATE P BEGIN -: Mitraxit_Asteroid_Field
             template = new DepositeTemplate();
@@ -480,7 +480,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.medium_cluster, 0.3f);
             template.configurations.Add(OreSpawnerType.medium_line, 0.3f);
 
-            AddTemplate(DepositeType.asteroidMitraxitOreField, template);
+            AddTemplate(DepositeType.mitraxit_medium, template);
 
             //:- TEMPLATE Q BEGIN -: Iron_Deposit
             template = new DepositeTemplate();
@@ -513,7 +513,7 @@ namespace CoOpSpRpG
             // A cap of 2 is set here, while most deposits below use 1.
             template.maxWaves = 2;
 
-            AddTemplate(DepositeType.depoIron, template);
+            AddTemplate(DepositeType.mo_iron_pirates_small, template);
 
             //:- TEMPLATE R BEGIN -: Titanium_Deposit
             template = new DepositeTemplate();
@@ -554,7 +554,7 @@ namespace CoOpSpRpG
             // Capped at 1.
             template.maxWaves = 1;
 
-            AddTemplate(DepositeType.depoTitanium1, template);
+            AddTemplate(DepositeType.mo_titanium_goliath_medium, template);
 
             //:- TEMPLATE S BEGIN -: Titanium_Deposit_ 2
             template = new DepositeTemplate();
@@ -596,7 +596,7 @@ namespace CoOpSpRpG
 
             template.maxWaves = 1;
 
-            AddTemplate(DepositeType.depoTitanium2, template);
+            AddTemplate(DepositeType.mo_titanium_goliath_large, template);
 
             //:- TEMPLATE T BEGIN -: Rhodium_Deposit_1
             template = new DepositeTemplate();
@@ -634,7 +634,7 @@ namespace CoOpSpRpG
 
             template.maxWaves = 1;
 
-            AddTemplate(DepositeType.depoRhodium1, template);
+            AddTemplate(DepositeType.mo_rhodium_goliath_medium, template);
 
             //:- TEMPLATE U BEGIN -: Rhodium_Deposit_2
             template = new DepositeTemplate();
@@ -671,7 +671,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.large_crescent, 0.3f);
 
             template.maxWaves = 1;
-            AddTemplate(DepositeType.depoRhodium2, template);
+            AddTemplate(DepositeType.mo_rhodium_goliath_large, template);
 
             //:- TEMPLATE V BEGIN -: Mitraxit_Deposit_
             template = new DepositeTemplate();
@@ -716,7 +716,7 @@ namespace CoOpSpRpG
 
             template.maxWaves = 2;
 
-            AddTemplate(DepositeType.depoMitraxit, template);
+            AddTemplate(DepositeType.mo_mitraxit_goliath_medium, template);
 
             //:- TEMPLATE W BEGIN -: Iron_Deposit_1
             template = new DepositeTemplate();
@@ -750,7 +750,7 @@ namespace CoOpSpRpG
 
             template.maxWaves = 1;
 
-            AddTemplate(DepositeType.depoIron1, template);
+            AddTemplate(DepositeType.mo_iron_goliath_medium, template);
 
             //:- TEMPLATE X BEGIN -: Gold_Deposit_1
             template = new DepositeTemplate();
@@ -786,7 +786,7 @@ namespace CoOpSpRpG
 
             template.maxWaves = 1;
 
-            AddTemplate(DepositeType.depoGold1, template);
+            AddTemplate(DepositeType.mo_gold_goliath_medium, template);
 
             //:- TEMPLATE Y BEGIN -: Iron_Deposit_2
             template = new DepositeTemplate();
@@ -818,7 +818,7 @@ namespace CoOpSpRpG
 
             template.maxWaves = 1;
 
-            AddTemplate(DepositeType.depoIron2, template);
+            AddTemplate(DepositeType.mo_iron_free_small, template);
 
             //:- TEMPLATE Z BEGIN -: Gold_Deposit_2
             template = new DepositeTemplate();
@@ -852,7 +852,7 @@ namespace CoOpSpRpG
 
             template.maxWaves = 1;
 
-            AddTemplate(DepositeType.depoGold2, template);
+            AddTemplate(DepositeType.mo_gold_free_small, template);
 
             //:- TEMPLATE AA BEGIN -: Gold_Deposit_3
             template = new DepositeTemplate();
@@ -887,7 +887,7 @@ namespace CoOpSpRpG
             template.configurations.Add(OreSpawnerType.small_line, 0.3f);
 
             // No maxWaves is set in this block, so it keeps the DepositeTemplate default.
-            AddTemplate(DepositeType.depoGold3, template);
+            AddTemplate(DepositeType.mo_gold_pirates_small, template);
 
             //:- TEMPLATE BA BEGIN -: Ithacit_Deposit_1
             template = new DepositeTemplate();
@@ -926,7 +926,7 @@ namespace CoOpSpRpG
             // Capped at 2, like the iron and mitraxit deposits above.
             template.maxWaves = 2;
 
-            AddTemplate(DepositeType.depoIthacit1, template);
+            AddTemplate(DepositeType.mo_ithacit_pirates_small, template);
         }
 
         /// <summary>
@@ -946,10 +946,10 @@ namespace CoOpSpRpG
         {
             // An unknown type falls back to the iron clump rather than throwing. The fallback
             // still needs Init to have run: before that, templates is null and the lookup throws,
-            // and asteroidIron must stay registered for the fallback to find anything.
+            // and iron_small must stay registered for the fallback to find anything.
             if (templates.ContainsKey(type))
                 return templates[type];
-            return templates[DepositeType.asteroidIron];
+            return templates[DepositeType.iron_small];
         }
     }
 }

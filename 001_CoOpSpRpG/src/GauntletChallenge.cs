@@ -481,7 +481,7 @@ namespace CoOpSpRpG {
                                         break;
                                 case ChallengeRewardType.consumables:
                                         var pos3 = nearestSpawn();
-                                        var con = new Consumable(ConsumableType.grey_goo_5x);
+                                        var con = new Consumable(ConsumableType.patch);
                                         var pod3 = new CargoPod(con, pos3);
                                         pod3.type = 1; //silver chest
                                         session.cargo.Add(pod3);

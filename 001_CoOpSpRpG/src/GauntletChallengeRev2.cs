@@ -998,7 +998,7 @@ namespace CoOpSpRpG
                     PLAYER.addGreenArrow(uniqueLootstring, session.grid, tuningPod.position, null);
 
 
-                    Consumable c1 = new Consumable(ConsumableType.repair);
+                    Consumable c1 = new Consumable(ConsumableType.patch);
                     myPos = nearestSpawn();
                     CargoPod consumablePod = new CargoPod(c1, myPos);
                     consumablePod.type = 2;
@@ -1041,7 +1041,7 @@ namespace CoOpSpRpG
                     break;
 
                 case ChallengeRewardType.consumables:
-                    Consumable c2 = new Consumable(ConsumableType.repair);
+                    Consumable c2 = new Consumable(ConsumableType.patch);
                     myPos = nearestSpawn();
                     consumablePod = new CargoPod(c2, myPos);
                     consumablePod.type = 2;

@@ -93,7 +93,7 @@ namespace CoOpSpRpG
             // again.
             exclusive[id] = false;
             tier[id] = 0;
-            researchType[id] = ResearchType.Utility;
+            researchType[id] = ResearchType.station;
 
             /****************/
 
@@ -108,7 +108,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 20;
             ships[id] = 20;
@@ -118,7 +118,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             // The research id and the ship index stored here differ: id 22 unlocks ship 23, and id
             // 23 also maps to ship 23.
@@ -130,7 +130,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 23;
             ships[id] = 23;
@@ -141,7 +141,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 24;
             ships[id] = 24;
@@ -152,7 +152,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 25;
             ships[id] = 25;
@@ -164,7 +164,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             // Entries with no description set have no key in the description table. Readers of
             // that table must handle a missing id.
@@ -175,7 +175,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 27;
             ships[id] = 27;
@@ -188,7 +188,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 33;
             ships[id] = 33;
@@ -197,7 +197,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 34;
             ships[id] = 34;
@@ -206,7 +206,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 35;
             ships[id] = 35;
@@ -221,7 +221,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[29].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 36;
             ships[id] = 36;
@@ -234,7 +234,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[29].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 37;
             ships[id] = 37;
@@ -243,7 +243,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 38;
             ships[id] = 38;
@@ -254,7 +254,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 39;
             ships[id] = 39;
@@ -266,7 +266,7 @@ namespace CoOpSpRpG
             researchCategories[25].Add(id);
             researchCategories[28].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 40;
             ships[id] = 40;
@@ -277,7 +277,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 41;
             ships[id] = 41;
@@ -287,7 +287,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 44;
             ships[id] = 44;
@@ -297,7 +297,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 45;
             ships[id] = 45;
@@ -312,7 +312,7 @@ namespace CoOpSpRpG
             researchCategories[21].Add(id);
             researchCategories[22].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 46;
             ships[id] = 46;
@@ -324,7 +324,7 @@ namespace CoOpSpRpG
             researchCategories[17].Add(id);
             researchCategories[21].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 47;
             ships[id] = 47;
@@ -333,7 +333,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 48;
             ships[id] = 48;
@@ -342,7 +342,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 49;
             ships[id] = 49;
@@ -355,7 +355,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 52;
             ships[id] = 52;
@@ -365,7 +365,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 53;
             ships[id] = 53;
@@ -375,7 +375,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 60;
             ships[id] = 60;
@@ -388,7 +388,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[29].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 61;
             ships[id] = 61;
@@ -401,7 +401,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[29].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 62;
             ships[id] = 62;
@@ -414,7 +414,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[29].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 63;
             ships[id] = 63;
@@ -427,7 +427,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[29].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 64;
             ships[id] = 64;
@@ -437,7 +437,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 66;
             ships[id] = 66;
@@ -449,7 +449,7 @@ namespace CoOpSpRpG
             researchCategories[17].Add(id);
             researchCategories[21].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 68;
             ships[id] = 68;
@@ -460,7 +460,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 69;
             ships[id] = 69;
@@ -471,7 +471,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 72;
             ships[id] = 72;
@@ -483,7 +483,7 @@ namespace CoOpSpRpG
             researchCategories[17].Add(id);
             researchCategories[21].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 73;
             ships[id] = 73;
@@ -495,7 +495,7 @@ namespace CoOpSpRpG
             researchCategories[17].Add(id);
             researchCategories[21].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 83;
             ships[id] = 83;
@@ -505,7 +505,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 91;
             ships[id] = 91;
@@ -515,7 +515,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 95;
             ships[id] = 95;
@@ -525,7 +525,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 96;
             ships[id] = 96;
@@ -535,7 +535,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             id = 98;
             ships[id] = 98;
@@ -545,7 +545,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Ship;
+            researchType[id] = ResearchType.ship;
 
             /***********Turret Loot************/
 
@@ -559,7 +559,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100001;
             turrets[id] = TurretType.AutoCan;
@@ -569,7 +569,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100002;
             turrets[id] = TurretType.AutoCan03;
@@ -579,7 +579,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100003;
             turrets[id] = TurretType.MG03;
@@ -589,7 +589,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100004;
             turrets[id] = TurretType.MG00;
@@ -599,7 +599,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100005;
             turrets[id] = TurretType.MG01;
@@ -609,7 +609,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100006;
             turrets[id] = TurretType.MG02;
@@ -619,7 +619,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100007;
             turrets[id] = TurretType.LR01;
@@ -629,7 +629,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
             // Adding a turret id to categories is what places it in turretUnlocks after the
             // post-prep pass. Turrets with no category, such as the nuke cannon, are never
             // collected there.
@@ -648,7 +648,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[23].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100018;
             turrets[id] = TurretType.MG05;
@@ -661,7 +661,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[23].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100019;
             turrets[id] = TurretType.NukeCan;
@@ -671,7 +671,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100020;
             turrets[id] = TurretType.sRK00;
@@ -685,7 +685,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[23].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100021;
             turrets[id] = TurretType.sRK01;
@@ -699,7 +699,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[23].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100022;
             turrets[id] = TurretType.RG00;
@@ -713,7 +713,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100023;
             turrets[id] = TurretType.RG01;
@@ -727,7 +727,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100024;
             turrets[id] = TurretType.RA00;
@@ -741,7 +741,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100025;
             turrets[id] = TurretType.RA01;
@@ -755,7 +755,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100026;
             turrets[id] = TurretType.RG02;
@@ -769,7 +769,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100027;
             turrets[id] = TurretType.RG03;
@@ -783,7 +783,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100028;
             turrets[id] = TurretType.RG04;
@@ -796,7 +796,7 @@ namespace CoOpSpRpG
             researchCategories[26].Add(id);
             researchCategories[28].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100029;
             turrets[id] = TurretType.MG06;
@@ -806,7 +806,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100030;
             turrets[id] = TurretType.MG07;
@@ -819,7 +819,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[23].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100031;
             turrets[id] = TurretType.MG08;
@@ -832,7 +832,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[23].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100032;
             turrets[id] = TurretType.FL00;
@@ -845,7 +845,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[23].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100033;
             turrets[id] = TurretType.FL01;
@@ -858,7 +858,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[23].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100034;
             turrets[id] = TurretType.CL00;
@@ -872,7 +872,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100035;
             turrets[id] = TurretType.CL01;
@@ -886,7 +886,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100036;
             turrets[id] = TurretType.CL02;
@@ -900,7 +900,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100037;
             turrets[id] = TurretType.AM00;
@@ -914,7 +914,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100038;
             turrets[id] = TurretType.AM01;
@@ -928,7 +928,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100039;
             turrets[id] = TurretType.AM02;
@@ -942,7 +942,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100040;
             turrets[id] = TurretType.Mass00;
@@ -958,7 +958,7 @@ namespace CoOpSpRpG
             researchCategories[29].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100041;
             turrets[id] = TurretType.Mass01;
@@ -974,7 +974,7 @@ namespace CoOpSpRpG
             researchCategories[29].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100042;
             turrets[id] = TurretType.Mass02;
@@ -990,7 +990,7 @@ namespace CoOpSpRpG
             researchCategories[29].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100043;
             turrets[id] = TurretType.GP02;
@@ -1004,7 +1004,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100044;
             turrets[id] = TurretType.GP03;
@@ -1018,7 +1018,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100045;
             turrets[id] = TurretType.GP04;
@@ -1032,7 +1032,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100046;
             turrets[id] = TurretType.AutoCanDuel;
@@ -1043,7 +1043,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[28].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100047;
             turrets[id] = TurretType.Hellbore1;
@@ -1054,7 +1054,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[33].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100048;
             turrets[id] = TurretType.Hellbore2;
@@ -1065,7 +1065,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[33].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100049;
             turrets[id] = TurretType.Hellbore3;
@@ -1076,7 +1076,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[33].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100050;
             turrets[id] = TurretType.CG00;
@@ -1088,7 +1088,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100051;
             turrets[id] = TurretType.CG02;
@@ -1100,7 +1100,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100052;
             turrets[id] = TurretType.CG01;
@@ -1112,7 +1112,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100053;
             turrets[id] = TurretType.AutoCanDuelGuns;
@@ -1123,7 +1123,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[28].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100054;
             turrets[id] = TurretType.AutoCanTriple;
@@ -1134,7 +1134,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[28].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100100;
             turrets[id] = TurretType.VC00;
@@ -1146,7 +1146,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100101;
             turrets[id] = TurretType.VC02;
@@ -1158,7 +1158,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100102;
             turrets[id] = TurretType.VC01;
@@ -1169,7 +1169,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100103;
             turrets[id] = TurretType.EL00;
@@ -1181,7 +1181,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100104;
             turrets[id] = TurretType.EL02;
@@ -1193,7 +1193,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100105;
             turrets[id] = TurretType.EL01;
@@ -1205,7 +1205,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100106;
             turrets[id] = TurretType.EC00;
@@ -1217,7 +1217,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100107;
             turrets[id] = TurretType.EC02;
@@ -1229,7 +1229,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100108;
             turrets[id] = TurretType.EC01;
@@ -1241,7 +1241,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100109;
             turrets[id] = TurretType.LCG00;
@@ -1259,7 +1259,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100110;
             turrets[id] = TurretType.HCG00;
@@ -1275,7 +1275,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100111;
             turrets[id] = TurretType.SHCG00;
@@ -1291,7 +1291,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100112;
             turrets[id] = TurretType.LBallistic00;
@@ -1304,7 +1304,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[34].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100113;
             turrets[id] = TurretType.LBallistic02;
@@ -1315,7 +1315,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[34].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100114;
             turrets[id] = TurretType.LBallistic01;
@@ -1327,7 +1327,7 @@ namespace CoOpSpRpG
             researchCategories[34].Add(id);
             researchCategories[22].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100115;
             turrets[id] = TurretType.MBallistic00;
@@ -1339,7 +1339,7 @@ namespace CoOpSpRpG
             researchCategories[34].Add(id);
             researchCategories[22].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100116;
             turrets[id] = TurretType.MBallistic02;
@@ -1350,7 +1350,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[34].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100117;
             turrets[id] = TurretType.MBallistic01;
@@ -1361,7 +1361,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[34].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100118;
             turrets[id] = TurretType.SBallistic00;
@@ -1373,7 +1373,7 @@ namespace CoOpSpRpG
             researchCategories[34].Add(id);
             researchCategories[22].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100119;
             turrets[id] = TurretType.SBallistic02;
@@ -1385,7 +1385,7 @@ namespace CoOpSpRpG
             researchCategories[34].Add(id);
             researchCategories[22].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100120;
             turrets[id] = TurretType.SBallistic01;
@@ -1397,7 +1397,7 @@ namespace CoOpSpRpG
             researchCategories[34].Add(id);
             researchCategories[22].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100121;
             turrets[id] = TurretType.XBallistic00;
@@ -1411,7 +1411,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[35].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100122;
             turrets[id] = TurretType.XBallistic02;
@@ -1423,7 +1423,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[35].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100123;
             turrets[id] = TurretType.XBallistic01;
@@ -1435,7 +1435,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[35].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100124;
             turrets[id] = TurretType.HBallistic00;
@@ -1446,7 +1446,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[36].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100125;
             turrets[id] = TurretType.HBallistic02;
@@ -1458,7 +1458,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[35].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100126;
             turrets[id] = TurretType.HBallistic01;
@@ -1470,7 +1470,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[35].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100127;
             turrets[id] = TurretType.SHBallistic00;
@@ -1482,7 +1482,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[35].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             // The u suffix makes the literal uint explicitly. It has the same effect as the
             // implicit conversions used by earlier ids.
@@ -1495,7 +1495,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[36].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             id = 100129u;
             turrets[id] = TurretType.EH00;
@@ -1507,7 +1507,7 @@ namespace CoOpSpRpG
             researchCategories[36].Add(id);
             // This is the only turret entry at tier 3.
             tier[id] = 3;
-            researchType[id] = ResearchType.Weapon;
+            researchType[id] = ResearchType.turret;
 
             /*********end turret loot********/
 
@@ -1832,7 +1832,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = false;
             tier[id] = 0;
-            researchType[id] = ResearchType.Utility;
+            researchType[id] = ResearchType.station;
 
             id = 300001;
             capMods[id] = 10000;
@@ -1844,7 +1844,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = false;
             tier[id] = 0;
-            researchType[id] = ResearchType.Utility;
+            researchType[id] = ResearchType.station;
 
             id = 300002;
             capMods[id] = 100000;
@@ -1856,7 +1856,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = false;
             tier[id] = 0;
-            researchType[id] = ResearchType.Utility;
+            researchType[id] = ResearchType.station;
 
             /****** end stationstation energy mods ****/
 
@@ -1872,7 +1872,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 0;
-            researchType[id] = ResearchType.Utility;
+            researchType[id] = ResearchType.station;
 
             id = 300101;
             crewUnlocks[1] = id;
@@ -1888,7 +1888,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 0;
-            researchType[id] = ResearchType.Utility;
+            researchType[id] = ResearchType.station;
 
             id = 300102;
             crewUnlocks[2] = id;
@@ -1901,7 +1901,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 0;
-            researchType[id] = ResearchType.Utility;
+            researchType[id] = ResearchType.station;
 
             id = 300103;
             crewUnlocks[3] = id;
@@ -1918,7 +1918,7 @@ namespace CoOpSpRpG
             // Only the last two crew unlocks belong to a category.
             researchCategories[16].Add(id);
             tier[id] = 0;
-            researchType[id] = ResearchType.Utility;
+            researchType[id] = ResearchType.station;
 
             id = 300104;
             crewUnlocks[4] = id;
@@ -1931,7 +1931,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[16].Add(id);
             tier[id] = 0;
-            researchType[id] = ResearchType.Utility;
+            researchType[id] = ResearchType.station;
 
             /*******module unlocks*******/
             id = 400000;
@@ -1945,7 +1945,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[10].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400001;
             modulCol = new Color(144, 235, 22);
@@ -1955,7 +1955,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[10].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400002;
             modulCol = new Color(144, 239, 22);
@@ -1965,7 +1965,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[10].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400003;
             modulCol = new Color(144, 240, 22);
@@ -1975,7 +1975,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[10].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400004;
             modulCol = new Color(144, 241, 22);
@@ -1988,7 +1988,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[27].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             // Module ids are grouped in hundreds; the group number is part of the id, not stored
             // separately.
@@ -1999,7 +1999,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400051;
             modulCol = new Color(51, 51, 51);
@@ -2008,7 +2008,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400100;
             modulCol = new Color(144, 242, 22);
@@ -2018,7 +2018,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[11].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400101;
             modulCol = new Color(144, 243, 22);
@@ -2033,7 +2033,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400102;
             modulCol = new Color(144, 244, 22);
@@ -2043,7 +2043,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[11].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400103;
             modulCol = new Color(145, 63, 22);
@@ -2053,7 +2053,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[11].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400104;
             modulCol = new Color(145, 254, 22);
@@ -2067,7 +2067,7 @@ namespace CoOpSpRpG
             researchCategories[21].Add(id);
             researchCategories[27].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400200;
             modulCol = new Color(144, 250, 22);
@@ -2076,7 +2076,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400201;
             modulCol = new Color(145, 0, 22);
@@ -2085,7 +2085,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400202;
             modulCol = new Color(145, 4, 22);
@@ -2094,7 +2094,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400203;
             modulCol = new Color(145, 8, 22);
@@ -2103,7 +2103,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400204;
             modulCol = new Color(145, 10, 22);
@@ -2112,7 +2112,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400205;
             modulCol = new Color(145, 12, 22);
@@ -2121,7 +2121,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400206;
             modulCol = new Color(145, 14, 22);
@@ -2130,7 +2130,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400207;
             modulCol = new Color(145, 16, 22);
@@ -2139,7 +2139,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400208;
             modulCol = new Color(145, 18, 22);
@@ -2148,7 +2148,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400209;
             modulCol = new Color(145, 19, 22);
@@ -2157,7 +2157,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400210;
             modulCol = new Color(145, 23, 22);
@@ -2166,7 +2166,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400211;
             modulCol = new Color(145, 27, 22);
@@ -2175,7 +2175,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400212;
             modulCol = new Color(145, 31, 22);
@@ -2184,7 +2184,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400213;
             modulCol = new Color(145, 35, 22);
@@ -2193,7 +2193,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400214;
             modulCol = new Color(145, 41, 22);
@@ -2202,7 +2202,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400215;
             modulCol = new Color(145, 75, 22);
@@ -2211,7 +2211,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400216;
             modulCol = new Color(145, 79, 22);
@@ -2220,7 +2220,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400217;
             modulCol = new Color(145, 83, 22);
@@ -2229,7 +2229,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400218;
             modulCol = new Color(145, 87, 22);
@@ -2238,7 +2238,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400219;
             modulCol = new Color(145, 91, 22);
@@ -2247,7 +2247,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400220;
             modulCol = new Color(145, 95, 22);
@@ -2256,7 +2256,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400221;
             modulCol = new Color(145, 97, 22);
@@ -2265,7 +2265,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400222;
             modulCol = new Color(145, 107, 22);
@@ -2274,7 +2274,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400223;
             modulCol = new Color(145, 196, 22);
@@ -2283,7 +2283,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400300;
             modulCol = new Color(145, 112, 22);
@@ -2292,7 +2292,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400301;
             modulCol = new Color(145, 114, 22);
@@ -2301,7 +2301,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400302;
             modulCol = new Color(145, 116, 22);
@@ -2310,7 +2310,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400303;
             modulCol = new Color(145, 120, 22);
@@ -2319,7 +2319,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400304;
             modulCol = new Color(145, 122, 22);
@@ -2328,7 +2328,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400305;
             modulCol = new Color(145, 124, 22);
@@ -2337,7 +2337,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400306;
             modulCol = new Color(145, 128, 22);
@@ -2346,7 +2346,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400307;
             modulCol = new Color(145, 132, 22);
@@ -2355,7 +2355,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400308;
             modulCol = new Color(145, 133, 22);
@@ -2364,7 +2364,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400309;
             modulCol = new Color(145, 168, 22);
@@ -2373,7 +2373,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400310;
             // Modules with no category are never collected into moduleUnlocks by the pass below,
@@ -2384,7 +2384,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400400;
             modulCol = new Color(144, 218, 22);
@@ -2401,7 +2401,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400401;
             modulCol = new Color(144, 92, 22);
@@ -2417,7 +2417,7 @@ namespace CoOpSpRpG
             researchCategories[24].Add(id);
             researchCategories[27].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400402;
             modulCol = new Color(144, 93, 22);
@@ -2433,7 +2433,7 @@ namespace CoOpSpRpG
             researchCategories[24].Add(id);
             researchCategories[27].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400403;
             modulCol = new Color(144, 94, 22);
@@ -2447,7 +2447,7 @@ namespace CoOpSpRpG
             researchCategories[25].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400404;
             modulCol = new Color(145, 74, 22);
@@ -2460,7 +2460,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400405;
             modulCol = new Color(145, 181, 22);
@@ -2472,7 +2472,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400450;
             modulCol = new Color(144, 182, 22);
@@ -2485,7 +2485,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400451;
             modulCol = new Color(144, 194, 22);
@@ -2498,7 +2498,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400452;
             modulCol = new Color(144, 186, 22);
@@ -2510,7 +2510,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400453;
             modulCol = new Color(144, 198, 22);
@@ -2522,7 +2522,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400454;
             modulCol = new Color(144, 190, 22);
@@ -2532,7 +2532,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400455;
             modulCol = new Color(144, 202, 22);
@@ -2542,7 +2542,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400456;
             modulCol = new Color(145, 194, 22);
@@ -2554,7 +2554,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400457;
             modulCol = new Color(145, 192, 22);
@@ -2566,7 +2566,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400470;
             modulCol = new Color(8, 127, 69);
@@ -2578,7 +2578,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400471;
             modulCol = new Color(144, 211, 22);
@@ -2589,7 +2589,7 @@ namespace CoOpSpRpG
             researchCategories[25].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400472;
             modulCol = new Color(144, 210, 22);
@@ -2601,7 +2601,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400473;
             modulCol = new Color(145, 103, 22);
@@ -2613,7 +2613,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400474;
             modulCol = new Color(144, 223, 22);
@@ -2623,7 +2623,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400475;
             modulCol = new Color(145, 163, 24);
@@ -2632,7 +2632,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             // The category Add may come before or after the tier and type lines; order within a
             // block does not matter.
             researchCategories[33].Add(id);
@@ -2644,7 +2644,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 400477;
@@ -2655,7 +2655,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 400478;
@@ -2667,7 +2667,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 400479;
@@ -2677,7 +2677,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 400480;
@@ -2687,7 +2687,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[13].Add(id);
             researchCategories[22].Add(id);
             researchCategories[27].Add(id);
@@ -2700,7 +2700,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[8].Add(id);
             researchCategories[22].Add(id);
             researchCategories[27].Add(id);
@@ -2713,7 +2713,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 400500;
@@ -2723,7 +2723,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400501;
             modulCol = new Color(145, 110, 22);
@@ -2732,7 +2732,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400502;
             modulCol = new Color(145, 156, 22);
@@ -2741,7 +2741,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400503;
             modulCol = new Color(145, 164, 22);
@@ -2752,7 +2752,7 @@ namespace CoOpSpRpG
             researchCategories[21].Add(id);
             researchCategories[27].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400504;
             modulCol = new Color(145, 226, 22);
@@ -2765,7 +2765,7 @@ namespace CoOpSpRpG
             researchCategories[21].Add(id);
             researchCategories[27].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400505;
             modulCol = new Color(145, 135, 22);
@@ -2774,7 +2774,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400506;
             modulCol = new Color(145, 152, 22);
@@ -2788,7 +2788,7 @@ namespace CoOpSpRpG
             researchCategories[21].Add(id);
             researchCategories[27].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400507;
             modulCol = new Color(145, 144, 22);
@@ -2802,7 +2802,7 @@ namespace CoOpSpRpG
             researchCategories[21].Add(id);
             researchCategories[27].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400508;
             modulCol = new Color(145, 140, 22);
@@ -2812,7 +2812,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[18].Add(id);
             tier[id] = 1;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400600;
             modulCol = new Color(144, 29, 22);
@@ -2821,7 +2821,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400601;
             modulCol = new Color(144, 31, 22);
@@ -2830,7 +2830,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400602;
             modulCol = new Color(144, 33, 22);
@@ -2839,7 +2839,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400603;
             modulCol = new Color(144, 35, 22);
@@ -2848,7 +2848,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400604;
             modulCol = new Color(144, 39, 22);
@@ -2857,7 +2857,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400605;
             modulCol = new Color(144, 43, 22);
@@ -2866,7 +2866,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400606;
             modulCol = new Color(144, 44, 22);
@@ -2875,7 +2875,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400607;
             modulCol = new Color(144, 98, 22);
@@ -2884,7 +2884,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400608;
             modulCol = new Color(144, 55, 22);
@@ -2893,7 +2893,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             // The same id is assigned a second time, so this block's values replace those written
             // just above.
@@ -2904,7 +2904,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400609;
             modulCol = new Color(144, 79, 22);
@@ -2913,7 +2913,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400610;
             modulCol = new Color(144, 110, 22);
@@ -2922,7 +2922,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400611;
             modulCol = new Color(144, 46, 22);
@@ -2931,7 +2931,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400612;
             modulCol = new Color(145, 234, 22);
@@ -2940,7 +2940,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400613;
             modulCol = new Color(145, 242, 22);
@@ -2949,7 +2949,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400614;
             modulCol = new Color(144, 48, 22);
@@ -2958,7 +2958,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400615;
             modulCol = new Color(145, 70, 22);
@@ -2971,7 +2971,7 @@ namespace CoOpSpRpG
             researchCategories[22].Add(id);
             researchCategories[27].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400700;
             modulCol = new Color(144, 51, 22);
@@ -2984,7 +2984,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400701;
             modulCol = new Color(144, 67, 22);
@@ -2997,7 +2997,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400702;
             modulCol = new Color(144, 71, 22);
@@ -3010,7 +3010,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400703;
             modulCol = new Color(144, 83, 22);
@@ -3023,7 +3023,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400704;
             modulCol = new Color(144, 120, 22);
@@ -3036,7 +3036,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400705;
             modulCol = new Color(144, 124, 22);
@@ -3049,7 +3049,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400706;
             modulCol = new Color(144, 128, 22);
@@ -3062,7 +3062,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400707;
             modulCol = new Color(144, 132, 22);
@@ -3075,7 +3075,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400708;
             modulCol = new Color(144, 136, 22);
@@ -3088,7 +3088,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400709;
             modulCol = new Color(145, 136, 22);
@@ -3100,7 +3100,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400710;
             modulCol = new Color(145, 138, 22);
@@ -3112,7 +3112,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400711;
             modulCol = new Color(145, 72, 22);
@@ -3123,7 +3123,7 @@ namespace CoOpSpRpG
             researchCategories[23].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400712;
             modulCol = new Color(145, 135, 24);
@@ -3133,7 +3133,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400713;
             modulCol = new Color(145, 137, 24);
@@ -3142,7 +3142,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400714;
             modulCol = new Color(145, 143, 24);
@@ -3154,7 +3154,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400715;
             modulCol = new Color(145, 147, 24);
@@ -3166,7 +3166,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400716;
             modulCol = new Color(145, 149, 24);
@@ -3178,7 +3178,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400717;
             modulCol = new Color(145, 55, 22);
@@ -3191,7 +3191,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400718;
             modulCol = new Color(145, 59, 22);
@@ -3204,7 +3204,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400719;
             modulCol = new Color(146, 4, 22);
@@ -3218,7 +3218,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400800;
             modulCol = new Color(144, 87, 22);
@@ -3231,7 +3231,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400801;
             modulCol = new Color(144, 88, 22);
@@ -3245,7 +3245,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400802;
             modulCol = new Color(144, 90, 22);
@@ -3256,7 +3256,7 @@ namespace CoOpSpRpG
             researchCategories[14].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400803;
             modulCol = new Color(144, 95, 22);
@@ -3269,7 +3269,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400804;
             modulCol = new Color(144, 96, 22);
@@ -3282,7 +3282,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400805;
             modulCol = new Color(144, 112, 22);
@@ -3295,7 +3295,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400806;
             modulCol = new Color(144, 116, 22);
@@ -3308,7 +3308,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400807;
             modulCol = new Color(144, 140, 22);
@@ -3321,7 +3321,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400808;
             modulCol = new Color(144, 142, 22);
@@ -3334,7 +3334,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400899;
             modulCol = new Color(144, 24, 22);
@@ -3346,7 +3346,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400900;
             modulCol = new Color(144, 0, 22);
@@ -3358,7 +3358,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400901;
             modulCol = new Color(144, 20, 22);
@@ -3370,7 +3370,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400902;
             modulCol = new Color(144, 17, 22);
@@ -3382,7 +3382,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400903;
             modulCol = new Color(144, 18, 22);
@@ -3394,7 +3394,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400904;
             modulCol = new Color(144, 19, 22);
@@ -3406,7 +3406,7 @@ namespace CoOpSpRpG
             researchCategories[27].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400905;
             modulCol = new Color(144, 28, 22);
@@ -3418,7 +3418,7 @@ namespace CoOpSpRpG
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 400906;
             modulCol = new Color(145, 182, 22);
@@ -3429,7 +3429,7 @@ namespace CoOpSpRpG
             researchCategories[30].Add(id);
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401000;
             modulCol = new Color(144, 146, 22);
@@ -3438,7 +3438,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401001;
             modulCol = new Color(144, 150, 22);
@@ -3447,7 +3447,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401002;
             modulCol = new Color(144, 154, 22);
@@ -3456,7 +3456,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401003;
             modulCol = new Color(144, 158, 22);
@@ -3465,7 +3465,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401004;
             modulCol = new Color(144, 162, 22);
@@ -3474,7 +3474,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401005;
             modulCol = new Color(144, 166, 22);
@@ -3483,7 +3483,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401006;
             modulCol = new Color(144, 170, 22);
@@ -3492,7 +3492,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401007;
             modulCol = new Color(144, 172, 22);
@@ -3501,7 +3501,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401008;
             modulCol = new Color(144, 174, 22);
@@ -3510,7 +3510,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401009;
             modulCol = new Color(144, 176, 22);
@@ -3519,7 +3519,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401010;
             modulCol = new Color(144, 178, 22);
@@ -3528,7 +3528,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401011;
             modulCol = new Color(144, 180, 22);
@@ -3537,7 +3537,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401012;
             modulCol = new Color(145, 0, 24);
@@ -3546,7 +3546,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401013;
             modulCol = new Color(145, 2, 24);
@@ -3555,7 +3555,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401014;
             modulCol = new Color(145, 4, 24);
@@ -3564,7 +3564,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401015;
             modulCol = new Color(145, 6, 24);
@@ -3573,7 +3573,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401016;
             modulCol = new Color(145, 10, 24);
@@ -3582,7 +3582,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401017;
             modulCol = new Color(145, 14, 24);
@@ -3591,7 +3591,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401018;
             modulCol = new Color(145, 18, 24);
@@ -3600,7 +3600,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401019;
             modulCol = new Color(145, 22, 24);
@@ -3609,7 +3609,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401020;
             modulCol = new Color(145, 26, 24);
@@ -3618,7 +3618,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401021;
             modulCol = new Color(145, 30, 24);
@@ -3627,7 +3627,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401022;
             modulCol = new Color(145, 34, 24);
@@ -3636,7 +3636,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401023;
             modulCol = new Color(145, 38, 24);
@@ -3645,7 +3645,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401024;
             modulCol = new Color(145, 46, 24);
@@ -3654,7 +3654,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401025;
             modulCol = new Color(145, 54, 24);
@@ -3663,7 +3663,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401026;
             modulCol = new Color(145, 62, 24);
@@ -3672,7 +3672,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401027;
             modulCol = new Color(145, 70, 24);
@@ -3681,7 +3681,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401028;
             modulCol = new Color(145, 74, 24);
@@ -3690,7 +3690,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401029;
             modulCol = new Color(145, 78, 24);
@@ -3699,7 +3699,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401030u;
             modulCol = new Color(145, 109, 24);
@@ -3710,7 +3710,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 30.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[31].Add(id);
 
             id = 401031u;
@@ -3720,7 +3720,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 30.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[31].Add(id);
 
             id = 401032u;
@@ -3731,7 +3731,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401033u;
             modulCol = new Color(145, 230, 22);
@@ -3741,7 +3741,7 @@ namespace CoOpSpRpG
             exclusive[id] = true;
             researchCategories[31].Add(id);
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401034u;
             modulCol = new Color(52, 52, 52);
@@ -3752,7 +3752,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 10.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401035u;
             modulCol = new Color(145, 100, 24);
@@ -3761,7 +3761,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 10.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[22].Add(id);
             researchCategories[24].Add(id);
             researchCategories[25].Add(id);
@@ -3775,7 +3775,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 10.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[30].Add(id);
 
             id = 401037u;
@@ -3785,7 +3785,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
 
@@ -3796,7 +3796,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
 
@@ -3807,7 +3807,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
 
@@ -3818,7 +3818,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 5.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401041u;
             modulCol = new Color(145, 180, 22);
@@ -3827,7 +3827,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 5.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401042u;
             modulCol = new Color(145, 231, 25);
@@ -3836,7 +3836,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 5.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[31].Add(id);
 
             id = 401043u;
@@ -3846,7 +3846,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 5.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[2].Add(id);
             researchCategories[26].Add(id);
             researchCategories[28].Add(id);
@@ -3859,7 +3859,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 5.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[2].Add(id);
             researchCategories[26].Add(id);
             researchCategories[28].Add(id);
@@ -3873,7 +3873,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -3885,7 +3885,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -3897,7 +3897,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -3909,7 +3909,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -3921,7 +3921,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -3933,7 +3933,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -3945,7 +3945,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
 
@@ -3956,7 +3956,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -3968,7 +3968,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -3980,7 +3980,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -3992,7 +3992,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);
             researchCategories[32].Add(id);
@@ -4006,7 +4006,7 @@ namespace CoOpSpRpG
             tier[id] = 2;
             // No category is set for this id, which is why the post-prep step adds it to
             // moduleUnlocks directly.
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
 
             id = 401057u;
             modulCol = new Color(145, 245, 25);
@@ -4017,7 +4017,7 @@ namespace CoOpSpRpG
             // This module is the only one at tier 3. The four that follow are at tier 4, with
             // costs from 250000 up to 1200000.
             tier[id] = 3;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[31].Add(id);
 
             id = 401058u;
@@ -4027,7 +4027,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 4;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 401059u;
@@ -4037,7 +4037,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 4;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 401060u;
@@ -4047,7 +4047,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 4;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 401061u;
@@ -4057,7 +4057,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 4;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 401062u;
@@ -4067,7 +4067,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 4;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[33].Add(id);
 
             id = 401063u;
@@ -4077,7 +4077,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[22].Add(id);
             researchCategories[35].Add(id);
 
@@ -4088,7 +4088,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[22].Add(id);
             researchCategories[35].Add(id);
 
@@ -4099,7 +4099,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[22].Add(id);
             researchCategories[35].Add(id);
 
@@ -4110,7 +4110,7 @@ namespace CoOpSpRpG
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
             tier[id] = 2;
-            researchType[id] = ResearchType.Module;
+            researchType[id] = ResearchType.module;
             researchCategories[35].Add(id);
             researchCategories[28].Add(id);
             researchCategories[30].Add(id);

@@ -6,7 +6,7 @@ namespace WaywardExtensions
     public enum DepositeType : uint
     {
         /// <summary>
-        /// Values run contiguously from 0 to 30, and iron_starter is what an unset field reads as.
+        /// Values run contiguously from 0 to 32, and iron_starter is what an unset field reads as.
         /// Add new kinds at the end so existing numbers keep their meaning wherever they are stored
         /// or cast.
         /// </summary>
@@ -40,6 +40,8 @@ namespace WaywardExtensions
         mo_gold_free_small = 27,
         mo_ithacit_pirates_small = 28,
         mo_iron_free_medium = 29,
-        mo_titanium_ssc = 30
+        mo_titanium_ssc = 30,
+        debug = 31,
+        thrullium = 32
     }
 }
