@@ -516,7 +516,7 @@ namespace CoOpSpRpG
 					// their data, so any other tag leaves the reader misaligned for everything
 					// after it.
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}
@@ -751,7 +751,7 @@ namespace CoOpSpRpG
 				for (int k = 0; k < mL; k++)
 				{
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}
@@ -962,7 +962,7 @@ namespace CoOpSpRpG
 				for (int k = 0; k < mL; k++)
 				{
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}
@@ -1166,7 +1166,7 @@ namespace CoOpSpRpG
 				for (int k = 0; k < mL; k++)
 				{
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}
@@ -1374,7 +1374,7 @@ namespace CoOpSpRpG
 				for (int k = 0; k < mL; k++)
 				{
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}

@@ -2050,8 +2050,8 @@ namespace CoOpSpRpG
         /// </summary>
         public override void writeFactionData(BinaryWriter w)
         {
-            w.Write((uint)BinarySaveDataType.loading_data_address);
-            w.Write((UInt32)BinarySaveDataType.faction_controller_data);
+            w.Write((uint)BinarySaveDataType.factiondata_first_draft);
+            w.Write((UInt32)BinarySaveDataType.derelict_faction_specific);
             w.Write((UInt32)BinarySaveDataType.derelict_faction_second_draft);
             w.Write(initialized);
             w.Write(dungeons!=null);

@@ -553,7 +553,7 @@ namespace CoOpSpRpG
         public virtual void writeFactionData(BinaryWriter w)
         {
             w.Write(14u);
-            w.Write((uint)BinarySaveDataType.faction_header);
+            w.Write((uint)BinarySaveDataType.factiondata_first_draft);
         }
 
         protected virtual void EnqueueShipRemoval(BattleSession session, Ship ship)

@@ -1308,7 +1308,7 @@ namespace CoOpSpRpG
                     // Layout must stay in step with loadTerrain/readData1: type tag, actor count
                     // and actors, a terrain-present flag with terrain data, then the cargo pod
                     // count and pods.
-                    w.Write((UInt32)BinarySaveDataType.grid_data_second_draft);
+                    w.Write((UInt32)BinarySaveDataType.sector_data_second_draft);
 
                     // Without a live session, the stored population is written. With one, the
                     // session's stations are written instead, so the live state wins over the
@@ -1484,7 +1484,7 @@ namespace CoOpSpRpG
                     uint id = r.ReadUInt32();
                     // A file with any other type tag is ignored silently, leaving population and
                     // terrain as they were.
-                    if (id != (uint)BinarySaveDataType.grid_data_second_draft)
+                    if (id != (uint)BinarySaveDataType.sector_data_second_draft)
                         return;
                     readData1(r);
                 }

@@ -863,8 +863,8 @@ namespace CoOpSpRpG
         {
             // The three type tags come before the data. The constructor reads the last tag to
             // choose between readData1 and readData2, so it must stay in step with those readers.
-            w.Write((uint)BinarySaveDataType.base_faction_start);
-            w.Write((uint)BinarySaveDataType.faciton_controller_rev2);
+            w.Write((uint)BinarySaveDataType.factiondata_first_draft);
+            w.Write((uint)BinarySaveDataType.pirate_faction_specific);
             w.Write((uint)BinarySaveDataType.pirate_faction_second_draft);
 
             w.Write(initialized);
