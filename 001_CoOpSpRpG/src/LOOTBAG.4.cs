@@ -552,7 +552,7 @@ namespace CoOpSpRpG
             id = 100000;
             // Turret ids start at 100000 so they stay clear of ship ids. The turrets table maps
             // each id to the turret type it unlocks.
-            turrets[id] = TurretType.AutoCan02;
+            turrets[id] = TurretType.t_b_150mmautocannon;
             description[id] = "150mm autocannon turret for tiny ballistic mounts";
             tips[id] = "150mm autocannon";
             researchCosts[id] = 32000;
@@ -562,7 +562,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100001;
-            turrets[id] = TurretType.AutoCan;
+            turrets[id] = TurretType.s_b_220mmautocannon;
             description[id] = "220mm autocannon turret for small ballistic mounts";
             tips[id] = "220mm autocannon";
             researchCosts[id] = 42000;
@@ -572,7 +572,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100002;
-            turrets[id] = TurretType.AutoCan03;
+            turrets[id] = TurretType.m_b_380mmautocannon;
             description[id] = "380mm autocannon turret for medium ballistic mounts";
             tips[id] = "380mm autocannon";
             researchCosts[id] = 52000;
@@ -582,7 +582,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100003;
-            turrets[id] = TurretType.MG03;
+            turrets[id] = TurretType.f_b_machinegun1;
             description[id] = "a machine gun turret for fixed ballistic mounts";
             tips[id] = "Fixed machine gun";
             researchCosts[id] = 16000;
@@ -592,7 +592,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100004;
-            turrets[id] = TurretType.MG00;
+            turrets[id] = TurretType.t_b_machinegun1;
             description[id] = "a machine gun turret for tiny ballistic mounts";
             tips[id] = "Tiny machine gun";
             researchCosts[id] = 30000;
@@ -602,7 +602,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100005;
-            turrets[id] = TurretType.MG01;
+            turrets[id] = TurretType.s_b_machinegun1;
             description[id] = "a machine gun turret for small ballistic mounts";
             tips[id] = "Small machine gun";
             researchCosts[id] = 40000;
@@ -612,7 +612,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100006;
-            turrets[id] = TurretType.MG02;
+            turrets[id] = TurretType.m_b_machinegun1;
             description[id] = "a machine gun turret for medium ballistic mounts";
             tips[id] = "Medium machine gun";
             researchCosts[id] = 50000;
@@ -622,7 +622,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100007;
-            turrets[id] = TurretType.LR01;
+            turrets[id] = TurretType.s_b_150mmrepeater1;
             description[id] = "a light repeater turret for medium ballistic mounts that fires 150mm shells at a high rate of fire";
             tips[id] = "Light repeater";
             researchCosts[id] = 42000;
@@ -638,7 +638,7 @@ namespace CoOpSpRpG
             researchCategories[23].Add(id);
 
             id = 100016;
-            turrets[id] = TurretType.MG04;
+            turrets[id] = TurretType.t_b_shotgun1;
             description[id] = "Design schematics for a hail turret which fires short, intense bursts of inaccurate bullets";
             tips[id] = "Tiny Hail turret";
             researchCosts[id] = 24000;
@@ -651,7 +651,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100018;
-            turrets[id] = TurretType.MG05;
+            turrets[id] = TurretType.s_b_vulcan1;
             description[id] = "Design schematics for a small vulcan turret, an extremely fast firing and accurate machine gun. This one is for small ballistic mounts";
             tips[id] = "Small vulcan";
             researchCosts[id] = 40000;
@@ -664,7 +664,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100019;
-            turrets[id] = TurretType.NukeCan;
+            turrets[id] = TurretType.s_b_sillynuke;
             description[id] = "They said they wanted a more powerful weapon, why this one was made we may never know. This weapon is a sin against nature and clearly should not exist at all, use with extreme caution";
             tips[id] = "Silly nuke cannon";
             researchCosts[id] = 100000;
@@ -674,7 +674,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100020;
-            turrets[id] = TurretType.sRK00;
+            turrets[id] = TurretType.s_b_rocket;
             description[id] = "Design schematics for a small rocket turret.";
             tips[id] = "Small rocket turret";
             researchCosts[id] = 12500;
@@ -688,7 +688,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100021;
-            turrets[id] = TurretType.sRK01;
+            turrets[id] = TurretType.m_b_rocket;
             description[id] = "Design schematics for a medium rocket turret.";
             tips[id] = "Medium rocket turret";
             researchCosts[id] = 22000;
@@ -702,7 +702,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100022;
-            turrets[id] = TurretType.RG00;
+            turrets[id] = TurretType.t_b_railrepeater;
             description[id] = "Design schematics for a tiny railgun repeater.";
             tips[id] = "Tiny Railgun turret";
             researchCosts[id] = 15000;
@@ -716,7 +716,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100023;
-            turrets[id] = TurretType.RG01;
+            turrets[id] = TurretType.s_b_railrepeater;
             description[id] = "Design schematics for a small railgun repeater.";
             tips[id] = "Small Railrepeater turret";
             researchCosts[id] = 25000;
@@ -730,7 +730,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100024;
-            turrets[id] = TurretType.RA00;
+            turrets[id] = TurretType.s_b_railarray;
             description[id] = "Design schematics for a small railgun array.";
             tips[id] = "Small Railarray turret";
             researchCosts[id] = 24000;
@@ -744,7 +744,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100025;
-            turrets[id] = TurretType.RA01;
+            turrets[id] = TurretType.m_b_railarray;
             description[id] = "Design schematics for a medium railgun array.";
             tips[id] = "Medium Railarray turret";
             researchCosts[id] = 35000;
@@ -758,7 +758,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100026;
-            turrets[id] = TurretType.RG02;
+            turrets[id] = TurretType.s_b_railgun;
             description[id] = "Design schematics for a small rail gun.";
             tips[id] = "Small Railgun turret";
             researchCosts[id] = 25500;
@@ -772,7 +772,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100027;
-            turrets[id] = TurretType.RG03;
+            turrets[id] = TurretType.m_b_railgun;
             description[id] = "Design schematics for a medium rail gun.";
             tips[id] = "Medium Railgun turret";
             researchCosts[id] = 80000;
@@ -786,7 +786,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100028;
-            turrets[id] = TurretType.RG04;
+            turrets[id] = TurretType.l_b_railgun;
             description[id] = "Design schematics for a large rail gun.";
             tips[id] = "Large Railgun turret";
             researchCosts[id] = 55000;
@@ -799,7 +799,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100029;
-            turrets[id] = TurretType.MG06;
+            turrets[id] = TurretType.l_b_vulcancutthroat;
             description[id] = "Design schematics for a deadly large vulcan turret.";
             tips[id] = "Cutthroat cannon";
             researchCosts[id] = 25000;
@@ -809,7 +809,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100030;
-            turrets[id] = TurretType.MG07;
+            turrets[id] = TurretType.s_b_shotgun1;
             description[id] = "Design schematics for a hail turret which fires short, intense bursts of inaccurate bullets";
             tips[id] = "Small Hail turret";
             researchCosts[id] = 10000;
@@ -822,7 +822,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100031;
-            turrets[id] = TurretType.MG08;
+            turrets[id] = TurretType.l_b_shotgun1;
             description[id] = "Design schematics for a hail turret which fires short, intense bursts of inaccurate bullets";
             tips[id] = "Large Hail turret";
             researchCosts[id] = 24000;
@@ -835,7 +835,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100032;
-            turrets[id] = TurretType.FL00;
+            turrets[id] = TurretType.s_b_flak;
             description[id] = "Design schematics for a small flak turret.";
             tips[id] = "Small Flak turret";
             researchCosts[id] = 12000;
@@ -848,7 +848,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100033;
-            turrets[id] = TurretType.FL01;
+            turrets[id] = TurretType.m_b_flak;
             description[id] = "Design schematics for a medium flak turret.";
             tips[id] = "Medium Flak turret";
             researchCosts[id] = 20000;
@@ -861,7 +861,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100034;
-            turrets[id] = TurretType.CL00;
+            turrets[id] = TurretType.s_b_cluster;
             description[id] = "Design schematics for a small cluster turret. An upgraded version of the flak turret.";
             tips[id] = "Small cluster turret";
             researchCosts[id] = 26000;
@@ -875,7 +875,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100035;
-            turrets[id] = TurretType.CL01;
+            turrets[id] = TurretType.m_b_cluster;
             description[id] = "Design schematics for a medium cluster turret.";
             tips[id] = "Medium cluster turret";
             researchCosts[id] = 35000;
@@ -889,7 +889,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100036;
-            turrets[id] = TurretType.CL02;
+            turrets[id] = TurretType.l_b_cluster;
             description[id] = "Design schematics for a large cluster turret.";
             tips[id] = "Large cluster turret";
             researchCosts[id] = 48000;
@@ -903,7 +903,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100037;
-            turrets[id] = TurretType.AM00;
+            turrets[id] = TurretType.s_b_antimatter;
             description[id] = "Design schematics for a small antimatter rocket turret.";
             tips[id] = "Small antimatter rocket";
             researchCosts[id] = 24000;
@@ -917,7 +917,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100038;
-            turrets[id] = TurretType.AM01;
+            turrets[id] = TurretType.m_b_antimatter;
             description[id] = "Design schematics for a medium antimatter rocket turret.";
             tips[id] = "Medium antimatter rocket";
             researchCosts[id] = 38000;
@@ -931,7 +931,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100039;
-            turrets[id] = TurretType.AM02;
+            turrets[id] = TurretType.h_b_antimatter;
             description[id] = "Design schematics for a heavy antimatter rocket turret.";
             tips[id] = "Heavy antimatter rocket";
             researchCosts[id] = 80000;
@@ -945,7 +945,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100040;
-            turrets[id] = TurretType.Mass00;
+            turrets[id] = TurretType.s_b_65mmmassdriver;
             description[id] = "Design schematics for a 65mm mass driver turret.";
             tips[id] = "Small mass driver";
             researchCosts[id] = 13500;
@@ -961,7 +961,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100041;
-            turrets[id] = TurretType.Mass01;
+            turrets[id] = TurretType.m_b_95mmmassdriver;
             description[id] = "Design schematics for a 95mm mass driver turret.";
             tips[id] = "Medium mass driver";
             researchCosts[id] = 27500;
@@ -977,7 +977,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100042;
-            turrets[id] = TurretType.Mass02;
+            turrets[id] = TurretType.l_b_130mmmassdriver;
             description[id] = "Design schematics for a 130mm mass driver turret.";
             tips[id] = "Large mass driver";
             researchCosts[id] = 39000;
@@ -993,7 +993,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100043;
-            turrets[id] = TurretType.GP02;
+            turrets[id] = TurretType.m_b_graviton;
             description[id] = "Design schematics for a medium graviton turret.";
             tips[id] = "Medium graviton turret";
             researchCosts[id] = 30000;
@@ -1007,7 +1007,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100044;
-            turrets[id] = TurretType.GP03;
+            turrets[id] = TurretType.l_b_graviton;
             description[id] = "Design schematics for a large graviton turret.";
             tips[id] = "Large graviton turret";
             researchCosts[id] = 49000;
@@ -1021,7 +1021,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100045;
-            turrets[id] = TurretType.GP04;
+            turrets[id] = TurretType.h_b_graviton;
             description[id] = "Design schematics for a heavy graviton turret.";
             tips[id] = "Heavy graviton turret";
             researchCosts[id] = 85000;
@@ -1035,7 +1035,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100046;
-            turrets[id] = TurretType.AutoCanDuel;
+            turrets[id] = TurretType.h_b_620mmautocannonx2;
             description[id] = "Design schematics for a dual 620mm gun turret designed for heavy mounts.";
             tips[id] = "620mm Auto Cannon 2x";
             researchCosts[id] = 80000;
@@ -1046,7 +1046,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100047;
-            turrets[id] = TurretType.Hellbore1;
+            turrets[id] = TurretType.l_b_hellbore;
             description[id] = "Design schematics for a hellbore cannon to be attached on a large turret mount.";
             tips[id] = "Large Hellbore";
             researchCosts[id] = 55000;
@@ -1057,7 +1057,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100048;
-            turrets[id] = TurretType.Hellbore2;
+            turrets[id] = TurretType.h_b_hellbore;
             description[id] = "Design schematics for a hellbore cannon to be attached on a heavy turret mount.";
             tips[id] = "Heavy Hellbore";
             researchCosts[id] = 77500;
@@ -1068,7 +1068,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100049;
-            turrets[id] = TurretType.Hellbore3;
+            turrets[id] = TurretType.h_b_hellhammer;
             description[id] = "Design schematics for a HellHammer cannon to be attached on a heavy turret mount.";
             tips[id] = "HellHammer";
             researchCosts[id] = 79000;
@@ -1079,7 +1079,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100050;
-            turrets[id] = TurretType.CG00;
+            turrets[id] = TurretType.h_b_railgun;
             description[id] = "Design schematics for a heavy railgun to be attached on a heavy turret mount.";
             tips[id] = "Heavy Railgun";
             researchCosts[id] = 84000;
@@ -1091,7 +1091,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100051;
-            turrets[id] = TurretType.CG02;
+            turrets[id] = TurretType.h_b_railgunx2;
             description[id] = "Design schematics for a double large railgun to be attached on a heavy turret mount.";
             tips[id] = "Double Large Railgun";
             researchCosts[id] = 82000;
@@ -1103,7 +1103,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100052;
-            turrets[id] = TurretType.CG01;
+            turrets[id] = TurretType.h_b_railgunsuper;
             description[id] = "Design schematics for a super heavy railgun to be attached on a heavy turret mount.";
             tips[id] = "Super Heavy Railgun";
             researchCosts[id] = 200000;
@@ -1115,7 +1115,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100053;
-            turrets[id] = TurretType.AutoCanDuelGuns;
+            turrets[id] = TurretType.l_b_620mmautocannon;
             description[id] = "Design schematics for a 620mm gun turret designed for large mounts.";
             tips[id] = "620mm Auto Cannon";
             researchCosts[id] = 65000;
@@ -1126,7 +1126,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100054;
-            turrets[id] = TurretType.AutoCanTriple;
+            turrets[id] = TurretType.h_b_620mmautocannonx3;
             description[id] = "Design schematics for a triple 620mm gun turret designed for heavy mounts.";
             tips[id] = "620mm Triple Auto Cannon";
             researchCosts[id] = 90000;
@@ -1137,7 +1137,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100100;
-            turrets[id] = TurretType.VC00;
+            turrets[id] = TurretType.l_b_vortex;
             description[id] = "Design schematics for a vortex coil gun to be attached on a large turret mount.";
             tips[id] = "Vortex Coil";
             researchCosts[id] = 200000;
@@ -1149,7 +1149,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100101;
-            turrets[id] = TurretType.VC02;
+            turrets[id] = TurretType.h_b_vortex;
             description[id] = "Design schematics for a heavy vortex coil gun to be attached on a heavy turret mount.";
             tips[id] = "Heavy Vortex Coil";
             researchCosts[id] = 250000;
@@ -1161,7 +1161,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100102;
-            turrets[id] = TurretType.VC01;
+            turrets[id] = TurretType.h_b_vortex2;
             description[id] = "Design schematics for a dual vortex coil gun to be attached on a heavy turret mount.";
             tips[id] = "Dual Vortex Coil";
             researchCosts[id] = 250000;
@@ -1172,7 +1172,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100103;
-            turrets[id] = TurretType.EL00;
+            turrets[id] = TurretType.s_e_t2pulsebeam;
             description[id] = "Design schematics for a pulse beam to be attached on a small energy turret mount.";
             tips[id] = "Small pulse beam";
             researchCosts[id] = 30000;
@@ -1184,7 +1184,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100104;
-            turrets[id] = TurretType.EL02;
+            turrets[id] = TurretType.m_e_t2pulsebeam;
             description[id] = "Design schematics for a pulse beam to be attached on a medium energy turret mount.";
             tips[id] = "Medium pulse beam";
             researchCosts[id] = 40000;
@@ -1196,7 +1196,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100105;
-            turrets[id] = TurretType.EL01;
+            turrets[id] = TurretType.l_e_t2pulsebeam;
             description[id] = "Design schematics for a pulse beam to be attached on a large energy turret mount.";
             tips[id] = "Large pulse beam";
             researchCosts[id] = 50000;
@@ -1208,7 +1208,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100106;
-            turrets[id] = TurretType.EC00;
+            turrets[id] = TurretType.s_e_t2pulse;
             description[id] = "Design schematics for a pulse weapon to be attached on a small energy turret mount.";
             tips[id] = "Small pulse beam";
             researchCosts[id] = 30000;
@@ -1220,7 +1220,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100107;
-            turrets[id] = TurretType.EC02;
+            turrets[id] = TurretType.m_e_t2pulse;
             description[id] = "Design schematics for a pulse weapon to be attached on a medium energy turret mount.";
             tips[id] = "Medium pulse beam";
             researchCosts[id] = 40000;
@@ -1232,7 +1232,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100108;
-            turrets[id] = TurretType.EC01;
+            turrets[id] = TurretType.l_e_t2pulse;
             description[id] = "Design schematics for a pulse weapon to be attached on a large energy turret mount.";
             tips[id] = "Large pulse beam";
             researchCosts[id] = 50000;
@@ -1244,7 +1244,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100109;
-            turrets[id] = TurretType.LCG00;
+            turrets[id] = TurretType.l_b_railgun_charged;
             description[id] = "Design schematics for a ballistic weapon to be attached on a large ballistic turret mount.";
             tips[id] = "Large charged railgun";
             researchCosts[id] = 32000;
@@ -1262,7 +1262,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100110;
-            turrets[id] = TurretType.HCG00;
+            turrets[id] = TurretType.h_b_railgun_charged;
             description[id] = "Design schematics for a ballistic weapon to be attached on a heavy ballistic turret mount.";
             tips[id] = "Heavy charged railgun";
             researchCosts[id] = 42000;
@@ -1278,7 +1278,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100111;
-            turrets[id] = TurretType.SHCG00;
+            turrets[id] = TurretType.sh_b_railgun_charged;
             description[id] = "Design schematics for a ballistic weapon to be attached on a super heavy ballistic turret mount.";
             tips[id] = "Super heavy charged railgun";
             researchCosts[id] = 55000;
@@ -1294,11 +1294,11 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100112;
-            turrets[id] = TurretType.LBallistic00;
+            turrets[id] = TurretType.l_b_seismic;
             description[id] = "Design schematics for a ballistic weapon";
             // The tooltip comes from TURRET_BAG.turNames, so that table must be filled before this
             // method runs. A missing type throws KeyNotFoundException here.
-            tips[id] = TURRET_BAG.turNames[TurretType.LBallistic00];
+            tips[id] = TURRET_BAG.turNames[TurretType.l_b_seismic];
             researchCosts[id] = 5000;
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
@@ -1307,9 +1307,9 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100113;
-            turrets[id] = TurretType.LBallistic02;
+            turrets[id] = TurretType.l_b_stripminer;
             description[id] = "Design schematics for a ballistic weapon";
-            tips[id] = TURRET_BAG.turNames[TurretType.LBallistic02];
+            tips[id] = TURRET_BAG.turNames[TurretType.l_b_stripminer];
             researchCosts[id] = 5000;
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
@@ -1318,9 +1318,9 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100114;
-            turrets[id] = TurretType.LBallistic01;
+            turrets[id] = TurretType.l_b_bola;
             description[id] = "Design schematics for a ballistic weapon";
-            tips[id] = TURRET_BAG.turNames[TurretType.LBallistic01];
+            tips[id] = TURRET_BAG.turNames[TurretType.l_b_bola];
             researchCosts[id] = 5000;
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
@@ -1330,9 +1330,9 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100115;
-            turrets[id] = TurretType.MBallistic00;
+            turrets[id] = TurretType.m_b_seismic;
             description[id] = "Design schematics for a ballistic weapon";
-            tips[id] = TURRET_BAG.turNames[TurretType.MBallistic00];
+            tips[id] = TURRET_BAG.turNames[TurretType.m_b_seismic];
             researchCosts[id] = 5000;
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
@@ -1342,9 +1342,9 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100116;
-            turrets[id] = TurretType.MBallistic02;
+            turrets[id] = TurretType.m_b_am_canon;
             description[id] = "Design schematics for a ballistic weapon";
-            tips[id] = TURRET_BAG.turNames[TurretType.MBallistic02];
+            tips[id] = TURRET_BAG.turNames[TurretType.m_b_am_canon];
             researchCosts[id] = 5000;
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
@@ -1353,9 +1353,9 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100117;
-            turrets[id] = TurretType.MBallistic01;
+            turrets[id] = TurretType.m_b_am_machinegun;
             description[id] = "Design schematics for a ballistic weapon";
-            tips[id] = TURRET_BAG.turNames[TurretType.MBallistic01];
+            tips[id] = TURRET_BAG.turNames[TurretType.m_b_am_machinegun];
             researchCosts[id] = 5000;
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
@@ -1364,9 +1364,9 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100118;
-            turrets[id] = TurretType.SBallistic00;
+            turrets[id] = TurretType.t_b_am_machinegun;
             description[id] = "Design schematics for a ballistic weapon";
-            tips[id] = TURRET_BAG.turNames[TurretType.SBallistic00];
+            tips[id] = TURRET_BAG.turNames[TurretType.t_b_am_machinegun];
             researchCosts[id] = 5000;
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
@@ -1376,9 +1376,9 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100119;
-            turrets[id] = TurretType.SBallistic02;
+            turrets[id] = TurretType.s_b_am_machinegun;
             description[id] = "Design schematics for a ballistic weapon";
-            tips[id] = TURRET_BAG.turNames[TurretType.SBallistic02];
+            tips[id] = TURRET_BAG.turNames[TurretType.s_b_am_machinegun];
             researchCosts[id] = 5000;
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
@@ -1388,9 +1388,9 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100120;
-            turrets[id] = TurretType.SBallistic01;
+            turrets[id] = TurretType.s_b_seismic;
             description[id] = "Design schematics for a ballistic weapon";
-            tips[id] = TURRET_BAG.turNames[TurretType.SBallistic01];
+            tips[id] = TURRET_BAG.turNames[TurretType.s_b_seismic];
             researchCosts[id] = 5000;
             researchTimes[id] = 3.0f;
             exclusive[id] = true;
@@ -1400,7 +1400,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100121;
-            turrets[id] = TurretType.XBallistic00;
+            turrets[id] = TurretType.l_b_am_canon;
             description[id] = "Design schematics for a ballistic weapon";
             // Reads the turret type stored one line above, so this line must stay after the
             // turrets assignment.
@@ -1414,7 +1414,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100122;
-            turrets[id] = TurretType.XBallistic02;
+            turrets[id] = TurretType.l_b_am_rifle;
             description[id] = "Design schematics for a ballistic weapon";
             tips[id] = TURRET_BAG.turNames[turrets[id]];
             researchCosts[id] = 5000;
@@ -1426,7 +1426,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100123;
-            turrets[id] = TurretType.XBallistic01;
+            turrets[id] = TurretType.l_b_2x_am_canon;
             description[id] = "Design schematics for a ballistic weapon";
             tips[id] = TURRET_BAG.turNames[turrets[id]];
             researchCosts[id] = 5000;
@@ -1438,7 +1438,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100124;
-            turrets[id] = TurretType.HBallistic00;
+            turrets[id] = TurretType.h_b_am_artillery;
             description[id] = "Design schematics for a ballistic weapon";
             tips[id] = TURRET_BAG.turNames[turrets[id]];
             researchCosts[id] = 5000;
@@ -1449,7 +1449,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100125;
-            turrets[id] = TurretType.HBallistic02;
+            turrets[id] = TurretType.h_b_metalstorm;
             description[id] = "Design schematics for a ballistic weapon";
             tips[id] = TURRET_BAG.turNames[turrets[id]];
             researchCosts[id] = 5000;
@@ -1461,7 +1461,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100126;
-            turrets[id] = TurretType.HBallistic01;
+            turrets[id] = TurretType.h_b_3x_am_canon;
             description[id] = "Design schematics for a ballistic weapon";
             tips[id] = TURRET_BAG.turNames[turrets[id]];
             researchCosts[id] = 5000;
@@ -1473,7 +1473,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100127;
-            turrets[id] = TurretType.SHBallistic00;
+            turrets[id] = TurretType.sh_b_graviton;
             description[id] = "Design schematics for a ballistic weapon";
             tips[id] = TURRET_BAG.turNames[turrets[id]];
             researchCosts[id] = 5000;
@@ -1487,7 +1487,7 @@ namespace CoOpSpRpG
             // The u suffix makes the literal uint explicitly. It has the same effect as the
             // implicit conversions used by earlier ids.
             id = 100128u;
-            turrets[id] = TurretType.SHBallistic02;
+            turrets[id] = TurretType.sh_b_wrath;
             description[id] = "Design schematics for a ballistic weapon";
             tips[id] = TURRET_BAG.turNames[turrets[id]];
             researchCosts[id] = 5000;
@@ -1498,7 +1498,7 @@ namespace CoOpSpRpG
             researchType[id] = ResearchType.turret;
 
             id = 100129u;
-            turrets[id] = TurretType.EH00;
+            turrets[id] = TurretType.h_e_chaoswave;
             description[id] = "Design schematics for a ballistic weapon";
             tips[id] = TURRET_BAG.turNames[turrets[id]];
             researchCosts[id] = 5000;

@@ -43,9 +43,9 @@ namespace CoOpSpRpG {
             turNames[TurretType.s_b_toygun] = "wussy gun for weak ai";
             turNames[TurretType.s_e_oprailgun] = "unreasonable railgun";
             turNames[TurretType.t_e_blaster] = "tiny blaster";
-            turNames[TurretType.l_e_plasma] = "Large Plasma Cannon";
+            turNames[TurretType.s_e_fastblaster] = "Large Plasma Cannon";
             turNames[TurretType.s_e_basicblaster] = "Plasma Cannon";
-            turNames[TurretType.heavyPlasma] = "Heavy Plasma Cannon";
+            turNames[TurretType.s_e_advancedblaster] = "Heavy Plasma Cannon";
             turNames[TurretType.s_e_superheavyplasma] = "Super Heavy Plasma Cannon";
             turNames[TurretType.l_b_620mmautocannon] = "620mm single Cannon";
             turNames[TurretType.h_b_620mmautocannonx2] = "620mm double Cannon";
@@ -170,9 +170,9 @@ namespace CoOpSpRpG {
             turPrices[TurretType.none            ] =          0;
             turPrices[TurretType.t_e_blaster     ] =        100;
             turPrices[TurretType.s_e_superheavyplasma] =       1400;
-            turPrices[TurretType.l_e_plasma      ] =       1000;
+            turPrices[TurretType.s_e_fastblaster      ] =       1000;
             turPrices[TurretType.s_e_basicblaster] =        300;
-            turPrices[TurretType.heavyPlasma] =        600;
+            turPrices[TurretType.s_e_advancedblaster] =        600;
             turPrices[TurretType.BLANK] =    1000000;
             turPrices[TurretType.t_e_peashooter] =       1200;
             turPrices[TurretType.t_e_pulser] =        220;
@@ -287,9 +287,9 @@ namespace CoOpSpRpG {
             turTiers[TurretType.s_b_toygun] = 4;
             turTiers[TurretType.s_e_oprailgun] = 4;
             turTiers[TurretType.t_e_blaster] = 4;
-            turTiers[TurretType.l_e_plasma] = 4;
+            turTiers[TurretType.s_e_fastblaster] = 4;
             turTiers[TurretType.s_e_basicblaster] = 4;
-            turTiers[TurretType.heavyPlasma] = 4;
+            turTiers[TurretType.s_e_advancedblaster] = 4;
             turTiers[TurretType.s_e_superheavyplasma] = 4;
             turTiers[TurretType.l_b_620mmautocannon] = 1;
             turTiers[TurretType.h_b_620mmautocannonx2] = 1;
@@ -428,7 +428,7 @@ namespace CoOpSpRpG {
                         turSize[((TurretType)i)] = TurretSize.superHeavy;
                         break;
                     // A name with no size prefix lands here as superHeavy. Names without an
-                    // underscore, such as "none", "BLANK" or "heavyPlasma", are a single part, so
+                    // underscore, such as "none" or "BLANK", are a single part, so
                     // the whole name is tested as the prefix.
                     default:
                         turSize[((TurretType)i)] = TurretSize.superHeavy;

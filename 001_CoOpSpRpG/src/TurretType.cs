@@ -1,7 +1,7 @@
 namespace CoOpSpRpG
 {
     /// <summary>
-    /// ushort-backed; none is 0 and the default, and the remaining members number 1 to 129.
+    /// ushort-backed; none is 0 and the default, and the remaining members number 1 to 311.
     /// </summary>
     public enum TurretType : ushort
     {
@@ -47,6 +47,46 @@ namespace CoOpSpRpG
         /// becomes 130.
         /// </summary>
         l_b_WDrocket, h_b_WDrocket, h_b_aegis, sh_b_quarkArtillery,
+        /// <summary>
+        /// Named by the unlock lists and tables that use them; numbered from 130 (BLANK) on.
+        /// </summary>
+        BLANK, t_b_bulletfuel, t_b_bulletfuel2, t_b_bulletspeed, t_b_bulletspeed2,
+        t_b_bulletrange, t_b_bulletrange2, t_b_bulletdmg, t_b_firefuel, t_b_firefuel2,
+        t_b_fireratio, t_b_firerate, t_b_firerange, t_b_firerate2, t_b_firerange2,
+        t_b_machinegun2, t_b_machinegun3, t_s_machinegun, t_m_machinegun, f_b_machinegun2,
+        f_b_220mmcannon, f_b_150mmautocannon, f_b_380mmautocannon, s_b_machinegun2, s_b_machinegun3,
+        m_b_machinegun2, m_b_machinegun3, m_b_550mmautocannon, m_b_380mmcannon, t_b_cannon,
+        f_t_laser2, f_t_laserTriple, f_t_laserBeam, f_t_laseralpha, f_t_laseralphaTriple,
+        f_t_laseralphaDouble, f_t_plasmatriple, f_t_plasmadouble, s_t_plasmatriple, s_t_plasmadouble,
+        m_t_plasmatriple, m_t_plasmadouble, f_t_mass, f_t_mass2, f_t_mass3,
+        s_t_mass, s_t_mass2, s_t_mass3, m_t_mass, m_t_mass2,
+        m_t_mass3, f_c_shld, f_c_shld2, f_c_shld3, m_c_shld,
+        m_c_shld2, m_c_shld3, s_c_shld, s_c_shld2, s_c_shld3,
+        f_c_repair, f_c_repair2, f_c_repair3, m_c_repair, m_c_repair2,
+        m_c_repair3, s_c_repair, s_c_repair2, s_c_repair3, f_t_stun,
+        s_t_stun, m_t_stun, f_t_heal, s_t_heal, m_t_heal,
+        f_t_mine, s_t_mine, m_t_mine, f_t_flak, s_t_flak,
+        m_t_flak, f_t_missile, s_t_missile, repair, repair_fixed,
+        repair_fixed_small, repair_small, loaderaddon, passiveshieldregen, passiveshieldregen_small,
+        automated_repair, automated_repair_small, automated_repair_fixed, automated_repair_fixed_small, precisionturret,
+        highpowerturret, highpowerturretmissile, capless, harpointsc, disposable,
+        rapidlychargingturret, auxcaps, auxcaps_fixed, auxcaps_fixed_small, auxcaps_small,
+        shieldrepair_fixed, powerup, scrapslow, testbox, testmine,
+        deployable_walkway, mapprojector, gridprojector, supercap, supercap_fixed,
+        supercap_fixed_small, supercap_small, hsc, lsc, pderu,
+        pderh, pderhs, hydrogenEngine, basicShield, scrapReclaimer,
+        speedturret, speedturret_fixed, thrustloader_fixed, thrustloader_fixed_small, thrustloader,
+        thrustloader_small, accelloader, accelloader_fixed, accelloader_fixed_small, accelloader_small,
+        PacA, PacB, PacC, PacD, PacE,
+        PacF, PacG, PacH, VoidRay, Photon,
+        PhotonMini, Pulsar, Quark, Emerald, Saphire,
+        BlastLong, BlastShort, Tachyon, TachyonMini, MCannon,
+        MCannonMini, MCannonS, ParticleSmall, ParticleMedium, ParticleLarge,
+        RailSmall, RailMedium, RailLarge, Spark, SparkMini,
+        Shock, ShockMini, AG, LaserS1_Med, LaserS2_Lrg,
+        LaseOK_Max, LaserS3_Rch, LaserS4_Pwr, LaserS5_Pls, LaserPhoton,
+        LaserPhotonMini, Venetian, VenetianMini, Smite, SmiteMini,
+        ARC, ARCMini,
 
     }
 }
