@@ -12,6 +12,43 @@ namespace CoOpSpRpG
     public partial class MicroCosm : Process, UpdateRoot
     {
         /// <summary>
+        /// Pixel position of node i, the corner shared by the four tiles of its quad; the same
+        /// walk as findNearbyNodes.
+        /// </summary>
+        public Vector2 walkingLocation(int node)
+        {
+            return new Vector2((node % (width - 1) + 1) * 16, (node / (width - 1) + 1) * 16);
+        }
+        /// <summary>
+        /// Index of the node nearest to the position, or -1 when it is off the node grid.
+        /// </summary>
+        public int nodeAt(Vector2 position)
+        {
+            int x = (int)Math.Floor(position.X / 16f + 0.5f) - 1;
+            int y = (int)Math.Floor(position.Y / 16f + 0.5f) - 1;
+            if (x < 0 || y < 0 || x >= width - 1 || x + y * (width - 1) >= travelLength)
+                return -1;
+            return x + y * (width - 1);
+        }
+        /// <summary>
+        /// Takes the crew member out of this interior and hands it to the ship to float in space,
+        /// as a failed entry does.
+        /// </summary>
+        public void ejectCrew(Crew victim)
+        {
+            Crew c;
+            crew.TryRemove(victim.id, out c);
+            victim.currentCosm = null;
+            if (ship != null)
+            {
+                ship.newCorpses.Enqueue(victim);
+            }
+            if (victim == PLAYER.avatar)
+            {
+                SCREEN_MANAGER.goto_screen("EVA");
+            }
+        }
+        /// <summary>
         /// Returns passable path nodes within range of the tile. Nodes sit on the corners between
         /// tiles, so there are width-1 nodes per row. X advances before the test, so node i sits at
         /// pixel (((i mod (width-1)) + 1) * 16, ((i / (width-1)) + 1) * 16). For example, with

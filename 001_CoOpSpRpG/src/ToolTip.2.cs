@@ -267,7 +267,7 @@ namespace CoOpSpRpG
             }
         }
 
-        public TipElement addStat(string name, string value, bool big)
+        public TipElement addStat(string name, string value, bool big = false)
         {
             try
             {

@@ -482,10 +482,10 @@ namespace CoOpSpRpG {
                 // pointer falls back to zero.
                 float y = -(mouseState.Y - screenHeight);
                 Vector3 nearsource = new Vector3((float)mouseState.X, y, 0f);
-                Vector3 nearPoint = this.SCREEN_MANAGER.Device.Viewport.Unproject(nearsource, project, view, Matrix.Identity);
+                Vector3 nearPoint = SCREEN_MANAGER.Device.Viewport.Unproject(nearsource, project, view, Matrix.Identity);
 
                 Vector3 farSource = new Vector3((float)mouseState.X, y, 1f);
-                Vector3 farPoint = this.SCREEN_MANAGER.Device.Viewport.Unproject(farSource, project, view, Matrix.Identity);
+                Vector3 farPoint = SCREEN_MANAGER.Device.Viewport.Unproject(farSource, project, view, Matrix.Identity);
 
                 Ray pointerRay = new Ray(nearPoint, Vector3.Normalize(farPoint - nearPoint));
                 float? result = pointerRay.Intersects(shipPlane);
@@ -536,10 +536,10 @@ namespace CoOpSpRpG {
                 project = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, aspectRatio, 1f, 1000000f);
                 float y = -(mouseState.Y - screenHeight);
                 Vector3 nearsource = new Vector3((float)mouseState.X, y, 0f);
-                Vector3 nearPoint = this.SCREEN_MANAGER.Device.Viewport.Unproject(nearsource, project, view, Matrix.Identity);
+                Vector3 nearPoint = SCREEN_MANAGER.Device.Viewport.Unproject(nearsource, project, view, Matrix.Identity);
 
                 Vector3 farSource = new Vector3((float)mouseState.X, y, 1f);
-                Vector3 farPoint = this.SCREEN_MANAGER.Device.Viewport.Unproject(farSource, project, view, Matrix.Identity);
+                Vector3 farPoint = SCREEN_MANAGER.Device.Viewport.Unproject(farSource, project, view, Matrix.Identity);
 
                 Ray pointerRay = new Ray(nearPoint, Vector3.Normalize(farPoint - nearPoint));
                 float? result = pointerRay.Intersects(shipPlane);
@@ -572,10 +572,10 @@ namespace CoOpSpRpG {
                 project = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, aspectRatio, 1f, 1000000f);
                 float y = -(mouseState.Y - screenHeight);
                 Vector3 nearsource = new Vector3((float)mouseState.X, y, 0f);
-                Vector3 nearPoint = this.SCREEN_MANAGER.Device.Viewport.Unproject(nearsource, project, view, Matrix.Identity);
+                Vector3 nearPoint = SCREEN_MANAGER.Device.Viewport.Unproject(nearsource, project, view, Matrix.Identity);
 
                 Vector3 farSource = new Vector3((float)mouseState.X, y, 1f);
-                Vector3 farPoint = this.SCREEN_MANAGER.Device.Viewport.Unproject(farSource, project, view, Matrix.Identity);
+                Vector3 farPoint = SCREEN_MANAGER.Device.Viewport.Unproject(farSource, project, view, Matrix.Identity);
 
                 Ray pointerRay = new Ray(nearPoint, Vector3.Normalize(farPoint - nearPoint));
                 float? result = pointerRay.Intersects(shipPlane);
@@ -606,10 +606,10 @@ namespace CoOpSpRpG {
                 project = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, aspectRatio, 1f, 1000000f);
                 float y = -(mouseState.Y - screenHeight);
                 Vector3 nearsource = new Vector3((float)mouseState.X, y, 0f);
-                Vector3 nearPoint = this.SCREEN_MANAGER.Device.Viewport.Unproject(nearsource, project, view, Matrix.Identity);
+                Vector3 nearPoint = SCREEN_MANAGER.Device.Viewport.Unproject(nearsource, project, view, Matrix.Identity);
 
                 Vector3 farSource = new Vector3((float)mouseState.X, y, 1f);
-                Vector3 farPoint = this.SCREEN_MANAGER.Device.Viewport.Unproject(farSource, project, view, Matrix.Identity);
+                Vector3 farPoint = SCREEN_MANAGER.Device.Viewport.Unproject(farSource, project, view, Matrix.Identity);
 
                 Ray pointerRay = new Ray(nearPoint, Vector3.Normalize(farPoint - nearPoint));
                 float? result = pointerRay.Intersects(shipPlane);
@@ -681,7 +681,7 @@ namespace CoOpSpRpG {
             }
 
             if (opt == null) {
-                SpaceTerrain[] items = this.PLAYER.currentSession.terrain.GetItems(mouseHit);
+                SpaceTerrain[] items = PLAYER.currentSession.terrain.GetItems(mouseHit);
                 for (int i = 0; i < items.Length; i++) {
                     if (items[i].bBox.Intersects(mouseHit)) {
                         opt = items[i];
