@@ -832,7 +832,7 @@ namespace CoOpSpRpG
         /// The alignment and vertical offset are forwarded to the label. The layout is identical to
         /// the other adders.
         /// </summary>
-        public override GuiElement AddLabel(String name, SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color, VerticalAlignment verticalAlignment, int verticalOffset)
+        public override GuiElement AddLabel(String name, SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color, VerticalAlignment verticalAlignment = VerticalAlignment.center, int verticalOffset = 0)
         {
             switch (sortType)
             {

@@ -165,7 +165,7 @@ namespace CoOpSpRpG {
 		public virtual void addLabel(string name, SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color) {
 			
 		}
-		public virtual GuiElement AddLabel(string name,SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color, VerticalAlignment verticalAlignment, int verticalOffset) {
+		public virtual GuiElement AddLabel(string name,SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color, VerticalAlignment verticalAlignment = VerticalAlignment.center, int verticalOffset = 0) {
 			return this;
 		}
 		public virtual GuiElement AddIcon(string name, Texture2D texture, SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color) {

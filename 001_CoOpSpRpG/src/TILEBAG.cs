@@ -779,7 +779,7 @@ namespace CoOpSpRpG
         /// module without its own tip borrows the tip of the default orientation. That only works
         /// if the default orientation was added first.
         /// </summary>
-        public static void addModule(Color index, Color defaultRotation, Module mod, byte rotation)
+        public static void addModule(Color index, Color defaultRotation, Module mod, byte rotation = 0)
         {
             // The module is rotated before addModule, because AssignResources attaches resources
             // to the tip and counts tiles as they are at that point.

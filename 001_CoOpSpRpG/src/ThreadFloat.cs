@@ -13,7 +13,7 @@ namespace CoOpSpRpG
         float _data;
 
         Object lockThis = new Object();
-        public ThreadFloat(float init)
+        public ThreadFloat(float init = 0)
         {
             oldData = init;
             data = init;
