@@ -42,10 +42,12 @@ namespace ProjectFrankenstein
 
         public WaveBank(AudioEngine audioEngine, string nonStreamingWaveBankFilename)
         {
-            bank = new Xna.WaveBank(audioEngine.engine, nonStreamingWaveBankFilename);
+            // Its waves are sounds on the output device, so without one the bank stays empty.
+            if (AudioDevice.IsAvailable)
+                bank = new Xna.WaveBank(audioEngine.engine, nonStreamingWaveBankFilename);
         }
 
-        public void Dispose() { bank.Dispose(); }
+        public void Dispose() { bank?.Dispose(); }
     }
 
     public class SoundBank : IDisposable
@@ -58,8 +60,14 @@ namespace ProjectFrankenstein
         }
 
         public Cue GetCue(string name) { return new Cue(bank.GetCue(name)); }
-        public void PlayCue(string name) { bank.PlayCue(name); }
-        public void PlayCue(string name, AudioListener listener, AudioEmitter emitter) { bank.PlayCue(name, listener.listener, emitter.emitter); }
+        public void PlayCue(string name) { GetCue(name).Play(); }
+
+        public void PlayCue(string name, AudioListener listener, AudioEmitter emitter)
+        {
+            Cue cue = GetCue(name);
+            cue.Apply3D(listener, emitter);
+            cue.Play();
+        }
         public void Dispose() { bank.Dispose(); }
     }
 
@@ -78,7 +86,12 @@ namespace ProjectFrankenstein
         public bool IsStopped { get { return cue.IsStopped; } }
 
         public void Apply3D(AudioListener listener, AudioEmitter emitter) { cue.Apply3D(listener.listener, emitter.emitter); }
-        public void Play() { cue.Play(); }
+        /// <summary>Without an output device the cue stays silent.</summary>
+        public void Play()
+        {
+            if (AudioDevice.IsAvailable)
+                cue.Play();
+        }
         public void Pause() { cue.Pause(); }
         public void Resume() { cue.Resume(); }
         public void Stop(AudioStopOptions options) { cue.Stop((Xna.AudioStopOptions)options); }
