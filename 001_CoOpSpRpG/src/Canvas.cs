@@ -892,7 +892,7 @@ namespace CoOpSpRpG
         /// <summary>
         /// Also forwards horizontal alignment and offset to the label.
         /// </summary>
-        public override GuiElement AddLabel(String name, SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color, VerticalAlignment verticalAlignment, int verticalOffset, HorizontalAlignment horizontalAlignment, int horizontalOffset)
+        public override GuiElement AddLabel(String name, SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color, VerticalAlignment verticalAlignment, int verticalOffset, HorizontalAlignment horizontalAlignment, int horizontalOffset = 0)
         {
             switch (sortType)
             {

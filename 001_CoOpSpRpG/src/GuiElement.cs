@@ -174,7 +174,7 @@ namespace CoOpSpRpG {
 		public virtual GuiElement AddIcon(string name, Texture2D texture, Rectangle sourceRectangle, int offsetX, int offsetY, int bwidth, int bheight, Color color) {
 			return this;
 		}
-		public virtual GuiElement AddLabel(string name,SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color, VerticalAlignment verticalAlignment, int verticalOffset, HorizontalAlignment horizontalAlignment, int horizontalOffset) {
+		public virtual GuiElement AddLabel(string name,SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color, VerticalAlignment verticalAlignment, int verticalOffset, HorizontalAlignment horizontalAlignment, int horizontalOffset = 0) {
 			return this;
 		}
 		public virtual GuiElement AddTextBox(string name, SpriteFont font, int offsetX, int offsetY, int bwidth, int bheight, Color color, VerticalAlignment verticalAlignment, int verticalOffset, float lineTimer, float innerBorder, float lineDuration) {

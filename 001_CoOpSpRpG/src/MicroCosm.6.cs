@@ -222,7 +222,7 @@ namespace CoOpSpRpG
         /// Priority 100 skips aggregation and is shown at once. Otherwise identical text bumps the
         /// repeat count, and only higher-priority text replaces the pending line.
         /// </summary>
-        public void announce(String t, int priority)
+        public void announce(String t, int priority = 1)
         {
             if (CONFIG.floatyNumbers && CONFIG.rendering)
             {

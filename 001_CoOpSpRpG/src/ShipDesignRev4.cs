@@ -98,7 +98,7 @@ namespace CoOpSpRpG
         int trailLen2 = 0;
         bool freshConduit2 = false;
 
-        ConduitPathingRequest conduitPathingRequest = new ConduitPathingRequest();
+        ConduitPathingRequest conduitPathingRequest;
 
         WidgetCodex widgetCodex = null;
 

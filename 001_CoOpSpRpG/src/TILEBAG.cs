@@ -93,6 +93,13 @@ namespace CoOpSpRpG
             }
         }
         /// <summary>
+        /// The module catalogue of the second map set (" - 1") is not part of this repository, so
+        /// nothing is registered from its maps; the sets before and after it load as usual.
+        /// </summary>
+        public static void loadTilesImproved2(Color[][][] modsData)
+        {
+        }
+        /// <summary>
         /// Reads TilesMap0 to TilesMap4 with the given suffix into five [row][column] grids. Pixels
         /// arrive in row-major order, so the buffer must hold width * height entries. Each map may
         /// have its own size, but buildMod indexes maps 2 to 4 at map 0's coordinates.
