@@ -1246,31 +1246,31 @@ namespace CoOpSpRpG
         private void actionVisitDiscord(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://chat.example/invite");
+            System.Diagnostics.Process.Start("https://chat.example/invite");
         }
 
         private void actionVisitTwitter(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://social.example/gamedevs");
+            System.Diagnostics.Process.Start("https://social.example/gamedevs");
         }
 
         private void actionVisitFacebook(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://community.example/gamepage/");
+            System.Diagnostics.Process.Start("https://community.example/gamepage/");
         }
 
         private void actionVisitAMD(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("http://www.abvent.com/support/faq/1606-how-to-change-graphics-card-settings-to-use-your-dedicated-gpu-with-artlantis-on-windows-computer.html");
+            System.Diagnostics.Process.Start("http://www.abvent.com/support/faq/1606-how-to-change-graphics-card-settings-to-use-your-dedicated-gpu-with-artlantis-on-windows-computer.html");
         }
 
         private void actionVisitNvidia(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://wiki.example/Set_ModLab_to_use_Dedicated_Graphics");
+            System.Diagnostics.Process.Start("https://wiki.example/Set_ModLab_to_use_Dedicated_Graphics");
         }
 
         private void actionUploadFlotilla(Object sender)
@@ -1283,7 +1283,7 @@ namespace CoOpSpRpG
             if (!CONFIG.openMP)
             {
                 SCREEN_MANAGER.GameSounds[1].play();
-                Process.Start("https://wiki.example/Main_Page");
+                System.Diagnostics.Process.Start("https://wiki.example/Main_Page");
             }
             else
             {
