@@ -128,7 +128,7 @@ namespace CoOpSpRpG
             controlServer = new NetPeer(config);
             controlServer.Start();
 
-            System.Net.IPEndPoint server = new System.Net.IPEndPoint(new IPAddress(new byte[] { 203, 0, 113, 10 }), 12345);
+            System.Net.IPEndPoint server = new System.Net.IPEndPoint(IPAddress.Parse(CONFIG.serverAddress), CONFIG.serverPort);
             controlServer.Connect(server);
         }
 
@@ -434,7 +434,7 @@ namespace CoOpSpRpG
                 float value = 0;
                 if (float.TryParse(t, out value))
                 {
-                    value *= SCREEN_MANAGER.creditDividor;
+                    value *= (float)SCREEN_MANAGER.creditDividor;
                     int total = (int)value;
                     //send request
                     NetOutgoingMessage I = controlServer.CreateMessage();
@@ -1685,8 +1685,8 @@ namespace CoOpSpRpG
 
         private void readData(NetIncomingMessage msg)
         {
-            ClientMessageType type = (ClientMessageType)msg.ReadByte();
-            switch (type)
+            ClientMessageType messageType = (ClientMessageType)msg.ReadByte();
+            switch (messageType)
             {
                 case ClientMessageType.price_requested:
                     //obsolete - trades happen in storage

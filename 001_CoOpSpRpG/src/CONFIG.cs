@@ -92,6 +92,10 @@ namespace CoOpSpRpG
 
 
         public static bool openMP = false;//set to true for online play
+        public static string serverAddress = "127.0.0.1";//online server, saved in config.ini
+        public static int serverPort = 12345;
+        public static int chatChannel = 1;//ordered channels kept apart from the other reliable ordered messages
+        public static int itemChannel = 2;
 
         public static bool betaDB = true;//set to true for online play
 
@@ -304,6 +308,10 @@ namespace CoOpSpRpG
                 var f = Convert.ToBoolean(value);
                 variable2.Set(f);
             }
+            else if (variable2.Get() is string)
+            {
+                variable2.Set(value);
+            }
             else if (variable2.Get() is float)
             {
                 // Convert.ToSingle uses the current culture, as does the float ToString in
@@ -356,6 +364,8 @@ namespace CoOpSpRpG
             SaveVar(exportDictionary, "Smart turning",   () => smartTurning,   v => smartTurning = (bool)v);
             SaveVar(exportDictionary, "Defaults",        () => placedDefaults, v => placedDefaults = (bool)v);
             SaveVar(exportDictionary, "Tutorial",        () => tutorial,       v => tutorial = (bool)v);
+            SaveVar(exportDictionary, "Server address",  () => serverAddress,  v => serverAddress = (string)v);
+            SaveVar(exportDictionary, "Server port",     () => serverPort,     v => serverPort = (int)v);
         }
 
         #region NEW SAVE/LOAD
@@ -472,7 +482,7 @@ namespace CoOpSpRpG
                                 stream.Write(Convert.ChangeType(value, enumType).ToString()+"\r\n");
 
                             }
-                            else if (exportDictionary[kv.Key].Get() is int)
+                            else if (exportDictionary[kv.Key].Get() is int || exportDictionary[kv.Key].Get() is string)
                             {
                                 stream.Write(exportDictionary[kv.Key].Get().ToString()+"\r\n");
 

@@ -11,5 +11,16 @@ namespace CoOpSpRpG
         Global,
         Party,
         Command,
+        GameMessage,
+        ServerCommand,
+        // messages the game itself posts share the GameMessage channel of the chat widget
+        System = GameMessage,
+        Event = GameMessage,
+        Blue_Screen = GameMessage,
+        personal = GameMessage,
+        subject = GameMessage,
+        both = GameMessage,
+        local = Local,
+        nearby = Local,
     }
 }

@@ -11,7 +11,6 @@ using FarseerPhysics;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics.Contacts;
-using CoOpSpRpG.Lidgren;
 using ProjectMercury;
 using ProjectMercury.Emitters;
 using ProjectMercury.Renderers;
