@@ -30,6 +30,16 @@ namespace CoOpSpRpG.Tests
             return peer;
         }
 
+        static NetPeer Host(int port)
+        {
+            NetPeerConfiguration config = new NetPeerConfiguration(app);
+            config.Port = port;
+            config.AcceptIncomingConnections = true;
+            NetPeer peer = new NetPeer(config);
+            peer.Start();
+            return peer;
+        }
+
         static NetIncomingMessage Next(NetPeer peer, Action pump = null, NetIncomingMessageType type = NetIncomingMessageType.Data)
         {
             Stopwatch clock = Stopwatch.StartNew();
@@ -122,11 +132,7 @@ namespace CoOpSpRpG.Tests
         [Fact]
         public void EachDeliveryMethodArrivesDecoded()
         {
-            NetPeerConfiguration config = new NetPeerConfiguration(app);
-            config.Port = 12346;
-            config.AcceptIncomingConnections = true;
-            NetPeer host = new NetPeer(config);
-            host.Start();
+            NetPeer host = Host(12346);
             NetPeer client = Client();
             try
             {
@@ -283,11 +289,7 @@ namespace CoOpSpRpG.Tests
         [Fact]
         public void ReliableMessagesArriveOnceAndOrderedMessagesInOrderDespiteLoss()
         {
-            NetPeerConfiguration config = new NetPeerConfiguration(app);
-            config.Port = 12348;
-            config.AcceptIncomingConnections = true;
-            NetPeer host = new NetPeer(config);
-            host.Start();
+            NetPeer host = Host(12348);
             NetPeer client = Client();
             using (new LossyRelay(12349, 12348))
             {
