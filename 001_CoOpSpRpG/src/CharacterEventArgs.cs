@@ -3,15 +3,9 @@ using System;
 namespace CoOpSpRpG
 {
     /// <summary>
-    /// Carries one typed character to a CharEnteredHandler.
+    /// Arguments of a CharEnteredHandler; nothing raises that event yet, so it carries nothing.
     /// </summary>
     public class CharacterEventArgs : EventArgs
     {
-        public readonly char character;
-
-        public CharacterEventArgs(char character)
-        {
-            this.character = character;
-        }
     }
 }
