@@ -36,12 +36,6 @@ namespace Lidgren.Network
             peer.approve(this);
         }
 
-        /// <summary>Refuses a connection that waits for approval; the remote gets Disconnected with this reason.</summary>
-        public void Deny(string reason)
-        {
-            peer.deny(this, reason);
-        }
-
         internal class SendChannel
         {
             public uint nextSeq;

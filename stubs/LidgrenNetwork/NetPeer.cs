@@ -162,16 +162,6 @@ namespace Lidgren.Network
             }
         }
 
-        internal void deny(NetConnection c, string reason)
-        {
-            lock (sync)
-            {
-                connections.Remove(c.endPoint);
-                c.connected = false;
-                sendDisconnect(c.endPoint, reason);
-            }
-        }
-
         static int channelKey(NetDeliveryMethod method, int channel)
         {
             return (int)method * 256 + (channel & 255);
