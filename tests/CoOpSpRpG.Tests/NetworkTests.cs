@@ -20,10 +20,10 @@ namespace CoOpSpRpG.Tests
         // CONFIG.serverPort's default
         const int serverPort = 12345;
 
-        static NetPeer Client()
+        static NetPeer Client(float resendHandshakeInterval = 5)
         {
             NetPeerConfiguration config = new NetPeerConfiguration(app);
-            config.ResendHandshakeInterval = 5;
+            config.ResendHandshakeInterval = resendHandshakeInterval;
             config.EnableMessageType(NetIncomingMessageType.ConnectionApproval);
             NetPeer peer = new NetPeer(config);
             peer.Start();
@@ -199,7 +199,7 @@ namespace CoOpSpRpG.Tests
         {
             StandInServer other = new StandInServer("another game", 12347);
             other.Start();
-            NetPeer client = Client();
+            NetPeer client = Client(0.1f);
             try
             {
                 client.Connect(new IPEndPoint(IPAddress.Loopback, 12347));
@@ -207,11 +207,22 @@ namespace CoOpSpRpG.Tests
                 NetIncomingMessage status = Next(client, other.Pump, NetIncomingMessageType.StatusChanged);
                 Assert.Equal((byte)NetConnectionStatus.Disconnected, status.ReadByte());
                 Assert.False(string.IsNullOrEmpty(status.ReadString()));
+
+                // no server at all: the handshake is given up after its attempts
+                other.Shutdown();
+                other = null;
+                client.Connect(new IPEndPoint(IPAddress.Loopback, 12347));
+                status = Next(client, null, NetIncomingMessageType.StatusChanged);
+                Assert.Equal((byte)NetConnectionStatus.Disconnected, status.ReadByte());
+                Assert.False(string.IsNullOrEmpty(status.ReadString()));
             }
             finally
             {
                 client.Shutdown("test end");
-                other.Shutdown();
+                if (other != null)
+                {
+                    other.Shutdown();
+                }
             }
         }
    
