@@ -55,7 +55,7 @@ namespace CoOpSpRpG
         private bool shouldDrawConsoleConnections = false;
         private Color clearColor = new Color(8, 12, 14);
         private ToolState currentToolState;
-        private ToolState lastToolState = ToolState.None;
+        private ToolState lastToolState = ToolState.empty;
         private KeyboardState oldState;
         private MouseState oldMouse;
         private Vector3 mouseWorldPos = Vector3.Zero;
@@ -98,7 +98,7 @@ namespace CoOpSpRpG
         int trailLen2 = 0;
         bool freshConduit2 = false;
 
-        ConduitPathingRequest conduitPathingRequest = new ConduitPathingRequest();
+        ConduitPathingRequest conduitPathingRequest;
 
         WidgetCodex widgetCodex = null;
 
@@ -220,7 +220,7 @@ namespace CoOpSpRpG
             pageTextPos,
             pageTextOrigin;
 
-        private string pageText;
+        private string pageText = "1";
 
         private bool canPlace = false,
             wasButtonClicked = false,
@@ -246,7 +246,7 @@ namespace CoOpSpRpG
 
         bool areBrushesOverlapping = false;
 
-        List<ModuleBrush> tileBrushes;
+        List<ModuleBrush> tileBrushes = new List<ModuleBrush>();
 
         internal int designWidth, designHeight;
         internal Color[] design;
@@ -414,7 +414,7 @@ namespace CoOpSpRpG
 
         int contextHelpScreenOff;
 
-        bool isAudioEnabled;
+        bool isAudioEnabled = true;
 
         GuiElement stat_resource_can;
 

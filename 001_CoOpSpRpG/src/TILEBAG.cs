@@ -93,6 +93,13 @@ namespace CoOpSpRpG
             }
         }
         /// <summary>
+        /// The module catalogue of the second map set (" - 1") is not part of this repository, so
+        /// nothing is registered from its maps; the sets before and after it load as usual.
+        /// </summary>
+        public static void loadTilesImproved2(Color[][][] modsData)
+        {
+        }
+        /// <summary>
         /// Reads TilesMap0 to TilesMap4 with the given suffix into five [row][column] grids. Pixels
         /// arrive in row-major order, so the buffer must hold width * height entries. Each map may
         /// have its own size, but buildMod indexes maps 2 to 4 at map 0's coordinates.
@@ -779,7 +786,7 @@ namespace CoOpSpRpG
         /// module without its own tip borrows the tip of the default orientation. That only works
         /// if the default orientation was added first.
         /// </summary>
-        public static void addModule(Color index, Color defaultRotation, Module mod, byte rotation)
+        public static void addModule(Color index, Color defaultRotation, Module mod, byte rotation = 0)
         {
             // The module is rotated before addModule, because AssignResources attaches resources
             // to the tip and counts tiles as they are at that point.
