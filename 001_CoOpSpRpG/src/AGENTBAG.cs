@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -13,10 +12,9 @@ using Microsoft.Win32;
 using System.Data.SQLite;
 
 
-using QuickGraph;
-using QuickGraph.Collections;
-using QuickGraph.Algorithms;
-using QuickGraph.Filters;
+using QuikGraph;
+using QuikGraph.Collections;
+using QuikGraph.Algorithms;
 
 
 using Lidgren.Network;

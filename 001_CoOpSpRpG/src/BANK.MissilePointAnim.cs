@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MBlib;
-using MBlib.Data;
 
 namespace CoOpSpRpG
 {

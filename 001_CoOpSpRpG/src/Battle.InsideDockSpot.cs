@@ -1,7 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using MBlib;
-using MBlib.Data;
 
 namespace CoOpSpRpG
 {

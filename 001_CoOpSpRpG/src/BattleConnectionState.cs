@@ -1,7 +1,6 @@
 using System;
 using Lidgren.Network;
 using CoOpSpRpG.Actors;
-using CoOpSpRpG.Networking;
 using Microsoft.Xna.Framework;
 
 namespace CoOpSpRpG

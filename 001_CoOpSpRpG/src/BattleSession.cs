@@ -7,12 +7,10 @@ using WaywardExtensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using CoOpSpRpG.Structs;
-using CoOpSpRpG.Structs.Data;
 using CoOpSpRpG.Gameplay_Management;
 using CoOpSpRpG.Static;
 

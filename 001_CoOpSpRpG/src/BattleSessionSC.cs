@@ -18,8 +18,6 @@ using WaywardExtensions;
 using CoOpSpRpG.Static;
 using CoOpSpRpG.Actors;
 using CoOpSpRpG.Actors.Misc;
-using CoOpSpRpG.Screens;
-using CoOpSpRpG.Dialogue;
 
 namespace CoOpSpRpG
 {

@@ -6,9 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Steamworks;
 using Microsoft.Xna.Framework.Audio;
-using QuickGraph.Algorithms;
+using QuikGraph.Algorithms;
 using System.Windows.Forms;
-using Project_Frankenstein;
 
 namespace CoOpSpRpG
 {

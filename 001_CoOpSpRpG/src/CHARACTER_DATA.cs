@@ -1,7 +1,6 @@
 using CoOpSpRpG;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Project_Ion;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -5,13 +5,9 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 using System.Windows.Forms;
-using Wayward.reference.generation;
-using Wayward.framework.map;
 using WaywardExtensions;
-using System.Windows.Media.Media3D;
 
 namespace CoOpSpRpG
 {

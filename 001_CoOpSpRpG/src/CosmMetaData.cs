@@ -5,16 +5,12 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using WaywardExtensions;
 
-using CoOpSpRpG.MyGame.Sprites;
-using CoOpSpRpG.MyGame.Data;
-using CoOpSpRpG.MyGame.Data.GUI;
 
 namespace CoOpSpRpG
 {

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Input;
 using WaywardExtensions;
 using WaywardArtemis;
 using Lidgren.Network;
-using RC_Frankenstein;
 
 namespace CoOpSpRpG
 {

@@ -13,8 +13,6 @@ using System.Management;
 using System.IO;
 using System.IO.Compression;
 using WaywardExtensions;
-using CoOpSpRpG.Net;
-using Project_Frankenstein.Effects;
 
 namespace CoOpSpRpG
 {

@@ -1,5 +1,4 @@
 using System.IO;
-using CoOpSpRpG.Networking;
 
 namespace CoOpSpRpG
 {

@@ -1,7 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Project_Frankenstein.UI;
-using Project_Frankenstein;
 using WaywardExtensions;
 
 namespace CoOpSpRpG

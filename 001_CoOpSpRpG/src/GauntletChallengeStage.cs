@@ -1,6 +1,4 @@
-using CoOpSpRpG.Networking;
 using Microsoft.Xna.Framework;
-using WaywardTools = WaywardExtensions.WaywardTools;
 
 
 namespace CoOpSpRpG

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using WaywardExtensions;
 using Microsoft.Xna.Framework.Graphics;
-using WaywardExtensions.AI;
 
 namespace CoOpSpRpG
 {

@@ -2,7 +2,6 @@ using CoOpSpRpG.UI.Dynamic_GUI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Project_Frankenstein.UI;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework.Input;
-using WaywardTools = WaywardExtensions.WaywardTools;
 
 
 namespace CoOpSpRpG

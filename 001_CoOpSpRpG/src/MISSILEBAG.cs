@@ -1,7 +1,3 @@
-using ProjectMercury;
-using ProjectMercury.Emitters;
-using ProjectMercury.Modifiers;
-using ProjectMercury.Renderers;
 
 namespace CoOpSpRpG
 {

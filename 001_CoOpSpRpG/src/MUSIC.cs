@@ -1,5 +1,4 @@
 using ProjectFrankenstein;
-using ProjectMercury;
 namespace CoOpSpRpG
 {
     public static class MUSIC

@@ -7,14 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using System.Collections.Concurrent;
-using FarseerPhysics;
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Factories;
-using FarseerPhysics.Dynamics.Contacts;
-using CoOpSpRpG.Lidgren;
-using ProjectMercury;
-using ProjectMercury.Emitters;
-using ProjectMercury.Renderers;
 
 namespace CoOpSpRpG
 {

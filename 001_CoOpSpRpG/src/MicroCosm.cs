@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using GenericExtensions;
 using System.Reflection;
 using System.Collections.Concurrent;
 using System.Threading;
-using QuickGraph;
-using QuickGraph.Algorithms.ShortestPath;
-using WaywardTools;
-using WaywardTools.ShellExtensions;
+using QuikGraph;
+using QuikGraph.Algorithms.ShortestPath;
 
 namespace CoOpSpRpG
 {

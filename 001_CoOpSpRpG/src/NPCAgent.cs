@@ -9,12 +9,10 @@ using Microsoft.Xna.Framework.Input;
 
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 
 using System.IO;
 using ProjectFrankenstein;
-using WaywardExtensions.Containers;
 
 namespace CoOpSpRpG
 {

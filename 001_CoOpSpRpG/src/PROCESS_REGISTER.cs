@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using org.ts.wayward;
 
 namespace CoOpSpRpG
 { 

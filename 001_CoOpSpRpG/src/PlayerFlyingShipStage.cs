@@ -1,5 +1,3 @@
-using Project_Frankenstein.UI;
-using Project_Frankenstein;
 using WaywardExtensions;
 
 namespace CoOpSpRpG

@@ -5,7 +5,6 @@ using System.Linq;
 using WaywardExtensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using WaywardExtensions.Missiles;
 using System.IO;
 
 namespace CoOpSpRpG

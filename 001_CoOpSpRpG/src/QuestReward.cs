@@ -1,5 +1,4 @@
 using WaywardExtensions;
-using WaywardExtensions.Containers;
 using System.IO;
 
 namespace CoOpSpRpG

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Media;
-using CoOpSpRpG.GameMenus;
 
 using System.Collections;
 using System.Collections.Generic;

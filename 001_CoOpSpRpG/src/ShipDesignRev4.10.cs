@@ -1,8 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using QuickGraph;
-using QuickGraph.Algorithms.MaximumFlow;
+using QuikGraph;
+using QuikGraph.Algorithms.MaximumFlow;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

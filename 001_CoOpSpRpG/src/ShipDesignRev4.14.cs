@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Data.SQLite;
 using System.Windows;
-using Ext = WaywardExtensions.Extensions;
 using System.Xml.Linq;
 namespace CoOpSpRpG
 {

@@ -2,7 +2,7 @@ using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using QuickGraph;
+using QuikGraph;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using CoOpSpRpG;
-using QuickGraph;
+using QuikGraph;
 using WaywardExtensions;
 
 namespace CoOpSpRpG

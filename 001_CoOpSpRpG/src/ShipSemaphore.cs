@@ -1,14 +1,8 @@
 using System;
 using Lidgren.Network;
-using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Concurrent;
-using WaywardExtensions.Utilities;
-using FarseerPhysics;
-using FarseerPhysics.Collision;
-using FarseerPhysics.Factories;
-using FarseerPhysics.Common;
 
 namespace CoOpSpRpG
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using QuickGraph;
+using QuikGraph;
 
 namespace CoOpSpRpG
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Project_Frankenstein.UI;
-using Project_Frankenstein;
 using WaywardExtensions;
 
 namespace CoOpSpRpG

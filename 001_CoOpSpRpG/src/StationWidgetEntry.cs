@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using WaywardExtensions;
-using Project_Frankenstein;
 
 namespace CoOpSpRpG
 {

@@ -3,15 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Lidgren.Network;
-using QuickGraph;
+using QuikGraph;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
-using WaywardGamers.KParser;
 
 namespace CoOpSpRpG {
     

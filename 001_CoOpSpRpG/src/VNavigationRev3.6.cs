@@ -1,14 +1,6 @@
 using System;
 using System.Linq;
-using CoOpSpRpG.Content_Management;
 using CoOpSpRpG.Gameplay_Management;
-using CoOpSpRpG.Graphics_Management;
-using CoOpSpRpG.Graphics_Management.Primitives_2D;
-using CoOpSpRpG.Input_Management;
-using CoOpSpRpG.Managers;
-using CoOpSpRpG.Network;
-using CoOpSpRpG.Screens;
-using CoOpSpRpG.Screens.Menus;
 using CoOpSpRpG.Static;
 using CoOpSpRpG.Structs;
 using Microsoft.Xna.Framework;

@@ -5,7 +5,6 @@ using WaywardExtensions;
 using Microsoft.Xna.Framework;
 using System.IO;
 using System.Security.AccessControl;
-using WaywardExtensions.Containers;
 
 namespace CoOpSpRpG
 {

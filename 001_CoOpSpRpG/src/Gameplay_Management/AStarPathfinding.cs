@@ -1,4 +1,4 @@
-using QuickGraph;
+using QuikGraph;
 
 using Microsoft.Xna.Framework;
 using System;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using QuickGraph;
+using QuikGraph;
 
 namespace CoOpSpRpG.Gameplay_Management
 {

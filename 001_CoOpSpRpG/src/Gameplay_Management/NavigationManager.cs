@@ -4,12 +4,12 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
-using QuickGraph;
-using QuickGraph.Algorithms.ShortestPath;
-using QuickGraph.Algorithms;
-using QuickGraph.Algorithms.Search;
-using QuickGraph.Collections;
-using QuickGraph.Algorithms.Services;
+using QuikGraph;
+using QuikGraph.Algorithms.ShortestPath;
+using QuikGraph.Algorithms;
+using QuikGraph.Algorithms.Search;
+using QuikGraph.Collections;
+using QuikGraph.Algorithms.Services;
 using CoOpSpRpG.Static;
 
 namespace CoOpSpRpG.Gameplay_Management

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using QuickGraph;
+using QuikGraph;
 
 namespace CoOpSpRpG.Gameplay_Management
 {

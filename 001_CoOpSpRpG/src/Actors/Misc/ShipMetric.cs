@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QuickGraph;
-using QuickGraph.Algorithms.ConnectedComponents;
+using QuikGraph;
+using QuikGraph.Algorithms.ConnectedComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using CoOpSpRpG.Actors.Misc;
 using CoOpSpRpG.Actors;
-using CoOpSpRpG.Actors.Projectiles;
 
 namespace CoOpSpRpG.Actors.Misc
 {

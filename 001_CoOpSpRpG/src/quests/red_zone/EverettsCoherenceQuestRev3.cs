@@ -1,5 +1,4 @@
 using CoOpSpRpG.Gameplay_Management;
-using CoOpSpRpG.Networking;
 using Microsoft.Xna.Framework;
 
 namespace CoOpSpRpG.quests.red_zone
