@@ -66,10 +66,10 @@ namespace CoOpSpRpG
             this.font = font;
             this.mouseOverEvent = mouseOverEvent;
 
-            this.baseColor = new Color(196, 250, 255, (byte)50);
-            this.previewBaseColor = new Color(196, 250, 255, (byte)80);
+            this.baseColor = new Color(196, 250, 255, 50);
+            this.previewBaseColor = new Color(196, 250, 255, 80);
             togglable = false;
-            this.fontColor = new Color(196, 250, 255, (byte)50);
+            this.fontColor = new Color(196, 250, 255, 50);
 
             this.posX = posX;
             this.posY = posY;
@@ -575,7 +575,7 @@ namespace CoOpSpRpG
                 this.height = height;
                 this.offsetX = offsetX;
                 this.offsetY = offsetY;
-                this.emptyColor = new Color(197, 250, 255, (byte)35);
+                this.emptyColor = new Color(197, 250, 255, 35);
                 this.baseColor = color;
 
                 this.posX = posX;

@@ -35,7 +35,7 @@ namespace CoOpSpRpG
         public FlameSmoke(byte init)
         {
             initC = init;
-            color = new Color(init, init, init, 255); 
+            color = new Color(init, init, init, (byte)255); 
             timer = 0; 
             rotation = (float)(RANDOM.NextDouble() * Math.PI * 2); 
             visible = true; 
@@ -55,7 +55,7 @@ namespace CoOpSpRpG
         public void reset(byte init)
         {
             initC = init;
-            color = new Color(init, init, init, 255);
+            color = new Color(init, init, init, (byte)255);
             timer = 0;
             rotation = (float)(RANDOM.NextDouble() * Math.PI * 2);
             visible = true;
@@ -75,7 +75,7 @@ namespace CoOpSpRpG
         public FlameSmoke(byte init, float scaleit)
         {
             initC = init;
-            color = new Color(init, init, init, 255);
+            color = new Color(init, init, init, (byte)255);
             timer = 0;
             rotation = (float)(RANDOM.NextDouble() * Math.PI * 2);
             visible = true;
@@ -93,7 +93,7 @@ namespace CoOpSpRpG
         public void reset(byte init, float scaleit)
         {
             initC = init;
-            color = new Color(init, init, init, 255);
+            color = new Color(init, init, init, (byte)255);
             timer = 0;
             rotation = (float)(RANDOM.NextDouble() * Math.PI * 2);
             visible = true;

@@ -743,61 +743,51 @@ namespace CoOpSpRpG
 
         public static void switchToBorderlessFull()
         {
-            System.Windows.Forms.Form form = System.Windows.Forms.Control.FromHandle(SCREEN_MANAGER.game.Window.Handle).FindForm();
+            var form = SCREEN_MANAGER.game.Window;
 
             SCREEN_MANAGER.graphics.IsFullScreen = false;
-            // The back buffer uses the fullscreen preferences, while the form is sized to a fixed
-            // 1920 by 1200.
+            // The back buffer uses the fullscreen preferences, and the window takes its size.
             resolutionApply(fpreferredResX, fpreferredResY);
 
-            form.WindowState = System.Windows.Forms.FormWindowState.Normal;
-            form.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-            form.Size = new System.Drawing.Size(1920, 1200);
-            form.DesktopLocation = new System.Drawing.Point(0, 0);
+            form.IsBorderless = true;
+            form.Position = new Point(0, 0);
         }
 
         public static void switchToFullScreen()
         {
-            System.Windows.Forms.Form form = System.Windows.Forms.Control.FromHandle(SCREEN_MANAGER.game.Window.Handle).FindForm();
-
-            // The form bounds and back buffer both take the fullscreen preference, so the window
+            // The window and back buffer both take the fullscreen preference, so the window
             // and buffer sizes stay matched.
             SCREEN_MANAGER.graphics.IsFullScreen = true;
-
-            form.Bounds = new System.Drawing.Rectangle(0, 0, fpreferredResX, fpreferredResY);
 
             resolutionApply(fpreferredResX, fpreferredResY);
         }
 
         public static void switchToBorderless()
         {
-            System.Windows.Forms.Form form = System.Windows.Forms.Control.FromHandle(SCREEN_MANAGER.game.Window.Handle).FindForm();
+            var form = SCREEN_MANAGER.game.Window;
 
             SCREEN_MANAGER.graphics.IsFullScreen = false;
             // The back buffer is applied before the form is restyled and moved.
             resolutionApply(fpreferredResX, fpreferredResY);
 
-            form.WindowState = System.Windows.Forms.FormWindowState.Normal;
-            form.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-            form.Bounds = new System.Drawing.Rectangle(0, 0, fpreferredResX, fpreferredResY);
+            form.IsBorderless = true;
             // Centres the window on the monitor. For example, a 2560 by 1440 display with a 1920
             // by 1080 preference puts the window at (320, 180). A preference larger than the
             // display gives negative coordinates.
-            form.DesktopLocation = new System.Drawing.Point(
+            form.Position = new Point(
                 SCREEN_MANAGER.graphics.GraphicsDevice.DisplayMode.Width / 2 - fpreferredResX / 2,
                 SCREEN_MANAGER.graphics.GraphicsDevice.DisplayMode.Height / 2 - fpreferredResY / 2);
         }
 
         public static void switchToWindowed()
         {
-            System.Windows.Forms.Form form = System.Windows.Forms.Control.FromHandle(SCREEN_MANAGER.game.Window.Handle).FindForm();
+            var form = SCREEN_MANAGER.game.Window;
 
             SCREEN_MANAGER.graphics.IsFullScreen = false;
             // The window is centred using the windowed preference, but resolutionApply may raise
             // the back buffer to at least 1280 by 720.
-            form.Bounds = new System.Drawing.Rectangle(0, 0, preferredResX, preferredResY);
-            form.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-            form.DesktopLocation = new System.Drawing.Point(
+            form.IsBorderless = false;
+            form.Position = new Point(
                 SCREEN_MANAGER.graphics.GraphicsDevice.DisplayMode.Width / 2 - preferredResX / 2,
                 SCREEN_MANAGER.graphics.GraphicsDevice.DisplayMode.Height / 2 - preferredResY / 2);
 
@@ -840,23 +830,23 @@ namespace CoOpSpRpG
 
         /// <summary>
         /// Unlike resolutionApply, this writes the clamp back into the stored preferences, so the
-        /// next save records the raised values. The form is always sized to the windowed
-        /// preference, while the back buffer uses the fullscreen size when borderless.
+        /// next save records the raised values. The back buffer, and the window with it, uses the
+        /// fullscreen size when borderless and the windowed preference otherwise.
         /// </summary>
         public static void applyResolution(bool resizing)
         {
             SCREEN_MANAGER.graphics.IsFullScreen = false;
-            System.Windows.Forms.Form form = System.Windows.Forms.Control.FromHandle(SCREEN_MANAGER.game.Window.Handle).FindForm();
+            var form = SCREEN_MANAGER.game.Window;
 
             if (borderless)
             {
-                form.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-                form.DesktopLocation = new System.Drawing.Point(0, 0);
+                form.IsBorderless = true;
+                form.Position = new Point(0, 0);
             }
             else
             {
-                form.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-                form.DesktopLocation = new System.Drawing.Point(0, 0);
+                form.IsBorderless = false;
+                form.Position = new Point(0, 0);
             }
 
             if (fpreferredResX < 1280)
@@ -876,9 +866,6 @@ namespace CoOpSpRpG
             {
                 preferredResY = 720;
             }
-
-            form.WindowState = System.Windows.Forms.FormWindowState.Normal;
-            form.Size = new System.Drawing.Size(preferredResX, preferredResY);
 
             if (borderless)
             {

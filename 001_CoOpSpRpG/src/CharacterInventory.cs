@@ -393,7 +393,7 @@ namespace CoOpSpRpG
             // Subscribes this overlay to raw key presses from the window while the log entry
             // dialog exists. clearLogEntryOverlay, kicked and shutdown unsubscribe the handler, so
             // every way the overlay closes must pass through one of them.
-            SCREEN_MANAGER.game.winForm.KeyPress += Window_TextInput;
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
             baseCanvas = new Canvas("dialog under", SCREEN_MANAGER.white, 40, SCREEN_MANAGER.Device.Viewport.Height / 2 - 110, 0, 0, 420, 224, SortType.secondOnTop);
             baseCanvas.addLabel("Create log entry with the following attributes", SCREEN_MANAGER.FF14, 8, 6, 412, 40, CONFIG.textColorMedium);
             baseCanvas.addLabel("Name: " + name, SCREEN_MANAGER.FF14, 8, 6, 412, 40, CONFIG.textColorMedium);
@@ -413,7 +413,7 @@ namespace CoOpSpRpG
         {
             // Unsubscribes first, so no key press can reach InputChar after inputField is set to
             // null below.
-            SCREEN_MANAGER.game.winForm.KeyPress -= Window_TextInput;
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             inputField = null;
             // With baseCanvas null, update goes back to normal inventory input, because the log
             // dialog branch is taken only while baseCanvas is set.
@@ -743,9 +743,9 @@ namespace CoOpSpRpG
             }
         }
 
-        void Window_TextInput(object sender, System.Windows.Forms.KeyPressEventArgs e)
+        void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            keyboardCharacterEntered(e.KeyChar);
+            keyboardCharacterEntered(e.Character);
         }
 
         void keyboardCharacterEntered(char character)
@@ -2030,7 +2030,7 @@ namespace CoOpSpRpG
             returnHeldItem();
             heldLastFromStorage = 0;
             SCREEN_MANAGER.popupOverlay = null;
-            SCREEN_MANAGER.game.winForm.KeyPress -= Window_TextInput;
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             if (PLAYER.currentGame != null)
             {
                 CHARACTER_DATA.writeCrew(PLAYER.avatar);
@@ -2077,7 +2077,7 @@ namespace CoOpSpRpG
             }
             heldLastFromStorage = 0;
             SCREEN_MANAGER.popupOverlay = null;
-            SCREEN_MANAGER.game.winForm.KeyPress -= Window_TextInput;
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             if (PLAYER.currentGame != null)
             {
                 CHARACTER_DATA.writeCrew(PLAYER.avatar);

@@ -177,8 +177,8 @@ namespace CoOpSpRpG
 
             var source = new fRectangle(this.position.X , this.position.Y, wavecanWidth, 24);
             var source2 = new fRectangle((int)this.position.X + wavecanWidth + offsetWidth, this.position.Y, t, 24);
-            spriteBatch.Draw(SCREEN_MANAGER.white, source, new Color(0,0,0,(byte)60));
-            spriteBatch.Draw(SCREEN_MANAGER.white, source2, new Color(0, 0, 0,(byte)60));
+            spriteBatch.Draw(SCREEN_MANAGER.white, source, new Color(0,0,0,60));
+            spriteBatch.Draw(SCREEN_MANAGER.white, source2, new Color(0, 0, 0,60));
 
             for (int i = 0; i < 8; i++)
             {
@@ -186,10 +186,10 @@ namespace CoOpSpRpG
                 // the extra 1 pixel keeps an idle bar visible.
                 var position = new Vector2(this.position.X + (6 * i) + offsetWidth, this.position.Y + 20 - currentValues[i] * 2.2f + 2);
                 var source3 = new fRectangle(position, 5, currentValues[i]*2.2f + 1);
-                spriteBatch.Draw(SCREEN_MANAGER.white, source3, new Color(197,255,255,(byte)80));
+                spriteBatch.Draw(SCREEN_MANAGER.white, source3, new Color(197,255,255,80));
             }
 
-            spriteBatch.DrawString(font, text, new Vector2(this.position.X + textPadding + offsetWidth + wavecanWidth, this.position.Y + 2), new Color(197, 255, 255, (byte)240));
+            spriteBatch.DrawString(font, text, new Vector2(this.position.X + textPadding + offsetWidth + wavecanWidth, this.position.Y + 2), new Color(197, 255, 255, 240));
         }
     }
 }

@@ -645,7 +645,7 @@ namespace CoOpSpRpG
             Color nameC = color;
             if (names[0] != null)
             {
-                if (selected == 0) { nameC = new Color(0, 128, 0, color.A); }
+                if (selected == 0) { nameC = new Color(0, 128, 0, (int)color.A); }
                 else { nameC = color; }
                 if (iconSources[0] != null && iconSources[0].pTiny != null)
                     batch.Draw(iconSources[0].pTiny, _position + (offsets[1] * CONFIG.uiScale), null, color, 0f, Vector2.Zero, CONFIG.uiScale, SpriteEffects.None, 0);
@@ -660,7 +660,7 @@ namespace CoOpSpRpG
             }
             if (names[1] != null)
             {
-                if (selected == 1) { nameC = new Color(0, 128, 0, color.A); }
+                if (selected == 1) { nameC = new Color(0, 128, 0, (int)color.A); }
                 else { nameC = color; }
                 if (iconSources[1] != null && iconSources[1].pTiny != null)
                     batch.Draw(iconSources[1].pTiny, _position + (offsets[2] * CONFIG.uiScale), null, color, 0f, Vector2.Zero, CONFIG.uiScale, SpriteEffects.None, 0);
@@ -673,7 +673,7 @@ namespace CoOpSpRpG
             }
             if (names[2] != null)
             {
-                if (selected == 2) { nameC = new Color(0, 128, 0, color.A); }
+                if (selected == 2) { nameC = new Color(0, 128, 0, (int)color.A); }
                 else { nameC = color; }
                 if (iconSources[2] != null && iconSources[2].pTiny != null)
                     batch.Draw(iconSources[2].pTiny, _position + (offsets[3] * CONFIG.uiScale), null, color, 0f, Vector2.Zero, CONFIG.uiScale, SpriteEffects.None, 0);
@@ -686,7 +686,7 @@ namespace CoOpSpRpG
             }
             if (names[3] != null)
             {
-                if (selected == 3) { nameC = new Color(0, 128, 0, color.A); }
+                if (selected == 3) { nameC = new Color(0, 128, 0, (int)color.A); }
                 else { nameC = color; }
                 if (iconSources[3] != null && iconSources[3].pTiny != null)
                     batch.Draw(iconSources[3].pTiny, _position + (offsets[4] * CONFIG.uiScale), null, color, 0f, Vector2.Zero, CONFIG.uiScale, SpriteEffects.None, 0);

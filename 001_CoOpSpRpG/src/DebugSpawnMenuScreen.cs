@@ -9,6 +9,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using System.Windows.Forms;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
+using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
 using System.Threading;
 using System.Collections.Concurrent;
 using WaywardExtensions;
@@ -260,7 +262,7 @@ namespace CoOpSpRpG
 
             // Characters for the name box and Escape come from the Windows Forms KeyPress event;
             // Shutdown removes the handler.
-            SCREEN_MANAGER.game.winForm.KeyPress += new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
             return base.Init();
         }
 
@@ -513,7 +515,7 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.game.IsMouseVisible = true;
             // A new delegate for the same method and instance compares equal, so this removes the
             // handler added in Init.
-            SCREEN_MANAGER.game.winForm.KeyPress -= new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             disposeTargets();
 
             if (PLAYER.currentSession != null)
@@ -899,9 +901,9 @@ namespace CoOpSpRpG
 
         void Window_TextInput(
             object sender,
-            KeyPressEventArgs e)
+            TextInputEventArgs e)
         {
-            keyboardCharacterEntered(e.KeyChar);
+            keyboardCharacterEntered(e.Character);
         }
 
         void keyboardCharacterEntered(char character)

@@ -290,7 +290,7 @@ namespace CoOpSpRpG
                             optionTextSpot.Add(new Vector2(position.X + optTextXoff, position.Y + optTextYoff + 2));
                             Vector2 osize = new Vector2();
                             osize.X = (int)Math.Round(position.X + 12.0);
-                            osize.Y = (int)Math.Round(position.Y + (optionDoubleRec.Height / 2 - optTextYoff));
+                            osize.Y = (int)Math.Round((double)position.Y + (optionDoubleRec.Height / 2 - optTextYoff));
                             optionNSpot.Add(osize);
                             Point size2 = new Point(optionDoubleRec.Width, optionDoubleRec.Height);
                             options.Add(new Rectangle(position, size2));

@@ -11,40 +11,18 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Reflection;
 
 namespace CoOpSpRpG
 {
     public class Game1 : Microsoft.Xna.Framework.Game
     {
-        /// <summary>
-        /// Native import used only to check whether the window has messages waiting during the
-        /// loading loop.
-        /// </summary>
-        [DllImport("User32.dll", CharSet = CharSet.Auto)]
-        [SuppressUnmanagedCodeSecurity]
-        private static extern bool PeekMessage(out NativeMessage msg, IntPtr hWnd,
-           uint messageFilterMin, uint messageFilterMax, uint flags);
-
-        /// <summary>
-        /// Same field order and types as the Win32 MSG structure, so PeekMessage can fill it
-        /// directly. Do not reorder the fields.
-        /// </summary>
-        public struct NativeMessage
-        {
-            public IntPtr handle;
-            public uint msg;
-            public IntPtr wParam;
-            public IntPtr lParam;
-            public uint time;
-            public System.Drawing.Point p;
-        }
-
         public SpriteBatch spriteBatch;
 
         public static Game1 instance;
         public static ConcurrentQueue<GridRegion> threadRenderBypassIn;
         public static ConcurrentQueue<GridRegion> threadRenderBypassOut;
-        public Form winForm;
+        public GameWindow winForm;
 
         bool suppressDraw = false;
 
@@ -68,7 +46,7 @@ namespace CoOpSpRpG
 
         /// <summary>
         /// Runs the given thread to completion while keeping the window alive on the calling
-        /// thread: it draws a loading animation and pumps Windows messages until the thread ends.
+        /// thread: it draws a loading animation and pumps window events until the thread ends.
         /// The normal Draw is blocked via suppressDraw for the whole span, so only this loop
         /// presents frames. The call does not return until the worker thread is no longer alive.
         /// </summary>
@@ -97,6 +75,9 @@ namespace CoOpSpRpG
             animationWatch.Start();
             GameTime dummy = new GameTime();
             float timer = 0;
+            object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+            MethodInfo pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
             while (doThread.IsAlive)
             {
                 // The real elapsed seconds are divided by bulletTime. With a bulletTime of 1 and
@@ -164,15 +145,13 @@ namespace CoOpSpRpG
                 // fixed delay, so the loop does not starve the worker.
                 Thread.Sleep(0);
 
-                NativeMessage message = new NativeMessage();
                 try
                 {
-                    // A flags value of 0 means PM_NOREMOVE, so PeekMessage only checks whether a
-                    // message is waiting. DoEvents then runs the message pump only when there is
-                    // work, which keeps the window responsive and stops it being marked as not
-                    // responding during long loads.
-                    if (PeekMessage(out message, IntPtr.Zero, 0, 0, 0))
-                        Application.DoEvents();
+                    // The two steps of MonoGame's own loop that Tick leaves out: the window's
+                    // events, which keeps the window responsive during long loads, and the GPU work
+                    // that other threads queue for this one (a worker loading a texture waits on it).
+                    pumpEvents.Invoke(platform, null);
+                    runQueued.Invoke(null, null);
                 }
                 catch
                 {
@@ -210,12 +189,9 @@ namespace CoOpSpRpG
             ProjectFrankenstein.AudioDevice.Initialize();
             SCREEN_MANAGER.graphics.PreferredBackBufferWidth = 800;
             SCREEN_MANAGER.graphics.PreferredBackBufferHeight = 460;
-            // Gets the Windows Forms form behind the game window so that the border can be
-            // removed. This depends on the platform backend being Windows Forms.
-            Form mainForm2 = (Form)Form.FromHandle(SCREEN_MANAGER.game.Window.Handle).FindForm();
+            // Removes the border of the game window.
             SCREEN_MANAGER.graphics.IsFullScreen = false;
-            mainForm2.WindowState = FormWindowState.Normal;
-            mainForm2.FormBorderStyle = FormBorderStyle.None;
+            Window.IsBorderless = true;
             // Applies the 800 by 460 borderless windowed mode that was set just above.
             SCREEN_MANAGER.graphics.ApplyChanges();
         }
@@ -235,8 +211,8 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.graphics.SynchronizeWithVerticalRetrace = false;
 
             Window.ClientSizeChanged += new EventHandler<EventArgs>(Window_ClientSizeChanged);
-            // Kept so that other code can work on the native form.
-            winForm = (Form)Form.FromHandle(Window.Handle);
+            // Kept so that other code can work on the game window.
+            winForm = Window;
             base.Initialize();
         }
 

@@ -556,7 +556,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.85)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(2)+r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(2)+r2.Next(5)), (byte)(255));
 
                         return new Color(0, 17, 33);
                     }
@@ -567,7 +567,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.75)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
 
                         return new Color(0, 34, 65);
                     }
@@ -575,7 +575,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.6)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
 
                         return new Color(0, 17, 33);
                     }
@@ -586,7 +586,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.6)
                     { 
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
 
                         return new Color(0, 68, 130);
                     }
@@ -594,7 +594,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.4)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
 
                         return new Color(0, 34, 65);
                     }
@@ -605,7 +605,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.75)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
 
                         return new Color(0, 34, 65);
                     }
@@ -613,7 +613,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.6)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
 
                         return new Color(0, 17, 33);
                     }
@@ -626,13 +626,13 @@ namespace CoOpSpRpG
                         if (v2 < 0.8)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(2) + r2.Next(5)), (byte)(255));
 
                             return new Color(0, 17, 33);
                         }
 
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
 
                         return new Color(130, 160, 0);
                     }
@@ -643,7 +643,7 @@ namespace CoOpSpRpG
                     if (v2 < 0.8)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(0) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(0) + r2.Next(5)), (byte)(255));
 
                         return Color.Black;
                     }
@@ -651,7 +651,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.6)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
 
                         return new Color(130, 160, 0);
                     }
@@ -659,7 +659,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.4)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
 
                         return new Color(130, 160, 0);
                     }
@@ -672,7 +672,7 @@ namespace CoOpSpRpG
                         if (v2 < 0.5)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
 
                             return new Color(128, 100, 35);
                         }
@@ -680,13 +680,13 @@ namespace CoOpSpRpG
                         if (v2 < 0.7)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
 
                             return new Color(90, 90, 90);
                         }
 
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
 
                         return new Color(130, 160, 0);
                     }
@@ -696,7 +696,7 @@ namespace CoOpSpRpG
                         if (v2 < 0.5)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
 
                             return new Color(128, 100, 35);
                         }
@@ -704,13 +704,13 @@ namespace CoOpSpRpG
                         if (v2 < 0.7)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
 
                             return new Color(45, 45, 45);
                         }
 
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(5) + r2.Next(5)), (byte)(255));
 
                         return new Color(130, 160, 0);
                     }
@@ -723,14 +723,14 @@ namespace CoOpSpRpG
                         if (v2 < 0.5)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
 
                             return new Color(255, 200, 70, 255);
                         }
                         if (v2 < 0.7)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
 
                             return new Color(180, 180, 180);
                         }
@@ -740,19 +740,19 @@ namespace CoOpSpRpG
                         if (v2 < 0.5)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
 
                             return new Color(128, 100, 35);
                         }
                         if (v2 < 0.7)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
 
                             return new Color(45, 45, 45);
                         } 
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(0) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(0) + r2.Next(5)), (byte)(255));
 
                         return Color.Black;
                     } 
@@ -765,19 +765,19 @@ namespace CoOpSpRpG
                         if (v2 < 0.3)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(4) + r2.Next(5)), (byte)(255));
 
                             return new Color(128, 100, 35);
                         }
                         if (v2 < 0.6)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(3) + r2.Next(5)), (byte)(255));
 
                             return new Color(45, 45, 45);
                         }
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
 
                         return new Color(233, 17, 0);
                     }
@@ -785,7 +785,7 @@ namespace CoOpSpRpG
                     if (v1 > 0.3 && v2 > 0.6)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
 
                         return new Color(117, 9, 0);
                     }
@@ -798,7 +798,7 @@ namespace CoOpSpRpG
                         if (v1 > 0.6)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
 
                             return new Color(233, 17, 0);
                         }
@@ -806,7 +806,7 @@ namespace CoOpSpRpG
                         if (v1 > 0.3)
                         {
                             if (r2.NextDouble() < 0.01)
-                                return new Color(38,127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
+                                return new Color((byte)38,(byte)127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
 
                             return new Color(117, 9, 0);
                         }
@@ -818,7 +818,7 @@ namespace CoOpSpRpG
                     if (v2 > 0.6 && v1 > 0.6)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
 
                         return new Color(117, 9, 0);
                     }
@@ -830,7 +830,7 @@ namespace CoOpSpRpG
                     if (v2 > 0.7 && v1 > 0.8)
                     {
                         if (r2.NextDouble() < 0.01)
-                            return new Color(38,127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
+                            return new Color((byte)38,(byte)127,(byte)(pickB(1) + r2.Next(5)), (byte)(255));
 
                         return new Color(117, 9, 0);
                     }
@@ -841,7 +841,7 @@ namespace CoOpSpRpG
                 // Reached by any in-system cell that no band above returned. It gets a 1% chance
                 // of a type 0 point, otherwise black.
                 if (r2.NextDouble() < 0.01)
-                    return new Color(38,127,(byte)(pickB(0) + r2.Next(5)), (byte)(255));
+                    return new Color((byte)38,(byte)127,(byte)(pickB(0) + r2.Next(5)), (byte)(255));
 
             }
             else
@@ -1080,19 +1080,19 @@ namespace CoOpSpRpG
                             float tolr = 0.0002f;
                             float h = 0;
                             if (sample.Y < h + tolr && sample.Y > h - tolr)
-                                data[i] = new Color(38,127,pickB(type), (byte)(255));
+                                data[i] = new Color((byte)38,(byte)127,pickB(type), (byte)(255));
                             h = 0.02f;
                             if (sample.Y < h + tolr && sample.Y > h - tolr)
-                                data[i] = new Color(38,127,(byte)(pickB(type)+1), (byte)(255));
+                                data[i] = new Color((byte)38,(byte)127,(byte)(pickB(type)+1), (byte)(255));
                             h = 0.04f;
                             if (sample.Y < h + tolr && sample.Y > h - tolr)
-                                data[i] = new Color(38,127,(byte)(pickB(type)+2), (byte)(255));
+                                data[i] = new Color((byte)38,(byte)127,(byte)(pickB(type)+2), (byte)(255));
                             h = -0.02f;
                             if (sample.Y < h + tolr && sample.Y > h - tolr)
-                                data[i] = new Color(38,127,(byte)(pickB(type)+3), (byte)(255));
+                                data[i] = new Color((byte)38,(byte)127,(byte)(pickB(type)+3), (byte)(255));
                             h = -0.04f;
                             if (sample.Y < h + tolr && sample.Y > h - tolr)
-                                data[i] = new Color(38,127,(byte)(pickB(type)+4), (byte)(255));
+                                data[i] = new Color((byte)38,(byte)127,(byte)(pickB(type)+4), (byte)(255));
                         }
 
                         

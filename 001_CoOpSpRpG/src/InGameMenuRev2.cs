@@ -156,7 +156,7 @@ namespace CoOpSpRpG
             }
             // The KeyPress handler is added here and removed in Shutdown. Each Init must be
             // matched by a Shutdown, or every character would be delivered more than once.
-            SCREEN_MANAGER.game.winForm.KeyPress += new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
 
             // Respawn always needs two clicks each time the menu opens.
             readyToKill = false;
@@ -503,7 +503,7 @@ namespace CoOpSpRpG
             {
                 PLAYER.currentSession.unpause();
             }
-            SCREEN_MANAGER.game.winForm.KeyPress -= Window_TextInput;
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             closeSave();
             closeLoad();
             exitCanvas.ElementAt(0).setVisibilityFadeSelf(false);
@@ -514,13 +514,13 @@ namespace CoOpSpRpG
         /// <summary>
         /// Typing replaces the placeholder instead of appending to it.
         /// </summary>
-        private void Window_TextInput(object sender, System.Windows.Forms.KeyPressEventArgs e)
+        private void Window_TextInput(object sender, TextInputEventArgs e)
         {
             if (inputField.inputFieldValue == "New save")
             {
                 inputField.inputFieldValue = "";
             }
-            keyboardCharacterEntered(e.KeyChar);
+            keyboardCharacterEntered(e.Character);
         }
 
         private void close(GuiElement inp)

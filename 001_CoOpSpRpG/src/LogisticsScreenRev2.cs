@@ -84,7 +84,7 @@ namespace CoOpSpRpG
             // Hooks WinForms KeyPress to feed typed characters into the clone-name box. Shutdown
             // unsubscribes with a fresh delegate for the same method, which .NET delegate equality
             // treats as the same handler.
-            SCREEN_MANAGER.game.winForm.KeyPress += new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
 
             gunCount = CHARACTER_DATA.turretCount();
 
@@ -166,9 +166,9 @@ namespace CoOpSpRpG
         /// Runs on the WinForms message thread through the KeyPress event. Text reaches the box
         /// only while it is visible and focused.
         /// </summary>
-        private void Window_TextInput(object sender, System.Windows.Forms.KeyPressEventArgs e)
+        private void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            keyboardCharacterEntered(e.KeyChar);
+            keyboardCharacterEntered(e.Character);
         }
 
         private void keyboardCharacterEntered(char character)
@@ -281,7 +281,7 @@ namespace CoOpSpRpG
         public override void Shutdown()
         {
             changedTurrets = false;
-            SCREEN_MANAGER.game.winForm.KeyPress -= new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             SCREEN_MANAGER.debug1 = "";
             SCREEN_MANAGER.game.IsMouseVisible = true;
             disposeTargets();

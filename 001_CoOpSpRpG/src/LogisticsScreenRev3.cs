@@ -6,6 +6,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Windows.Forms;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
+using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
 using Microsoft.Xna.Framework.Media;
 namespace CoOpSpRpG
 {
@@ -179,11 +181,11 @@ namespace CoOpSpRpG
             {
                 SCREEN_MANAGER.game.IsMouseVisible = false;
             }
-            // The WinForms KeyPress handler feeds typed characters to the widget. Shutdown removes
+            // The window TextInput handler feeds typed characters to the widget. Shutdown removes
             // it with a new delegate of the same target and method, which C# delegate equality
             // matches, so the handler is not added twice across visits.
-            SCREEN_MANAGER.game.winForm.KeyPress +=
-                new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput +=
+                Window_TextInput;
             gunCount = CHARACTER_DATA.turretCount();
             selectedHull = 0;
             // With no hulls unlocked, one hull is unlocked so the design list is never empty on
@@ -314,9 +316,9 @@ namespace CoOpSpRpG
         }
         #endregion
         #region text input handling
-        void Window_TextInput(object sender, System.Windows.Forms.KeyPressEventArgs e)
+        void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            this.keyboardCharacterEntered(e.KeyChar);
+            this.keyboardCharacterEntered(e.Character);
         }
         void keyboardCharacterEntered(char character)
         {
@@ -426,8 +428,8 @@ namespace CoOpSpRpG
         public override void Shutdown()
         {
             changedTurrets = false;
-            SCREEN_MANAGER.game.winForm.KeyPress -=
-                new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput -=
+                Window_TextInput;
             SCREEN_MANAGER.debug1 = "";
             SCREEN_MANAGER.game.IsMouseVisible = true;
             PLAYER.unfocus = false;

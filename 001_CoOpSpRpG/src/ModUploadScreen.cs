@@ -289,17 +289,17 @@ namespace CoOpSpRpG
 
             foreach (var v in chosenTags) { v.glow = false; }
 
-            // Typed characters come from the WinForms KeyPress event, not from polling the
+            // Typed characters come from the window TextInput event, not from polling the
             // keyboard. Shutdown must unsubscribe, or earlier instances of this screen would keep
             // receiving keys.
-            SCREEN_MANAGER.game.winForm.KeyPress += Window_TextInput;
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
 
             return base.Init();
         }
 
-        void Window_TextInput(object sender, KeyPressEventArgs e)
+        void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            keyboardCharacterEntered(e.KeyChar);
+            keyboardCharacterEntered(e.Character);
         }
 
         private void keyboardCharacterEntered(char character)
@@ -322,7 +322,7 @@ namespace CoOpSpRpG
 
         public override void Shutdown()
         {
-            SCREEN_MANAGER.game.winForm.KeyPress -= Window_TextInput;
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
 
             if (previewImage != null)
             {
@@ -586,7 +586,7 @@ namespace CoOpSpRpG
                 c.update(elapsed);
             }
 
-            // Acts on Escape release, comparing against last frame's state. WinForms KeyPress can
+            // Acts on Escape release, comparing against last frame's state. Window TextInput can
             // also pop the screen on the same key.
             if (!ks.IsKeyDown(Keys.Escape) && oldState.IsKeyDown(Keys.Escape))
             {

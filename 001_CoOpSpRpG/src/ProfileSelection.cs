@@ -262,7 +262,7 @@ namespace CoOpSpRpG
                         {
                             case (0):
                                 {
-                                    // The visibility guard ensures the KeyPress handler is
+                                    // The visibility guard ensures the TextInput handler is
                                     // attached only once. Shutdown detaches it under the same
                                     // confirm.visible condition.
                                     if (confirm.visible || !SCREEN_MANAGER.loaded)
@@ -270,7 +270,7 @@ namespace CoOpSpRpG
                                         break;
                                     }
                                     SCREEN_MANAGER.GameSounds[1].play();
-                                    SCREEN_MANAGER.game.winForm.KeyPress += new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+                                    SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
                                     addr.text = "";
                                     confirm.visible = true;
                                     next.visible = true;
@@ -581,12 +581,12 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// Forwards Windows Forms KeyPress characters, which are attached on New profile, to the
+        /// Forwards window TextInput characters, which are attached on New profile, to the
         /// name field handler.
         /// </summary>
-        private void Window_TextInput(object sender, System.Windows.Forms.KeyPressEventArgs e)
+        private void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            this.keyboardCharacterEntered(e.KeyChar);
+            this.keyboardCharacterEntered(e.Character);
         }
 
         private void creatSubmitAction()
@@ -717,7 +717,7 @@ namespace CoOpSpRpG
             //that any one keypress fires multiple events
             if (confirm.visible)
             {
-                SCREEN_MANAGER.game.winForm.KeyPress -= new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+                SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             }
             base.Shutdown();
         }

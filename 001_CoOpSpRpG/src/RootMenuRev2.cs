@@ -667,10 +667,10 @@ namespace CoOpSpRpG
             // Height keeps the tallest monitor, starting from 720. Width adds up the widths of all
             // monitors, so a window may span several screens. For example, two 1920x1080 monitors
             // give 3840 wide by 1080 high.
-            for (int i = 0; i < System.Windows.Forms.Screen.AllScreens.Count(); i++)
+            for (int i = 0; i < GraphicsAdapter.Adapters.Count; i++)
             {
-                maxHeight = Math.Max(maxHeight, System.Windows.Forms.Screen.AllScreens[i].Bounds.Height);
-                maxWidth = maxWidth + System.Windows.Forms.Screen.AllScreens[i].Bounds.Width;
+                maxHeight = Math.Max(maxHeight, GraphicsAdapter.Adapters[i].CurrentDisplayMode.Height);
+                maxWidth = maxWidth + GraphicsAdapter.Adapters[i].CurrentDisplayMode.Width;
             }
 
             // Typed values are parsed as floats and then truncated to whole numbers. The lower
@@ -767,14 +767,13 @@ namespace CoOpSpRpG
         /// </summary>
         public void loadSettings()
         {
-            // Borderless is not a graphics-device mode, so it is detected from the border style of
-            // the Windows Forms window.
-            var form = Form.FromHandle(SCREEN_MANAGER.game.Window.Handle).FindForm();
+            // Borderless is not a graphics-device mode, so it is detected from the game window.
+            var form = SCREEN_MANAGER.game.Window;
             if (SCREEN_MANAGER.graphics.IsFullScreen)
             {
                 settings_FullScreen.state = true;
             }
-            else if (!SCREEN_MANAGER.graphics.IsFullScreen && form.FormBorderStyle == FormBorderStyle.None)
+            else if (!SCREEN_MANAGER.graphics.IsFullScreen && form.IsBorderless)
             {
                 settings_Borderless.state = true;
             }
@@ -1246,31 +1245,31 @@ namespace CoOpSpRpG
         private void actionVisitDiscord(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://chat.example/invite");
+            System.Diagnostics.Process.Start("https://chat.example/invite");
         }
 
         private void actionVisitTwitter(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://social.example/gamedevs");
+            System.Diagnostics.Process.Start("https://social.example/gamedevs");
         }
 
         private void actionVisitFacebook(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://community.example/gamepage/");
+            System.Diagnostics.Process.Start("https://community.example/gamepage/");
         }
 
         private void actionVisitAMD(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("http://www.abvent.com/support/faq/1606-how-to-change-graphics-card-settings-to-use-your-dedicated-gpu-with-artlantis-on-windows-computer.html");
+            System.Diagnostics.Process.Start("http://www.abvent.com/support/faq/1606-how-to-change-graphics-card-settings-to-use-your-dedicated-gpu-with-artlantis-on-windows-computer.html");
         }
 
         private void actionVisitNvidia(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://wiki.example/Set_ModLab_to_use_Dedicated_Graphics");
+            System.Diagnostics.Process.Start("https://wiki.example/Set_ModLab_to_use_Dedicated_Graphics");
         }
 
         private void actionUploadFlotilla(Object sender)
@@ -1283,7 +1282,7 @@ namespace CoOpSpRpG
             if (!CONFIG.openMP)
             {
                 SCREEN_MANAGER.GameSounds[1].play();
-                Process.Start("https://wiki.example/Main_Page");
+                System.Diagnostics.Process.Start("https://wiki.example/Main_Page");
             }
             else
             {
@@ -1776,7 +1775,7 @@ namespace CoOpSpRpG
             // Init subscribes to KeyPress each time the screen is entered, and Shutdown takes the
             // handler off again. A missing Shutdown would leave a second subscription, and every
             // character would then be typed twice.
-            SCREEN_MANAGER.game.winForm.KeyPress += new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
             resize();
 
             return base.Init();
@@ -1786,7 +1785,7 @@ namespace CoOpSpRpG
         {
             // A new delegate for the same method and the same target is equal to the one added in
             // Init, so this line does remove that subscription.
-            SCREEN_MANAGER.game.winForm.KeyPress -= new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             backdrop = null;
         }
 
@@ -1912,9 +1911,9 @@ namespace CoOpSpRpG
             base.Update(elapsed);
         }
 
-        void Window_TextInput(object sender, KeyPressEventArgs e)
+        void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            this.keyboardCharacterEntered(e.KeyChar);
+            this.keyboardCharacterEntered(e.Character);
         }
 
         private void keyboardCharacterEntered(char character)

@@ -151,16 +151,16 @@ namespace CoOpSpRpG {
             musicScroll = new VerticleScroll(150, new Vector2(565, 340));
             musicScroll.current = CONFIG.musicVolume;
             musicScroll.setValue(CONFIG.musicVolume);
-            // Typed characters come from the Windows Forms KeyPress event, not from polling, so
+            // Typed characters come from the window TextInput event, not from polling, so
             // the text boxes get OS key repeat and layout-aware characters. Shutdown removes this
             // same handler. Init must not run twice without a Shutdown in between, or each key
             // would be delivered twice.
-            SCREEN_MANAGER.game.winForm.KeyPress += new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
             return base.Init();
         }
 
-        void Window_TextInput(object sender, System.Windows.Forms.KeyPressEventArgs e) {
-            keyboardCharacterEntered((char)e.KeyChar);
+        void Window_TextInput(object sender, TextInputEventArgs e) {
+            keyboardCharacterEntered((char)e.Character);
         }
 
         public override void Update(float elapsed) {
@@ -437,7 +437,7 @@ namespace CoOpSpRpG {
         /// Settings are then saved on every exit path, including Exit and Escape.
         /// </summary>
         public override void Shutdown() {
-            SCREEN_MANAGER.game.winForm.KeyPress -= new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
 
             CONFIG.save();
             backdrop = null;

@@ -41,7 +41,7 @@ namespace CoOpSpRpG
             CreateElemenets();
             // KeyPress arrives from the Windows Forms message loop; characters are passed on only
             // while the game window is active and the input field has focus.
-            SCREEN_MANAGER.game.winForm.KeyPress += new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
 
             // Every channel that AddMessage may target needs a queue here; an unregistered target
             // makes the dictionary lookup in AddMessage throw.
@@ -306,9 +306,9 @@ namespace CoOpSpRpG
             }
             baseUnderlay.alphaMultiplier = alphaMultiplier;
         }
-        void Window_TextInput(object sender, KeyPressEventArgs e)
+        void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            keyboardCharacterEntered(e.KeyChar);
+            keyboardCharacterEntered(e.Character);
         }
 
         /// <summary>

@@ -159,9 +159,9 @@ namespace CoOpSpRpG
 
         public void OpenPrompt()
         {
-            // Each open adds a KeyPress handler and each close removes one. Opening twice without
+            // Each open adds a TextInput handler and each close removes one. Opening twice without
             // closing leaves a handler that still forwards keys after the close.
-            SCREEN_MANAGER.game.winForm.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += this.Window_TextInput;
             open = true;
 
             // Only the yes/no panel is shown here. The text-entry panel keeps its current
@@ -202,9 +202,9 @@ namespace CoOpSpRpG
 
         }//end function
 
-        private void Window_TextInput(object sender, System.Windows.Forms.KeyPressEventArgs e)
+        private void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            this.keyboardCharacterEntered(e.KeyChar);
+            this.keyboardCharacterEntered(e.Character);
 
         }//end function
 
@@ -248,7 +248,7 @@ namespace CoOpSpRpG
 
         public void OpenInputPrompt()
         {
-            SCREEN_MANAGER.game.winForm.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += this.Window_TextInput;
             open = true;
             this.baseTextUnderlay.setVisibilityFadeSelf(true);
 
@@ -261,7 +261,7 @@ namespace CoOpSpRpG
         {
 
             //unallow this
-            SCREEN_MANAGER.game.winForm.KeyPress -= new System.Windows.Forms.KeyPressEventHandler(this.Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput -= this.Window_TextInput;
             
             // Both delegates are cleared on close, so a later button press without a fresh open
             // calls nothing.

@@ -321,8 +321,8 @@ namespace CoOpSpRpG
 			maxResX = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;
 
 
-			// Records the size of the first entry in Screen.AllScreens.
-			CONFIG.debugBounds = new Vector2( Screen.AllScreens[0].Bounds.Width, Screen.AllScreens[0].Bounds.Height );
+			// Records the size of the current display mode.
+			CONFIG.debugBounds = new Vector2( GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width, GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height );
 
 			// A parse failure skips the remaining resolution assignments in this block. Values
 			// assigned before the failure stay, and the other settings below are still applied.
@@ -416,7 +416,7 @@ namespace CoOpSpRpG
 		public void loadSettings()
 		{
 			// load what it is
-			var form = Control.FromHandle( SCREEN_MANAGER.game.Window.Handle ).FindForm();
+			var form = SCREEN_MANAGER.game.Window;
 
 			// Only the matching mode box is set to true here. The other two are left as they were.
 			if( SCREEN_MANAGER.graphics.IsFullScreen )
@@ -424,7 +424,7 @@ namespace CoOpSpRpG
 				settings_FullScreen.state = true;
 			}
 			else if( SCREEN_MANAGER.graphics.IsFullScreen == false &&
-				form.FormBorderStyle == FormBorderStyle.None )
+				form.IsBorderless )
 			{
 				settings_Borderless.state = true;
 			}
