@@ -914,7 +914,7 @@ namespace CoOpSpRpG
             Dictionary<Color, IconBatch> iconMap = new Dictionary<Color, IconBatch>();
             Dictionary<Color, string> iconTechMap = new Dictionary<Color, string>();
             //load any extensions from the global extensions folder
-            if (Directory.Exists(Directory.GetCurrentDirectory() + "\\Extensions\\"))
+            if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "Extensions")))
             {
                 string[] dlls = DATA_FOLDER.getLibraries();
                 List<Assembly> assemblies = new List<Assembly>(dlls.Length);

@@ -2521,8 +2521,7 @@ namespace CoOpSpRpG
         /// </summary>
         public static void setExplosion(ExplosionType type, string artfile)
         {
-            // Backslash separators tie this path to Windows.
-            string info = Directory.GetCurrentDirectory() + @"\Content\" + artfile + @".png";
+            string info = Path.Combine(Directory.GetCurrentDirectory(), "Content", artfile + ".png");
             int width = 0, height = 0;
             Color[] map = SCREEN_MANAGER.pngRead(info, out width, out height);
             ExplosionTemplate temp = new ExplosionTemplate();
@@ -2553,7 +2552,7 @@ namespace CoOpSpRpG
         /// </summary>
         public static ExplosionTemplate readTemplate(string artfile)
         {
-            string info = Directory.GetCurrentDirectory() + @"\Content\" + artfile + @".png";
+            string info = Path.Combine(Directory.GetCurrentDirectory(), "Content", artfile + ".png");
             int width = 0, height = 0;
             Color[] map = SCREEN_MANAGER.pngRead(info, out width, out height);
             ExplosionTemplate temp = new ExplosionTemplate();

@@ -247,7 +247,7 @@ namespace CoOpSpRpG
         {
             SaveRev2();
 
-            string filename = Directory.GetCurrentDirectory() + "\\Keybinds.ini";
+            string filename = Path.Combine(Directory.GetCurrentDirectory(), "Keybinds.ini");
 
             if (!File.Exists(filename))
             {
@@ -367,7 +367,7 @@ namespace CoOpSpRpG
         /// </summary>
         public static void LoadRev2()
         {
-            string filename = Directory.GetCurrentDirectory() + "\\" + ConfigFileName;
+            string filename = Path.Combine(Directory.GetCurrentDirectory(), ConfigFileName);
 
             var txt = "";
             StreamReader reader = null;
@@ -435,7 +435,7 @@ namespace CoOpSpRpG
             else
                 sound = true;
 
-            string filename = Directory.GetCurrentDirectory() + "\\" + ConfigFileName;
+            string filename = Path.Combine(Directory.GetCurrentDirectory(), ConfigFileName);
 
             if (!File.Exists(filename))
             {
@@ -497,7 +497,7 @@ namespace CoOpSpRpG
         /// </summary>
         public static void load()
         {
-            string filename = Directory.GetCurrentDirectory() + "\\" + ConfigFileName;
+            string filename = Path.Combine(Directory.GetCurrentDirectory(), ConfigFileName);
             if (File.Exists(filename))
             {
                 LoadRev2();
@@ -519,7 +519,7 @@ namespace CoOpSpRpG
                 minCameraDist = 980;
 
 
-            filename = Directory.GetCurrentDirectory() + "\\" + KeybindFileName;
+            filename = Path.Combine(Directory.GetCurrentDirectory(), KeybindFileName);
 
             // Defaults are placed before reading. If the keybind file is short or unreadable,
             // reading stops at the first failure, and every later slot keeps its default.

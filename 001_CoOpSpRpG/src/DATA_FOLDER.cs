@@ -23,7 +23,7 @@ public static class DATA_FOLDER
 		{
 			foreach (string folder in folders)
 			{
-				string text = folder + "\\" + fileName;
+				string text = Path.Combine(folder, fileName);
 				if (!File.Exists(text))
 				{
 					continue;
@@ -79,7 +79,7 @@ public static class DATA_FOLDER
 	{
 		// The local Extensions folder comes first, then each workshop folder is appended in order.
 		// Throws if the Extensions folder is missing.
-		string[] files = Directory.GetFiles(Directory.GetCurrentDirectory() + "\\Extensions\\", "*.dll");
+		string[] files = Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(), "Extensions"), "*.dll");
 		foreach (string folder in folders)
 		{
 			string[] files2 = Directory.GetFiles(folder, "*.dll");
@@ -104,7 +104,7 @@ public static class DATA_FOLDER
 	{
 		// The same merge as getLibraries, starting from the local Data folder. Duplicate names
 		// across folders are all kept.
-		string[] files = Directory.GetFiles(Directory.GetCurrentDirectory() + "\\Data\\", searchParam);
+		string[] files = Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(), "Data"), searchParam);
 		foreach (string folder in folders)
 		{
 			string[] files2 = Directory.GetFiles(folder, searchParam);

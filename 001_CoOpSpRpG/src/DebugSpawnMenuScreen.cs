@@ -667,7 +667,7 @@ namespace CoOpSpRpG
             if (flotillaName.text == null || flotillaName.text == "")
             {
                 string path;
-                string flotDir = Directory.GetCurrentDirectory() + "\\Dumps\\";
+                string flotDir = Path.Combine(Directory.GetCurrentDirectory(), "Dumps") + Path.DirectorySeparatorChar;
                 if (!Directory.Exists(flotDir))
                 {
                     Directory.CreateDirectory(flotDir);
@@ -702,7 +702,7 @@ namespace CoOpSpRpG
                 SCREEN_MANAGER.alerts.Enqueue("Needs a valid file name");
                 return;
             }
-            string path = Directory.GetCurrentDirectory() + "\\Dumps\\" + flotillaName.text + ".stn";
+            string path = Path.Combine(Directory.GetCurrentDirectory(), "Dumps", flotillaName.text + ".stn");
             flotilla.file = path;
 
             // Only the first tray entry is written; station mode admits only one ship into an
@@ -773,7 +773,7 @@ namespace CoOpSpRpG
                 SCREEN_MANAGER.alerts.Enqueue("Needs a valid file name");
                 return;
             }
-            string path = Directory.GetCurrentDirectory() + "\\Dumps\\" + flotillaName.text + ".flt";
+            string path = Path.Combine(Directory.GetCurrentDirectory(), "Dumps", flotillaName.text + ".flt");
             flotilla.file = path;
             // Null tray entries are dropped.
             List<Ship> actors = new List<Ship>();
@@ -825,8 +825,8 @@ namespace CoOpSpRpG
                                             // Each log entry item brings its LOGENG<name>.tdb from
                                             // Data into Dumps, when present there and not already
                                             // copied.
-                                            string logLocal = Directory.GetCurrentDirectory() + "\\Data\\LOGENG" + log.name + ".tdb";
-                                            string logRemote = Directory.GetCurrentDirectory() + "\\Dumps\\LOGENG" + log.name + ".tdb";
+                                            string logLocal = Path.Combine(Directory.GetCurrentDirectory(), "Data", "LOGENG" + log.name + ".tdb");
+                                            string logRemote = Path.Combine(Directory.GetCurrentDirectory(), "Dumps", "LOGENG" + log.name + ".tdb");
                                             logLocal = Path.GetFullPath(logLocal);
                                             logRemote = Path.GetFullPath(logRemote);
 

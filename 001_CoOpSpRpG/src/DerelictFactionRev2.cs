@@ -2196,11 +2196,11 @@ namespace CoOpSpRpG
         /// </summary>
         void makePaths()
         {
-            String path = Directory.GetCurrentDirectory() + "\\Data\\yellowzone2.dat";
+            String path = Path.Combine(Directory.GetCurrentDirectory(), "Data", "yellowzone2.dat");
             List<Point> yellowSpawns = BACKDROP.getPointList(new Point(280, -200), path);
-            path = Directory.GetCurrentDirectory() + "\\Data\\redzone2.dat";
+            path = Path.Combine(Directory.GetCurrentDirectory(), "Data", "redzone2.dat");
             List<Point> redSpawns = BACKDROP.getPointList(new Point(280, -200), path);
-            path = Directory.GetCurrentDirectory() + "\\Data\\greyspawns.dat";
+            path = Path.Combine(Directory.GetCurrentDirectory(), "Data", "greyspawns.dat");
             spawnSpots = BACKDROP.getPointList(new Point(280, -200), path);
 
             foreach(Point p in yellowSpawns)

@@ -13,7 +13,7 @@ namespace CoOpSpRpG
         {
             // Dumps are kept in a "Dumps" folder under the working directory, created on first
             // use.
-            string dump = Directory.GetCurrentDirectory() + "\\Dumps\\";
+            string dump = Path.Combine(Directory.GetCurrentDirectory(), "Dumps") + Path.DirectorySeparatorChar;
             if(!Directory.Exists(dump))
             {
                 Directory.CreateDirectory(dump);

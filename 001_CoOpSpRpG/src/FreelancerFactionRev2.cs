@@ -1693,16 +1693,16 @@ namespace CoOpSpRpG
             // All four zone lists are loaded relative to the working directory, using the same
             // origin point. They must be loaded before init or any spawn, because those index into
             // them.
-            String path = Directory.GetCurrentDirectory() + @"\Data\yellowzone2.dat";
+            String path = Path.Combine(Directory.GetCurrentDirectory(), "Data", "yellowzone2.dat");
             yellowZone = BACKDROP.getPointList(new Point(280, -200), path);
 
-            path = Directory.GetCurrentDirectory() + @"\Data\greyspawns.dat";
+            path = Path.Combine(Directory.GetCurrentDirectory(), "Data", "greyspawns.dat");
             spawnSpots = BACKDROP.getPointList(new Point(280, -200), path);
 
-            path = Directory.GetCurrentDirectory() + @"\Data\greyzone2.dat";
+            path = Path.Combine(Directory.GetCurrentDirectory(), "Data", "greyzone2.dat");
             greyZone = BACKDROP.getPointList(new Point(280, -200), path);
 
-            path = Directory.GetCurrentDirectory() + @"\Data\redzone2.dat";
+            path = Path.Combine(Directory.GetCurrentDirectory(), "Data", "redzone2.dat");
             redZone = BACKDROP.getPointList(new Point(280, -200), path);
         }
     }

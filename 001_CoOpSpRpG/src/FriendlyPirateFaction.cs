@@ -591,7 +591,7 @@ namespace CoOpSpRpG
 		private void makePaths()
 		{
 			//redzone
-			string redZonePath = Directory.GetCurrentDirectory() + "\\Data\\" + "redzone2.dat";
+			string redZonePath = Path.Combine(Directory.GetCurrentDirectory(), "Data", "redzone2.dat");
 			redZone = BACKDROP.getPointList(new Point(280, -200), redZonePath);
 		}
 	}

@@ -238,7 +238,7 @@ namespace CoOpSpRpG
             // Profiles are stored in a "profiles" folder under the current working directory, not
             // the folder of the executable. Starting the game from another directory changes where
             // profiles are found.
-            PROGRESS.ProfileDirectory = Profile.directory = System.IO.Directory.GetCurrentDirectory() + @"\profiles";
+            PROGRESS.ProfileDirectory = Profile.directory = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "profiles");
 
             SCREEN_MANAGER.debug1 = "";
             SCREEN_MANAGER.postProcessing = new BloomPostProcess(Content, GraphicsDevice);

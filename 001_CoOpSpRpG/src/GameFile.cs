@@ -118,7 +118,7 @@ namespace CoOpSpRpG
         {
             allQuests = new List<TriggerEvent>();
             #region Clear the working save when a backup exists
-            String path = Directory.GetCurrentDirectory() + "\\worldsaves\\defaultSave";
+            String path = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", "defaultSave");
             String gamefilePath;
             bool found_faction;
             switch (saveType)
@@ -129,7 +129,7 @@ namespace CoOpSpRpG
                 case 1:
                     try
                     {
-                        String backup = Directory.GetCurrentDirectory() + "\\worldsaves\\defaultSavebackup";
+                        String backup = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", "defaultSavebackup");
                         if (Directory.Exists(path) && Directory.Exists(backup))
                             Directory.Delete(path, true);
                     }
@@ -138,7 +138,7 @@ namespace CoOpSpRpG
                 case 2:
                     try
                     {
-                        String backup = Directory.GetCurrentDirectory() + "\\worldsaves\\defaultSavequick";
+                        String backup = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", "defaultSavequick");
                         if (Directory.Exists(path) && Directory.Exists(backup))
                             Directory.Delete(path, true);
                     }
@@ -146,7 +146,7 @@ namespace CoOpSpRpG
                     break;
             }
             #endregion
-            gamefilePath = path + "\\game.sav";
+            gamefilePath = Path.Combine(path, "game.sav");
             #region World Files
             PLAYER.currentWorld.loadGame();
             #endregion
@@ -196,8 +196,8 @@ namespace CoOpSpRpG
 
         private void createWorldZip(String saveName)
         {
-            String filepath = Directory.GetCurrentDirectory() + "\\worldsaves\\defaultSave";
-            String outputpath = Directory.GetCurrentDirectory() + "\\worldsaves\\" + saveName + ".wsav";
+            String filepath = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", "defaultSave");
+            String outputpath = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", saveName + ".wsav");
             // ZipFile.CreateFromDirectory throws when the target file exists, so an older archive
             // of the same name is removed first.
             if (File.Exists(outputpath))
@@ -207,12 +207,12 @@ namespace CoOpSpRpG
 
         public static void openWorldZip(String saveName)
         {
-            String dest = Path.GetFullPath(Directory.GetCurrentDirectory() + "\\worldsaves\\defaultSave\\");
+            String dest = Path.GetFullPath(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", "defaultSave") + Path.DirectorySeparatorChar);
             // ZipFile.ExtractToDirectory throws when files already exist in the destination, so
             // the working save is removed first.
             if (Directory.Exists(dest))
                 Directory.Delete(dest, true);
-            String src = Directory.GetCurrentDirectory() + "\\worldsaves\\" + saveName;
+            String src = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", saveName);
             // The extension is added only when the name does not already contain it, so names
             // passed with or without it both resolve.
             if (!src.Contains(".wsav"))
@@ -368,7 +368,7 @@ namespace CoOpSpRpG
                         }
                         CHARACTER_DATA.unlockHull(51);
                         MarvAgent marv = new MarvAgent();
-                        String yzonestr = Directory.GetCurrentDirectory() + "\\Data\\yellowzone2.dat";
+                        String yzonestr = Path.Combine(Directory.GetCurrentDirectory(), "Data", "yellowzone2.dat");
                         agentTracker.guaranteeInRegion(yzonestr,marv); // guarantee Marv
                         OneAgent one = (OneAgent)(agentTracker.getAgent("One"));
                         one.tutorialStatus = 0;

@@ -47,7 +47,7 @@ namespace CoOpSpRpG
 
             // When a .pop file exists, only actors, colour and economy are read now. loaded stays
             // false so prepare() later reads terrain and stations from the .grid file.
-            if (File.Exists(savePath + "\\" + popFileName))
+            if (File.Exists(Path.Combine(savePath, popFileName)))
             {
                 loadActors();
                 loaded = false;
@@ -74,7 +74,7 @@ namespace CoOpSpRpG
             {
                 string popFileName = location.X.ToString() + "_" + location.Y.ToString() + ".pop";
 
-                if (File.Exists(savePath + "\\" + popFileName))
+                if (File.Exists(Path.Combine(savePath, popFileName)))
                 {
                     // Reached when a save exists but preload was skipped, so an alert is raised
                     // before the full load.
@@ -1165,7 +1165,7 @@ namespace CoOpSpRpG
         private void writeActorData(BattleSession session)
         {
             string popFileName = location.X.ToString() + "_" + location.Y.ToString() + ".pop";
-            string popSavePath = savePath + "\\" + popFileName;
+            string popSavePath = Path.Combine(savePath, popFileName);
 
             List<WorldActor> saveLater = new List<WorldActor>();
 
@@ -1281,8 +1281,8 @@ namespace CoOpSpRpG
         {
             string gridFileName = location.X.ToString() + "_" + location.Y.ToString() + ".grid";
             string bioFileName = location.X.ToString() + "_" + location.Y.ToString() + ".bio";
-            string savePath1 = savePath + "\\" + gridFileName;
-            string biopath = savePath + "\\" + bioFileName;
+            string savePath1 = Path.Combine(savePath, gridFileName);
+            string biopath = Path.Combine(savePath, bioFileName);
 
             // The biome goes to its own .bio file, written before the .grid file and independent
             // of it.
@@ -1400,11 +1400,11 @@ namespace CoOpSpRpG
         private void deleteLocalFiles()
         {
             string popFileName = location.X.ToString() + "_" + location.Y.ToString() + ".pop";
-            string popSavePath = savePath + "\\" + popFileName;
+            string popSavePath = Path.Combine(savePath, popFileName);
             if (File.Exists(popSavePath))
                 File.Delete(popSavePath);
             string gridFileName = location.X.ToString() + "_" + location.Y.ToString() + ".grid";
-            string gridSavePath = savePath + "\\" + gridFileName;
+            string gridSavePath = Path.Combine(savePath, gridFileName);
             if (File.Exists(gridSavePath))
                 File.Delete(gridSavePath);
         }
@@ -1420,7 +1420,7 @@ namespace CoOpSpRpG
             else
             {
                 string biofileName = location.X.ToString() + "_" + location.Y.ToString() + ".bio";
-                string biopath = savePath + "\\" + biofileName;
+                string biopath = Path.Combine(savePath, biofileName);
                 if (File.Exists(biopath))
                 {
                     biome = new BiomeData(biopath);
@@ -1474,7 +1474,7 @@ namespace CoOpSpRpG
         private void loadTerrain()
         {
             string gridFileName = location.X.ToString() + "_" + location.Y.ToString() + ".grid";
-            string gridSavePath = savePath + "\\" + gridFileName;
+            string gridSavePath = Path.Combine(savePath, gridFileName);
 
             using (FileStream fs = new FileStream(gridSavePath, FileMode.Open, FileAccess.Read))
             {
@@ -1638,7 +1638,7 @@ namespace CoOpSpRpG
             if (mobilePopulation == null)
                 mobilePopulation = new List<WorldActor>();
             string popFileName = location.X.ToString() + "_" + location.Y.ToString() + ".pop";
-            string popSavePath = savePath + "\\" + popFileName;
+            string popSavePath = Path.Combine(savePath, popFileName);
 
             using (FileStream fs = new FileStream(popSavePath, FileMode.Open, FileAccess.Read))
             {

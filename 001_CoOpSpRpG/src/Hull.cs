@@ -123,7 +123,7 @@ namespace CoOpSpRpG
             this.length = 4 + height * width * 4;
             hashName = fileName;
             folderPath = path;
-            string filePath = folderPath + "\\" + hashName + ".hbin";
+            string filePath = Path.Combine(folderPath, hashName + ".hbin");
             // Cost is taken before the white-to-black pass below, so it sees the layout exactly as
             // it was passed in.
             ulong cost = getCost(botD);
@@ -191,7 +191,7 @@ namespace CoOpSpRpG
                     writeTex(bumpD, w, false);
                 }
             }
-            filePath = folderPath + "\\" + hashName + ".dbin";
+            filePath = Path.Combine(folderPath, hashName + ".dbin");
             using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
             {
                 using (BinaryWriter w = new BinaryWriter(fs))
@@ -205,7 +205,7 @@ namespace CoOpSpRpG
             costs[0] = cost;
             preview = new Texture2D(SCREEN_MANAGER.Device, width, height);
             preview.SetData<Color>(topD);
-            filePath = folderPath + "\\" + hashName + ".nbin";
+            filePath = Path.Combine(folderPath, hashName + ".nbin");
             using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
             {
                 using (BinaryWriter w = new BinaryWriter(fs))
@@ -226,7 +226,7 @@ namespace CoOpSpRpG
         {
             hashName = fileName;
             folderPath = path;
-            string filePath = folderPath + "\\" + hashName + ".hbin";
+            string filePath = Path.Combine(folderPath, hashName + ".hbin");
             if (File.Exists(filePath))
             {
                 
@@ -243,7 +243,7 @@ namespace CoOpSpRpG
                     }
                 }
 
-                filePath = folderPath + "\\" + hashName + ".nbin";
+                filePath = Path.Combine(folderPath, hashName + ".nbin");
                 if (File.Exists(filePath))
                 {
                     using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
@@ -268,7 +268,7 @@ namespace CoOpSpRpG
                     costs = new ulong[1];
                     costs[0] = 0;
                     
-                    filePath = folderPath + "\\" + hashName + ".nbin";
+                    filePath = Path.Combine(folderPath, hashName + ".nbin");
                     using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
                     {
                         using (BinaryWriter w = new BinaryWriter(fs))
@@ -294,8 +294,8 @@ namespace CoOpSpRpG
             }
             hashName = fileName;
             folderPath = path;
-            string oldFilePath = folderPath + "\\" + hashName + ".hbin";
-            string newFilePath = newPath + "\\" + hashName + ".hbin";
+            string oldFilePath = Path.Combine(folderPath, hashName + ".hbin");
+            string newFilePath = Path.Combine(newPath, hashName + ".hbin");
             if (File.Exists(oldFilePath))
             {
                 
@@ -323,8 +323,8 @@ namespace CoOpSpRpG
                     }
                 }
 
-                oldFilePath = folderPath + "\\" + hashName + ".nbin";
-                newFilePath = newPath + "\\" + hashName + ".nbin";
+                oldFilePath = Path.Combine(folderPath, hashName + ".nbin");
+                newFilePath = Path.Combine(newPath, hashName + ".nbin");
                 try
                 {
                     File.Move(oldFilePath, newFilePath);
@@ -356,7 +356,7 @@ namespace CoOpSpRpG
                     designs[0] = "default";
                     costs = new ulong[1];
                     costs[0] = 0;
-                    oldFilePath = newPath + "\\" + hashName + ".nbin";
+                    oldFilePath = Path.Combine(newPath, hashName + ".nbin");
                     using (FileStream fs = new FileStream(oldFilePath, FileMode.Create, FileAccess.Write))
                     {
                         using (BinaryWriter w = new BinaryWriter(fs))
@@ -368,8 +368,8 @@ namespace CoOpSpRpG
                     }
                 }
             }
-            oldFilePath = folderPath + "\\" + hashName + ".dbin";
-            newFilePath = newPath + "\\" + hashName + ".dbin";
+            oldFilePath = Path.Combine(folderPath, hashName + ".dbin");
+            newFilePath = Path.Combine(newPath, hashName + ".dbin");
             if (File.Exists(oldFilePath))
             {
                 try
@@ -388,7 +388,7 @@ namespace CoOpSpRpG
         public void pushToDatabase()
         {
             Color[] top = null, emit = null, spec = null, bump = null, bot = null;
-            string filePath = folderPath + "\\" + hashName + ".hbin";
+            string filePath = Path.Combine(folderPath, hashName + ".hbin");
             if (File.Exists(filePath))
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
@@ -465,7 +465,7 @@ namespace CoOpSpRpG
         public Ship spawnDesign(string design, bool loadTurrets)
         {
             Color[] top = null, emit = null, spec = null, bump = null, bot = null;
-            string filePath = folderPath + "\\" + hashName + ".hbin";
+            string filePath = Path.Combine(folderPath, hashName + ".hbin");
             if (File.Exists(filePath))
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
@@ -556,7 +556,7 @@ namespace CoOpSpRpG
         /// </summary>
         private void updateCost()
         {
-            using (FileStream fs = new FileStream(folderPath + "\\" + hashName + ".nbin", FileMode.Create, FileAccess.Write))
+            using (FileStream fs = new FileStream(Path.Combine(folderPath, hashName + ".nbin"), FileMode.Create, FileAccess.Write))
             {
                 using (BinaryWriter w = new BinaryWriter(fs))
                 {
@@ -679,7 +679,7 @@ namespace CoOpSpRpG
                 designs = newD;
                 costs = newC;
                 updateCost();
-                string filePath = folderPath + "\\" + hashName + ".dbin";
+                string filePath = Path.Combine(folderPath, hashName + ".dbin");
                 if (File.Exists(filePath))
                 {
                     using (FileStream fs = new FileStream(filePath, FileMode.Append, FileAccess.Write))
@@ -707,7 +707,7 @@ namespace CoOpSpRpG
                 // Overwrites in place at the same fixed offset. This holds only if designData has
                 // width * height pixels, or the record boundaries of the designs after it shift.
                 long modLength = index * length;
-                string filePath = folderPath + "\\" + hashName + ".dbin";
+                string filePath = Path.Combine(folderPath, hashName + ".dbin");
                 if (File.Exists(filePath))
                 {
                     using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Write))
@@ -777,7 +777,7 @@ namespace CoOpSpRpG
         public Color[] getTop()
         {
             Color[] top = null;
-            string filePath = folderPath + "\\" + hashName + ".hbin";
+            string filePath = Path.Combine(folderPath, hashName + ".hbin");
             if (File.Exists(filePath))
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
@@ -799,7 +799,7 @@ namespace CoOpSpRpG
             // is its index times length. Reading past the last record throws, and the catch below
             // turns that into null.
             long modLength = index * length;
-            string filePath = folderPath + "\\" + hashName + ".dbin";
+            string filePath = Path.Combine(folderPath, hashName + ".dbin");
             if (File.Exists(filePath))
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))

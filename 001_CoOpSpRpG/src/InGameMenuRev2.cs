@@ -393,7 +393,7 @@ namespace CoOpSpRpG
             deleteButt.baseColor = defaultUnder;
             deleteButt.fontColor = CONFIG.textColor;
 
-            DirectoryInfo saveFileDir = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\worldsaves\\");
+            DirectoryInfo saveFileDir = new DirectoryInfo(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"));
             // Only files matching *.wsav are listed. Each entry shows the name without the
             // extension and the last write time in the en-US "f" format.
             foreach (var file in saveFileDir.GetFiles("*.wsav"))
@@ -414,7 +414,7 @@ namespace CoOpSpRpG
             // This is the same listing as the save dialog, so both show the same files in the same
             // order.
             scrollLoadCanvas.elementList.Clear();
-            DirectoryInfo saveFileDir = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\worldsaves\\");
+            DirectoryInfo saveFileDir = new DirectoryInfo(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"));
             foreach (var file in saveFileDir.GetFiles("*.wsav"))
             {
                 string readableDate = file.LastWriteTime.ToString("f", CONFIG.culture_en_US);
@@ -859,7 +859,7 @@ namespace CoOpSpRpG
                 {
                     // The path is built from the entry name, so it matches the file listed by
                     // openSaveDia.
-                    string filePath = Directory.GetCurrentDirectory() + "\\worldsaves\\" + focusedSave.name + ".wsav";//this can throw an error if file in use                
+                    string filePath = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", focusedSave.name + ".wsav");//this can throw an error if file in use                
                     File.Delete(filePath);
                     openSaveDia(inp);
                 }

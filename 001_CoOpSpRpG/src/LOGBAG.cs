@@ -372,7 +372,7 @@ namespace CoOpSpRpG
         {
             string file = Path.GetFileNameWithoutExtension(fileName);
 
-            string copy = Directory.GetCurrentDirectory() + @"\Data\LOGENG" + file + ".tdb";
+            string copy = Path.Combine(Directory.GetCurrentDirectory(), "Data", "LOGENG" + file + ".tdb");
             copy = Path.GetFullPath(copy);
             // An existing export is never overwritten. A failed copy only raises an alert, and the
             // entry is still returned.

@@ -122,7 +122,7 @@ namespace CoOpSpRpG
             fileDialog.Title = "Select a save";
             fileDialog.Multiselect = false;
 
-            fileDialog.InitialDirectory = Directory.GetCurrentDirectory() + "\\worldsaves";
+            fileDialog.InitialDirectory = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves");
 
             if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {

@@ -241,14 +241,14 @@ namespace CoOpSpRpG
                         // startingUp clears.
                         if (PLAYER.currentWorld == null)
                         {
-                            string path = Directory.GetCurrentDirectory() + "\\worldsaves";
+                            string path = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves");
                             if (!Directory.Exists(path))
                             {
                                 Directory.CreateDirectory(path);
                             }
 
                             PLAYER.currentWorld = new WorldRev3(
-                                    path + "\\" + this.loadSelectName + ".wdb", true);
+                                    Path.Combine(path, this.loadSelectName + ".wdb"), true);
                             PROCESS_REGISTER.start();
                         }
                         else
@@ -692,8 +692,8 @@ namespace CoOpSpRpG
         /// </summary>
         private void newGame()
         {
-            string savepath = Directory.GetCurrentDirectory() + "\\worldsaves";
-            string designpath = Directory.GetCurrentDirectory() + "\\designs";
+            string savepath = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves");
+            string designpath = Path.Combine(Directory.GetCurrentDirectory(), "designs");
 
             if (!Directory.Exists(designpath))
             {
@@ -707,7 +707,7 @@ namespace CoOpSpRpG
 
             this.messageQueue.Enqueue("creating data structures");
             world = new WorldRev3(
-                savepath + "\\" + this.loadSelectName + ".wdb",false);
+                Path.Combine(savepath, this.loadSelectName + ".wdb"),false);
 
             game = new GameFile();
             // Each faction gets its own fixed numeric id. The player's freelancer faction is kept

@@ -118,9 +118,9 @@ namespace CoOpSpRpG
 
         public ModUploadScreen(GraphicsDevice device, string name) : base(device, name)
         {
-            // Path with a trailing backslash. selectFolder trims trailing backslashes on both
-            // sides before comparing, so "...\Data" and "...\Data\" count as the same folder.
-            dataDir = Directory.GetCurrentDirectory() + "\\" + "Data" + "\\";
+            // Path with a trailing separator. selectFolder trims trailing separators on both
+            // sides before comparing, so the folder with or without one counts as the same.
+            dataDir = Path.Combine(Directory.GetCurrentDirectory(), "Data") + Path.DirectorySeparatorChar;
             // Layout cursor. Each row adds to index, so moving a control shifts every control
             // placed after it. For example, idOverride sits at y=110, the agreement button at
             // y=160 and the folder button at y=210.
@@ -418,7 +418,7 @@ namespace CoOpSpRpG
         {
             using (var fbd = new FolderBrowserDialog())
             {
-                fbd.SelectedPath = Directory.GetCurrentDirectory() + "\\" + "Dumps" + "\\";
+                fbd.SelectedPath = Path.Combine(Directory.GetCurrentDirectory(), "Dumps") + Path.DirectorySeparatorChar;
                 DialogResult result = fbd.ShowDialog();
 
                 if (result == DialogResult.OK && !string.IsNullOrWhiteSpace(fbd.SelectedPath))
@@ -441,7 +441,7 @@ namespace CoOpSpRpG
             openFileDialog1.Filter = "PNG files|*.png";
             openFileDialog1.Title = "Select a preview image";
             openFileDialog1.Multiselect = false;
-            openFileDialog1.InitialDirectory = Directory.GetCurrentDirectory() + "\\" + "Profiles" + "\\";
+            openFileDialog1.InitialDirectory = Path.Combine(Directory.GetCurrentDirectory(), "Profiles") + Path.DirectorySeparatorChar;
 
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
@@ -473,8 +473,8 @@ namespace CoOpSpRpG
             if (dialogueSelectionPathOut != null)
             {
                 // Refuses the game's own Data folder. The comparison ignores case and trailing
-                // backslashes.
-                if (string.Equals(dialogueSelectionPathOut.TrimEnd('\\'), dataDir.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+                // separators.
+                if (string.Equals(dialogueSelectionPathOut.TrimEnd(Path.DirectorySeparatorChar), dataDir.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                 {
                     SCREEN_MANAGER.alerts.Enqueue("Please don't upload the data directory");
 

@@ -69,7 +69,7 @@ namespace CoOpSpRpG
         {
             // The path is built from the working directory rather than the executable's folder, so
             // the game must start with Content directly under it.
-            string text = System.IO.Directory.GetCurrentDirectory() + "\\Content\\";
+            string text = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "Content") + System.IO.Path.DirectorySeparatorChar;
             string filename = text + top + ".png";
             int width;
             int height;
@@ -101,7 +101,7 @@ namespace CoOpSpRpG
 
         private static void loadNodeContents(string name, string top, string bot, string bump, string spec)
         {
-            string text = System.IO.Directory.GetCurrentDirectory() + "\\Content\\";
+            string text = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "Content") + System.IO.Path.DirectorySeparatorChar;
             string filename = text + top + ".png";
             int width;
             int height;
@@ -124,7 +124,7 @@ namespace CoOpSpRpG
 
         private static void loadNodeContents(string name, string top, string bot, string bump)
         {
-            string text = System.IO.Directory.GetCurrentDirectory() + "\\Content\\";
+            string text = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "Content") + System.IO.Path.DirectorySeparatorChar;
             string filename = text + top + ".png";
             int width;
             int height;
@@ -142,7 +142,7 @@ namespace CoOpSpRpG
 
         private static void loadNodeContents(string name, string top, string bot)
         {
-            string text = System.IO.Directory.GetCurrentDirectory() + "\\Content\\";
+            string text = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "Content") + System.IO.Path.DirectorySeparatorChar;
             string filename = text + top + ".png";
             int width;
             int height;

@@ -52,7 +52,7 @@ namespace CoOpSpRpG
 
         public OggAudioTrackRev2(string fileName)
         {
-            string pathName = System.IO.Directory.GetCurrentDirectory() + "\\Music\\" + fileName;
+            string pathName = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "Music", fileName);
 
             //Checks if filename contains .ogg at the end
             if (!pathName.EndsWith(".ogg"))

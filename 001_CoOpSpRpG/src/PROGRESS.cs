@@ -44,7 +44,7 @@ namespace CoOpSpRpG
         {
             try
             {
-                string file1 = Directory.GetCurrentDirectory() + @"\progg.res";
+                string file1 = Path.Combine(Directory.GetCurrentDirectory(), "progg.res");
                 if (File.Exists(file1))
                     File.Delete(file1);
                 using (var writer = new FileStream(file1,FileMode.CreateNew))
@@ -67,7 +67,7 @@ namespace CoOpSpRpG
                 // its old contents.
                 if (ModsUnlocked.Count > 0)
                 {
-                    string file2 = Directory.GetCurrentDirectory() + @"\proggm.res";
+                    string file2 = Path.Combine(Directory.GetCurrentDirectory(), "proggm.res");
                     if (File.Exists(file2))
                         File.Delete(file2);
                     using (var writer = new FileStream(file2, FileMode.CreateNew))

@@ -1237,11 +1237,11 @@ namespace CoOpSpRpG
         /// same origin point.
         /// </summary>
         private void makePaths() {
-            string mainFile = Directory.GetCurrentDirectory() + "\\Data\\yellowzone2.dat";
+            string mainFile = Path.Combine(Directory.GetCurrentDirectory(), "Data", "yellowzone2.dat");
             yellowZone = BACKDROP.getPointList(new Point(280, -200), mainFile);
-            mainFile = Directory.GetCurrentDirectory() + "\\Data\\redzone2.dat";
+            mainFile = Path.Combine(Directory.GetCurrentDirectory(), "Data", "redzone2.dat");
             redZone = BACKDROP.getPointList(new Point(280, -200), mainFile);
-            mainFile = Directory.GetCurrentDirectory() + "\\Data\\redzone2_2.dat";
+            mainFile = Path.Combine(Directory.GetCurrentDirectory(), "Data", "redzone2_2.dat");
             redZone2 = BACKDROP.getPointList(new Point(280, -200), mainFile);
         }
     }

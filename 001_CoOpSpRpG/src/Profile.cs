@@ -33,10 +33,10 @@ namespace CoOpSpRpG
 
         public Profile(string path)
         {
-            // Only backslashes split the path, so a path using '/' is kept whole as the name.
-            if (path.Contains("\\"))
+            // Only the system's separator splits the path; a path without one is kept whole as the name.
+            if (path.Contains(Path.DirectorySeparatorChar))
             {
-                int loc = path.LastIndexOf("\\");
+                int loc = path.LastIndexOf(Path.DirectorySeparatorChar);
                 name = path.Substring(loc + 1);
             }
             else
@@ -124,7 +124,7 @@ namespace CoOpSpRpG
         public void save()
         {
             // The folder and every file name repeat name, so name must be usable as a folder name.
-            string fileroute = directory + "\\" + name;
+            string fileroute = Path.Combine(directory, name);
 
             if (!Directory.Exists(fileroute))
             {
@@ -133,7 +133,7 @@ namespace CoOpSpRpG
 
             // File layout: one byte turret count, one UInt16 per turret, then the crew byte. The
             // count must fit in a byte. FileMode.Create replaces an existing file.
-            using (FileStream stream = new FileStream(fileroute + "\\" + name + "Profile.tac", FileMode.Create))
+            using (FileStream stream = new FileStream(Path.Combine(fileroute, name + "Profile.tac"), FileMode.Create))
             {
                 using (BinaryWriter writer = new BinaryWriter(stream))
                 {
@@ -155,7 +155,7 @@ namespace CoOpSpRpG
             if (CONFIG.debugDesign)
             {
                 // Writes the mounts as C# enum text, "TurretType.X, " per turret.
-                using (FileStream stream = new FileStream(fileroute + "\\" + name + "Mounts.tac", FileMode.Create))
+                using (FileStream stream = new FileStream(Path.Combine(fileroute, name + "Mounts.tac"), FileMode.Create))
                 {
                     using (TextWriter textwriter = new StreamWriter(stream))
                     {
@@ -174,14 +174,14 @@ namespace CoOpSpRpG
             }
             // top and bot are always exported, so both must be set first; the other layers are
             // optional.
-            PNG_EXPORTER.TextureToPng(fileroute + "\\" + name + "Top.png", top);
-            PNG_EXPORTER.TextureToPng(fileroute + "\\" + name + "Bot.png", bot);
+            PNG_EXPORTER.TextureToPng(Path.Combine(fileroute, name + "Top.png"), top);
+            PNG_EXPORTER.TextureToPng(Path.Combine(fileroute, name + "Bot.png"), bot);
             if (emit != null)
-                PNG_EXPORTER.TextureToPng(fileroute + "\\" + name + "Emit.png", emit);
+                PNG_EXPORTER.TextureToPng(Path.Combine(fileroute, name + "Emit.png"), emit);
             if (spec != null)
-                PNG_EXPORTER.TextureToPng(fileroute + "\\" + name + "Spec.png", spec);
+                PNG_EXPORTER.TextureToPng(Path.Combine(fileroute, name + "Spec.png"), spec);
             if (bump != null)
-                PNG_EXPORTER.TextureToPng(fileroute + "\\" + name + "Bump.png", bump);
+                PNG_EXPORTER.TextureToPng(Path.Combine(fileroute, name + "Bump.png"), bump);
             SCREEN_MANAGER.debug1 = name + " saved to disk.";
 
         }

@@ -112,7 +112,7 @@ namespace CoOpSpRpG
                     Vector2 pos = new Vector2(SCREEN_MANAGER.Device.Viewport.Width / 2, 200);
                     // A worldsaves folder next to the working directory is what counts as an
                     // existing save; its contents are not checked.
-                    if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+                    if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
                     {
                         AnimatedButton ab = new AnimatedButton("Delete save", pos, 0, false);
                         ab.width = width;
@@ -126,7 +126,7 @@ namespace CoOpSpRpG
                         ab.position = new Vector2(pos.X - (ab.region.Width / 2), pos.Y);
                         buttons.Add(ab);
                     }
-                    if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+                    if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
                     {
                         pos = new Vector2(SCREEN_MANAGER.Device.Viewport.Width / 2, 250);
                         AnimatedButton ab = new AnimatedButton("Resume game", pos, 1, false);
@@ -420,11 +420,11 @@ namespace CoOpSpRpG
                             // recursively, then rebuilds the menu so "Delete save" turns back into
                             // "New game".
                             case 16:
-                                if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+                                if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
                                 {
                                     try
                                     {
-                                        Directory.Delete(Directory.GetCurrentDirectory() + "\\worldsaves", true);
+                                        Directory.Delete(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"), true);
                                     }
                                     catch
                                     {
@@ -440,7 +440,7 @@ namespace CoOpSpRpG
                             // check decides which one applies when clicked, not when the button
                             // was made.
                             case 0:
-                                if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+                                if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
                                 {
                                     this.setButtons(true);
                                 }

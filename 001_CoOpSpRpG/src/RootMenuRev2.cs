@@ -342,7 +342,7 @@ namespace CoOpSpRpG
                 profileMenu.AddButton("Edit Ship", SCREEN_MANAGER.white, 0, 4, 198, 28, new BasicButton.ClickEvent(actionEditProfile), SCREEN_MANAGER.FF16, subButtonColor);
             }
 
-            if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+            if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
             {
                 saveExist = true;
             }
@@ -558,11 +558,11 @@ namespace CoOpSpRpG
             // The list is cleared and built again from the *.wdb files each time the popup opens.
             // The folder is created first, so GetFiles never fails on a missing directory.
             scrollLoadCanvas.elementList.Clear();
-            if (!Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves\\"))
+            if (!Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
             {
-                Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\worldsaves\\");
+                Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"));
             }
-            DirectoryInfo d = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\worldsaves\\");
+            DirectoryInfo d = new DirectoryInfo(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"));
             FileInfo[] Files = d.GetFiles("*.wdb");
             foreach (FileInfo file in Files)
             {
@@ -855,11 +855,11 @@ namespace CoOpSpRpG
             // Deleting removes the whole worldsaves folder, with every world in it. Errors are
             // ignored, yet saveExist is still cleared. The campaign submenu is then shown again so
             // it matches the new state.
-            if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+            if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
             {
                 try
                 {
-                    Directory.Delete(Directory.GetCurrentDirectory() + "\\worldsaves", true);
+                    Directory.Delete(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"), true);
                 }
                 catch
                 {
@@ -956,7 +956,7 @@ namespace CoOpSpRpG
                     // A world counts as existing when the file <name>.wdb is found under
                     // worldsaves in the current directory. This is the same folder and extension
                     // that the load list reads.
-                    if (!File.Exists(Directory.GetCurrentDirectory() + "\\worldsaves\\" + loadScreen.loadSelectName + ".wdb"))
+                    if (!File.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", loadScreen.loadSelectName + ".wdb")))
                     {
                         CoOpSpRpG.SCREEN_MANAGER.goto_screen("loadWorld");
                     }
@@ -1022,7 +1022,7 @@ namespace CoOpSpRpG
 
         private void getHash()
         {
-            StreamWriter debugStream = new StreamWriter(Directory.GetCurrentDirectory() + @"\Dumps\nameDictionary.txt");
+            StreamWriter debugStream = new StreamWriter(Path.Combine(Directory.GetCurrentDirectory(), "Dumps", "nameDictionary.txt"));
 
             Texture2D tex;
             //loop through different ship hull sets
@@ -1525,7 +1525,7 @@ namespace CoOpSpRpG
                     //home menu
                     Vector2 campaignPos = new Vector2(SCREEN_MANAGER.Device.Viewport.Width / 2, 200);
                     int buttonSizeX = 80;
-                    if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+                    if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
                     {
                         AnimatedButton tempAniButton = new AnimatedButton("Delete save", campaignPos, 0, false);
                         tempAniButton.width = buttonSizeX;
@@ -1539,7 +1539,7 @@ namespace CoOpSpRpG
                         tempAniButton.position = new Vector2(campaignPos.X - tempAniButton.region.Width / 2, campaignPos.Y);
                         buttons.Add(tempAniButton);
                     }
-                    if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+                    if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
                     {
                         campaignPos = new Vector2(SCREEN_MANAGER.Device.Viewport.Width / 2, 250);
                         AnimatedButton tempAniButton = new AnimatedButton("Resume game", campaignPos, 1, false);
@@ -1749,7 +1749,7 @@ namespace CoOpSpRpG
 
             SOUND.killSessionAudio();
 
-            if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+            if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
             {
                 saveExist = true;
             }

@@ -60,8 +60,7 @@ namespace CoOpSpRpG
         public static void loadShipFlotillas(ConcurrentQueue<string> messages)
         {
             string searchDir = Directory.GetCurrentDirectory();
-            // The folder path is built with a backslash separator.
-            searchDir += "\\Templates";
+            searchDir = Path.Combine(searchDir, "Templates");
             if (!Directory.Exists(searchDir))
             {
                 Directory.CreateDirectory(searchDir);

@@ -2443,19 +2443,19 @@ namespace CoOpSpRpG
         /// </summary>
         private void makePaths()
         {
-            string filename = Directory.GetCurrentDirectory() + "\\Data\\yellowzone2.dat";
+            string filename = Path.Combine(Directory.GetCurrentDirectory(), "Data", "yellowzone2.dat");
             asteroidSpots = BACKDROP.getPointList(new Point(280, -200), filename);
 
-            filename = Directory.GetCurrentDirectory() + "\\Data\\greyzone2.dat";
+            filename = Path.Combine(Directory.GetCurrentDirectory(), "Data", "greyzone2.dat");
             cruiserSpots = BACKDROP.getPointList(new Point(280, -200), filename);
 
-            filename = Directory.GetCurrentDirectory() + "\\Data\\redzone2.dat";
+            filename = Path.Combine(Directory.GetCurrentDirectory(), "Data", "redzone2.dat");
             cruiserRaidSpots = BACKDROP.getPointList(new Point(280, -200), filename);
 
-            filename = Directory.GetCurrentDirectory() + "\\Data\\greyspawns.dat";
+            filename = Path.Combine(Directory.GetCurrentDirectory(), "Data", "greyspawns.dat");
             spawnSpots = BACKDROP.getPointList(new Point(280, -200), filename);
 
-            filename = Directory.GetCurrentDirectory() + "\\Data\\greenzone.dat";
+            filename = Path.Combine(Directory.GetCurrentDirectory(), "Data", "greenzone.dat");
             scienceDivisionSpots = BACKDROP.getPointList(new Point(280, -200), filename);
 
         }

@@ -589,9 +589,9 @@ namespace CoOpSpRpG {
         /// from the field and the height from the texture.
         /// </summary>
         public void debugWriteBot() {
-            if (!Directory.Exists(Directory.GetCurrentDirectory() + "\\Dumps"))
-                Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\Dumps");
-            using (FileStream writeStream = new FileStream(Directory.GetCurrentDirectory() + "\\Dumps\\shipbot.png",
+            if (!Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "Dumps")))
+                Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "Dumps"));
+            using (FileStream writeStream = new FileStream(Path.Combine(Directory.GetCurrentDirectory(), "Dumps", "shipbot.png"),
                 FileMode.Create))
                 bot.SaveAsPng(writeStream, Width, bot.Height);
         }

@@ -119,7 +119,7 @@ namespace CoOpSpRpG
             }
             Profile testProfile = PLAYER.profile;
             FlotillaCache flotilla = new FlotillaCache();
-            string filePath = Directory.GetCurrentDirectory() + "\\profiles\\" + PLAYER.profile.name + ".flt";
+            string filePath = Path.Combine(Directory.GetCurrentDirectory(), "profiles", PLAYER.profile.name + ".flt");
             flotilla.file = filePath;
             // The ship is rebuilt from the profile's saved layers, turrets and crew, not from the
             // tiles being edited on screen.

@@ -73,10 +73,10 @@ namespace CoOpSpRpG
                 }
                 if (freeColors.Count > 0)
                 {
-                    string folderPath = Directory.GetCurrentDirectory() + "\\Dumps\\free colors.txt";
-                    if (!System.IO.Directory.Exists(Directory.GetCurrentDirectory() + "\\Dumps\\"))
+                    string folderPath = Path.Combine(Directory.GetCurrentDirectory(), "Dumps", "free colors.txt");
+                    if (!System.IO.Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "Dumps")))
                     {
-                        System.IO.Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\Dumps\\");
+                        System.IO.Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "Dumps"));
                     }
                     using (FileStream fileStream = new FileStream(folderPath, FileMode.Create))
                     {
@@ -102,7 +102,7 @@ namespace CoOpSpRpG
             Color[][][] append1 = new Color[5][][];
             int width;
             int height;
-            Color[] pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory()+ "\\Content\\TilesMap0" + append + ".png", out width, out height);
+            Color[] pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap0" + append + ".png"), out width, out height);
             append1[0] = new Color[height][];
             int index = 0;
             for (int y = 0; y < height; ++y)
@@ -114,7 +114,7 @@ namespace CoOpSpRpG
                     ++index;
                 }
             }
-            pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory() + "\\Content\\TilesMap1" + append + ".png", out width, out height);
+            pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap1" + append + ".png"), out width, out height);
             append1[1] = new Color[height][];
             index = 0;
             for (int y = 0; y < height; ++y)
@@ -126,7 +126,7 @@ namespace CoOpSpRpG
                     ++index;
                 }
             }
-            pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory() + "\\Content\\TilesMap2" + append + ".png", out width, out height);
+            pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap2" + append + ".png"), out width, out height);
             append1[2] = new Color[height][];
             index = 0;
             for (int y = 0; y < height; ++y)
@@ -138,7 +138,7 @@ namespace CoOpSpRpG
                     ++index;
                 }
             }
-            pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory() + "\\Content\\TilesMap3" + append + ".png", out width, out height);
+            pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap3" + append + ".png"), out width, out height);
             append1[3] = new Color[height][];
             index = 0;
             for (int y = 0; y < height; ++y)
@@ -150,7 +150,7 @@ namespace CoOpSpRpG
                     ++index;
                 }
             }
-            pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory() + "\\Content\\TilesMap4" + append + ".png", out width, out height);
+            pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap4" + append + ".png"), out width, out height);
             append1[4] = new Color[height][];
             index = 0;
             for (int y = 0; y < height; ++y)

@@ -294,7 +294,7 @@ namespace CoOpSpRpG
             {
                 // The first run scatters Omen actors over the zone's grid points, each with a 40%
                 // chance. omenSpawned is saved, so a reload does not scatter them again.
-                List<Point> spots = BACKDROP.getPointList(new Point(0 + 280, 0 - 200), Directory.GetCurrentDirectory() + "\\Data\\redzone2.dat");
+                List<Point> spots = BACKDROP.getPointList(new Point(0 + 280, 0 - 200), Path.Combine(Directory.GetCurrentDirectory(), "Data", "redzone2.dat"));
                 foreach (Point pt in spots)
                 {
                     if (RANDOM.chance(0.4))

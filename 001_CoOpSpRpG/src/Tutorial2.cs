@@ -522,7 +522,7 @@ namespace CoOpSpRpG
             PLAYER.currentGame.completeQuest(this);
             // Loads the home base from a file beside the working directory. A missing file throws
             // here, after completeQuest has already run.
-            using (var stream = new FileStream(Directory.GetCurrentDirectory() + @"\Data\home_base.stn", FileMode.Open, FileAccess.Read))
+            using (var stream = new FileStream(Path.Combine(Directory.GetCurrentDirectory(), "Data", "home_base.stn"), FileMode.Open, FileAccess.Read))
             {
                 using (BinaryReader r = new BinaryReader(stream))
                 {

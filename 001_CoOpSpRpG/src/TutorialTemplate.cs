@@ -48,7 +48,7 @@ namespace CoOpSpRpG
                 if (imgNode != null)
                 {
                     // Keyed by page index; pages without an img have no entry.
-                    images.Add(i, path + "\\" + imgNode.Attributes["src"].Value);
+                    images.Add(i, Path.Combine(path, imgNode.Attributes["src"].Value));
                 }
                 XmlNode textNode = pages[i].SelectSingleNode("body");
                 if (textNode != null)

@@ -147,7 +147,7 @@ namespace WaywardExtensions
 						}
 						else//if this is being called from the editor
 						{
-							data = pngRead(Directory.GetCurrentDirectory() + "\\Content\\" + collideNames[n] + ".png", out width, out height);
+							data = pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", collideNames[n] + ".png"), out width, out height);
 							map = new bool[height * width];
 						}
 						Point texSize = new Point(width, height);

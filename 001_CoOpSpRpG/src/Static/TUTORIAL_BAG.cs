@@ -16,7 +16,7 @@ namespace CoOpSpRpG.Static
         {
             // The Tutorials folder must exist under the current directory, because GetDirectories
             // throws otherwise.
-            string FolderPath = Directory.GetCurrentDirectory() + "\\Tutorials";
+            string FolderPath = Path.Combine(Directory.GetCurrentDirectory(), "Tutorials");
 
             categories = new Dictionary<string, List<TutorialTemplate>>();
             messageQueue.Enqueue("Loading Tutorials");
