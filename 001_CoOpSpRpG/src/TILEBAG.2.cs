@@ -1,5 +1,4 @@
 using System;
-using ProjectFrankenstein.Metadata;
 using Microsoft.Xna.Framework;
 
 namespace CoOpSpRpG

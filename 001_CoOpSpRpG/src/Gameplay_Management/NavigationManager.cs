@@ -8,7 +8,6 @@ using QuikGraph;
 using QuikGraph.Algorithms.ShortestPath;
 using QuikGraph.Algorithms;
 using QuikGraph.Algorithms.Search;
-using QuikGraph.Collections;
 using QuikGraph.Algorithms.Services;
 using CoOpSpRpG.Static;
 
