@@ -539,10 +539,9 @@ namespace CoOpSpRpG
         public static void TextureToPng(string filePath, Texture2D texture)
         {
             // FileMode.Create replaces any existing file at filePath.
-            System.Drawing.Image img = textureToImage(texture);
             using (FileStream stream = new FileStream(filePath, FileMode.Create))
             {
-                img.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                texture.SaveAsPng(stream, texture.Width, texture.Height);
                 stream.Close();
             }
         }
