@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -123,7 +122,7 @@ namespace CoOpSpRpG
             fileDialog.Title = "Select a save";
             fileDialog.Multiselect = false;
 
-            fileDialog.InitialDirectory = Directory.GetCurrentDirectory() + "\\worldsaves";
+            fileDialog.InitialDirectory = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves");
 
             if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {

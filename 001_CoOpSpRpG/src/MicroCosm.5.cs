@@ -7,13 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using System.Collections.Concurrent;
-using FarseerPhysics;
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Factories;
-using FarseerPhysics.Dynamics.Contacts;
-using ProjectMercury;
-using ProjectMercury.Emitters;
-using ProjectMercury.Renderers;
 
 namespace CoOpSpRpG
 {

@@ -342,7 +342,7 @@ namespace CoOpSpRpG
                 profileMenu.AddButton("Edit Ship", SCREEN_MANAGER.white, 0, 4, 198, 28, new BasicButton.ClickEvent(actionEditProfile), SCREEN_MANAGER.FF16, subButtonColor);
             }
 
-            if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+            if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
             {
                 saveExist = true;
             }
@@ -558,11 +558,11 @@ namespace CoOpSpRpG
             // The list is cleared and built again from the *.wdb files each time the popup opens.
             // The folder is created first, so GetFiles never fails on a missing directory.
             scrollLoadCanvas.elementList.Clear();
-            if (!Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves\\"))
+            if (!Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
             {
-                Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\worldsaves\\");
+                Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"));
             }
-            DirectoryInfo d = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\worldsaves\\");
+            DirectoryInfo d = new DirectoryInfo(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"));
             FileInfo[] Files = d.GetFiles("*.wdb");
             foreach (FileInfo file in Files)
             {
@@ -667,10 +667,10 @@ namespace CoOpSpRpG
             // Height keeps the tallest monitor, starting from 720. Width adds up the widths of all
             // monitors, so a window may span several screens. For example, two 1920x1080 monitors
             // give 3840 wide by 1080 high.
-            for (int i = 0; i < System.Windows.Forms.Screen.AllScreens.Count(); i++)
+            for (int i = 0; i < GraphicsAdapter.Adapters.Count; i++)
             {
-                maxHeight = Math.Max(maxHeight, System.Windows.Forms.Screen.AllScreens[i].Bounds.Height);
-                maxWidth = maxWidth + System.Windows.Forms.Screen.AllScreens[i].Bounds.Width;
+                maxHeight = Math.Max(maxHeight, GraphicsAdapter.Adapters[i].CurrentDisplayMode.Height);
+                maxWidth = maxWidth + GraphicsAdapter.Adapters[i].CurrentDisplayMode.Width;
             }
 
             // Typed values are parsed as floats and then truncated to whole numbers. The lower
@@ -767,14 +767,13 @@ namespace CoOpSpRpG
         /// </summary>
         public void loadSettings()
         {
-            // Borderless is not a graphics-device mode, so it is detected from the border style of
-            // the Windows Forms window.
-            var form = Form.FromHandle(SCREEN_MANAGER.game.Window.Handle).FindForm();
+            // Borderless is not a graphics-device mode, so it is detected from the game window.
+            var form = SCREEN_MANAGER.game.Window;
             if (SCREEN_MANAGER.graphics.IsFullScreen)
             {
                 settings_FullScreen.state = true;
             }
-            else if (!SCREEN_MANAGER.graphics.IsFullScreen && form.FormBorderStyle == FormBorderStyle.None)
+            else if (!SCREEN_MANAGER.graphics.IsFullScreen && form.IsBorderless)
             {
                 settings_Borderless.state = true;
             }
@@ -856,11 +855,11 @@ namespace CoOpSpRpG
             // Deleting removes the whole worldsaves folder, with every world in it. Errors are
             // ignored, yet saveExist is still cleared. The campaign submenu is then shown again so
             // it matches the new state.
-            if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+            if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
             {
                 try
                 {
-                    Directory.Delete(Directory.GetCurrentDirectory() + "\\worldsaves", true);
+                    Directory.Delete(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"), true);
                 }
                 catch
                 {
@@ -957,7 +956,7 @@ namespace CoOpSpRpG
                     // A world counts as existing when the file <name>.wdb is found under
                     // worldsaves in the current directory. This is the same folder and extension
                     // that the load list reads.
-                    if (!File.Exists(Directory.GetCurrentDirectory() + "\\worldsaves\\" + loadScreen.loadSelectName + ".wdb"))
+                    if (!File.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", loadScreen.loadSelectName + ".wdb")))
                     {
                         CoOpSpRpG.SCREEN_MANAGER.goto_screen("loadWorld");
                     }
@@ -1023,7 +1022,7 @@ namespace CoOpSpRpG
 
         private void getHash()
         {
-            StreamWriter debugStream = new StreamWriter(Directory.GetCurrentDirectory() + @"\Dumps\nameDictionary.txt");
+            StreamWriter debugStream = new StreamWriter(Path.Combine(Directory.GetCurrentDirectory(), "Dumps", "nameDictionary.txt"));
 
             Texture2D tex;
             //loop through different ship hull sets
@@ -1246,31 +1245,31 @@ namespace CoOpSpRpG
         private void actionVisitDiscord(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://chat.example/invite");
+            System.Diagnostics.Process.Start("https://chat.example/invite");
         }
 
         private void actionVisitTwitter(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://social.example/gamedevs");
+            System.Diagnostics.Process.Start("https://social.example/gamedevs");
         }
 
         private void actionVisitFacebook(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://community.example/gamepage/");
+            System.Diagnostics.Process.Start("https://community.example/gamepage/");
         }
 
         private void actionVisitAMD(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("http://www.abvent.com/support/faq/1606-how-to-change-graphics-card-settings-to-use-your-dedicated-gpu-with-artlantis-on-windows-computer.html");
+            System.Diagnostics.Process.Start("http://www.abvent.com/support/faq/1606-how-to-change-graphics-card-settings-to-use-your-dedicated-gpu-with-artlantis-on-windows-computer.html");
         }
 
         private void actionVisitNvidia(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            Process.Start("https://wiki.example/Set_ModLab_to_use_Dedicated_Graphics");
+            System.Diagnostics.Process.Start("https://wiki.example/Set_ModLab_to_use_Dedicated_Graphics");
         }
 
         private void actionUploadFlotilla(Object sender)
@@ -1283,7 +1282,7 @@ namespace CoOpSpRpG
             if (!CONFIG.openMP)
             {
                 SCREEN_MANAGER.GameSounds[1].play();
-                Process.Start("https://wiki.example/Main_Page");
+                System.Diagnostics.Process.Start("https://wiki.example/Main_Page");
             }
             else
             {
@@ -1526,7 +1525,7 @@ namespace CoOpSpRpG
                     //home menu
                     Vector2 campaignPos = new Vector2(SCREEN_MANAGER.Device.Viewport.Width / 2, 200);
                     int buttonSizeX = 80;
-                    if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+                    if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
                     {
                         AnimatedButton tempAniButton = new AnimatedButton("Delete save", campaignPos, 0, false);
                         tempAniButton.width = buttonSizeX;
@@ -1540,7 +1539,7 @@ namespace CoOpSpRpG
                         tempAniButton.position = new Vector2(campaignPos.X - tempAniButton.region.Width / 2, campaignPos.Y);
                         buttons.Add(tempAniButton);
                     }
-                    if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+                    if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
                     {
                         campaignPos = new Vector2(SCREEN_MANAGER.Device.Viewport.Width / 2, 250);
                         AnimatedButton tempAniButton = new AnimatedButton("Resume game", campaignPos, 1, false);
@@ -1750,7 +1749,7 @@ namespace CoOpSpRpG
 
             SOUND.killSessionAudio();
 
-            if (Directory.Exists(Directory.GetCurrentDirectory() + "\\worldsaves"))
+            if (Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves")))
             {
                 saveExist = true;
             }
@@ -1776,7 +1775,7 @@ namespace CoOpSpRpG
             // Init subscribes to KeyPress each time the screen is entered, and Shutdown takes the
             // handler off again. A missing Shutdown would leave a second subscription, and every
             // character would then be typed twice.
-            SCREEN_MANAGER.game.winForm.KeyPress += new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
             resize();
 
             return base.Init();
@@ -1786,7 +1785,7 @@ namespace CoOpSpRpG
         {
             // A new delegate for the same method and the same target is equal to the one added in
             // Init, so this line does remove that subscription.
-            SCREEN_MANAGER.game.winForm.KeyPress -= new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             backdrop = null;
         }
 
@@ -1912,9 +1911,9 @@ namespace CoOpSpRpG
             base.Update(elapsed);
         }
 
-        void Window_TextInput(object sender, KeyPressEventArgs e)
+        void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            this.keyboardCharacterEntered(e.KeyChar);
+            this.keyboardCharacterEntered(e.Character);
         }
 
         private void keyboardCharacterEntered(char character)
