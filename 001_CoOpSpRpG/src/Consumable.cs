@@ -12,6 +12,10 @@ namespace CoOpSpRpG
         public ConsumableType action;
         public float duration = 120f;
         public float pixelsPersec = 120f;
+        public Consumable() : this(ConsumableType.patch)
+        {
+        }
+
         public Consumable(ConsumableType act)
         {
             refineValue = 2500;

@@ -10,7 +10,7 @@ namespace CoOpSpRpG
     /// pipelines from its station type. `update` runs the `logic` pipeline, and
     /// `writeData`/`readData` persist its state.
     /// </summary>
-    public class EconomyNode
+    public partial class EconomyNode
     {
         public UInt64 id;
         public EconomicStationType type;
