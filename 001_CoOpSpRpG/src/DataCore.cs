@@ -55,7 +55,7 @@ namespace CoOpSpRpG
             type = InventoryItemType.data_core;
             skillID = 5;
             refineValue = (uint)(500 * Math.Max(1, tier));
-            iconArtSource = new Rectangle(448, 0, 64, 64);
+            iconArtSource = new Rectangle(576, 0, 64, 64);
         }
 
         public void addCategory(int category)

@@ -19,7 +19,7 @@ namespace CoOpSpRpG
             type = InventoryItemType.mining_laser;
             skillID = 1;
             refineValue = 100;
-            iconArtSource = new Rectangle(128, 64, 64, 64);
+            iconArtSource = new Rectangle(320, 64, 64, 64);
             toolTip = new ToolTip();
             toolTip.cost = SCREEN_MANAGER.formatCreditString(refineValue);
             toolTip.tip = "Mining laser";

@@ -45,7 +45,7 @@ namespace CoOpSpRpG
         {
             type = InventoryItemType.fire_extinguisher_2;
             skillID = 7;
-            iconArtSource = new Rectangle(192, 64, 64, 64);
+            iconArtSource = new Rectangle(384, 64, 64, 64);
             timePerPoint = 0.2f;
             range = 96;
             refineValue = 50;

@@ -34,7 +34,7 @@ namespace CoOpSpRpG
         void setup()
         {
             type = InventoryItemType.junk_data;
-            iconArtSource = new Rectangle(576, 0, 64, 64);
+            iconArtSource = new Rectangle(768, 0, 64, 64);
         }
 
         void setTip()

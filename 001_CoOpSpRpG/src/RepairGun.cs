@@ -56,7 +56,7 @@ namespace CoOpSpRpG
         {
             type = InventoryItemType.repair_gun;
             skillID = 6;
-            iconArtSource = new Rectangle(64, 64, 64, 64);
+            iconArtSource = new Rectangle(0, 64, 64, 64);
             repairAmt = 30;
             gooRate = 1.0 / (255.0 * 8.0);
             timePerPoint = 0.5f;

@@ -36,7 +36,7 @@ namespace CoOpSpRpG
             type = InventoryItemType.data_chip;
             skillID = 5;
             refineValue = (uint)Math.Max(0, LOOTBAG.getRewardCost(lootId));
-            iconArtSource = new Rectangle(512, 0, 64, 64);
+            iconArtSource = new Rectangle(704, 0, 64, 64);
         }
 
         /// <summary>
