@@ -10,8 +10,8 @@ namespace CoOpSpRpG
         /// <summary>
         /// Economy step that trades: it lists the sold goods in stock as wares and offers to buy
         /// the purchased goods up to capacity, and sets both prices from how full the node's stock
-        /// is. A full stock sells cheap and buys cheap, an empty one the reverse; the node pays more
-        /// for critical inputs running low and sells its own produced goods cheaper.
+        /// is: a full stock sells and buys cheap, an empty one dear. The node pays more for critical
+        /// inputs running low and sells its own produced goods cheaper.
         /// </summary>
         public class EconTradeGoods : EconomyLogic, EconomyData, EconomySales
         {
@@ -37,24 +37,34 @@ namespace CoOpSpRpG
                 foreach (InventoryItemType t in sold)
                 {
                     uint value;
-                    if (!ITEMBAG.defaultValues.TryGetValue(t, out value))
-                        continue;
-                    float mult = 1.5f - fill(node, t);
-                    if (produced.Contains(t))
-                        mult -= 0.25f;
-                    node.salesPrices[t] = value * mult;
+                    if (ITEMBAG.defaultValues.TryGetValue(t, out value))
+                        node.salesPrices[t] = value * priceMult(node, t);
                 }
                 foreach (InventoryItemType t in purchased)
                 {
                     uint value;
-                    if (!ITEMBAG.defaultValues.TryGetValue(t, out value))
-                        continue;
-                    float f = fill(node, t);
-                    float mult = 1.25f - 0.5f * f;
-                    if (critical.Contains(t))
-                        mult += 0.25f * (1f - f);
-                    node.offerPrices[t] = value * mult;
+                    if (ITEMBAG.defaultValues.TryGetValue(t, out value))
+                    {
+                        // The node pays less than it asks for the same good, so nothing can be
+                        // bought from it and sold straight back at a profit.
+                        float offer = value * priceMult(node, t) * 0.8f;
+                        if (critical.Contains(t))
+                            offer += value * 0.25f * (1f - fill(node, t));
+                        node.offerPrices[t] = offer;
+                    }
                 }
+            }
+
+            /// <summary>
+            /// 1.5 times the default value with no stock down to 0.5 times when full; produced
+            /// goods 20% less.
+            /// </summary>
+            float priceMult(EconomyNode node, InventoryItemType t)
+            {
+                float mult = 1.5f - fill(node, t);
+                if (produced.Contains(t))
+                    mult *= 0.8f;
+                return mult;
             }
 
             public void listWares(EconomyNode node, Dictionary<InventoryItem, int> inventory, Dictionary<InventoryItem, float> price)
