@@ -1,0 +1,215 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace CoOpSpRpG
+{
+    /// <summary>
+    /// Layered explosion shockwaves: each AddParticle places one wave quad whose colours, mass,
+    /// radius and distortion the effect animates over the particle's age; waves are dropped
+    /// Duration seconds after they start.
+    /// </summary>
+    public abstract class ShockwaveSystemAdv
+    {
+        protected ContentManager content;
+        protected GraphicsDevice graphicsDevice;
+
+        protected Effect particleEffect;
+        protected EffectParameter effectViewParameter;
+        protected EffectParameter effectProjectionParameter;
+        protected EffectParameter effectViewportScaleParameter;
+        protected EffectParameter effectTimeParameter;
+
+        protected string TextureName;
+        protected int MaxParticles = 200;
+        protected TimeSpan Duration = TimeSpan.FromSeconds(1);
+        protected BlendState Blending = BlendState.Additive;
+
+        ShockwaveVertex[] particles;
+        short[] indices;
+        protected int firstActiveParticle;
+        protected int firstFreeParticle;
+        protected float currentTime;
+
+        protected ShockwaveSystemAdv(ContentManager content, GraphicsDevice graphicsDevice)
+        {
+            this.content = content;
+            this.graphicsDevice = graphicsDevice;
+            InitializeSettings();
+            particles = new ShockwaveVertex[MaxParticles * 4];
+            indices = new short[MaxParticles * 6];
+            for (int i = 0; i < MaxParticles; i++)
+            {
+                particles[i * 4 + 0].Corner = new Vector2(-1, -1);
+                particles[i * 4 + 1].Corner = new Vector2(1, -1);
+                particles[i * 4 + 2].Corner = new Vector2(1, 1);
+                particles[i * 4 + 3].Corner = new Vector2(-1, 1);
+                indices[i * 6 + 0] = (short)(i * 4 + 0);
+                indices[i * 6 + 1] = (short)(i * 4 + 1);
+                indices[i * 6 + 2] = (short)(i * 4 + 2);
+                indices[i * 6 + 3] = (short)(i * 4 + 0);
+                indices[i * 6 + 4] = (short)(i * 4 + 2);
+                indices[i * 6 + 5] = (short)(i * 4 + 3);
+            }
+            LoadParticleEffect();
+        }
+
+        protected abstract void InitializeSettings();
+
+        protected virtual void LoadParticleEffect()
+        {
+            particleEffect = content.Load<Effect>("ShockwaveEffect").Clone();
+            EffectParameterCollection parameters = particleEffect.Parameters;
+            effectViewParameter = parameters["View"];
+            effectProjectionParameter = parameters["Projection"];
+            effectViewportScaleParameter = parameters["ViewportScale"];
+            effectTimeParameter = parameters["CurrentTime"];
+            parameters["Duration"].SetValue((float)Duration.TotalSeconds);
+            parameters["Texture"].SetValue(content.Load<Texture2D>(TextureName));
+        }
+
+        public void setCamera(Matrix view)
+        {
+            effectViewParameter.SetValue(view);
+        }
+
+        public void setProjection(Matrix projection)
+        {
+            effectProjectionParameter.SetValue(projection);
+        }
+
+        /// <summary>
+        /// Adds one wave: core and rim colours, mass and radius curves (z/w randomise them), three
+        /// glow colours, distortion shape, timing and offsets, as the effect reads them.
+        /// </summary>
+        public void AddParticle(Vector3 position, Color coreColor, Color rimColor, Vector4 mass, Vector4 radius,
+            Color glowA, Color glowB, Color glowC, Vector4 distortion, Vector2 scale, float fade, float delay,
+            Vector2 drift, Vector2 size)
+        {
+            int nextFreeParticle = firstFreeParticle + 1;
+            if (nextFreeParticle >= MaxParticles)
+            {
+                nextFreeParticle = 0;
+            }
+            if (nextFreeParticle == firstActiveParticle)
+            {
+                return;
+            }
+            for (int i = 0; i < 4; i++)
+            {
+                int v = firstFreeParticle * 4 + i;
+                particles[v].Position = position;
+                particles[v].Time = currentTime;
+                particles[v].CoreColor = coreColor;
+                particles[v].RimColor = rimColor;
+                particles[v].GlowA = glowA;
+                particles[v].GlowB = glowB;
+                particles[v].GlowC = glowC;
+                particles[v].Mass = mass;
+                particles[v].Radius = radius;
+                particles[v].Distortion = distortion;
+                particles[v].Scale = scale;
+                particles[v].Timing = new Vector2(fade, delay);
+                particles[v].Drift = drift;
+                particles[v].Size = size;
+            }
+            firstFreeParticle = nextFreeParticle;
+        }
+
+        public void update(float elapsed)
+        {
+            currentTime += elapsed;
+            float particleDuration = (float)Duration.TotalSeconds;
+            while (firstActiveParticle != firstFreeParticle)
+            {
+                if (currentTime - particles[firstActiveParticle * 4].Time < particleDuration)
+                {
+                    break;
+                }
+                firstActiveParticle++;
+                if (firstActiveParticle >= MaxParticles)
+                {
+                    firstActiveParticle = 0;
+                }
+            }
+        }
+
+        public void draw()
+        {
+            if (firstActiveParticle == firstFreeParticle)
+            {
+                return;
+            }
+            GraphicsDevice device = graphicsDevice;
+            device.BlendState = Blending;
+            device.DepthStencilState = DepthStencilState.DepthRead;
+            device.RasterizerState = RasterizerState.CullNone;
+            effectViewportScaleParameter.SetValue(new Vector2(0.5f / device.Viewport.AspectRatio, -0.5f));
+            effectTimeParameter.SetValue(currentTime);
+            foreach (EffectPass pass in particleEffect.CurrentTechnique.Passes)
+            {
+                pass.Apply();
+                if (firstActiveParticle < firstFreeParticle)
+                {
+                    drawRange(device, firstActiveParticle, firstFreeParticle);
+                }
+                else
+                {
+                    drawRange(device, firstActiveParticle, MaxParticles);
+                    if (firstFreeParticle > 0)
+                    {
+                        drawRange(device, 0, firstFreeParticle);
+                    }
+                }
+            }
+            device.DepthStencilState = DepthStencilState.Default;
+        }
+
+        void drawRange(GraphicsDevice device, int start, int end)
+        {
+            device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, particles, start * 4, (end - start) * 4,
+                indices, 0, (end - start) * 2, ShockwaveVertex.VertexDeclaration);
+        }
+    }
+
+    /// <summary>
+    /// One corner of a shockwave quad: 8 + 12 + 4 + 5 * 4 + 3 * 16 + 4 * 8 = 124 bytes.
+    /// </summary>
+    public struct ShockwaveVertex
+    {
+        public Vector2 Corner;
+        public Vector3 Position;
+        public float Time;
+        public Color CoreColor;
+        public Color RimColor;
+        public Color GlowA;
+        public Color GlowB;
+        public Color GlowC;
+        public Vector4 Mass;
+        public Vector4 Radius;
+        public Vector4 Distortion;
+        public Vector2 Scale;
+        public Vector2 Timing;
+        public Vector2 Drift;
+        public Vector2 Size;
+
+        public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(
+            new VertexElement(0, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0),
+            new VertexElement(8, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+            new VertexElement(20, VertexElementFormat.Single, VertexElementUsage.TextureCoordinate, 1),
+            new VertexElement(24, VertexElementFormat.Color, VertexElementUsage.Color, 0),
+            new VertexElement(28, VertexElementFormat.Color, VertexElementUsage.Color, 1),
+            new VertexElement(32, VertexElementFormat.Color, VertexElementUsage.Color, 2),
+            new VertexElement(36, VertexElementFormat.Color, VertexElementUsage.Color, 3),
+            new VertexElement(40, VertexElementFormat.Color, VertexElementUsage.Color, 4),
+            new VertexElement(44, VertexElementFormat.Vector4, VertexElementUsage.TextureCoordinate, 2),
+            new VertexElement(60, VertexElementFormat.Vector4, VertexElementUsage.TextureCoordinate, 3),
+            new VertexElement(76, VertexElementFormat.Vector4, VertexElementUsage.TextureCoordinate, 4),
+            new VertexElement(92, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 5),
+            new VertexElement(100, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 6),
+            new VertexElement(108, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 7),
+            new VertexElement(116, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 8)
+        );
+    }
+}
