@@ -21,5 +21,6 @@ namespace CoOpSpRpG
         public virtual void drawAdd(SpriteBatch batch) { }
         public virtual void drawLine(LineBatch line) { }
         public virtual void drawBeam(LineBatch line) { }
+        public virtual void resetPhase() { }
     }
 }

@@ -558,6 +558,8 @@ namespace CoOpSpRpG
             a[281] = Content.Load<Texture2D>("des_ic_off");
             a[282] = Content.Load<Texture2D>("des_ic_mov");
             a[283] = Content.Load<Texture2D>("des_ic_pow");
+            foreach (MenuArts id in Enum.GetValues(typeof(MenuArts)))
+                a[(int)id] = Content.Load<Texture2D>(id.ToString());
             a[284] = Content.Load<Texture2D>("des_ic_hal");
             a[285] = Content.Load<Texture2D>("des_ic_str");
             a[286] = Content.Load<Texture2D>("small_mod_under");

@@ -16,6 +16,7 @@ namespace CoOpSpRpG
   {
     high = 0,
     normal = 1,
+    off = 2,
   }
   /// <summary>
   /// Rendering work for one ship's interior, kept for the given lifespan.

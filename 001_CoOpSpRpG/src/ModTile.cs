@@ -72,6 +72,15 @@ namespace CoOpSpRpG
         /// </summary>
         public Int32 tileSheet;
 
+        /// <summary>
+        /// Sheets of SCREEN_MANAGER.TileArt that tileSheet can name; shield tiles are cut from the
+        /// main sheet.
+        /// </summary>
+        public enum TILESHEET
+        {
+            shields = 0,
+        }
+
 
         /// <summary>
         /// this tile's connections cannot be passed-through

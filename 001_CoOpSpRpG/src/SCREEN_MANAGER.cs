@@ -53,6 +53,10 @@ namespace CoOpSpRpG
         public static Texture2D placeholder;
         public static Texture2D[] MenuArt;
         public static Texture2D[] GameArt;
+        /// <summary>
+        /// Side in pixels of one cell of the item icon sheet.
+        /// </summary>
+        public const int gridSize = 64;
         public static Texture2D[] CloudAssets;
         public static Texture2D[] TileArt;
         public static Texture2D[] TextureTiles;

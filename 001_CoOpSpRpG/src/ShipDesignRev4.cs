@@ -18,6 +18,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using static CoOpSpRpG.ModuleBrush;
+using WaywardExtensions;
 
 namespace CoOpSpRpG
 {

@@ -59,7 +59,7 @@ namespace CoOpSpRpG
                 // The light grows with the timer: at gateWayTimer 0.5 the first component is 0 and
                 // the radius-like value 250; at 1.0 they are 1 and 500. Below 0.5 the Max keeps
                 // the first component at 0.
-                LIGHTBAG.add(PLAYER.currentSession.gateSpot, color, new Vector2(1f * Math.Max((gateWayTimer- 0.5f)*2,0), 500f * gateWayTimer));
+                LIGHTBAG.bid(PLAYER.currentSession.gateSpot, color, new Vector2(1f * Math.Max((gateWayTimer- 0.5f)*2,0), 500f * gateWayTimer));
             }
 
             //handle backdrop and glows

@@ -388,7 +388,7 @@ namespace WaywardExtensions
 
 		#region math stuff
 
-		public static float spikeFunction(float phase)
+		public static float spikeFunction(this float phase)
 		{
 			
 			// This is phase² · 100^(-2.8·phase) · 310. It starts at 0 and peaks at about 1.0 near
@@ -542,7 +542,7 @@ namespace WaywardExtensions
 		#endregion
 
 		#region UI helpers
-		public static Rectangle insetRectangle(Rectangle input, int offset)
+		public static Rectangle insetRectangle(this Rectangle input, int offset)
 		{
 			// An offset above half the width or height yields a negative size.
 			return new Rectangle(input.X + offset, input.Y + offset, input.Width - (offset * 2), input.Height - (offset * 2));
@@ -808,7 +808,7 @@ namespace WaywardExtensions
 			return (float)Math.Atan2(angleVector.X, -angleVector.Y);
 		}
 
-		public static float Gethypotenuse(float A, float B)
+		public static float Gethypotenuse(this float A, float B)
 		{
 			return (float)Math.Sqrt(A * A + B * B);
 		}
@@ -820,7 +820,7 @@ namespace WaywardExtensions
 			return new Vector2((float)Math.Cos(angle), -(float)Math.Sin(angle));
 		}
 
-		public static string FirstLetterToUpper(string str)
+		public static string FirstLetterToUpper(this string str)
 		{
 			if (str == null)
 			{
@@ -836,13 +836,13 @@ namespace WaywardExtensions
 		/// <summary>
 		/// Takes a position in world space and returns it relative to the given world matrix.
 		/// </summary>
-		public static Vector2 WorldSpaceToLocal(Vector2 worldPos, Matrix worldMatrix)
+		public static Vector2 WorldSpaceToLocal(this Vector2 worldPos, Matrix worldMatrix)
 		{
 			Matrix inverse = Matrix.Invert(worldMatrix);
 			return Vector2.Transform(worldPos, inverse);
 		}
 
-		public static float BoundingboxToRadius(Rectangle boundingBox)
+		public static float BoundingboxToRadius(this Rectangle boundingBox)
 		{
 			// This returns the full diagonal, not half of it. Example: 30×40 gives 50.
 			return (float)Math.Sqrt(boundingBox.Width * boundingBox.Width + boundingBox.Height * boundingBox.Height);
@@ -902,7 +902,7 @@ namespace WaywardExtensions
 		/// <summary>
 		/// Takes a vector and returns the angle of that vector in a clockwise order.
 		/// </summary>
-		public static float VectorToAngle(Vector2 vector)
+		public static float VectorToAngle(this Vector2 vector)
 		{
 			// resolved div by zero error in fringe cases
 			if (vector == Vector2.Zero)
@@ -959,7 +959,7 @@ namespace WaywardExtensions
 		/// <summary>
 		/// Parses a hex string into a color.
 		/// </summary>
-		public static Color ParseColor(string hexString)
+		public static Color ParseColor(this string hexString)
 		{
 			// remove the # at the front
 			if (hexString.StartsWith("#"))

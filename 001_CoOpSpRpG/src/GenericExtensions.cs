@@ -1,0 +1,49 @@
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace CoOpSpRpG
+{
+    /// <summary>
+    /// Extension methods the game calls on framework types.
+    /// </summary>
+    public static class GenericExtensions
+    {
+        static readonly FieldInfo sortModeField = typeof(SpriteBatch).GetField("_sortMode", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo effectField = typeof(SpriteBatch).GetField("_effect", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo batcherField = typeof(SpriteBatch).GetField("_batcher", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly MethodInfo setupMethod = typeof(SpriteBatch).GetMethod("Setup", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>
+        /// Draws the sprites queued so far with the current device state and effect technique,
+        /// and keeps the batch open, so the caller can change state for the sprites that follow.
+        /// </summary>
+        public static void ForceFlush(this SpriteBatch batch)
+        {
+            SpriteSortMode sortMode = (SpriteSortMode)sortModeField.GetValue(batch);
+            if (sortMode == SpriteSortMode.Immediate)
+            {
+                return;
+            }
+            setupMethod.Invoke(batch, null);
+            object batcher = batcherField.GetValue(batch);
+            batcher.GetType().GetMethod("DrawBatch").Invoke(batcher, new object[] { sortMode, effectField.GetValue(batch) });
+        }
+
+        extension(Color)
+        {
+            /// <summary>
+            /// Black with zero alpha, as XNA named it.
+            /// </summary>
+            public static Color TransparentBlack => Color.Transparent;
+        }
+
+        /// <summary>
+        /// The module whose tile colour this is, or null.
+        /// </summary>
+        public static Module getModule(this Color color)
+        {
+            return TILEBAG.getModule(color);
+        }
+    }
+}
