@@ -30,6 +30,23 @@ namespace CoOpSpRpG
             batcher.GetType().GetMethod("DrawBatch").Invoke(batcher, new object[] { sortMode, effectField.GetValue(batch) });
         }
 
+        /// <summary>
+        /// XNA's all-optional Draw: a destination rectangle, when given, takes the place of
+        /// position and scale; missing values default to no offset, unit scale and white.
+        /// </summary>
+        public static void Draw(this SpriteBatch batch, Texture2D texture, Vector2? position, Rectangle? destinationRectangle, Rectangle? sourceRectangle,
+            Vector2? origin, float rotation, Vector2? scale, Color? color, SpriteEffects effects, float layerDepth)
+        {
+            if (destinationRectangle.HasValue)
+            {
+                batch.Draw(texture, destinationRectangle.Value, sourceRectangle, color ?? Color.White, rotation, origin ?? Vector2.Zero, effects, layerDepth);
+            }
+            else
+            {
+                batch.Draw(texture, position ?? Vector2.Zero, sourceRectangle, color ?? Color.White, rotation, origin ?? Vector2.Zero, scale ?? Vector2.One, effects, layerDepth);
+            }
+        }
+
         extension(Color)
         {
             /// <summary>

@@ -85,6 +85,16 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
+        /// A fixed segment from start to end (a beam pulse) that fades out where it is.
+        /// </summary>
+        public TrailItem newTrail(Vector3 start, Vector3 end, float rotation, float intensity, Color color, float startWidth, float endWidth, float durationMultiplier, float lengthCorrection)
+        {
+            TrailItem trail = new TrailItem(currentTime, start, end, rotation, intensity, color, startWidth, endWidth, durationMultiplier, lengthCorrection);
+            activeTrails.Add(trail);
+            return trail;
+        }
+
+        /// <summary>
         /// Moves the trail's head to the emitter's position; its tail stays where it started.
         /// </summary>
         public void updateTrail(TrailItem trail, Vector3 position)
