@@ -2124,7 +2124,7 @@ namespace CoOpSpRpG
         /// </summary>
         public void localUpdate(float elapsed)
         {
-            SpaceGrid cur = grid;
+            Point cur = grid;
             
             foreach (Shard s in shards)
             {

@@ -66,7 +66,7 @@ namespace CoOpSpRpG
                 {
                     foreach (Crew cr in cosm.crew.Values)
                     {
-                        cr.interiorAlerts.Enqueue(CrewInteriorAlert.deplore);
+                        cr.interiorAlerts.Enqueue(CrewInteriorAlert.cargo_lost);
                     }
                 }
             }

@@ -110,6 +110,8 @@ namespace CoOpSpRpG
         private const int invsize = 16;
 
         public Rectangle bbox = new Rectangle(0, 0, 18, 18);
+        public int size { get { return bbox.Width; } }
+        const int tileSize = 16;
 
         public int heldSlot;
         public InventoryItem heldItem

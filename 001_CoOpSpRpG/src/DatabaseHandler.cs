@@ -47,10 +47,10 @@ namespace CoOpSpRpG
              }
              catch (Exception q)
              {
-                 Console.WriteLine(q.Message);
-                 Console.WriteLine(q.Source);
-                 Console.WriteLine(q.TargetSite);
-                 Console.WriteLine(q.StackTrace);
+                 System.Console.WriteLine(q.Message);
+                 System.Console.WriteLine(q.Source);
+                 System.Console.WriteLine(q.TargetSite);
+                 System.Console.WriteLine(q.StackTrace);
              }
         }
 

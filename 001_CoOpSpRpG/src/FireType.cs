@@ -13,5 +13,6 @@ namespace CoOpSpRpG
     quark,
     ion,
     none,
+    beam,
   }
 }

@@ -1,4 +1,3 @@
-using BehaviorTree;
 using Lidgren.Network;
 using WaywardExtensions;
 using Microsoft.Xna.Framework;

@@ -313,7 +313,7 @@ namespace CoOpSpRpG
 
 		bool isPathingConduits()
 		{
-            return this.conduitPathingRequest.RequestState != ConduitPathingState.None;
+            return this.conduitPathingRequest.RequestState != PathingRequestState.Waiting;
 		}
 
         /// <summary>

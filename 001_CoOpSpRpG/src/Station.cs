@@ -342,7 +342,7 @@ namespace CoOpSpRpG
                     int index = lX + lY * top.Width;
                     if (collisionData[index])
                     {
-                        if (bullet.effect != WEAPON_EFFECT.NONE)
+                        if (bullet.effect != WeaponEffectType.none)
                         {
                             // The effect gets the mask index of the hit pixel so it can act on
                             // that exact spot.

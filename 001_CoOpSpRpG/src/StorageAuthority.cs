@@ -9,5 +9,6 @@ namespace CoOpSpRpG
         readOnly,
         takeOnly,
         placeOnly,
+        both = full,
     }
 }
