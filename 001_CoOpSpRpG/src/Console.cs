@@ -69,8 +69,8 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// Seats c when the console is free. The player's avatar takes the console as its own;
-        /// other crew think for themselves.
+        /// Seats c when the console is free. The player's avatar takes the console as its own and
+        /// switches to the console view; other crew think for themselves.
         /// </summary>
         public void tryUse(Crew c)
         {
@@ -84,6 +84,10 @@ namespace CoOpSpRpG
             if (c == PLAYER.avatar)
             {
                 PLAYER.currentConsole = this;
+                if (SCREEN_MANAGER.ActiveScreen == null || SCREEN_MANAGER.ActiveScreen.Name != "view")
+                {
+                    SCREEN_MANAGER.goto_screen("view");
+                }
             }
             else if (c.conThoughts == null)
             {
