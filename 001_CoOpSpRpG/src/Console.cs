@@ -312,7 +312,7 @@ namespace CoOpSpRpG
         /// <summary>
         /// Fires every turret that has swung onto the aim within margin. With ammoConservation a
         /// turret holds fire while the aim is beyond its range; with salvoMode none fires until
-        /// all turrets that can reach the aim's arc are lined up.
+        /// all turrets that can reach the aim's arc are lined up and ready, so they fire as one.
         /// </summary>
         public void fireIfGood(float margin, BattleSession session)
         {
@@ -326,7 +326,7 @@ namespace CoOpSpRpG
             {
                 foreach (Turret t in turrets)
                 {
-                    if (t != null && t.couldFireInArc(arc) && Math.Abs(MathHelper.WrapAngle(t.rotationAngle - t.desiredAngle)) > margin)
+                    if (t != null && t.couldFireInArc(arc) && (t.minTimer < t.maxRate || Math.Abs(MathHelper.WrapAngle(t.rotationAngle - t.desiredAngle)) > margin))
                     {
                         return;
                     }
