@@ -132,7 +132,7 @@ namespace CoOpSpRpG
             switch (stage)
             {
                 case 0:
-                    // Needs a station with a market node of type trader. The first such station
+                    // Needs a station with an independent trade node. The first such station
                     // boarded becomes sid, and the conversation starts there once the player has
                     // spent more than 3 seconds aboard and no other dialogue is showing.
                     if (PLAYER.currentShip != null && PLAYER.currentShip.GetType() == typeof(Station))
@@ -141,7 +141,7 @@ namespace CoOpSpRpG
                         {
                             if(PLAYER.currentWorld.economy.allNodes.ContainsKey(PLAYER.currentShip.id))
                             {
-                                if (PLAYER.currentWorld.economy.allNodes[PLAYER.currentShip.id].type == marketNodeType.trader)
+                                if (PLAYER.currentWorld.economy.allNodes[PLAYER.currentShip.id].type == EconomicStationType.independent_trade)
                                 {
                                     this.sid = PLAYER.currentShip.id;
                                 }
