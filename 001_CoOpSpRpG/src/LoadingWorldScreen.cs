@@ -517,7 +517,7 @@ namespace CoOpSpRpG
             UNavigationRev2 navigate = new UNavigationRev2(SCREEN_MANAGER.Device, "map");
             KeysConfig keysConfigScreen = new KeysConfig(SCREEN_MANAGER.Device, "keys");
             var logisticsScreen = new LogisticsScreenRev3(SCREEN_MANAGER.Device, "logistics");
-            var researchScreen = new ResearchScreenRev3(SCREEN_MANAGER.Device, "research");
+            var researchScreen = new ResearchScreenRev2(SCREEN_MANAGER.Device, "research");
             var tutorialScreen = new TutorialScreen(SCREEN_MANAGER.Device, "tutorial");
             var rankScreen = new RankScreen(SCREEN_MANAGER.Device, "rank");
             ShipDesignRev4 design = new ShipDesignRev4(SCREEN_MANAGER.Device, "sdesign", ShipDesignScreenType.SinglePlayer);
