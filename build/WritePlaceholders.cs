@@ -9,6 +9,7 @@
 //   xgs/xsb/xwb                    XACT settings, sound bank and wave bank with the listed
 //                                  categories, variables and cues, every cue playing one silent wave
 //   png       <path>               a PNG of the given size filled with one RGBA colour
+//   dir       <path>               an empty folder that the game lists
 // Files that are already up to date (newer than the list) are left alone.
 using System;
 using System.Collections.Generic;
@@ -73,6 +74,9 @@ public class WritePlaceholders : Task
                         path = f[1];
                         data = Xact.WaveBank(Field(f, "name"));
                         break;
+                    case "dir":
+                        Directory.CreateDirectory(Path.Combine(OutputDirectory, f[1]));
+                        continue;
                     case "png":
                         path = f[1];
                         int pw, ph;
