@@ -6,6 +6,7 @@
 //   effect    Content/<name>.xnb   a MonoGame effect (MGFX, OpenGL/GLSL) declaring the listed
 //                                  techniques and parameters; its pixel shader draws the texture
 //                                  unchanged (times the vertex colour, as SpriteBatch does)
+//   sound     Content/<name>.xnb   a silent SoundEffect (0.1 s)
 //   xgs/xsb/xwb                    XACT settings, sound bank and wave bank with the listed
 //                                  categories, variables and cues, every cue playing one silent wave
 //   png       <path>               a PNG of the given size filled with one RGBA colour
@@ -61,6 +62,10 @@ public class WritePlaceholders : Task
                     case "effect":
                         path = Path.Combine("Content", f[1] + ".xnb");
                         data = Xnb.Effect(Mgfx.Write(Words(f[2]), f.Length > 3 ? Words(f[3]) : new string[0]));
+                        break;
+                    case "sound":
+                        path = Path.Combine("Content", f[1] + ".xnb");
+                        data = Xnb.Sound();
                         break;
                     case "xgs":
                         path = f[1];
@@ -256,6 +261,23 @@ static class Xnb
             b.U8('?');
         });
     }
+
+    public static byte[] Sound()
+    {
+        return File(new[] { Ns + "SoundEffectReader" }, b =>
+        {
+            b.Seven(1);
+            b.I32(18); // WAVEFORMATEX: PCM, mono, 22050 Hz, 16 bits
+            b.U16(1); b.U16(1); b.I32(22050); b.I32(44100); b.U16(2); b.U16(16); b.U16(0);
+            b.I32(Silence.Length);
+            b.Raw(Silence);
+            b.I32(0); // loop start
+            b.I32(0); // loop length
+            b.I32(100); // duration in ms
+        });
+    }
+
+    public static readonly byte[] Silence = new byte[22050 / 10 * 2]; // 0.1 s of 16-bit mono
 
     public static byte[] Effect(byte[] mgfx)
     {
@@ -489,7 +511,7 @@ static class Xact
     public static byte[] WaveBank(string name)
     {
         const int rate = 22050;
-        byte[] silence = new byte[rate / 10 * 2]; // 0.1 s of 16-bit mono
+        byte[] silence = Xnb.Silence;
         // Mini format: codec PCM (0), 1 channel, rate, block align 2, 16 bits.
         int format = 0 | (1 << 2) | (rate << 5) | (2 << 23) | (1 << 31);
 

@@ -130,7 +130,7 @@ namespace CoOpSpRpG.Tests
         }
 
         [Fact]
-        public void SoundInitFilesGiveItsCategoriesVariableAndCues()
+        public void SoundsAndTheSoundInitFilesGiveItsCategoriesVariableAndCues()
         {
             // The same calls as SOUND.init, then the cues that the ships and screens play.
             var engine = new AudioEngine("Content/WTFAudio.xgs");
@@ -151,6 +151,9 @@ namespace CoOpSpRpG.Tests
                 sounds.PlayCue(cue, new AudioListener(), new AudioEmitter());
             engine.Update();
             Assert.Throws<ArgumentException>(() => sounds.GetCue("no such cue"));
+
+            foreach (string[] f in Entries("sound"))
+                Assert.True(gfx.Content.Load<SoundEffect>(f[1]).Play());
 
             waves.Dispose();
             sounds.Dispose();
