@@ -11,7 +11,7 @@
 //                                  categories, variables and cues, every cue playing one silent wave
 //   png       <path>               a PNG of the given size filled with one RGBA colour
 //   dir       <path>               an empty folder that the game lists
-// Files that are already up to date (newer than the list) are left alone.
+// Files that are already up to date (newer than the list and this writer) are left alone.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,11 +27,16 @@ public class WritePlaceholders : Task
     [Required]
     public string OutputDirectory { get; set; }
 
+    /// <summary>This source file: a change to it writes every placeholder again.</summary>
+    public string WriterFile { get; set; }
+
     public override bool Execute()
     {
         try
         {
             DateTime listTime = File.GetLastWriteTimeUtc(ListFile);
+            if (!string.IsNullOrEmpty(WriterFile) && File.GetLastWriteTimeUtc(WriterFile) > listTime)
+                listTime = File.GetLastWriteTimeUtc(WriterFile);
             int written = 0;
             int lineNo = 0;
             foreach (string raw in File.ReadAllLines(ListFile))
