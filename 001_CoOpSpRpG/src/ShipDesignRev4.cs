@@ -1,23 +1,18 @@
-using Coop;
-using Coop_2.src.Networking;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Project_Frankenstein;
-using Project_Frankenstein.src.gameData.texture;
-using Project_Frankenstein.src.Networking.enums;
-using Project_Frankenstein.src.Simulation;
-using QuickGraph;
-using QuickGraph.Algorithms;
-using QuickGraph.Algorithms.MaximumFlow;
-using QuickGraph.Algorithms.Observers;
+using QuikGraph;
+using QuikGraph.Algorithms;
+using QuikGraph.Algorithms.MaximumFlow;
+using QuikGraph.Algorithms.Observers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using static CoOpSpRpG.ModuleBrush;
+using WaywardExtensions;
 
 namespace CoOpSpRpG
 {
