@@ -2066,8 +2066,7 @@ namespace CoOpSpRpG {
         /// ends scoop mode.
         /// </summary>
         protected virtual void updateCargo(float elapsed, BattleSession session) {
-            InventoryItem item;
-            while (threadCargo.TryDequeue(out item)) {
+            while (threadCargo.TryDequeue(out InventoryItem item)) {
                 if (item != null) {
                     CargoPod cp = new CargoPod(item, position);
                     cp.position.X += (float)( RANDOM.NextDouble() * 100 - 50 );

@@ -62,7 +62,7 @@ namespace CoOpSpRpG {
                     SCREEN_MANAGER.widgetChat.Focus();
                 }
                 else {
-                    SCREEN_MANAGER.widgetChat.CreateMessage();
+                    SCREEN_MANAGER.widgetChat.CreateMessage(null);
                 }
             }
             

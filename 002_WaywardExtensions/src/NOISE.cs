@@ -13,7 +13,7 @@ namespace WaywardExtensions
         /// Smooth noise in [0, 1]: lattice points get hashed values, blended between them with a
         /// smoothstep curve.
         /// </summary>
-        public static float GetNoise(double x, double y, float seed)
+        public static float GetNoise(double x, double y, double seed)
         {
             double fx = Math.Floor(x);
             double fy = Math.Floor(y);
@@ -67,11 +67,11 @@ namespace WaywardExtensions
         /// <summary>
         /// Hash of a lattice point and seed to [0, 1].
         /// </summary>
-        static double lattice(int x, int y, float seed)
+        static double lattice(int x, int y, double seed)
         {
             unchecked
             {
-                uint h = (uint)x * 374761393u + (uint)y * 668265263u + (uint)BitConverter.SingleToInt32Bits(seed) * 2246822519u;
+                uint h = (uint)x * 374761393u + (uint)y * 668265263u + (uint)BitConverter.SingleToInt32Bits((float)seed) * 2246822519u;
                 h = (h ^ (h >> 13)) * 1274126177u;
                 h ^= h >> 16;
                 return (h & 0xFFFFFF) / (double)0xFFFFFF;
