@@ -49,6 +49,10 @@ namespace CoOpSpRpG
         /// Volume change per second; a track goes from 0 to 1 in 5 seconds.
         /// </summary>
         private const float fadePerSec = .2f;
+        /// <summary>
+        /// One past the highest slot of SCREEN_MANAGER.GameSounds that the code plays (GameSoundSlots.cs).
+        /// </summary>
+        private const int gameSoundSlots = 120;
 
         public static void init()
         {
@@ -59,6 +63,13 @@ namespace CoOpSpRpG
             effects = audioEngine.GetCategory("SFX");
             music = audioEngine.GetCategory("Music");
             defaultCategory = audioEngine.GetCategory("Default");
+            // Slot n of the game's sounds plays the sound bank's cue named n.
+            SCREEN_MANAGER.GameSounds = new RandomEffect[gameSoundSlots];
+            for (int i = 0; i < gameSoundSlots; i++)
+            {
+                SCREEN_MANAGER.GameSounds[i] = new RandomEffect();
+                SCREEN_MANAGER.GameSounds[i].setXACT(i.ToString());
+            }
         }
 
 
