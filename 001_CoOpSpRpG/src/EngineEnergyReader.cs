@@ -20,6 +20,15 @@ namespace CoOpSpRpG
         float timer;
         volatile bool requested = true;
 
+        /// <summary>
+        /// A fixed identity, so MicroCosm.addHandle keeps one reader per cosm and hands the
+        /// registered one back to a screen that asks again.
+        /// </summary>
+        public EngineEnergyReader()
+        {
+            uniqueIdent = 1;
+        }
+
         public void update(float elapsed)
         {
             timer += elapsed;

@@ -400,7 +400,7 @@ namespace CoOpSpRpG {
                                 guiMapIcons.Add(new GuiMapIcon(mm.tip.tip, (mm.getCenter(currentCosm.width) / 16), icGeneralSource, new Vector2(32, 32), Color.White));
                                 break;
                             case ModuleType.magrail:
-                                mapIcons.Add(new MapIcon(2, mm.getCenter(currentCosm.width)));
+                                mapIcons.Add(new MapIcon(4, mm.getCenter(currentCosm.width)));
                                 guiMapIcons.Add(new GuiMapIcon(mm.tip.tip, (mm.getCenter(currentCosm.width) / 16), icMagSource, new Vector2(32, 32), Color.White, mm, widgetStationMap.RequestAction));
                                 break;
                             case ModuleType.cargo_bay:
