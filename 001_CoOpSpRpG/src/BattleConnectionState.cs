@@ -337,6 +337,8 @@ namespace CoOpSpRpG
   {
     patch,
     extinguish,
+    incendium,
+    SMALL_AMMO,
   }
   public enum ConversationState : byte
   {

@@ -5,12 +5,12 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using WaywardExtensions.Collision;
 using System.Windows.Forms;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
+using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
 using System.Threading;
 using System.Collections.Concurrent;
 using WaywardExtensions;
@@ -262,7 +262,7 @@ namespace CoOpSpRpG
 
             // Characters for the name box and Escape come from the Windows Forms KeyPress event;
             // Shutdown removes the handler.
-            SCREEN_MANAGER.game.winForm.KeyPress += new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
             return base.Init();
         }
 
@@ -515,7 +515,7 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.game.IsMouseVisible = true;
             // A new delegate for the same method and instance compares equal, so this removes the
             // handler added in Init.
-            SCREEN_MANAGER.game.winForm.KeyPress -= new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             disposeTargets();
 
             if (PLAYER.currentSession != null)
@@ -667,7 +667,7 @@ namespace CoOpSpRpG
             if (flotillaName.text == null || flotillaName.text == "")
             {
                 string path;
-                string flotDir = Directory.GetCurrentDirectory() + "\\Dumps\\";
+                string flotDir = Path.Combine(Directory.GetCurrentDirectory(), "Dumps") + Path.DirectorySeparatorChar;
                 if (!Directory.Exists(flotDir))
                 {
                     Directory.CreateDirectory(flotDir);
@@ -702,7 +702,7 @@ namespace CoOpSpRpG
                 SCREEN_MANAGER.alerts.Enqueue("Needs a valid file name");
                 return;
             }
-            string path = Directory.GetCurrentDirectory() + "\\Dumps\\" + flotillaName.text + ".stn";
+            string path = Path.Combine(Directory.GetCurrentDirectory(), "Dumps", flotillaName.text + ".stn");
             flotilla.file = path;
 
             // Only the first tray entry is written; station mode admits only one ship into an
@@ -773,7 +773,7 @@ namespace CoOpSpRpG
                 SCREEN_MANAGER.alerts.Enqueue("Needs a valid file name");
                 return;
             }
-            string path = Directory.GetCurrentDirectory() + "\\Dumps\\" + flotillaName.text + ".flt";
+            string path = Path.Combine(Directory.GetCurrentDirectory(), "Dumps", flotillaName.text + ".flt");
             flotilla.file = path;
             // Null tray entries are dropped.
             List<Ship> actors = new List<Ship>();
@@ -825,8 +825,8 @@ namespace CoOpSpRpG
                                             // Each log entry item brings its LOGENG<name>.tdb from
                                             // Data into Dumps, when present there and not already
                                             // copied.
-                                            string logLocal = Directory.GetCurrentDirectory() + "\\Data\\LOGENG" + log.name + ".tdb";
-                                            string logRemote = Directory.GetCurrentDirectory() + "\\Dumps\\LOGENG" + log.name + ".tdb";
+                                            string logLocal = Path.Combine(Directory.GetCurrentDirectory(), "Data", "LOGENG" + log.name + ".tdb");
+                                            string logRemote = Path.Combine(Directory.GetCurrentDirectory(), "Dumps", "LOGENG" + log.name + ".tdb");
                                             logLocal = Path.GetFullPath(logLocal);
                                             logRemote = Path.GetFullPath(logRemote);
 
@@ -901,9 +901,9 @@ namespace CoOpSpRpG
 
         void Window_TextInput(
             object sender,
-            KeyPressEventArgs e)
+            TextInputEventArgs e)
         {
-            keyboardCharacterEntered(e.KeyChar);
+            keyboardCharacterEntered(e.Character);
         }
 
         void keyboardCharacterEntered(char character)

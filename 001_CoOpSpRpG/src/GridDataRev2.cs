@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using WaywardExtensions;
 using Microsoft.Xna.Framework.Graphics;
-using WaywardExtensions.AI;
 
 namespace CoOpSpRpG
 {
@@ -48,7 +47,7 @@ namespace CoOpSpRpG
 
             // When a .pop file exists, only actors, colour and economy are read now. loaded stays
             // false so prepare() later reads terrain and stations from the .grid file.
-            if (File.Exists(savePath + "\\" + popFileName))
+            if (File.Exists(Path.Combine(savePath, popFileName)))
             {
                 loadActors();
                 loaded = false;
@@ -75,7 +74,7 @@ namespace CoOpSpRpG
             {
                 string popFileName = location.X.ToString() + "_" + location.Y.ToString() + ".pop";
 
-                if (File.Exists(savePath + "\\" + popFileName))
+                if (File.Exists(Path.Combine(savePath, popFileName)))
                 {
                     // Reached when a save exists but preload was skipped, so an alert is raised
                     // before the full load.
@@ -1166,7 +1165,7 @@ namespace CoOpSpRpG
         private void writeActorData(BattleSession session)
         {
             string popFileName = location.X.ToString() + "_" + location.Y.ToString() + ".pop";
-            string popSavePath = savePath + "\\" + popFileName;
+            string popSavePath = Path.Combine(savePath, popFileName);
 
             List<WorldActor> saveLater = new List<WorldActor>();
 
@@ -1282,8 +1281,8 @@ namespace CoOpSpRpG
         {
             string gridFileName = location.X.ToString() + "_" + location.Y.ToString() + ".grid";
             string bioFileName = location.X.ToString() + "_" + location.Y.ToString() + ".bio";
-            string savePath1 = savePath + "\\" + gridFileName;
-            string biopath = savePath + "\\" + bioFileName;
+            string savePath1 = Path.Combine(savePath, gridFileName);
+            string biopath = Path.Combine(savePath, bioFileName);
 
             // The biome goes to its own .bio file, written before the .grid file and independent
             // of it.
@@ -1308,7 +1307,7 @@ namespace CoOpSpRpG
                     // Layout must stay in step with loadTerrain/readData1: type tag, actor count
                     // and actors, a terrain-present flag with terrain data, then the cargo pod
                     // count and pods.
-                    w.Write((UInt32)BinarySaveDataType.grid_data_second_draft);
+                    w.Write((UInt32)BinarySaveDataType.sector_data_second_draft);
 
                     // Without a live session, the stored population is written. With one, the
                     // session's stations are written instead, so the live state wins over the
@@ -1401,11 +1400,11 @@ namespace CoOpSpRpG
         private void deleteLocalFiles()
         {
             string popFileName = location.X.ToString() + "_" + location.Y.ToString() + ".pop";
-            string popSavePath = savePath + "\\" + popFileName;
+            string popSavePath = Path.Combine(savePath, popFileName);
             if (File.Exists(popSavePath))
                 File.Delete(popSavePath);
             string gridFileName = location.X.ToString() + "_" + location.Y.ToString() + ".grid";
-            string gridSavePath = savePath + "\\" + gridFileName;
+            string gridSavePath = Path.Combine(savePath, gridFileName);
             if (File.Exists(gridSavePath))
                 File.Delete(gridSavePath);
         }
@@ -1421,7 +1420,7 @@ namespace CoOpSpRpG
             else
             {
                 string biofileName = location.X.ToString() + "_" + location.Y.ToString() + ".bio";
-                string biopath = savePath + "\\" + biofileName;
+                string biopath = Path.Combine(savePath, biofileName);
                 if (File.Exists(biopath))
                 {
                     biome = new BiomeData(biopath);
@@ -1475,7 +1474,7 @@ namespace CoOpSpRpG
         private void loadTerrain()
         {
             string gridFileName = location.X.ToString() + "_" + location.Y.ToString() + ".grid";
-            string gridSavePath = savePath + "\\" + gridFileName;
+            string gridSavePath = Path.Combine(savePath, gridFileName);
 
             using (FileStream fs = new FileStream(gridSavePath, FileMode.Open, FileAccess.Read))
             {
@@ -1484,7 +1483,7 @@ namespace CoOpSpRpG
                     uint id = r.ReadUInt32();
                     // A file with any other type tag is ignored silently, leaving population and
                     // terrain as they were.
-                    if (id != (uint)BinarySaveDataType.grid_data_second_draft)
+                    if (id != (uint)BinarySaveDataType.sector_data_second_draft)
                         return;
                     readData1(r);
                 }
@@ -1639,7 +1638,7 @@ namespace CoOpSpRpG
             if (mobilePopulation == null)
                 mobilePopulation = new List<WorldActor>();
             string popFileName = location.X.ToString() + "_" + location.Y.ToString() + ".pop";
-            string popSavePath = savePath + "\\" + popFileName;
+            string popSavePath = Path.Combine(savePath, popFileName);
 
             using (FileStream fs = new FileStream(popSavePath, FileMode.Open, FileAccess.Read))
             {

@@ -241,14 +241,14 @@ namespace CoOpSpRpG
                         // startingUp clears.
                         if (PLAYER.currentWorld == null)
                         {
-                            string path = Directory.GetCurrentDirectory() + "\\worldsaves";
+                            string path = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves");
                             if (!Directory.Exists(path))
                             {
                                 Directory.CreateDirectory(path);
                             }
 
                             PLAYER.currentWorld = new WorldRev3(
-                                    path + "\\" + this.loadSelectName + ".wdb", true);
+                                    Path.Combine(path, this.loadSelectName + ".wdb"), true);
                             PROCESS_REGISTER.start();
                         }
                         else
@@ -517,7 +517,7 @@ namespace CoOpSpRpG
             UNavigationRev2 navigate = new UNavigationRev2(SCREEN_MANAGER.Device, "map");
             KeysConfig keysConfigScreen = new KeysConfig(SCREEN_MANAGER.Device, "keys");
             var logisticsScreen = new LogisticsScreenRev3(SCREEN_MANAGER.Device, "logistics");
-            var researchScreen = new ResearchScreenRev3(SCREEN_MANAGER.Device, "research");
+            var researchScreen = new ResearchScreenRev2(SCREEN_MANAGER.Device, "research");
             var tutorialScreen = new TutorialScreen(SCREEN_MANAGER.Device, "tutorial");
             var rankScreen = new RankScreen(SCREEN_MANAGER.Device, "rank");
             ShipDesignRev4 design = new ShipDesignRev4(SCREEN_MANAGER.Device, "sdesign", ShipDesignScreenType.SinglePlayer);
@@ -692,8 +692,8 @@ namespace CoOpSpRpG
         /// </summary>
         private void newGame()
         {
-            string savepath = Directory.GetCurrentDirectory() + "\\worldsaves";
-            string designpath = Directory.GetCurrentDirectory() + "\\designs";
+            string savepath = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves");
+            string designpath = Path.Combine(Directory.GetCurrentDirectory(), "designs");
 
             if (!Directory.Exists(designpath))
             {
@@ -707,7 +707,7 @@ namespace CoOpSpRpG
 
             this.messageQueue.Enqueue("creating data structures");
             world = new WorldRev3(
-                savepath + "\\" + this.loadSelectName + ".wdb",false);
+                Path.Combine(savepath, this.loadSelectName + ".wdb"),false);
 
             game = new GameFile();
             // Each faction gets its own fixed numeric id. The player's freelancer faction is kept

@@ -73,10 +73,10 @@ namespace CoOpSpRpG
                 }
                 if (freeColors.Count > 0)
                 {
-                    string folderPath = Directory.GetCurrentDirectory() + "\\Dumps\\free colors.txt";
-                    if (!System.IO.Directory.Exists(Directory.GetCurrentDirectory() + "\\Dumps\\"))
+                    string folderPath = Path.Combine(Directory.GetCurrentDirectory(), "Dumps", "free colors.txt");
+                    if (!System.IO.Directory.Exists(Path.Combine(Directory.GetCurrentDirectory(), "Dumps")))
                     {
-                        System.IO.Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\Dumps\\");
+                        System.IO.Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "Dumps"));
                     }
                     using (FileStream fileStream = new FileStream(folderPath, FileMode.Create))
                     {
@@ -93,6 +93,13 @@ namespace CoOpSpRpG
             }
         }
         /// <summary>
+        /// The module catalogue of the second map set (" - 1") is not part of this repository, so
+        /// nothing is registered from its maps; the sets before and after it load as usual.
+        /// </summary>
+        public static void loadTilesImproved2(Color[][][] modsData)
+        {
+        }
+        /// <summary>
         /// Reads TilesMap0 to TilesMap4 with the given suffix into five [row][column] grids. Pixels
         /// arrive in row-major order, so the buffer must hold width * height entries. Each map may
         /// have its own size, but buildMod indexes maps 2 to 4 at map 0's coordinates.
@@ -102,7 +109,7 @@ namespace CoOpSpRpG
             Color[][][] append1 = new Color[5][][];
             int width;
             int height;
-            Color[] pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory()+ "\\Content\\TilesMap0" + append + ".png", out width, out height);
+            Color[] pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap0" + append + ".png"), out width, out height);
             append1[0] = new Color[height][];
             int index = 0;
             for (int y = 0; y < height; ++y)
@@ -114,7 +121,7 @@ namespace CoOpSpRpG
                     ++index;
                 }
             }
-            pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory() + "\\Content\\TilesMap1" + append + ".png", out width, out height);
+            pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap1" + append + ".png"), out width, out height);
             append1[1] = new Color[height][];
             index = 0;
             for (int y = 0; y < height; ++y)
@@ -126,7 +133,7 @@ namespace CoOpSpRpG
                     ++index;
                 }
             }
-            pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory() + "\\Content\\TilesMap2" + append + ".png", out width, out height);
+            pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap2" + append + ".png"), out width, out height);
             append1[2] = new Color[height][];
             index = 0;
             for (int y = 0; y < height; ++y)
@@ -138,7 +145,7 @@ namespace CoOpSpRpG
                     ++index;
                 }
             }
-            pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory() + "\\Content\\TilesMap3" + append + ".png", out width, out height);
+            pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap3" + append + ".png"), out width, out height);
             append1[3] = new Color[height][];
             index = 0;
             for (int y = 0; y < height; ++y)
@@ -150,7 +157,7 @@ namespace CoOpSpRpG
                     ++index;
                 }
             }
-            pngRead = SCREEN_MANAGER.pngRead(Directory.GetCurrentDirectory() + "\\Content\\TilesMap4" + append + ".png", out width, out height);
+            pngRead = SCREEN_MANAGER.pngRead(Path.Combine(Directory.GetCurrentDirectory(), "Content", "TilesMap4" + append + ".png"), out width, out height);
             append1[4] = new Color[height][];
             index = 0;
             for (int y = 0; y < height; ++y)
@@ -779,7 +786,7 @@ namespace CoOpSpRpG
         /// module without its own tip borrows the tip of the default orientation. That only works
         /// if the default orientation was added first.
         /// </summary>
-        public static void addModule(Color index, Color defaultRotation, Module mod, byte rotation)
+        public static void addModule(Color index, Color defaultRotation, Module mod, byte rotation = 0)
         {
             // The module is rotated before addModule, because AssignResources attaches resources
             // to the tip and counts tiles as they are at that point.

@@ -41,7 +41,7 @@ namespace CoOpSpRpG
             CreateElemenets();
             // KeyPress arrives from the Windows Forms message loop; characters are passed on only
             // while the game window is active and the input field has focus.
-            SCREEN_MANAGER.game.winForm.KeyPress += new KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
 
             // Every channel that AddMessage may target needs a queue here; an unregistered target
             // makes the dictionary lookup in AddMessage throw.
@@ -76,7 +76,7 @@ namespace CoOpSpRpG
 
             // The whole panel hangs off this one underlay, so Resize and the fade only need to
             // touch baseUnderlay.
-            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.GameArt[171], xWrap, yWrap, 0, 0, contentWidth, contentHeight, SortType.verticalTransparent, Color.White));
+            baseCanvas.Add(new Canvas("underlay", SCREEN_MANAGER.GameArt[171], xWrap, yWrap, 0, 0, contentWidth, contentHeight, SortType.vertical, Color.White));
             baseUnderlay = baseCanvas.Last();
 
             GuiElement settingsUnderlay = baseUnderlay.AddCanvas("Settings underlay", SCREEN_MANAGER.white, 0, 0, contentWidth, height, SortType.vertical, CONFIG.transparentBlack);
@@ -306,9 +306,9 @@ namespace CoOpSpRpG
             }
             baseUnderlay.alphaMultiplier = alphaMultiplier;
         }
-        void Window_TextInput(object sender, KeyPressEventArgs e)
+        void Window_TextInput(object sender, TextInputEventArgs e)
         {
-            keyboardCharacterEntered(e.KeyChar);
+            keyboardCharacterEntered(e.Character);
         }
 
         /// <summary>
