@@ -1,7 +1,6 @@
 using System;
 using Lidgren.Network;
 using CoOpSpRpG.Actors;
-using CoOpSpRpG.Networking;
 using Microsoft.Xna.Framework;
 
 namespace CoOpSpRpG
@@ -211,6 +210,26 @@ namespace CoOpSpRpG
     state_toggle,
     dialogue_popup,
     visibility_states,
+    name_request,
+    crew_interior,
+    agent_turned,
+    agent_spawning,
+    agent_struck,
+    shot_spawned,
+    bullet_created,
+    cargo_request,
+    inventory_transfer,
+    credits_used,
+    set_price,
+    cost_query,
+    request_art,
+    start_spawn,
+    request_spawn,
+    warp_request,
+    enter_cosm,
+    crew_spell,
+    dialogue_select,
+    monster_count_query,
   }
   public enum ClientMode : byte
   {
@@ -318,6 +337,8 @@ namespace CoOpSpRpG
   {
     patch,
     extinguish,
+    incendium,
+    SMALL_AMMO,
   }
   public enum ConversationState : byte
   {

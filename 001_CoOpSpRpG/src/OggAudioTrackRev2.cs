@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using NVorbis;
 using ProjectFrankenstein;
 
 namespace CoOpSpRpG
@@ -51,7 +52,7 @@ namespace CoOpSpRpG
 
         public OggAudioTrackRev2(string fileName)
         {
-            string pathName = System.IO.Directory.GetCurrentDirectory() + "\\Music\\" + fileName;
+            string pathName = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "Music", fileName);
 
             //Checks if filename contains .ogg at the end
             if (!pathName.EndsWith(".ogg"))

@@ -1,18 +1,12 @@
-using Coop;
-using Coop_2.src.Networking;
 using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Project_Frankenstein;
-using Project_Frankenstein.src.gameData.texture;
-using Project_Frankenstein.src.Networking.enums;
-using Project_Frankenstein.src.Simulation;
-using QuickGraph;
-using QuickGraph.Algorithms;
-using QuickGraph.Algorithms.MaximumFlow;
-using QuickGraph.Algorithms.Observers;
+using QuikGraph;
+using QuikGraph.Algorithms;
+using QuikGraph.Algorithms.MaximumFlow;
+using QuikGraph.Algorithms.Observers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -56,7 +50,7 @@ namespace CoOpSpRpG
         private bool shouldDrawConsoleConnections = false;
         private Color clearColor = new Color(8, 12, 14);
         private ToolState currentToolState;
-        private ToolState lastToolState = ToolState.None;
+        private ToolState lastToolState = ToolState.empty;
         private KeyboardState oldState;
         private MouseState oldMouse;
         private Vector3 mouseWorldPos = Vector3.Zero;
@@ -99,7 +93,7 @@ namespace CoOpSpRpG
         int trailLen2 = 0;
         bool freshConduit2 = false;
 
-        ConduitPathingRequest conduitPathingRequest = new ConduitPathingRequest();
+        ConduitPathingRequest conduitPathingRequest;
 
         WidgetCodex widgetCodex = null;
 
@@ -221,7 +215,7 @@ namespace CoOpSpRpG
             pageTextPos,
             pageTextOrigin;
 
-        private string pageText;
+        private string pageText = "1";
 
         private bool canPlace = false,
             wasButtonClicked = false,
@@ -247,7 +241,7 @@ namespace CoOpSpRpG
 
         bool areBrushesOverlapping = false;
 
-        List<ModuleBrush> tileBrushes;
+        List<ModuleBrush> tileBrushes = new List<ModuleBrush>();
 
         internal int designWidth, designHeight;
         internal Color[] design;
@@ -415,7 +409,7 @@ namespace CoOpSpRpG
 
         int contextHelpScreenOff;
 
-        bool isAudioEnabled;
+        bool isAudioEnabled = true;
 
         GuiElement stat_resource_can;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -322,8 +321,8 @@ namespace CoOpSpRpG
 			maxResX = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;
 
 
-			// Records the size of the first entry in Screen.AllScreens.
-			CONFIG.debugBounds = new Vector2( Screen.AllScreens[0].Bounds.Width, Screen.AllScreens[0].Bounds.Height );
+			// Records the size of the current display mode.
+			CONFIG.debugBounds = new Vector2( GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width, GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height );
 
 			// A parse failure skips the remaining resolution assignments in this block. Values
 			// assigned before the failure stay, and the other settings below are still applied.
@@ -348,13 +347,13 @@ namespace CoOpSpRpG
 			// post_enumFading as Full and fading as Limited, so saving from this dialog stores
 			// those two as post_enumAlpha and filtering.
 			if( settings_BCG_Full.state )
-				CONFIG.backdropQuality = BackdropRenderQuality.post_enumAlpha;
+				CONFIG.backdropQuality = BackdropRenderQuality.ultra;
 			else if( settings_BCG_Limited.state )
-				CONFIG.backdropQuality = BackdropRenderQuality.filtering;
+				CONFIG.backdropQuality = BackdropRenderQuality.medium;
 			else if( settings_BCG_Low.state )
-				CONFIG.backdropQuality = BackdropRenderQuality.none;
+				CONFIG.backdropQuality = BackdropRenderQuality.potato;
 			else
-				CONFIG.backdropQuality = BackdropRenderQuality.post_enumAlpha;
+				CONFIG.backdropQuality = BackdropRenderQuality.ultra;
 
 			CONFIG.uiScale = settings_guiScale.currentValue;
 
@@ -417,7 +416,7 @@ namespace CoOpSpRpG
 		public void loadSettings()
 		{
 			// load what it is
-			var form = Control.FromHandle( SCREEN_MANAGER.game.Window.Handle ).FindForm();
+			var form = SCREEN_MANAGER.game.Window;
 
 			// Only the matching mode box is set to true here. The other two are left as they were.
 			if( SCREEN_MANAGER.graphics.IsFullScreen )
@@ -425,7 +424,7 @@ namespace CoOpSpRpG
 				settings_FullScreen.state = true;
 			}
 			else if( SCREEN_MANAGER.graphics.IsFullScreen == false &&
-				form.FormBorderStyle == FormBorderStyle.None )
+				form.IsBorderless )
 			{
 				settings_Borderless.state = true;
 			}
@@ -450,27 +449,27 @@ namespace CoOpSpRpG
 			// all three boxes as they were.
 			switch( CONFIG.backdropQuality )
 			{
-				case BackdropRenderQuality.post_enumAlpha:
+				case BackdropRenderQuality.ultra:
 					settings_BCG_Full.state = true;
 					settings_BCG_Limited.state = false;
 					settings_BCG_Low.state = false;
 					break;
-				case BackdropRenderQuality.post_enumFading:
+				case BackdropRenderQuality.high:
 					settings_BCG_Full.state = true;
 					settings_BCG_Limited.state = false;
 					settings_BCG_Low.state = false;
 					break;
-				case BackdropRenderQuality.filtering:
+				case BackdropRenderQuality.medium:
 					settings_BCG_Full.state = false;
 					settings_BCG_Limited.state = true;
 					settings_BCG_Low.state = false;
 					break;
-				case BackdropRenderQuality.fading:
+				case BackdropRenderQuality.low:
 					settings_BCG_Full.state = false;
 					settings_BCG_Limited.state = true;
 					settings_BCG_Low.state = false;
 					break;
-				case BackdropRenderQuality.none:
+				case BackdropRenderQuality.potato:
 					settings_BCG_Full.state = false;
 					settings_BCG_Limited.state = false;
 					settings_BCG_Low.state = true;
