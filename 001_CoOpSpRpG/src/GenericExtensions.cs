@@ -7,7 +7,7 @@ namespace CoOpSpRpG
     /// <summary>
     /// Extension methods the game calls on framework types.
     /// </summary>
-    public static class GenericExtensions
+    public static partial class GenericExtensions
     {
         static readonly FieldInfo sortModeField = typeof(SpriteBatch).GetField("_sortMode", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly FieldInfo effectField = typeof(SpriteBatch).GetField("_effect", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -34,8 +34,8 @@ namespace CoOpSpRpG
         /// XNA's all-optional Draw: a destination rectangle, when given, takes the place of
         /// position and scale; missing values default to no offset, unit scale and white.
         /// </summary>
-        public static void Draw(this SpriteBatch batch, Texture2D texture, Vector2? position, Rectangle? destinationRectangle, Rectangle? sourceRectangle,
-            Vector2? origin, float rotation, Vector2? scale, Color? color, SpriteEffects effects, float layerDepth)
+        public static void Draw(this SpriteBatch batch, Texture2D texture, Vector2? position = null, Rectangle? destinationRectangle = null, Rectangle? sourceRectangle = null,
+            Vector2? origin = null, float rotation = 0, Vector2? scale = null, Color? color = null, SpriteEffects effects = SpriteEffects.None, float layerDepth = 0)
         {
             if (destinationRectangle.HasValue)
             {
@@ -53,14 +53,6 @@ namespace CoOpSpRpG
             /// Black with zero alpha, as XNA named it.
             /// </summary>
             public static Color TransparentBlack => Color.Transparent;
-        }
-
-        /// <summary>
-        /// The module whose tile colour this is, or null.
-        /// </summary>
-        public static Module getModule(this Color color)
-        {
-            return TILEBAG.getModule(color);
         }
     }
 }
