@@ -13,6 +13,10 @@ namespace CoOpSpRpG
         public Point grid;
         public bool visible;
         public virtual void step(float elapsed, BattleSession session) { }
+        /// <summary>
+        /// Steps an animation that runs outside any session (screen and tutorial overlays).
+        /// </summary>
+        public void step(float elapsed) { step(elapsed, null); }
         public virtual void stepInterior(float elapsed, MicroCosm cosm) { }
         public virtual void bid() { }
         public virtual void draw(SpriteBatch batch, Vector2 where) { }

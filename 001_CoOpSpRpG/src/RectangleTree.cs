@@ -82,14 +82,27 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
+        /// The items whose rectangles cover the point.
+        /// </summary>
+        public T[] GetItems(Point point)
+        {
+            return GetItems(new Rectangle(point.X, point.Y, 1, 1));
+        }
+
+        /// <summary>
         /// Whether any item's rectangle contains the point.
         /// </summary>
         public bool highLevelCollideTest(Vector2 position)
         {
-            Rectangle point = new Rectangle((int)Math.Floor(position.X), (int)Math.Floor(position.Y), 1, 1);
-            List<T> results = new List<T>();
-            collect(Root, point, results);
-            return results.Count > 0;
+            return highLevelCollideTest(new Rectangle((int)Math.Floor(position.X), (int)Math.Floor(position.Y), 1, 1));
+        }
+
+        /// <summary>
+        /// Whether any item's rectangle intersects area.
+        /// </summary>
+        public bool highLevelCollideTest(Rectangle area)
+        {
+            return GetItems(area).Length > 0;
         }
 
         void collect(RectangleTreeNode node, Rectangle area, List<T> results)

@@ -13,7 +13,7 @@ namespace WaywardExtensions
         /// Smooth noise in [0, 1]: lattice points get hashed values, blended between them with a
         /// smoothstep curve.
         /// </summary>
-        public static float GetNoise(double x, double y, float seed)
+        public static float GetNoise(double x, double y, double seed)
         {
             double fx = Math.Floor(x);
             double fy = Math.Floor(y);
@@ -43,7 +43,7 @@ namespace WaywardExtensions
             double currentAmplitude = amplitude;
             for (int i = 0; i < octaves; i++)
             {
-                sum += currentAmplitude * GetNoise(x * frequency, y * frequency, (float)z + i * 31);
+                sum += currentAmplitude * GetNoise(x * frequency, y * frequency, z + i * 31);
                 total += currentAmplitude;
                 frequency *= lacunarity;
                 currentAmplitude *= persistence;
@@ -67,11 +67,12 @@ namespace WaywardExtensions
         /// <summary>
         /// Hash of a lattice point and seed to [0, 1].
         /// </summary>
-        static double lattice(int x, int y, float seed)
+        static double lattice(int x, int y, double seed)
         {
             unchecked
             {
-                uint h = (uint)x * 374761393u + (uint)y * 668265263u + (uint)BitConverter.SingleToInt32Bits(seed) * 2246822519u;
+                long s = BitConverter.DoubleToInt64Bits(seed);
+                uint h = (uint)x * 374761393u + (uint)y * 668265263u + (uint)(s ^ (s >> 32)) * 2246822519u;
                 h = (h ^ (h >> 13)) * 1274126177u;
                 h ^= h >> 16;
                 return (h & 0xFFFFFF) / (double)0xFFFFFF;
