@@ -7,25 +7,12 @@ using Microsoft.Xna.Framework.Graphics;
 namespace CoOpSpRpG
 {
     /// <summary>
-    /// Settings-driven billboard particle system: particles live in a ring of MaxParticles slots,
-    /// each drawn as a quad whose motion, size and fade the effect works out on the GPU from its
-    /// start values and age. Subclasses set the values in InitializeSettings and may load their own
-    /// effect in LoadParticleEffect; the constructor runs both.
+    /// Settings-driven billboard particle system: each particle is a quad whose motion, size and
+    /// fade the effect works out on the GPU from its start values and age. Subclasses set the
+    /// values in InitializeSettings and may load their own effect in LoadParticleEffect.
     /// </summary>
-    public abstract class ParticleSystem
+    public abstract class ParticleSystem : ParticleRing<ParticleVertex>
     {
-        protected ContentManager content;
-        protected GraphicsDevice graphicsDevice;
-
-        protected Effect particleEffect;
-        protected EffectParameter effectViewParameter;
-        protected EffectParameter effectProjectionParameter;
-        protected EffectParameter effectViewportScaleParameter;
-        protected EffectParameter effectTimeParameter;
-
-        protected string TextureName;
-        protected int MaxParticles = 100;
-        protected TimeSpan Duration = TimeSpan.FromSeconds(1);
         protected float DurationRandomness;
         protected float EmitterVelocitySensitivity = 1;
         protected float MinHorizontalVelocity;
@@ -41,54 +28,25 @@ namespace CoOpSpRpG
         protected float MaxStartSize = 10;
         protected float MinEndSize = 10;
         protected float MaxEndSize = 10;
-        protected BlendState Blending = BlendState.NonPremultiplied;
-
-        /// <summary>
-        /// Four corners per particle. Particles from firstActiveParticle up to firstFreeParticle
-        /// are alive; the ring keeps one slot empty, so MaxParticles - 1 can live at once.
-        /// </summary>
-        ParticleVertex[] particles;
-        short[] indices;
-        protected int firstActiveParticle;
-        protected int firstFreeParticle;
-        protected float currentTime;
 
         readonly List<ParticleVertex> scheduled = new List<ParticleVertex>();
 
         static Random random = new Random();
 
         protected ParticleSystem(ContentManager content, GraphicsDevice graphicsDevice)
+            : base(content, graphicsDevice)
         {
-            this.content = content;
-            this.graphicsDevice = graphicsDevice;
-            InitializeSettings();
-            particles = new ParticleVertex[MaxParticles * 4];
-            for (int i = 0; i < MaxParticles; i++)
-            {
-                particles[i * 4 + 0].Corner = new Vector2(-1, -1);
-                particles[i * 4 + 1].Corner = new Vector2(1, -1);
-                particles[i * 4 + 2].Corner = new Vector2(1, 1);
-                particles[i * 4 + 3].Corner = new Vector2(-1, 1);
-            }
-            indices = new short[MaxParticles * 6];
-            for (int i = 0; i < MaxParticles; i++)
-            {
-                indices[i * 6 + 0] = (short)(i * 4 + 0);
-                indices[i * 6 + 1] = (short)(i * 4 + 1);
-                indices[i * 6 + 2] = (short)(i * 4 + 2);
-                indices[i * 6 + 3] = (short)(i * 4 + 0);
-                indices[i * 6 + 4] = (short)(i * 4 + 2);
-                indices[i * 6 + 5] = (short)(i * 4 + 3);
-            }
-            LoadParticleEffect();
         }
 
-        protected abstract void InitializeSettings();
+        protected override VertexDeclaration Declaration
+        {
+            get { return ParticleVertex.VertexDeclaration; }
+        }
 
         /// <summary>
         /// Loads the shared particle effect, cloned so this system's settings stay its own.
         /// </summary>
-        protected virtual void LoadParticleEffect()
+        protected override void LoadParticleEffect()
         {
             particleEffect = content.Load<Effect>("ParticleEffect").Clone();
             EffectParameterCollection parameters = particleEffect.Parameters;
@@ -107,23 +65,11 @@ namespace CoOpSpRpG
             parameters["Texture"].SetValue(content.Load<Texture2D>(TextureName));
         }
 
-        public void setCamera(Matrix view)
-        {
-            effectViewParameter.SetValue(view);
-        }
-
-        public void setProjection(Matrix projection)
-        {
-            effectProjectionParameter.SetValue(projection);
-        }
-
         /// <summary>
-        /// Ages the system, adds the particles scheduled since the last update and retires those
-        /// older than Duration.
+        /// Adds the particles scheduled since the last update, then ages the system.
         /// </summary>
-        public void update(float elapsed)
+        public override void update(float elapsed)
         {
-            currentTime += elapsed;
             lock (scheduled)
             {
                 foreach (ParticleVertex p in scheduled)
@@ -132,60 +78,7 @@ namespace CoOpSpRpG
                 }
                 scheduled.Clear();
             }
-            float particleDuration = (float)Duration.TotalSeconds;
-            while (firstActiveParticle != firstFreeParticle)
-            {
-                if (currentTime - particles[firstActiveParticle * 4].Time < particleDuration)
-                {
-                    break;
-                }
-                firstActiveParticle++;
-                if (firstActiveParticle >= MaxParticles)
-                {
-                    firstActiveParticle = 0;
-                }
-            }
-            if (firstActiveParticle == firstFreeParticle)
-            {
-                currentTime = 0;
-            }
-        }
-
-        public virtual void draw()
-        {
-            if (firstActiveParticle == firstFreeParticle)
-            {
-                return;
-            }
-            GraphicsDevice device = graphicsDevice;
-            device.BlendState = Blending;
-            device.DepthStencilState = DepthStencilState.DepthRead;
-            device.RasterizerState = RasterizerState.CullNone;
-            effectViewportScaleParameter.SetValue(new Vector2(0.5f / device.Viewport.AspectRatio, -0.5f));
-            effectTimeParameter.SetValue(currentTime);
-            foreach (EffectPass pass in particleEffect.CurrentTechnique.Passes)
-            {
-                pass.Apply();
-                if (firstActiveParticle < firstFreeParticle)
-                {
-                    drawRange(device, firstActiveParticle, firstFreeParticle);
-                }
-                else
-                {
-                    drawRange(device, firstActiveParticle, MaxParticles);
-                    if (firstFreeParticle > 0)
-                    {
-                        drawRange(device, 0, firstFreeParticle);
-                    }
-                }
-            }
-            device.DepthStencilState = DepthStencilState.Default;
-        }
-
-        void drawRange(GraphicsDevice device, int start, int end)
-        {
-            device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, particles, start * 4, (end - start) * 4,
-                indices, 0, (end - start) * 2, ParticleVertex.VertexDeclaration);
+            base.update(elapsed);
         }
 
         public void addParticle(Vector3 position, Vector3 velocity)
@@ -251,12 +144,8 @@ namespace CoOpSpRpG
         /// </summary>
         void emit(Vector3 position, Vector3 velocity, Vector4 parameters, Vector4 parametersB)
         {
-            int nextFreeParticle = firstFreeParticle + 1;
-            if (nextFreeParticle >= MaxParticles)
-            {
-                nextFreeParticle = 0;
-            }
-            if (nextFreeParticle == firstActiveParticle)
+            int slot = claimSlot();
+            if (slot < 0)
             {
                 return;
             }
@@ -269,14 +158,16 @@ namespace CoOpSpRpG
             Color randomValues = new Color((byte)random.Next(255), (byte)random.Next(255), (byte)random.Next(255), (byte)random.Next(255));
             for (int i = 0; i < 4; i++)
             {
-                particles[firstFreeParticle * 4 + i].Position = position;
-                particles[firstFreeParticle * 4 + i].Velocity = velocity;
-                particles[firstFreeParticle * 4 + i].Random = randomValues;
-                particles[firstFreeParticle * 4 + i].Time = currentTime;
-                particles[firstFreeParticle * 4 + i].Parameters = parameters;
-                particles[firstFreeParticle * 4 + i].ParametersB = parametersB;
+                ParticleVertex v = new ParticleVertex();
+                v.Corner = Corners[i];
+                v.Position = position;
+                v.Velocity = velocity;
+                v.Random = randomValues;
+                v.Time = currentTime;
+                v.Parameters = parameters;
+                v.ParametersB = parametersB;
+                particles[slot * 4 + i] = v;
             }
-            firstFreeParticle = nextFreeParticle;
         }
     }
 

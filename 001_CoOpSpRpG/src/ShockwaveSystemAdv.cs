@@ -1,4 +1,3 @@
-using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -10,54 +9,19 @@ namespace CoOpSpRpG
     /// radius and distortion the effect animates over the particle's age; waves are dropped
     /// Duration seconds after they start.
     /// </summary>
-    public abstract class ShockwaveSystemAdv
+    public abstract class ShockwaveSystemAdv : ParticleRing<ShockwaveVertex>
     {
-        protected ContentManager content;
-        protected GraphicsDevice graphicsDevice;
-
-        protected Effect particleEffect;
-        protected EffectParameter effectViewParameter;
-        protected EffectParameter effectProjectionParameter;
-        protected EffectParameter effectViewportScaleParameter;
-        protected EffectParameter effectTimeParameter;
-
-        protected string TextureName;
-        protected int MaxParticles = 200;
-        protected TimeSpan Duration = TimeSpan.FromSeconds(1);
-        protected BlendState Blending = BlendState.Additive;
-
-        ShockwaveVertex[] particles;
-        short[] indices;
-        protected int firstActiveParticle;
-        protected int firstFreeParticle;
-        protected float currentTime;
-
         protected ShockwaveSystemAdv(ContentManager content, GraphicsDevice graphicsDevice)
+            : base(content, graphicsDevice)
         {
-            this.content = content;
-            this.graphicsDevice = graphicsDevice;
-            InitializeSettings();
-            particles = new ShockwaveVertex[MaxParticles * 4];
-            indices = new short[MaxParticles * 6];
-            for (int i = 0; i < MaxParticles; i++)
-            {
-                particles[i * 4 + 0].Corner = new Vector2(-1, -1);
-                particles[i * 4 + 1].Corner = new Vector2(1, -1);
-                particles[i * 4 + 2].Corner = new Vector2(1, 1);
-                particles[i * 4 + 3].Corner = new Vector2(-1, 1);
-                indices[i * 6 + 0] = (short)(i * 4 + 0);
-                indices[i * 6 + 1] = (short)(i * 4 + 1);
-                indices[i * 6 + 2] = (short)(i * 4 + 2);
-                indices[i * 6 + 3] = (short)(i * 4 + 0);
-                indices[i * 6 + 4] = (short)(i * 4 + 2);
-                indices[i * 6 + 5] = (short)(i * 4 + 3);
-            }
-            LoadParticleEffect();
         }
 
-        protected abstract void InitializeSettings();
+        protected override VertexDeclaration Declaration
+        {
+            get { return ShockwaveVertex.VertexDeclaration; }
+        }
 
-        protected virtual void LoadParticleEffect()
+        protected override void LoadParticleEffect()
         {
             particleEffect = content.Load<Effect>("ShockwaveEffect").Clone();
             EffectParameterCollection parameters = particleEffect.Parameters;
@@ -69,16 +33,6 @@ namespace CoOpSpRpG
             parameters["Texture"].SetValue(content.Load<Texture2D>(TextureName));
         }
 
-        public void setCamera(Matrix view)
-        {
-            effectViewParameter.SetValue(view);
-        }
-
-        public void setProjection(Matrix projection)
-        {
-            effectProjectionParameter.SetValue(projection);
-        }
-
         /// <summary>
         /// Adds one wave: core and rim colours, mass and radius curves (z/w randomise them), three
         /// glow colours, distortion shape, timing and offsets, as the effect reads them.
@@ -87,18 +41,15 @@ namespace CoOpSpRpG
             Color glowA, Color glowB, Color glowC, Vector4 distortion, Vector2 scale, float fade, float delay,
             Vector2 drift, Vector2 size)
         {
-            int nextFreeParticle = firstFreeParticle + 1;
-            if (nextFreeParticle >= MaxParticles)
-            {
-                nextFreeParticle = 0;
-            }
-            if (nextFreeParticle == firstActiveParticle)
+            int slot = claimSlot();
+            if (slot < 0)
             {
                 return;
             }
             for (int i = 0; i < 4; i++)
             {
-                int v = firstFreeParticle * 4 + i;
+                int v = slot * 4 + i;
+                particles[v].Corner = Corners[i];
                 particles[v].Position = position;
                 particles[v].Time = currentTime;
                 particles[v].CoreColor = coreColor;
@@ -114,62 +65,6 @@ namespace CoOpSpRpG
                 particles[v].Drift = drift;
                 particles[v].Size = size;
             }
-            firstFreeParticle = nextFreeParticle;
-        }
-
-        public void update(float elapsed)
-        {
-            currentTime += elapsed;
-            float particleDuration = (float)Duration.TotalSeconds;
-            while (firstActiveParticle != firstFreeParticle)
-            {
-                if (currentTime - particles[firstActiveParticle * 4].Time < particleDuration)
-                {
-                    break;
-                }
-                firstActiveParticle++;
-                if (firstActiveParticle >= MaxParticles)
-                {
-                    firstActiveParticle = 0;
-                }
-            }
-        }
-
-        public void draw()
-        {
-            if (firstActiveParticle == firstFreeParticle)
-            {
-                return;
-            }
-            GraphicsDevice device = graphicsDevice;
-            device.BlendState = Blending;
-            device.DepthStencilState = DepthStencilState.DepthRead;
-            device.RasterizerState = RasterizerState.CullNone;
-            effectViewportScaleParameter.SetValue(new Vector2(0.5f / device.Viewport.AspectRatio, -0.5f));
-            effectTimeParameter.SetValue(currentTime);
-            foreach (EffectPass pass in particleEffect.CurrentTechnique.Passes)
-            {
-                pass.Apply();
-                if (firstActiveParticle < firstFreeParticle)
-                {
-                    drawRange(device, firstActiveParticle, firstFreeParticle);
-                }
-                else
-                {
-                    drawRange(device, firstActiveParticle, MaxParticles);
-                    if (firstFreeParticle > 0)
-                    {
-                        drawRange(device, 0, firstFreeParticle);
-                    }
-                }
-            }
-            device.DepthStencilState = DepthStencilState.Default;
-        }
-
-        void drawRange(GraphicsDevice device, int start, int end)
-        {
-            device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, particles, start * 4, (end - start) * 4,
-                indices, 0, (end - start) * 2, ShockwaveVertex.VertexDeclaration);
         }
     }
 
