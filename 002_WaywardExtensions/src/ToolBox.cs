@@ -1008,8 +1008,8 @@ namespace WaywardExtensions
 		}
 		
 		#region raycasting
-		/// Returns true if intersection is made. Intersect points are returned as two out parameters.
-		public static bool RaycastCircle(Vector2 p1, Vector2 direction, Vector2 center, float radius, out Vector2 intersectA, out Vector2 intersectB)
+		/// Returns true if intersection is made. Intersect points are returned in the two ref parameters.
+		public static bool RaycastCircle(Vector2 p1, Vector2 direction, Vector2 center, float radius, ref Vector2 intersectA, ref Vector2 intersectB)
 		{
 			float qA, qB, qC, disc;
 			var d = direction;
