@@ -192,16 +192,6 @@ namespace CoOpSpRpG
 
         public static MouseState oldMouse;
 
-        public enum MouseAction
-        {
-            none,
-            leftClick,
-            leftRelease,
-            leftDrag,
-            rightClick,
-            rightDrag,
-            shiftLeftClick
-        }
 
         public static MouseAction mouseClickState = MouseAction.none;
         #endregion
@@ -375,7 +365,7 @@ namespace CoOpSpRpG
         {
             return formatCreditString((double)quantity);
         }
-        public static string formatCreditString(ulong quantity)
+        public static string formatCreditString(this ulong quantity)
         {
             return formatCreditString((double)quantity);
         }
