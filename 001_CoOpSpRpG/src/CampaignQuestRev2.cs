@@ -215,7 +215,7 @@ namespace CoOpSpRpG
                 {
                     // Hands off to the follow-up quest and undoes the pause set in
                     // doSurpriseDialogue.
-                    PLAYER.currentGame.activeQuests.Add(new KillBuddQuestRev2());
+                    PLAYER.currentGame.activeQuests.Add(new KillBuddQuest());
                     PLAYER.currentGame.activeQuests.Remove(this);
                     PLAYER.removeGreenArrow(name);
                     PLAYER.currentSession.unpause();

@@ -346,9 +346,9 @@ namespace CoOpSpRpG
             searcherDialog.text = "Oh, so you are here to generously donate your ship and you want nothing in return. Maybe I did misjudge you.";
             searcherDialog.addOption("I'll donate some explosions!", endingDialog);
 
-            // The cast assumes getAgent returns an Agent. Anna is registered in stage 0 before
+            // Anna is registered in stage 0 before
             // this method is called.
-            this.dialogue = new DialogueSelectRev2((Agent)PLAYER.currentGame.agentTracker.getAgent("Anna"), startingDialog);
+            this.dialogue = new DialogueSelectRev2((NPCAgent)PLAYER.currentGame.agentTracker.getAgent("Anna"), startingDialog);
             SCREEN_MANAGER.dialogue = this.dialogue;
         }
         private void welcomeDialogue()
@@ -423,7 +423,7 @@ namespace CoOpSpRpG
             finalDialog.addOption("Eh, good enough. Where's the bar? <Jettison cargo>",endingDialog);
             // Assigning SCREEN_MANAGER.dialogue is what displays the conversation, and the same
             // object is kept so stage 1 can poll removeMe.
-            this.dialogue = new DialogueSelectRev2((Agent)PLAYER.currentGame.agentTracker.getAgent("Anna"), startingDialog);
+            this.dialogue = new DialogueSelectRev2((NPCAgent)PLAYER.currentGame.agentTracker.getAgent("Anna"), startingDialog);
             SCREEN_MANAGER.dialogue = this.dialogue;
         }
     }

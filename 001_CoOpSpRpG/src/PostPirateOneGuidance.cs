@@ -178,8 +178,8 @@ namespace CoOpSpRpG
             payDalog43.addOption("So they just need leadership.", payDalog5);
             payDalog5.text = "Hah, and I suppose you're going to provide it. Go ask them about it, I dare you. Should be good for a laugh.";
             payDalog5.addOption("Maybe I will.", endingDialog);
-            // Spoken by agent "One"; the cast assumes the tracker holds an Agent under that key.
-            dialogue = new DialogueSelectRev2((Agent)PLAYER.currentGame.agentTracker.getAgent("One"), startingDialog);
+            // Spoken by agent "One".
+            dialogue = new DialogueSelectRev2((NPCAgent)PLAYER.currentGame.agentTracker.getAgent("One"), startingDialog);
             SCREEN_MANAGER.dialogue = this.dialogue;
         }
     }

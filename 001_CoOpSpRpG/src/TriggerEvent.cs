@@ -235,7 +235,7 @@ namespace CoOpSpRpG
                     te = new MickyAmbushQuest(r);
                     break;
                 case "kill_budd":
-                    te = new KillBuddQuestRev2(r);
+                    te = new KillBuddQuest(r);
                     break;
                 case "gary_v_greg":
                     te = new GaryVsGregQuest(r);
@@ -289,7 +289,7 @@ namespace CoOpSpRpG
                     te = new TormentQuest(r);
                     break;
                 case "artifact_intro":
-                    te = new ArtifactWatcherQuest();
+                    te = new ArtifactIntroQuest();
                     break;
                 case "repairing_at_station":
                     te = new StationShipRepairQuest(r);
