@@ -62,6 +62,10 @@ namespace CoOpSpRpG
         public static ulong deadShipFaction = ulong.MaxValue;
         public static ulong pvpTraderFaction = 6;
         public static ulong playerFaction = 2;
+        /// <summary>
+        /// Step of the floating-text priority scale (1 to 100) that modules announce with.
+        /// </summary>
+        public static int granularity = 5;
 
         public static string version = "0.9 early release candidate 24";
         public static int configVer = 15;

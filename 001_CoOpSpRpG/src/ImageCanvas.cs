@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
-using Ellipse = CoOpSpRpG.CustomDrawTypes.Ellipse;
 using WaywardExtensions;
 
 namespace CoOpSpRpG

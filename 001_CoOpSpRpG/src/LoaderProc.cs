@@ -16,7 +16,7 @@ namespace CoOpSpRpG
     /// step that throws is reported on the error queue and the next step still runs. When all have
     /// run SCREEN_MANAGER.loaded is set.
     /// Art tables are read from Content/&lt;table&gt;/&lt;index&gt;.xnb: each table is as long as its
-    /// highest index present.
+    /// highest index present. The backdrop art sets are read from Content/&lt;table&gt;/&lt;set&gt;/&lt;index&gt;.xnb.
     /// </summary>
     public class LoaderProc
     {
@@ -107,6 +107,13 @@ namespace CoOpSpRpG
                 }
             }
 
+            SCREEN_MANAGER.BackdropArt = loadSets("BackdropArt", errors);
+            SCREEN_MANAGER.BackdropBump = loadSets("BackdropBump", errors);
+            SCREEN_MANAGER.BackdropSpec = loadSets("BackdropSpec", errors);
+            SCREEN_MANAGER.BackdropEmit = loadSets("BackdropEmit", errors);
+            SCREEN_MANAGER.BackdropCollisions = new Dictionary<ushort, bool[][]>();
+            SCREEN_MANAGER.BackdropRadius = new Dictionary<ushort, float[]>();
+
             SCREEN_MANAGER.damageTexture = texture("DamageTexture");
             SCREEN_MANAGER.BayersMask = texture("BayersMask");
             SCREEN_MANAGER.permTexture2d = texture("PermTexture");
@@ -158,6 +165,27 @@ namespace CoOpSpRpG
                 }
             }
             return table;
+        }
+
+        /// <summary>
+        /// Loads each Content/folder/K subfolder, K a set number, as the table of set K.
+        /// </summary>
+        private static Dictionary<ushort, Texture2D[]> loadSets(string folder, ConcurrentQueue<string> errors)
+        {
+            Dictionary<ushort, Texture2D[]> sets = new Dictionary<ushort, Texture2D[]>();
+            string path = Path.Combine(SCREEN_MANAGER.Content.RootDirectory, folder);
+            if (!Directory.Exists(path))
+            {
+                errors.Enqueue(folder + " missing");
+                return sets;
+            }
+            foreach (string dir in Directory.GetDirectories(path))
+            {
+                ushort key;
+                if (ushort.TryParse(Path.GetFileName(dir), out key))
+                    sets[key] = loadTable(folder + "/" + key.ToString(), errors);
+            }
+            return sets;
         }
 
         private static Effect effect(string name)

@@ -672,7 +672,7 @@ namespace CoOpSpRpG
         {
             // The index is drawn from orangeOre.Count but used on allOre. This works only while
             // both lists have the same length, as init keeps them.
-            string text = ORE_BAG.allOre[ORE_BAG.RANDOM.Next(ORE_BAG.orangeOre.Count)];
+            string text = ORE_BAG.allOre[RANDOM.Next(ORE_BAG.orangeOre.Count)];
             Point point = ORE_BAG.measurements[text];
             Color[] topLayer = ORE_BAG.topLayers[text];
             Color[] botLayer = ORE_BAG.botLayers[text];
@@ -798,7 +798,7 @@ namespace CoOpSpRpG
         /// </summary>
         public static OreRock getRandomAnyOre(bool noArt)
         {
-            string text = ORE_BAG.allOre[ORE_BAG.RANDOM.Next(ORE_BAG.allOre.Count)];
+            string text = ORE_BAG.allOre[RANDOM.Next(ORE_BAG.allOre.Count)];
             Point point = ORE_BAG.measurements[text];
             Color[] topLayer = ORE_BAG.topLayers[text];
             Color[] botLayer = ORE_BAG.botLayers[text];

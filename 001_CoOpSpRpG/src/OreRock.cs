@@ -825,7 +825,7 @@ namespace CoOpSpRpG
                 aggro(bullet.sourceFaction, session);
 
                 //visual weapon effects
-                if (bullet.effect != WEAP_EFFECT.noEffect)
+                if (bullet.effect != WeaponEffectType.none)
                 {
                     // arrayID is the last pixel that was checked, which may lie in the damage map
                     // rather than at the entry point.
@@ -1058,7 +1058,7 @@ namespace CoOpSpRpG
                 aggro(bullet.sourceFaction, session);
 
                 //visual weapon effects
-                if (bullet.effect != WEAP_EFFECT.noEffect)
+                if (bullet.effect != WeaponEffectType.none)
                 {
                     WEAPON_EFFECT.apply(bullet.effect, bullet, this, arrayID, session);
                 }

@@ -90,7 +90,7 @@ namespace CoOpSpRpG
 
             //turrets
             int hitCheckStart = 144;
-            var tempElement2 = elementPointer.AddCanvas("Turret selector wrap", SCREEN_MANAGER.white, 0, 0, 270, baseSubHeight, SortType.vertical, Color.TransparentBlack);
+            var tempElement2 = elementPointer.AddCanvas("Turret selector wrap", SCREEN_MANAGER.white, 0, 0, 270, baseSubHeight, SortType.vertical, Color.Transparent);
             tempElement2.AddCanvas("Turret header", SCREEN_MANAGER.white, 0, 0, 270, 30, SortType.rigidOffsetWidth);
 
             var tempElement3 = tempElement2.AddCanvas("Inner wrap", SCREEN_MANAGER.white, 0, 1, 270, baseSubHeight - 30 - 1, SortType.vertical);
@@ -114,7 +114,7 @@ namespace CoOpSpRpG
             turretScroll = (ScrollCanvas)tempElement3.AddScrollCanvas("Turret scroll", SCREEN_MANAGER.white, 0, 0, 270, baseSubHeight - 30 - 1 - hitCheckStart, SortType.vertical);
 
             //mounts
-            var tempElement4 = elementPointer.AddCanvas("Mount selector wrap", SCREEN_MANAGER.white, 2, 0, 270, baseSubHeight, SortType.vertical, Color.TransparentBlack);
+            var tempElement4 = elementPointer.AddCanvas("Mount selector wrap", SCREEN_MANAGER.white, 2, 0, 270, baseSubHeight, SortType.vertical, Color.Transparent);
             tempElement4.AddCanvas("Mount header", SCREEN_MANAGER.white, 0, 0, 270, 30, SortType.rigidOffsetWidth);
 
             tempElement3 = tempElement4.AddCanvas("Inner wrap", SCREEN_MANAGER.white, 0, 1, 270, baseSubHeight - 30 - 1, SortType.vertical);
@@ -145,7 +145,7 @@ namespace CoOpSpRpG
             var selectEC = optionsParent.AddCanvas("Options", SCREEN_MANAGER.white, 4, 4, 140, 53, SortType.vertical);
 
             //widget
-            var parentEC = elementPointer.AddCanvas("Management wrap", SCREEN_MANAGER.white, 0, 0, 225, baseSubHeight, SortType.vertical, Color.TransparentBlack);
+            var parentEC = elementPointer.AddCanvas("Management wrap", SCREEN_MANAGER.white, 0, 0, 225, baseSubHeight, SortType.vertical, Color.Transparent);
             parentEC.AddCanvas("Management header", SCREEN_MANAGER.white, 0, 0, 225, 30, SortType.rigidOffsetWidth);
 
             var frontWep = parentEC.AddCanvas("Inner wrap", SCREEN_MANAGER.white, 0, 1, 225, baseSubHeight - 30 - 1, SortType.vertical);

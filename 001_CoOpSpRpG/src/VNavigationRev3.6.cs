@@ -574,7 +574,7 @@ namespace CoOpSpRpG
                     {
                         foreach (CoOpSpRpG.Gameplay_Management.NavArea navArea in navManager.NavAreas)
                         {
-                            if (navArea.Type == CoOpSpRpG.Gameplay_Management.NavAreaType.Normal)
+                            if (navArea.Type == CoOpSpRpG.Gameplay_Management.NavArea.AreaType.Main)
                             {
                                 batch.Draw(SCREEN_MANAGER.ring, navArea.Position, null, navColor, 0, SCREEN_MANAGER.ringOrigin, 25 / 16f, SpriteEffects.None, .9f);
                             }
@@ -845,9 +845,9 @@ namespace CoOpSpRpG
                             }
                         }
                         Console consolePilot;
-                        if (ship.consoles.ContainsKey((byte)CoOpSpRpG.Gameplay_Management.ConsoleName.Pilot))
+                        if (ship.consoles.ContainsKey((byte)ConsoleType.navigation))
                         {
-                            consolePilot = ship.consoles[(byte)CoOpSpRpG.Gameplay_Management.ConsoleName.Pilot];
+                            consolePilot = ship.consoles[(byte)ConsoleType.navigation];
                             if (consolePilot != null)
                                 if (consolePilot.crew != null)
                                 {
