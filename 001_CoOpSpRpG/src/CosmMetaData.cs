@@ -5,16 +5,12 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using WaywardExtensions;
 
-using CoOpSpRpG.MyGame.Sprites;
-using CoOpSpRpG.MyGame.Data;
-using CoOpSpRpG.MyGame.Data.GUI;
 
 namespace CoOpSpRpG
 {
@@ -516,7 +512,7 @@ namespace CoOpSpRpG
 					// their data, so any other tag leaves the reader misaligned for everything
 					// after it.
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}
@@ -751,7 +747,7 @@ namespace CoOpSpRpG
 				for (int k = 0; k < mL; k++)
 				{
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}
@@ -962,7 +958,7 @@ namespace CoOpSpRpG
 				for (int k = 0; k < mL; k++)
 				{
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}
@@ -1166,7 +1162,7 @@ namespace CoOpSpRpG
 				for (int k = 0; k < mL; k++)
 				{
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}
@@ -1374,7 +1370,7 @@ namespace CoOpSpRpG
 				for (int k = 0; k < mL; k++)
 				{
 					BinarySaveDataType t = (BinarySaveDataType)r.ReadUInt32();
-					if (t == BinarySaveDataType.monster_first_draft)
+					if (t == BinarySaveDataType.monsterdata_first_draft)
 					{
 						monsters.Add(new Monster(r, 1));
 					}

@@ -156,7 +156,7 @@ namespace CoOpSpRpG
             }
             // The KeyPress handler is added here and removed in Shutdown. Each Init must be
             // matched by a Shutdown, or every character would be delivered more than once.
-            SCREEN_MANAGER.game.winForm.KeyPress += new System.Windows.Forms.KeyPressEventHandler(Window_TextInput);
+            SCREEN_MANAGER.game.winForm.TextInput += Window_TextInput;
 
             // Respawn always needs two clicks each time the menu opens.
             readyToKill = false;
@@ -393,7 +393,7 @@ namespace CoOpSpRpG
             deleteButt.baseColor = defaultUnder;
             deleteButt.fontColor = CONFIG.textColor;
 
-            DirectoryInfo saveFileDir = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\worldsaves\\");
+            DirectoryInfo saveFileDir = new DirectoryInfo(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"));
             // Only files matching *.wsav are listed. Each entry shows the name without the
             // extension and the last write time in the en-US "f" format.
             foreach (var file in saveFileDir.GetFiles("*.wsav"))
@@ -414,7 +414,7 @@ namespace CoOpSpRpG
             // This is the same listing as the save dialog, so both show the same files in the same
             // order.
             scrollLoadCanvas.elementList.Clear();
-            DirectoryInfo saveFileDir = new DirectoryInfo(Directory.GetCurrentDirectory() + "\\worldsaves\\");
+            DirectoryInfo saveFileDir = new DirectoryInfo(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves"));
             foreach (var file in saveFileDir.GetFiles("*.wsav"))
             {
                 string readableDate = file.LastWriteTime.ToString("f", CONFIG.culture_en_US);
@@ -503,7 +503,7 @@ namespace CoOpSpRpG
             {
                 PLAYER.currentSession.unpause();
             }
-            SCREEN_MANAGER.game.winForm.KeyPress -= Window_TextInput;
+            SCREEN_MANAGER.game.winForm.TextInput -= Window_TextInput;
             closeSave();
             closeLoad();
             exitCanvas.ElementAt(0).setVisibilityFadeSelf(false);
@@ -514,13 +514,13 @@ namespace CoOpSpRpG
         /// <summary>
         /// Typing replaces the placeholder instead of appending to it.
         /// </summary>
-        private void Window_TextInput(object sender, System.Windows.Forms.KeyPressEventArgs e)
+        private void Window_TextInput(object sender, TextInputEventArgs e)
         {
             if (inputField.inputFieldValue == "New save")
             {
                 inputField.inputFieldValue = "";
             }
-            keyboardCharacterEntered(e.KeyChar);
+            keyboardCharacterEntered(e.Character);
         }
 
         private void close(GuiElement inp)
@@ -859,7 +859,7 @@ namespace CoOpSpRpG
                 {
                     // The path is built from the entry name, so it matches the file listed by
                     // openSaveDia.
-                    string filePath = Directory.GetCurrentDirectory() + "\\worldsaves\\" + focusedSave.name + ".wsav";//this can throw an error if file in use                
+                    string filePath = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", focusedSave.name + ".wsav");//this can throw an error if file in use                
                     File.Delete(filePath);
                     openSaveDia(inp);
                 }

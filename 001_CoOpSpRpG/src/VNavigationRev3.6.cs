@@ -1,14 +1,6 @@
 using System;
 using System.Linq;
-using CoOpSpRpG.Content_Management;
 using CoOpSpRpG.Gameplay_Management;
-using CoOpSpRpG.Graphics_Management;
-using CoOpSpRpG.Graphics_Management.Primitives_2D;
-using CoOpSpRpG.Input_Management;
-using CoOpSpRpG.Managers;
-using CoOpSpRpG.Network;
-using CoOpSpRpG.Screens;
-using CoOpSpRpG.Screens.Menus;
 using CoOpSpRpG.Static;
 using CoOpSpRpG.Structs;
 using Microsoft.Xna.Framework;
@@ -59,7 +51,7 @@ namespace CoOpSpRpG
                 // The light grows with the timer: at gateWayTimer 0.5 the first component is 0 and
                 // the radius-like value 250; at 1.0 they are 1 and 500. Below 0.5 the Max keeps
                 // the first component at 0.
-                LIGHTBAG.add(PLAYER.currentSession.gateSpot, color, new Vector2(1f * Math.Max((gateWayTimer- 0.5f)*2,0), 500f * gateWayTimer));
+                LIGHTBAG.bid(PLAYER.currentSession.gateSpot, color, new Vector2(1f * Math.Max((gateWayTimer- 0.5f)*2,0), 500f * gateWayTimer));
             }
 
             //handle backdrop and glows

@@ -1,0 +1,11 @@
+using System;
+
+namespace CoOpSpRpG
+{
+    /// <summary>
+    /// Arguments of a CharEnteredHandler; nothing raises that event yet, so it carries nothing.
+    /// </summary>
+    public class CharacterEventArgs : EventArgs
+    {
+    }
+}
