@@ -78,7 +78,7 @@ namespace CoOpSpRpG
                     if (Vector2.Distance(PLAYER.currentSession.pointsOfInterest[i], PLAYER.currentShip.position) < 500 &&
                         PLAYER.currentSession.valuesOfInterest[i].Contains("gate_"))
                     {
-                        CHARACTER_DATA.storeGate(PLAYER.currentSession.grid, PLAYER.currentShip.position);
+                        CHARACTER_DATA.storeGate(PLAYER.currentSession.grid, PLAYER.currentShip.position, 1);
                         if (PLAYER.currentGame != null && !PLAYER.currentGame.gateFoundDialogue)
                         {
                             PLAYER.currentGame.activeQuests.Add(new GateFoundQuest());
@@ -1911,8 +1911,8 @@ namespace CoOpSpRpG
                             if (down != null)
                             {
                                 // RANDOM.Next(10, 17) gives a level from 10 to 16.
-                                down.addLoot(new Gun(RANDOM.Next(10, 17)));
-                                down.addLoot(new Gun(RANDOM.Next(10, 17)));
+                                down.addLoot(new Gun(RANDOM.Next(10, 17), GunSpawnFlags.none));
+                                down.addLoot(new Gun(RANDOM.Next(10, 17), GunSpawnFlags.none));
                                 down.addLoot(new CrewArmor(RANDOM.Next(10, 17)));
                                 down.addLoot(new CrewArmor(RANDOM.Next(10, 17)));
                                 InventoryItem ii = new InventoryItem(InventoryItemType.gold_ore);

@@ -244,7 +244,7 @@ namespace CoOpSpRpG
         /// <summary>
         /// same as spawnShip in the WorldRev3 class, but makes it a member of this faction
         /// </summary>
-        public ulong spawnShip(int spawnIndex, Point grid, Vector2 location, float captureChance)
+        public ulong spawnShip(int spawnIndex, Point grid, Vector2 location, float captureChance = 1f)
         {
             WorldActor w = new WorldActor(spawnIndex, faction, location, captureChance);
             w.grid = grid;

@@ -2560,7 +2560,7 @@ namespace CoOpSpRpG {
         /// leaves a null slot, because makeTurret returns null for it. A null array gives null, and
         /// an empty array gives an empty array.
         /// </summary>
-        public static Turret[] makeTurrets(TurretType[] types) {
+        public static Turret[] makeTurrets(params TurretType[] types) {
             if(types!=null) {
                 Turret[] ts = new Turret[types.Count()];
                 for(int i = 0; i<types.Count(); i++) {

@@ -38,7 +38,7 @@ namespace CoOpSpRpG
         public Color[] spec;
         public Color[] emit;
         private CosmMetaData _data;
-        public CosmMetaData data { get { return _data; } set { _data = value; if (value != null && value.crew != null && ownershipHistory.Count > 0) { ulong fac = ownershipHistory.Last(); for (int i = 0; i < value.crew.Count; i++) { Crew test = value.crew.ElementAt(i); if (test.faction == fac && test.state != CrewState.dead) { dominantTeam = test.team; } } } } }
+        public CosmMetaData data { get { return _data; } set { _data = value; if (value != null && value.crew != null && ownershipHistory.Count > 0) { ulong fac = ownershipHistory.Last(); for (int i = 0; i < value.crew.Length; i++) { Crew test = value.crew.ElementAt(i); if (test.faction == fac && test.state != CrewState.dead) { dominantTeam = test.team; } } } } }
 
         public ulong faction { get { lock (ownershipHistory) { if (ownershipHistory.Count == 0) { return CONFIG.deadShipFaction; } return ownershipHistory.Last(); } } set { lock (ownershipHistory) { if (ownershipHistory.Count == 0) { ownershipHistory.Add(value); } else { if(value != ownershipHistory.Last()) { if(ownershipHistory.Last() == CONFIG.deadShipFaction) { ownershipHistory.Remove(CONFIG.deadShipFaction); if (ownershipHistory.Count == 0 ||value != ownershipHistory.Last()) { ownershipHistory.Add(value); } } else { ownershipHistory.Add(value); } } } } } }
         public List<ulong> ownershipHistory = new List<ulong>();
@@ -252,7 +252,7 @@ namespace CoOpSpRpG
                 if (data.crew != null && ownershipHistory.Count > 0)
                 {
                     ulong fac = ownershipHistory.Last();
-                    for (int i = 0; i < data.crew.Count; i++)
+                    for (int i = 0; i < data.crew.Length; i++)
                     {
                         Crew test = data.crew.ElementAt(i);
                         if (test.faction == fac && test.state != CrewState.dead)
@@ -373,7 +373,7 @@ namespace CoOpSpRpG
                 if (data.crew != null && ownershipHistory.Count > 0)
                 {
                     ulong fac = ownershipHistory.Last();
-                    for (int i = 0; i < data.crew.Count; i++)
+                    for (int i = 0; i < data.crew.Length; i++)
                     {
                         Crew test = data.crew.ElementAt(i);
                         if (test.faction == fac && test.state != CrewState.dead)
@@ -480,7 +480,7 @@ namespace CoOpSpRpG
                 if (data.crew != null && ownershipHistory.Count > 0)
                 {
                     ulong fac = ownershipHistory.Last();
-                    for (int i = 0; i < data.crew.Count; i++)
+                    for (int i = 0; i < data.crew.Length; i++)
                     {
                         Crew test = data.crew.ElementAt(i);
                         if (test.faction == fac && test.state != CrewState.dead)
@@ -579,7 +579,7 @@ namespace CoOpSpRpG
                 if (data.crew != null && ownershipHistory.Count > 0)
                 {
                     ulong fac = ownershipHistory.Last();
-                    for (int i = 0; i < data.crew.Count; i++)
+                    for (int i = 0; i < data.crew.Length; i++)
                     {
                         Crew test = data.crew.ElementAt(i);
                         if (test.faction == fac && test.state != CrewState.dead)
@@ -1618,7 +1618,7 @@ namespace CoOpSpRpG
                 item.cosm = null;
                 if (data != null && data.crew != null && ownershipHistory.Count > 0)
                 {
-                    for (int i = 0; i < data.crew.Count; i++)
+                    for (int i = 0; i < data.crew.Length; i++)
                     {
                         Crew test = data.crew.ElementAt(i);
                         if (test.state != CrewState.dead && test.faction == ownershipHistory.Last())
@@ -1659,7 +1659,7 @@ namespace CoOpSpRpG
             item.Dispose();
             if (data != null && data.crew != null && ownershipHistory.Count > 0)
             {
-                for (int i = 0; i < data.crew.Count; i++)
+                for (int i = 0; i < data.crew.Length; i++)
                 {
                     Crew test = data.crew.ElementAt(i);
                     if (test.state != CrewState.dead && test.faction == ownershipHistory.Last())
