@@ -27,7 +27,7 @@ namespace CoOpSpRpG
         /// whatDo becomes the click action; red picks the red art set and text tint in place of the
         /// blue one.
         /// </summary>
-        public AnimatedButton(string whatSay, Vector2 where, byte whatDo, bool red)
+        public AnimatedButton(string whatSay, Vector2 where, byte whatDo = 0, bool red = false)
         {
             _text = whatSay;
             _position = where;

@@ -32,7 +32,7 @@ namespace CoOpSpRpG
             origin = new Vector2(SCREEN_MANAGER.MenuArt[246].Width / 2, SCREEN_MANAGER.MenuArt[246].Height / 2);
         }
 
-        public CheckBox(string label, Vector2 pos, int act, bool initialValue)
+        public CheckBox(string label, Vector2 pos, int act, bool initialValue = false)
         {
             this.action = act;
             this.visible = true;

@@ -51,7 +51,7 @@ namespace CoOpSpRpG
         /// A repeated option string adds a second row but overwrites the tooltip, so both rows
         /// share the last tooltip given.
         /// </summary>
-        public void addOption(String opt, ToolTip tip)
+        public void addOption(String opt, ToolTip tip = null)
         {
             numNodes++;
             options.Add(opt);

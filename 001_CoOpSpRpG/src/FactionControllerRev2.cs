@@ -225,7 +225,7 @@ namespace CoOpSpRpG
             }
         }
 
-        public ulong spawnShip(WorldActor w, Point grid, Vector2 location, float captureChance)
+        public ulong spawnShip(WorldActor w, Point grid, Vector2 location, float captureChance = 1f)
         {
             w.grid = grid;
             w.hackingAvailable = captureChance;

@@ -242,6 +242,12 @@ namespace CoOpSpRpG {
 		public virtual void reposition(int posX, int posY, bool autoscale) {
 			
 		}
+		/// <summary>
+		/// Moves the element without autoscaling.
+		/// </summary>
+		public void reposition(int posX, int posY) {
+			reposition(posX, posY, false);
+		}
 		public virtual void reposition(int posX, int posY, int width, int height) {
 
 		}

@@ -22,7 +22,7 @@ namespace CoOpSpRpG
         /// <summary>
         /// The click region keeps the unscaled texture size, even when drawing is scaled.
         /// </summary>
-        public ImageButton(Texture2D b, Texture2D glow, Texture2D grey, byte whatDo)
+        public ImageButton(Texture2D b, Texture2D glow, Texture2D grey, byte whatDo = 0)
         {
             art = b;
             glowArt = glow;

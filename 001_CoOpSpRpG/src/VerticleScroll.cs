@@ -49,7 +49,7 @@ namespace CoOpSpRpG
 
 		private Rectangle box;
 
-		public VerticleScroll (int visualLength, Vector2 where, float minValue, float maxValue)
+		public VerticleScroll (int visualLength, Vector2 where, float minValue = 0, float maxValue = 1)
 		{
 			position = where;
 			x = (int) where.X;
