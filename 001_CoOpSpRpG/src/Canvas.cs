@@ -1168,7 +1168,7 @@ namespace CoOpSpRpG
         /// The nested canvas gets its own sort argument, which may differ from this canvas's
         /// layout. Its position comes from this canvas's headPosition.
         /// </summary>
-        public override GuiElement AddCanvas(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sort)
+        public override GuiElement AddCanvas(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sort = SortType.none)
         {
             switch (sortType)
             {
@@ -1387,7 +1387,7 @@ namespace CoOpSpRpG
         /// <summary>
         /// The date string is passed through unchanged. The layout follows the sortType argument.
         /// </summary>
-        public override GuiElement AddSaveEntry(string name, string date, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, SaveEntry.ClickJournalEvent method, SaveEntry.ClickJournalMapEvent mapMethod)
+        public override GuiElement AddSaveEntry(string name, string date, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, SaveEntry.ClickJournalEvent method, SaveEntry.ClickJournalMapEvent mapMethod = null)
         {
             SortType sortDir = sortType;
             switch (sortDir)

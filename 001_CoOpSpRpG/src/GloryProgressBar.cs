@@ -33,7 +33,7 @@ namespace CoOpSpRpG
         Color handleColor;
         Color tooltipColor;
         float minValue;
-        float maxValue;
+        public float maxValue;
         bool isDragged;
         bool isDrawingTooltip;
         bool mouseOverPrev;

@@ -122,7 +122,7 @@ namespace CoOpSpRpG {
 		public virtual GuiElement AddCheckBox(string name, Texture2D baseTexture, Texture2D checkTexture, int offsetX, int offsetY, int bwidth, int bheight, CheckBoxR2.ClickEvent method, SpriteFont font, Color fontColor) {
 			return this;
 		}
-		public virtual GuiElement AddCanvas(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType) {
+		public virtual GuiElement AddCanvas(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType = SortType.none) {
 			return this;
 		}
 		public virtual GuiElement AddJournalEntry(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, JournalEntry.ClickJournalEvent method, JournalEntry.ClickJournalMapEvent mapMethod) {
@@ -134,7 +134,7 @@ namespace CoOpSpRpG {
 		public virtual GuiElement AddResearchEntry(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, ResearchEntry.ClickEntry method, ResearchEntry.ClickButton mapMethod, ScrollCanvas parent) {
 			return this;
 		}
-		public virtual GuiElement AddSaveEntry(string name, string date, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, SaveEntry.ClickJournalEvent method, SaveEntry.ClickJournalMapEvent mapMethod) {
+		public virtual GuiElement AddSaveEntry(string name, string date, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, SaveEntry.ClickJournalEvent method, SaveEntry.ClickJournalMapEvent mapMethod = null) {
 			return this;
 		}
 		public virtual GuiElement AddPartyEntry(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, PartyEntry.ClickPartyEvent method) {

@@ -289,7 +289,7 @@ namespace CoOpSpRpG
         /// Wired to the left arrow button in setupElement, while prevSelectedVariant is wired to
         /// the right one.
         /// </summary>
-        public void nextSelectedVariant(GuiElement sender)
+        public void nextSelectedVariant(GuiElement sender = null)
         {
             if (focusedEntry != null && focusedEntry.nameList.Count > 0)
             {
@@ -316,7 +316,7 @@ namespace CoOpSpRpG
             selectedDesign = focusedEntry.nameList[Math.Max(focusedEntry.variantID - 1, 0)];
         }
 
-        public void prevSelectedVariant(GuiElement sender)
+        public void prevSelectedVariant(GuiElement sender = null)
         {
             if (focusedEntry != null && focusedEntry.nameList.Count > 0)
             {
