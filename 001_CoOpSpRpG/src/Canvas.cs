@@ -483,7 +483,7 @@ namespace CoOpSpRpG
 
         }
 
-        public override GuiElement AddAdvancedButton(String name, Texture2D texture, Rectangle imageSource, Rectangle imageSourceOn, Rectangle overlaySource, int offsetX, int offsetY, int bwidth, int bheight, AdvancedButton.ClickEvent method, bool state)
+        public override GuiElement AddAdvancedButton(String name, Texture2D texture, Rectangle imageSource, Rectangle imageSourceOn, Rectangle overlaySource, int offsetX, int offsetY, int bwidth, int bheight, AdvancedButton.ClickEvent method, bool state = false)
         {
             SortType sortDir = this.sortType;
 

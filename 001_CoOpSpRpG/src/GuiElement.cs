@@ -116,7 +116,7 @@ namespace CoOpSpRpG {
 		public virtual GuiElement AddAdvancedButton(string name, Texture2D textureBase, Rectangle imageSource, Rectangle overlaySource, int offsetX, int offsetY, int width, int height, AdvancedButton.ClickEvent method, SpriteFont font, Color fontColor) {
 			return this;
 		}
-		public virtual GuiElement AddAdvancedButton(string name, Texture2D textureBase, Rectangle imageSource, Rectangle imageSourceOn, Rectangle overlaySource, int offsetX, int offsetY, int width, int height, AdvancedButton.ClickEvent method, bool state) {
+		public virtual GuiElement AddAdvancedButton(string name, Texture2D textureBase, Rectangle imageSource, Rectangle imageSourceOn, Rectangle overlaySource, int offsetX, int offsetY, int width, int height, AdvancedButton.ClickEvent method, bool state = false) {
 			return this;
 		}
 		public virtual GuiElement AddCheckBox(string name, Texture2D baseTexture, Texture2D checkTexture, int offsetX, int offsetY, int bwidth, int bheight, CheckBoxR2.ClickEvent method, SpriteFont font, Color fontColor) {

@@ -110,7 +110,7 @@ namespace CoOpSpRpG
             {
                 // The hover tooltip is looked up by itemType, so SetupEntry must have run before
                 // the row is hovered.
-                SCREEN_MANAGER.toolTip = (string)ITEMBAG.defaultTip[itemType];
+                SCREEN_MANAGER.toolTip = ITEMBAG.defaultTip[itemType];
 
                 mouseOver = true;
 

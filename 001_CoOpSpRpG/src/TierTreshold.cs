@@ -160,13 +160,13 @@ namespace CoOpSpRpG
                             // make the other three corners.
                             spriteBatch.Draw(SCREEN_MANAGER.GameArt[143],
                                 destinationRectangle: new Rectangle(boxBR.X, boxBR.Y, 8, 8),
-                                sourceRectangle: entryTL, origin: null, rotation: -(float)Math.PI / 2, scale: null, color: baseColor, effects: SpriteEffects.None, layerDepth: 1);
+                                sourceRectangle: entryTL, color: baseColor, rotation: -(float)Math.PI / 2, origin: Vector2.Zero, effects: SpriteEffects.None, layerDepth: 1);
                             spriteBatch.Draw(SCREEN_MANAGER.GameArt[143],
                                 destinationRectangle: new Rectangle(boxTR.X, boxTR.Y, 8, 8),
-                                sourceRectangle: entryTL, origin: null, rotation: (float)Math.PI / 2, scale: null, color: baseColor, effects: SpriteEffects.None, layerDepth: 1);
+                                sourceRectangle: entryTL, color: baseColor, rotation: (float)Math.PI / 2, origin: Vector2.Zero, effects: SpriteEffects.None, layerDepth: 1);
                             spriteBatch.Draw(SCREEN_MANAGER.GameArt[143],
                                 destinationRectangle: new Rectangle(boxBL.X, boxBL.Y, 8, 8),
-                                sourceRectangle: entryTL, origin: null, rotation: -(float)Math.PI, scale: null, color: baseColor, effects: SpriteEffects.None, layerDepth: 1);
+                                sourceRectangle: entryTL, color: baseColor, rotation: -(float)Math.PI, origin: Vector2.Zero, effects: SpriteEffects.None, layerDepth: 1);
                             spriteBatch.Draw(SCREEN_MANAGER.white, boxMid, boxMidSlice, baseColor * 0.35f);
 
                         }

@@ -229,7 +229,7 @@ namespace CoOpSpRpG
         /// discarded. Outside a battle session the message is only echoed locally under the
         /// player's name.
         /// </summary>
-        public void CreateMessage(GuiElement sender)
+        public void CreateMessage(GuiElement sender = null)
         {
             if (inputField.inputFieldValue != "")
             {

@@ -104,7 +104,7 @@ namespace CoOpSpRpG
 
 
             //Create trackerwidget scrollcanvas
-            ScrollCanvas = journalBase.elementList.Last().AddScrollCanvas("Track scroll", SCREEN_MANAGER.white, 0, 2, journalTrackerWidth, journalTrackerHeight - 30 - 2, SortType.vertical);
+            ScrollCanvas = (ScrollCanvas)journalBase.elementList.Last().AddScrollCanvas("Track scroll", SCREEN_MANAGER.white, 0, 2, journalTrackerWidth, journalTrackerHeight - 30 - 2, SortType.vertical);
 
             ScrollCanvas.baseColor = new Color(25, 34, 35, 65);
 
@@ -116,7 +116,7 @@ namespace CoOpSpRpG
 
             
             //detail
-            progressCanvas = journalBase.elementList.Last().AddScrollCanvas("Descripton scroll", SCREEN_MANAGER.white, 0, 0, detailWidth - 2, journalHeight, SortType.vertical);
+            progressCanvas = (ScrollCanvas)journalBase.elementList.Last().AddScrollCanvas("Descripton scroll", SCREEN_MANAGER.white, 0, 0, detailWidth - 2, journalHeight, SortType.vertical);
            
             trackerPosX = 0;
             trackerPosY = SCREEN_MANAGER.Device.Viewport.Height / 2 - journalHeight / 2;

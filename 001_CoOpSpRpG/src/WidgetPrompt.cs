@@ -113,7 +113,7 @@ namespace CoOpSpRpG
             baseUnderlay = baseCanvas.Last();
 
             //create the text label
-            this.textLabel = (Label)baseUnderlay.AddLabel("Confirm?", SCREEN_MANAGER.FF14, 0, 0, windowWidth, 28, CONFIG.textBrightColor, anchor: VerticalAlignment.center, horizontalAlignment: HorizontalAlignment.center, textFade: 4);
+            this.textLabel = (Label)baseUnderlay.AddLabel("Confirm?", SCREEN_MANAGER.FF14, 0, 0, windowWidth, 28, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.center, 4);
 
             //start a cannn
             GuiElement associatedCan = baseCanvas.Last();
@@ -137,7 +137,7 @@ namespace CoOpSpRpG
             associatedCan = baseCanvas.Last();
 
             //create the text label
-            this.textLabel = (Label)baseTextUnderlay.AddLabel("Confirm?", SCREEN_MANAGER.FF14, 0, 0, windowWidth, 28, CONFIG.textBrightColor, anchor: VerticalAlignment.center, horizontalAlignment: HorizontalAlignment.center, textFade: 4);
+            this.textLabel = (Label)baseTextUnderlay.AddLabel("Confirm?", SCREEN_MANAGER.FF14, 0, 0, windowWidth, 28, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.center, 4);
 
             //start the text input
             inputField = (InputField)associatedCan.AddInputField("", SCREEN_MANAGER.white, 0, 0, windowWidth, 28, null, SCREEN_MANAGER.FF12reg, CONFIG.textBrightColor, TextInputType.textFull);
