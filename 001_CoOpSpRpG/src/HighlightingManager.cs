@@ -510,13 +510,13 @@ namespace CoOpSpRpG
 
 				// Adds the reactors behind the connected circuits to those linked directly, so
 				// both are shown powered.
-				foreach (var reactor in powerManager.ReactorConnections.Keys)
+				foreach (var linkedReactor in powerManager.ReactorConnections.Keys)
 				{
-					foreach (var circuit in powerManager.ReactorConnections[reactor])
+					foreach (var circuit in powerManager.ReactorConnections[linkedReactor])
 					{
 						if (ConnectedCircuits.Contains(circuit))
 						{
-							this.Reactors.Add(reactor);
+							this.Reactors.Add(linkedReactor);
 							break;
 						}
 					}
@@ -563,13 +563,13 @@ namespace CoOpSpRpG
 
 
 
-				foreach (var reactor in powerManager.ReactorConnections.Keys)
+				foreach (var linkedReactor in powerManager.ReactorConnections.Keys)
 				{
-					foreach (var circuit in powerManager.ReactorConnections[reactor])
+					foreach (var circuit in powerManager.ReactorConnections[linkedReactor])
 					{
 						if (ConnectedCircuits.Contains(circuit))
 						{
-							this.Reactors.Add(reactor);
+							this.Reactors.Add(linkedReactor);
 							break;
 						}
 					}

@@ -375,7 +375,7 @@ namespace CoOpSpRpG
         {
             return formatCreditString((double)quantity);
         }
-        public static string formatCreditString(ulong quantity)
+        public static string formatCreditString(this ulong quantity)
         {
             return formatCreditString((double)quantity);
         }

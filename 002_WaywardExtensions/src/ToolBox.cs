@@ -526,7 +526,7 @@ namespace WaywardExtensions
 
 		#region alpha nonsense
 
-		public static void AnimateAlpha(ref Color color,byte min, byte max, bool direction, float elapsed, float delta)
+		public static void AnimateAlpha(ref Color color,byte min, byte max, bool direction, float elapsed, float delta = 400f)
 		{
 			if (direction)
 			{
