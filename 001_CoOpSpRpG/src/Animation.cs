@@ -12,7 +12,7 @@ namespace CoOpSpRpG
     {
         public Point grid;
         public bool visible;
-        public virtual void step(float elapsed, BattleSession session) { }
+        public virtual void step(float elapsed, BattleSession session = null) { }
         public virtual void stepInterior(float elapsed, MicroCosm cosm) { }
         public virtual void bid() { }
         public virtual void draw(SpriteBatch batch, Vector2 where) { }

@@ -16,12 +16,12 @@ namespace CoOpSpRpG
         private TrailItem itemRef;
         private float trailWidth;
 
-        public BulletTrailEmitter(TrailSystem system, float width)
+        public BulletTrailEmitter(TrailSystem system, float transparency)
         {
             this.trailRef = system;
             showBullet = true;
             fired = false;
-            trailWidth = width;
+            trailWidth = transparency;
         }
 
         /// <summary>

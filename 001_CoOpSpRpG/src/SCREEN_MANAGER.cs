@@ -192,17 +192,6 @@ namespace CoOpSpRpG
 
         public static MouseState oldMouse;
 
-        public enum MouseAction
-        {
-            none,
-            leftClick,
-            leftRelease,
-            leftDrag,
-            rightClick,
-            rightDrag,
-            shiftLeftClick
-        }
-
         public static MouseAction mouseClickState = MouseAction.none;
         #endregion
 
