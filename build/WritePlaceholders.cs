@@ -2,6 +2,7 @@
 // shaders and sounds are not in the repository). It reads one list, placeholders.txt, and writes
 // each entry beside the executable in the form the game's loader reads:
 //   texture   Content/<name>.xnb   a blank (transparent) Texture2D
+//   textures  Content/<folder>/<n>.xnb, one blank Texture2D for each n of a range
 //   font      Content/<name>.xnb   a SpriteFont for ASCII 32..126 with blank glyphs
 //   effect    Content/<name>.xnb   a MonoGame effect (MGFX, OpenGL/GLSL) declaring the listed
 //                                  techniques and parameters; its pixel shader draws the texture
@@ -49,6 +50,17 @@ public class WritePlaceholders : Task
                 for (int i = 0; i < f.Length; i++)
                     f[i] = f[i].Trim();
                 string kind = f[0];
+                if (kind == "textures")
+                {
+                    string[] range = f[2].Split('-');
+                    int tw = 64, th = 64;
+                    if (f.Length > 3)
+                        ParseSize(f[3], out tw, out th);
+                    byte[] blank = Xnb.Texture(tw, th);
+                    for (int n = int.Parse(range[0]); n <= int.Parse(range[1]); n++)
+                        written += Write(Path.Combine("Content", f[1], n + ".xnb"), blank, listTime);
+                    continue;
+                }
                 string path;
                 byte[] data;
                 switch (kind)
@@ -97,12 +109,7 @@ public class WritePlaceholders : Task
                         Log.LogError(ListFile + "(" + lineNo + "): unknown kind '" + kind + "'");
                         return false;
                 }
-                string full = Path.Combine(OutputDirectory, path);
-                if (File.Exists(full) && File.GetLastWriteTimeUtc(full) >= listTime)
-                    continue;
-                Directory.CreateDirectory(Path.GetDirectoryName(full));
-                File.WriteAllBytes(full, data);
-                written++;
+                written += Write(path, data, listTime);
             }
             Log.LogMessage(MessageImportance.Normal, "Placeholders: wrote " + written + " files to " + OutputDirectory);
             return true;
@@ -112,6 +119,17 @@ public class WritePlaceholders : Task
             Log.LogError("Placeholders: " + e);
             return false;
         }
+    }
+
+    /// <summary>Writes one placeholder unless it is already newer than the list; returns 1 if written.</summary>
+    int Write(string path, byte[] data, DateTime listTime)
+    {
+        string full = Path.Combine(OutputDirectory, path);
+        if (File.Exists(full) && File.GetLastWriteTimeUtc(full) >= listTime)
+            return 0;
+        Directory.CreateDirectory(Path.GetDirectoryName(full));
+        File.WriteAllBytes(full, data);
+        return 1;
     }
 
     static string[] Words(string s)

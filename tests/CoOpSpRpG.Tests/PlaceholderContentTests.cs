@@ -67,6 +67,12 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(64, splash.Width);
             foreach (string[] f in Entries("texture"))
                 Assert.NotNull(gfx.Content.Load<Texture2D>(f[1]));
+            // LoaderProc's art tables: Content/<table>/<index>.
+            foreach (string[] f in Entries("textures"))
+            {
+                int last = int.Parse(f[2].Split('-')[1]);
+                Assert.NotNull(gfx.Content.Load<Texture2D>(f[1] + "/" + last));
+            }
 
             foreach (string[] f in Entries("font"))
             {
@@ -97,7 +103,9 @@ namespace CoOpSpRpG.Tests
                     EffectParameter parameter = effect.Parameters[name];
                     Assert.True(parameter != null, f[1] + " lacks parameter " + name);
                     // The value kinds the game's code passes for each declared type.
-                    switch (type)
+                    int open = type.IndexOf('[');
+                    int count = open < 0 ? 0 : int.Parse(type.Substring(open + 1, type.Length - open - 2));
+                    switch (open < 0 ? type : type.Substring(0, open + 1))
                     {
                         case "float": parameter.SetValue(0.5f); parameter.SetValue(3); break;
                         case "bool": parameter.SetValue(true); break;
@@ -106,9 +114,9 @@ namespace CoOpSpRpG.Tests
                         case "float4": parameter.SetValue(Vector4.One); break;
                         case "matrix": parameter.SetValue(Matrix.Identity); break;
                         case "texture": parameter.SetValue(white); break;
-                        case "float[32]": parameter.SetValue(new float[13]); break;
-                        case "float2[20]": parameter.SetValue(new Vector2[20]); break;
-                        case "float3[20]": parameter.SetValue(new Vector3[20]); break;
+                        case "float[": parameter.SetValue(new float[count]); break;
+                        case "float2[": parameter.SetValue(new Vector2[count]); break;
+                        case "float3[": parameter.SetValue(new Vector3[count]); break;
                         default: throw new InvalidDataException(f[1] + ": no test value for " + type);
                     }
                 }
