@@ -116,13 +116,13 @@ namespace CoOpSpRpG {
 		public virtual GuiElement AddAdvancedButton(string name, Texture2D textureBase, Rectangle imageSource, Rectangle overlaySource, int offsetX, int offsetY, int width, int height, AdvancedButton.ClickEvent method, SpriteFont font, Color fontColor) {
 			return this;
 		}
-		public virtual GuiElement AddAdvancedButton(string name, Texture2D textureBase, Rectangle imageSource, Rectangle imageSourceOn, Rectangle overlaySource, int offsetX, int offsetY, int width, int height, AdvancedButton.ClickEvent method, bool state) {
+		public virtual GuiElement AddAdvancedButton(string name, Texture2D textureBase, Rectangle imageSource, Rectangle imageSourceOn, Rectangle overlaySource, int offsetX, int offsetY, int width, int height, AdvancedButton.ClickEvent method, bool state = false) {
 			return this;
 		}
 		public virtual GuiElement AddCheckBox(string name, Texture2D baseTexture, Texture2D checkTexture, int offsetX, int offsetY, int bwidth, int bheight, CheckBoxR2.ClickEvent method, SpriteFont font, Color fontColor) {
 			return this;
 		}
-		public virtual GuiElement AddCanvas(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType) {
+		public virtual GuiElement AddCanvas(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType = SortType.none) {
 			return this;
 		}
 		public virtual GuiElement AddJournalEntry(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, JournalEntry.ClickJournalEvent method, JournalEntry.ClickJournalMapEvent mapMethod) {
@@ -134,7 +134,7 @@ namespace CoOpSpRpG {
 		public virtual GuiElement AddResearchEntry(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, ResearchEntry.ClickEntry method, ResearchEntry.ClickButton mapMethod, ScrollCanvas parent) {
 			return this;
 		}
-		public virtual GuiElement AddSaveEntry(string name, string date, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, SaveEntry.ClickJournalEvent method, SaveEntry.ClickJournalMapEvent mapMethod) {
+		public virtual GuiElement AddSaveEntry(string name, string date, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, SaveEntry.ClickJournalEvent method, SaveEntry.ClickJournalMapEvent mapMethod = null) {
 			return this;
 		}
 		public virtual GuiElement AddPartyEntry(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, SortType sortType, PartyEntry.ClickPartyEvent method) {
@@ -241,6 +241,12 @@ namespace CoOpSpRpG {
 		}
 		public virtual void reposition(int posX, int posY, bool autoscale) {
 			
+		}
+		/// <summary>
+		/// Moves the element without autoscaling.
+		/// </summary>
+		public void reposition(int posX, int posY) {
+			reposition(posX, posY, false);
 		}
 		public virtual void reposition(int posX, int posY, int width, int height) {
 

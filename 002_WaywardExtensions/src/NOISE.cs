@@ -43,7 +43,7 @@ namespace WaywardExtensions
             double currentAmplitude = amplitude;
             for (int i = 0; i < octaves; i++)
             {
-                sum += currentAmplitude * GetNoise(x * frequency, y * frequency, (float)z + i * 31);
+                sum += currentAmplitude * GetNoise(x * frequency, y * frequency, z + i * 31);
                 total += currentAmplitude;
                 frequency *= lacunarity;
                 currentAmplitude *= persistence;
@@ -71,7 +71,8 @@ namespace WaywardExtensions
         {
             unchecked
             {
-                uint h = (uint)x * 374761393u + (uint)y * 668265263u + (uint)BitConverter.SingleToInt32Bits((float)seed) * 2246822519u;
+                long s = BitConverter.DoubleToInt64Bits(seed);
+                uint h = (uint)x * 374761393u + (uint)y * 668265263u + (uint)(s ^ (s >> 32)) * 2246822519u;
                 h = (h ^ (h >> 13)) * 1274126177u;
                 h ^= h >> 16;
                 return (h & 0xFFFFFF) / (double)0xFFFFFF;
