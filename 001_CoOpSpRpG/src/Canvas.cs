@@ -134,7 +134,7 @@ namespace CoOpSpRpG
         /// offsetY without advancing. Example: posY 100, offsetY 5, bheight 30 gives y 105 and then
         /// y 140 for the next element.
         /// </summary>
-        public override GuiElement AddButton(String name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, BasicButton.ClickEvent method)
+        public override GuiElement AddButton(String name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, BasicButton.ClickEvent method = null)
         {
             switch (sortType)
             {

@@ -55,7 +55,7 @@ namespace CoOpSpRpG {
 		/// Each Add* method returns the element it was called on, so calls can be chained. In this
 		/// base class nothing is added.
 		/// </summary>
-		public virtual GuiElement AddButton(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, BasicButton.ClickEvent method) {
+		public virtual GuiElement AddButton(string name, Texture2D texture, int offsetX, int offsetY, int bwidth, int bheight, BasicButton.ClickEvent method = null) {
 			return this;
 		}
 		public virtual GuiElement AddHighlightButton(string name, Texture2D textureBase, int offsetX, int offsetY, int width, int height, HighlightButton.ClickEvent method, Rectangle highlightSource, Rectangle iconSource, Rectangle underlaySource, Color highlightColor, Color progressColor) {

@@ -105,24 +105,6 @@ namespace CoOpSpRpG
             return GetItems(area).Length > 0;
         }
 
-        /// <summary>
-        /// The items whose rectangles contain the point.
-        /// </summary>
-        public T[] GetItems(Point point)
-        {
-            return GetItems(new Rectangle(point.X, point.Y, 1, 1));
-        }
-
-        /// <summary>
-        /// Whether any item's rectangle intersects the area.
-        /// </summary>
-        public bool highLevelCollideTest(Rectangle area)
-        {
-            List<T> results = new List<T>();
-            collect(Root, area, results);
-            return results.Count > 0;
-        }
-
         void collect(RectangleTreeNode node, Rectangle area, List<T> results)
         {
             foreach (T item in node.Items)
