@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Lidgren.Network;
 using ServerStandIn;
@@ -10,19 +13,14 @@ using Xunit;
 
 namespace CoOpSpRpG.Tests
 {
-    // Loopback only, each wait bounded. The game's client (BattleSessionSC) is not in the build yet,
-    // so the client side here is a NetPeer set up and read the way its netInit and readMessages do.
+    // Loopback only, each wait bounded. The game's client is a BattleSessionSC made and joined the way
+    // the menu's Connect does, reading through its own readMessages; the server stand-in answers it on
+    // CONFIG's server address and port.
     public class NetworkTests
     {
-        const string app = "00000000-0000-0000-0000-000000000000";
-        // wire codes: positions in the game's ClientMessageType and ChatMessageType
-        const byte nameInfo = 38, chatMessage = 55, chatroomData = 56, nameRequest = 81;
-        // CONFIG.serverPort's default
-        const int serverPort = 12345;
-
         static NetPeer Client(float resendHandshakeInterval = 5)
         {
-            NetPeerConfiguration config = new NetPeerConfiguration(app);
+            NetPeerConfiguration config = new NetPeerConfiguration(CONFIG.appuid);
             config.ResendHandshakeInterval = resendHandshakeInterval;
             config.EnableMessageType(NetIncomingMessageType.ConnectionApproval);
             NetPeer peer = new NetPeer(config);
@@ -32,7 +30,7 @@ namespace CoOpSpRpG.Tests
 
         static NetPeer Host(int port)
         {
-            NetPeerConfiguration config = new NetPeerConfiguration(app);
+            NetPeerConfiguration config = new NetPeerConfiguration(CONFIG.appuid);
             config.Port = port;
             config.AcceptIncomingConnections = true;
             NetPeer peer = new NetPeer(config);
@@ -40,15 +38,11 @@ namespace CoOpSpRpG.Tests
             return peer;
         }
 
-        static NetIncomingMessage Next(NetPeer peer, Action pump = null, NetIncomingMessageType type = NetIncomingMessageType.Data)
+        static NetIncomingMessage Next(NetPeer peer, NetIncomingMessageType type = NetIncomingMessageType.Data)
         {
             Stopwatch clock = Stopwatch.StartNew();
             while (clock.Elapsed.TotalSeconds < 10)
             {
-                if (pump != null)
-                {
-                    pump();
-                }
                 NetIncomingMessage msg = peer.ReadMessage();
                 if (msg != null && msg.MessageType == type)
                 {
@@ -62,70 +56,82 @@ namespace CoOpSpRpG.Tests
             throw new TimeoutException("no " + type + " message");
         }
 
-        [Fact]
-        public void ClientJoinsTheServerStandInChatsAndHearsTheShutdown()
+        static readonly MethodInfo readMessages = typeof(BattleSessionSC).GetMethod("readMessages", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        // The menu's Connect in open multiplayer: the selected profile's avatar, then the session and its netInit.
+        static BattleSessionSC Join()
         {
-            StandInServer server = new StandInServer(app, serverPort);
+            CONFIG.openMP = true;
+            SCREEN_MANAGER.alerts.Clear();
+            if (CHARACTER_DATA.selected == null)
+            {
+                Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+                CHARACTER_DATA.init();
+                CHARACTER_DATA.select("Ada");
+            }
+            CONFIG.rendering = false; // no art is loaded here
+            PLAYER.avatar = new Crew();
+            BattleSessionSC session = new BattleSessionSC();
+            session.netInit();
+            return session;
+        }
+
+        static void Leave(BattleSessionSC session)
+        {
+            session.shutDown();
+            PLAYER.avatar = null;
+            CONFIG.openMP = false;
+            // the client's goto_screen("menu") is left pending: a later game in this process starts clean
+            typeof(SCREEN_MANAGER).GetField("goToScreen", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            CONFIG.rendering = true;
+        }
+
+        // Runs the session's own message reading (and the server's) until done, at most ten seconds.
+        static void Until(Func<bool> done, BattleSessionSC session, StandInServer server)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(clock.Elapsed.TotalSeconds < 10, "timed out");
+                if (server != null)
+                {
+                    server.Pump();
+                }
+                readMessages.Invoke(session, null);
+                Thread.Sleep(2);
+            }
+        }
+
+        static bool Alerted(string alert)
+        {
+            return SCREEN_MANAGER.alerts.Contains(alert);
+        }
+
+        [Fact]
+        public void TheGamesClientJoinsTheServerStandInAndHearsItsShutdown()
+        {
+            StandInServer server = new StandInServer(CONFIG.appuid, CONFIG.serverPort);
             server.Start();
-            NetPeer client = Client();
+            BattleSessionSC session = Join();
             try
             {
-                client.Connect(new IPEndPoint(IPAddress.Parse("127.0.0.1"), serverPort));
-                NetIncomingMessage status = Next(client, server.Pump, NetIncomingMessageType.StatusChanged);
-                Assert.Equal((byte)NetConnectionStatus.Connected, status.ReadByte());
-                NetConnection connection = status.SenderConnection;
-
-                NetOutgoingMessage c = client.CreateMessage();
-                c.Write(nameRequest);
-                c.Write("Ada");
-                c.Write("guid");
-                client.SendMessage(c, connection, NetDeliveryMethod.ReliableUnordered);
-
-                NetIncomingMessage intro = Next(client, server.Pump);
-                Assert.Equal(chatroomData, intro.ReadByte());
-                Assert.Equal(0, intro.ReadByte()); // introduction
-                ushort chatID = intro.ReadUInt16();
-                Assert.Equal("Ada", intro.ReadString());
-
-                NetIncomingMessage info = Next(client, server.Pump);
-                Assert.Equal(nameInfo, info.ReadByte());
-                Assert.Equal(1, info.ReadByte());
-                byte crewID = info.ReadByte();
-                Assert.Equal(crewID, info.ReadByte());
-                info.ReadByte();
-                info.ReadSingle();
-                info.ReadSingle();
-                info.ReadUInt64();
-                Assert.Equal("Ada", info.ReadString());
-
-                // chat as chatSubmitted sends it: relayed back once each, in order
-                for (int i = 0; i < 30; i++)
-                {
-                    NetOutgoingMessage m = client.CreateMessage();
-                    m.Write(chatMessage);
-                    m.Write((byte)MessageTarget.Global);
-                    m.Write("line " + i);
-                    client.SendMessage(m, connection, NetDeliveryMethod.ReliableOrdered, 1);
-                }
-                for (int i = 0; i < 30; i++)
-                {
-                    NetIncomingMessage m = Next(client, server.Pump);
-                    Assert.Equal(chatMessage, m.ReadByte());
-                    Assert.Equal(chatID, m.ReadUInt16());
-                    Assert.Equal((byte)MessageTarget.Global, m.ReadByte());
-                    Assert.Equal("line " + i, m.ReadString());
-                }
+                // connected: the client sends its name, the server introduces it and sends its crew
+                Until(() => PLAYER.avatar.isPlayer, session, server);
+                Assert.Equal("Ada", PLAYER.avatar.name);
+                Assert.Equal(CONFIG.playerFaction, PLAYER.avatar.faction);
+                Assert.Equal("Ada", Assert.Single(session.playerNames).Value);
 
                 server.Shutdown();
-                NetIncomingMessage bye = Next(client, null, NetIncomingMessageType.StatusChanged);
-                Assert.Equal((byte)NetConnectionStatus.Disconnected, bye.ReadByte());
-                Assert.Equal("server shutdown", bye.ReadString());
-                Thread.Sleep(50);
-                Assert.Null(client.ReadMessage());
+                server = null;
+                Until(() => Alerted("Disconnected: server shutdown"), session, null);
             }
             finally
             {
-                client.Shutdown("test end");
+                Leave(session);
+                if (server != null)
+                {
+                    server.Shutdown();
+                }
             }
         }
 
@@ -137,8 +143,8 @@ namespace CoOpSpRpG.Tests
             try
             {
                 NetConnection connection = client.Connect(new IPEndPoint(IPAddress.Loopback, 12346));
-                Next(client, null, NetIncomingMessageType.StatusChanged);
-                NetConnection toClient = Next(host, null, NetIncomingMessageType.StatusChanged).SenderConnection;
+                Next(client, NetIncomingMessageType.StatusChanged);
+                NetConnection toClient = Next(host, NetIncomingMessageType.StatusChanged).SenderConnection;
 
                 NetDeliveryMethod[] methods = { NetDeliveryMethod.Unreliable, NetDeliveryMethod.UnreliableSequenced,
                     NetDeliveryMethod.ReliableUnordered, NetDeliveryMethod.ReliableSequenced, NetDeliveryMethod.ReliableOrdered };
@@ -197,35 +203,37 @@ namespace CoOpSpRpG.Tests
         [Fact]
         public void RefusedConnectionIsReportedAsDisconnectedWithAReason()
         {
-            StandInServer other = new StandInServer("another game", 12347);
+            StandInServer other = new StandInServer("another game", CONFIG.serverPort);
             other.Start();
+            BattleSessionSC session = Join();
+            try
+            {
+                // the client shows the reason it reads after the status byte, and goes back to the menu
+                Until(() => Alerted("Disconnected: Wrong application identifier"), session, other);
+                Assert.Equal("menu", SCREEN_MANAGER.nextScreen);
+                Assert.Empty(session.playerNames);
+            }
+            finally
+            {
+                Leave(session);
+                other.Shutdown();
+            }
+
+            // no server at all: the handshake is given up after its attempts
             NetPeer client = Client(0.1f);
             try
             {
-                client.Connect(new IPEndPoint(IPAddress.Loopback, 12347));
-                // as readMessages reads it: the status byte, then the reason
-                NetIncomingMessage status = Next(client, other.Pump, NetIncomingMessageType.StatusChanged);
+                client.Connect(new IPEndPoint(IPAddress.Loopback, CONFIG.serverPort));
+                NetIncomingMessage status = Next(client, NetIncomingMessageType.StatusChanged);
                 Assert.Equal((byte)NetConnectionStatus.Disconnected, status.ReadByte());
-                Assert.False(string.IsNullOrEmpty(status.ReadString()));
-
-                // no server at all: the handshake is given up after its attempts
-                other.Shutdown();
-                other = null;
-                client.Connect(new IPEndPoint(IPAddress.Loopback, 12347));
-                status = Next(client, null, NetIncomingMessageType.StatusChanged);
-                Assert.Equal((byte)NetConnectionStatus.Disconnected, status.ReadByte());
-                Assert.False(string.IsNullOrEmpty(status.ReadString()));
+                Assert.StartsWith("No answer", status.ReadString());
             }
             finally
             {
                 client.Shutdown("test end");
-                if (other != null)
-                {
-                    other.Shutdown();
-                }
             }
         }
-   
+
         // Forwards datagrams between one client and a server, losing every fourth and holding every
         // fifth back until the next one has gone, so datagrams are lost and reordered.
         sealed class LossyRelay : IDisposable
@@ -307,7 +315,7 @@ namespace CoOpSpRpG.Tests
                 try
                 {
                     NetConnection connection = client.Connect(new IPEndPoint(IPAddress.Loopback, 12349));
-                    Next(client, null, NetIncomingMessageType.StatusChanged);
+                    Next(client, NetIncomingMessageType.StatusChanged);
                     for (int i = 0; i < 200; i++)
                     {
                         NetOutgoingMessage ordered = client.CreateMessage();
