@@ -15,7 +15,11 @@ namespace CoOpSpRpG.Tests
 {
     // Loopback only, each wait bounded. The game's client is a BattleSessionSC made and joined the way
     // the menu's Connect does, reading through its own readMessages; the server stand-in answers it on
-    // CONFIG's server address and port.
+    // CONFIG's server address and port. The client sets the game's static state, so no other test runs beside these.
+    [CollectionDefinition("network", DisableParallelization = true)]
+    public class NetworkCollection { }
+
+    [Collection("network")]
     public class NetworkTests
     {
         static NetPeer Client(float resendHandshakeInterval = 5)
