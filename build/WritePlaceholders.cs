@@ -461,7 +461,7 @@ static class Xact
         {
             b.U8(0xff); // no instance limit
             b.U16(0); b.U16(0); b.U8(0); b.U16(0);
-            b.U8(0xb4); // volume
+            b.U8(0xb3); // volume: just under 0 dB (0xb4 reads as a gain above 1, which MonoGame refuses)
             b.U8(2); // public
         }
         b.At(offsets + 1 * 4, (uint)b.Pos);
@@ -516,7 +516,7 @@ static class Xact
         b.At(offsets + 9 * 4, (uint)sound);
         b.U8(0); // simple sound, no RPC or DSP
         b.U16(category);
-        b.U8(0xb4); // volume
+        b.U8(0xb3); // volume: just under 0 dB (0xb4 reads as a gain above 1, which MonoGame refuses)
         b.U16(0); // pitch
         b.U8(0); // priority
         b.U16(0); // filter

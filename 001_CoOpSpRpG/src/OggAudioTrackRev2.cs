@@ -142,8 +142,10 @@ namespace CoOpSpRpG
                 effect.BufferNeeded -= QueueBuffer;
             }
 
-            //Restarts the reader
-            reader.DecodedTime = new TimeSpan(0);
+            //Restarts the reader; one that has decoded nothing is at the start already, and seeking it
+            //before its first read fails
+            if (reader.SamplePosition > 0)
+                reader.DecodedTime = new TimeSpan(0);
 
             //Tells Thread to exit
             exitThread = true;

@@ -63,12 +63,12 @@ namespace CoOpSpRpG
             effects = audioEngine.GetCategory("SFX");
             music = audioEngine.GetCategory("Music");
             defaultCategory = audioEngine.GetCategory("Default");
-            // Slot n of the game's sounds plays the sound bank's cue named n.
+            // Slot n of the game's sounds plays the sound bank's cue GameSound<n>.
             SCREEN_MANAGER.GameSounds = new RandomEffect[gameSoundSlots];
             for (int i = 0; i < gameSoundSlots; i++)
             {
                 SCREEN_MANAGER.GameSounds[i] = new RandomEffect();
-                SCREEN_MANAGER.GameSounds[i].setXACT(i.ToString());
+                SCREEN_MANAGER.GameSounds[i].setXACT("GameSound" + i);
             }
         }
 
