@@ -1,0 +1,55 @@
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+namespace CoOpSpRpG.Tests
+{
+    [Collection("Graphics")]
+    public class ProfileTests
+    {
+        readonly GraphicsFixture gfx;
+
+        public ProfileTests(GraphicsFixture gfx)
+        {
+            this.gfx = gfx;
+        }
+
+        [Fact]
+        public void ASavedProfileLandsInItsOwnFolderUnderProfilesAndLoadsBack()
+        {
+            SCREEN_MANAGER.Device = gfx.Device;
+            string root = Path.Combine(Path.GetTempPath(), "profiletest");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            // As Game1.loadStuff names it.
+            Profile.directory = Path.Combine(root, "profiles");
+            Color[] top = { new Color(10, 20, 30, 255), new Color(200, 150, 100, 128) };
+            var texture = new Texture2D(gfx.Device, 2, 1);
+            texture.SetData(top);
+
+            var profile = new Profile(Path.Combine("elsewhere", "Test Ship"));
+            profile.setTop(texture);
+            profile.makeBot();
+            profile.turrets = new[] { TurretType.t_e_blaster, TurretType.none };
+            profile.crew = 3;
+            profile.save();
+
+            string folder = Path.Combine(root, "profiles", "Test Ship");
+            using (var reader = new BinaryReader(File.OpenRead(Path.Combine(folder, "Test ShipProfile.tac"))))
+            {
+                Assert.Equal(2, reader.ReadByte());
+                Assert.Equal((ushort)TurretType.t_e_blaster, reader.ReadUInt16());
+                Assert.Equal((ushort)TurretType.none, reader.ReadUInt16());
+                Assert.Equal(3, reader.ReadByte());
+            }
+            Texture2D topBack = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, "Test ShipTop.png"));
+            Color[] topPixels = new Color[2];
+            topBack.GetData(topPixels);
+            Assert.Equal(top, topPixels);
+            Color[] bot = SCREEN_MANAGER.pngRead(Path.Combine(folder, "Test ShipBot.png"), out int width, out int height);
+            Assert.Equal(new Point(2, 1), new Point(width, height));
+            Assert.Equal(new[] { new Color(35, 100, 69), Color.Transparent }, bot);
+        }
+    }
+}
