@@ -62,17 +62,21 @@ namespace CoOpSpRpG.Tests
 
         static readonly MethodInfo readMessages = typeof(BattleSessionSC).GetMethod("readMessages", BindingFlags.NonPublic | BindingFlags.Instance);
 
+        static bool profileOpen;
+
         // The menu's Connect in open multiplayer: the selected profile's avatar, then the session and its netInit.
         static BattleSessionSC Join()
         {
             CONFIG.openMP = true;
             SCREEN_MANAGER.alerts.Clear();
-            if (CHARACTER_DATA.selected == null)
+            if (!profileOpen)
             {
+                // the multiplayer profile database and art cache, in the game's folder
                 Directory.SetCurrentDirectory(AppContext.BaseDirectory);
                 CHARACTER_DATA.init();
-                CHARACTER_DATA.select("Ada");
+                profileOpen = true;
             }
+            CHARACTER_DATA.select("Ada");
             CONFIG.rendering = false; // no art is loaded here
             PLAYER.avatar = new Crew();
             BattleSessionSC session = new BattleSessionSC();
