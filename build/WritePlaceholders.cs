@@ -3,6 +3,7 @@
 // each entry beside the executable in the form the game's loader reads:
 //   texture   Content/<name>.xnb   a blank (transparent) Texture2D
 //   textures  Content/<folder>/<n>.xnb, one blank Texture2D for each n of a range
+//   texture3d Content/<name>.xnb   a blank Texture3D (a colour grading table)
 //   font      Content/<name>.xnb   a SpriteFont for ASCII 32..126 with blank glyphs
 //   effect    Content/<name>.xnb   a MonoGame effect (MGFX, OpenGL/GLSL) declaring the listed
 //                                  techniques and parameters; its pixel shader draws the texture
@@ -71,6 +72,10 @@ public class WritePlaceholders : Task
                         if (f.Length > 2)
                             ParseSize(f[2], out w, out h);
                         data = Xnb.Texture(w, h);
+                        break;
+                    case "texture3d":
+                        path = Path.Combine("Content", f[1] + ".xnb");
+                        data = Xnb.Texture3D(16);
                         break;
                     case "font":
                         path = Path.Combine("Content", f[1] + ".xnb");
@@ -232,6 +237,21 @@ static class Xnb
         {
             b.Seven(1);
             TextureData(b, w, h, new byte[w * h * 4]);
+        });
+    }
+
+    public static byte[] Texture3D(int size)
+    {
+        return File(new[] { Ns + "Texture3DReader" }, b =>
+        {
+            b.Seven(1);
+            b.I32(0); // SurfaceFormat.Color
+            b.I32(size);
+            b.I32(size);
+            b.I32(size);
+            b.I32(1);
+            b.I32(size * size * size * 4);
+            b.Raw(new byte[size * size * size * 4]);
         });
     }
 

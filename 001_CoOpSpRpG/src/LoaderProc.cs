@@ -114,6 +114,11 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.BackdropCollisions = new Dictionary<ushort, bool[][]>();
             SCREEN_MANAGER.BackdropRadius = new Dictionary<ushort, float[]>();
 
+            // The colour grading tables the screens pick by index, from Content/LUTs/<index>.
+            SCREEN_MANAGER.LUTs = new Texture3D[6];
+            for (int i = 0; i < SCREEN_MANAGER.LUTs.Length; i++)
+                SCREEN_MANAGER.LUTs[i] = SCREEN_MANAGER.Content.Load<Texture3D>("LUTs/" + i.ToString());
+
             SCREEN_MANAGER.damageTexture = texture("DamageTexture");
             SCREEN_MANAGER.BayersMask = texture("BayersMask");
             SCREEN_MANAGER.permTexture2d = texture("PermTexture");
