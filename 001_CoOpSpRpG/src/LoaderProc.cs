@@ -330,6 +330,54 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.mapEffectProjection = p["Projection"];
             SCREEN_MANAGER.mapEffectUnproject = p["Unproject"];
             SCREEN_MANAGER.mapEffectCameraPos = p["CameraPos"];
+            bindTechniques();
+        }
+
+        /// <summary>
+        /// The techniques that the screens select through SCREEN_MANAGER, each under its field's name
+        /// less the shader's prefix.
+        /// </summary>
+        private static void bindTechniques()
+        {
+            EffectTechniqueCollection t = SCREEN_MANAGER.spriteBasic.Techniques;
+            SCREEN_MANAGER.spriteBasicPixel = t["Pixel"];
+            SCREEN_MANAGER.spriteBasicPixelNO = t["PixelNO"];
+            SCREEN_MANAGER.spriteBasicGradient = t["Gradient"];
+            SCREEN_MANAGER.spriteBasicSensor = t["Sensor"];
+            SCREEN_MANAGER.spriteBasicMinimap = t["Minimap"];
+            SCREEN_MANAGER.spriteBasicMaskedBar = t["MaskedBar"];
+            SCREEN_MANAGER.spriteBasicMap = t["Map"];
+            SCREEN_MANAGER.spriteBasicPoint = t["Point"];
+            SCREEN_MANAGER.spriteBasicLineWorld = t["LineWorld"];
+            SCREEN_MANAGER.spriteBasicBeam = t["Beam"];
+            SCREEN_MANAGER.spriteBasicScreen = t["Screen"];
+            SCREEN_MANAGER.spriteBasicScreenMasked = t["ScreenMasked"];
+
+            t = SCREEN_MANAGER.linearGauss.Techniques;
+            SCREEN_MANAGER.gaussHorizontalPass = t["Horizontal"];
+            SCREEN_MANAGER.gaussVerticalPass = t["Vertical"];
+            SCREEN_MANAGER.gaussHorizontal4cPass = t["Horizontal4c"];
+            SCREEN_MANAGER.gaussVertical4cPass = t["Vertical4c"];
+            SCREEN_MANAGER.prepassShields = t["PrepassShields"];
+            SCREEN_MANAGER.prepassRocks = t["PrepassRocks"];
+            SCREEN_MANAGER.normalPass = t["NormalPass"];
+
+            t = SCREEN_MANAGER.UVlut.Techniques;
+            SCREEN_MANAGER.uvLUTMapInterior = t["MapInterior"];
+            SCREEN_MANAGER.uvLUTMapDesign = t["MapDesign"];
+            SCREEN_MANAGER.uvLUTApplyDamage = t["ApplyDamage"];
+            SCREEN_MANAGER.uvLUTMapUnderlay = t["MapUnderlay"];
+            SCREEN_MANAGER.uvLUTMapUnderlayDesign = t["MapUnderlayDesign"];
+            SCREEN_MANAGER.uvLUTCombineDesign = t["CombineDesign"];
+            SCREEN_MANAGER.uvLUTCombineInterior = t["CombineInterior"];
+            SCREEN_MANAGER.uvLUTCombineStationInterior = t["CombineStationInterior"];
+            SCREEN_MANAGER.uvLUTminimap = t["Minimap"];
+            SCREEN_MANAGER.uvLUTCaves = t["Caves"];
+
+            t = SCREEN_MANAGER.mapEffects.Techniques;
+            SCREEN_MANAGER.mapEffectSectors = t["Sectors"];
+            SCREEN_MANAGER.mapEffectGrid = t["Grid"];
+            SCREEN_MANAGER.mapEffectStars = t["Stars"];
         }
     }
 }
