@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+namespace CoOpSpRpG.Tests
+{
+    /// <summary>
+    /// A ship built from a design of module colours the way the hangar builds one (Hull): TILEBAG's
+    /// catalogue, Ship, MicroCosm; its gunnery console firing through the cosm's power and the
+    /// ship's update; a missile from MISSILEBAG flown by the session.
+    /// </summary>
+    [Collection("Graphics")]
+    public class ShipTests
+    {
+        static bool loaded;
+
+        // Catalogue colours of Tilebag.4: armour, the tiny gun mount (3 x 6, fires straight ahead),
+        // gun group 1 selector, control console (4 x 2 frame).
+        static readonly Color armor = new Color(51, 51, 51);
+        static readonly Color gunMount = new Color(2, 127, 70);
+        static readonly Color gunGroup1 = new Color(255, 75, 1);
+        static readonly Color controlConsole = new Color(124, 0, 0);
+        const int width = 12, height = 10;
+
+        public ShipTests(GraphicsFixture gfx)
+        {
+            if (loaded)
+                return;
+            // The loader's steps that ships, turrets and bullets rest on, in the loader's order.
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            SCREEN_MANAGER.Device = gfx.Device;
+            SCREEN_MANAGER.GameArt = Table(gfx, "GameArt", 231);
+            SCREEN_MANAGER.TurretDifs = Table(gfx, "TurretDifs", 96);
+            SCREEN_MANAGER.TurretSpecs = Table(gfx, "TurretSpecs", 96);
+            SCREEN_MANAGER.TurretBumps = Table(gfx, "TurretBumps", 96);
+            SCREEN_MANAGER.TurretEmits = Table(gfx, "TurretEmits", 96);
+            // Ships queue their art here; no art thread runs in these tests.
+            ART_THREAD.art = new ConcurrentQueue<Ship>();
+            TURRET_BAG.setupTurrets();
+            TILEBAG.init();
+            BULLETBAG.loadBullets();
+            loaded = true;
+        }
+
+        static Texture2D[] Table(GraphicsFixture gfx, string folder, int length)
+        {
+            return Enumerable.Range(0, length).Select(i => gfx.Content.Load<Texture2D>(folder + "/" + i)).ToArray();
+        }
+
+        /// <summary>
+        /// An armoured hull with a gun mount, a gun group 1 selector beside it and a console beside
+        /// the selector, turned into a ship the way Hull does it.
+        /// </summary>
+        static Ship BuildShip()
+        {
+            Color[] bot = Enumerable.Repeat(armor, width * height).ToArray();
+            bot[1 + 1 * width] = gunMount;          // covers columns 1-3, rows 1-6
+            bot[4 + 3 * width] = gunGroup1;         // right of the mount's row 3
+            bot[5 + 3 * width] = controlConsole;    // right of the selector
+            Ship ship = new Ship(new Color[width * height], bot, (Color[])null, null, null, width, height);
+            ship.turrets = TURRET_BAG.makeTurrets(TurretType.t_e_blaster);
+            foreach (Turret turret in ship.turrets)
+            {
+                turret.ship = ship;
+                turret.source = ship.id;
+            }
+            ship.data = new CosmMetaData();
+            ship.data.reload = true;
+            ship.cosm = new MicroCosm(ship, ship.topD, ship.botD, 0);
+            ship.artOrigin = ship.cosm.centerOfMass;
+            return ship;
+        }
+
+        [Fact]
+        public void ADesignGetsItsModulesAndAGunneryConsoleWiredToItsTurret()
+        {
+            Ship ship = BuildShip();
+            Turret turret = ship.turrets[0];
+
+            PoweredTurretMount mount = ship.cosm.mounts.Single();
+            Assert.Same(turret, mount.mounted);
+            Assert.Single(ship.cosm.modules.OfType<ConsoleConnect>());
+            ConsoleAccess access = ship.cosm.consoles.Single();
+
+            Console console = Assert.Single(ship.consoles).Value;
+            Assert.Equal((byte)1, console.group);
+            Assert.Same(ship, console.ship);
+            Assert.Same(console, access.console);
+            Assert.Equal(new[] { turret }, console.turrets);
+            // A mount without turret track fires straight ahead only, from its place on the hull:
+            // column 1 + 1.5 and row 1 + 3, from the design's centre (6, 5).
+            Assert.Equal(0f, turret.direction);
+            Assert.Equal(0f, turret.arc);
+            Assert.False(turret.fullCircle);
+            Assert.Equal(new Vector2(-3.5f, -1f), turret.offset);
+        }
+
+        [Fact]
+        public void TheConsoleFiresAtATargetInItsTurretsArcAndNotAtOneOutsideIt()
+        {
+            Ship ship = BuildShip();
+            Console console = ship.consoles[1];
+            BattleSession session = new BattleSession();
+
+            // Frames as the game runs them: the cosm charges the mount, the ship turns its turrets,
+            // the gunner pulls the trigger.
+            Action<Vector2> aimAndFire = aim =>
+            {
+                console.setAim(aim);
+                for (int frame = 0; frame < 20; frame++)
+                {
+                    ship.cosm.updateViaRoot(0.05f, session);
+                    ship.mandatoryUpdate(0.05f, session);
+                    console.fireIfGood(0.2f, session);
+                }
+            };
+
+            aimAndFire(new Vector2(500, 0));
+            Assert.Empty(session.myBullets);
+            Assert.True(ship.turrets[0].energy >= ship.turrets[0].shotCost);
+
+            Vector2 ahead = new Vector2(0, -500);
+            aimAndFire(ahead);
+            Bullet shot = Assert.Single(session.myBullets);
+            Vector2 toTarget = Vector2.Normalize(ahead - shot.position);
+            Assert.True(Vector2.Dot(Vector2.Normalize(shot.velocity), toTarget) > 0.99f);
+        }
+
+        [Fact]
+        public void AMissileOfAGivenTypeFliesToItsTarget()
+        {
+            BattleSession session = new BattleSession();
+            Ship target = BuildShip();
+            target.position = new Vector2(400, -800);
+            target.mandatoryUpdate(0.05f, session);
+
+            Missile missile = MISSILEBAG.createMissile(MissileType.standard);
+            Assert.Equal(MissileType.standard, missile.type);
+            // Launched as Console.launch does it, heading straight up, the target off to the right.
+            missile.position = Vector2.Zero;
+            missile.grid = target.grid;
+            missile.initVelocity(0f);
+            missile.desiredHeading = 0f;
+            missile.target = target;
+            // Trails belong to the renderer's particle systems, which these tests don't make.
+            CONFIG.rendering = false;
+            try
+            {
+                session.localFireShot(missile);
+                float closest = float.MaxValue;
+                for (int frame = 0; frame < 200 && session.allMissiles.Count > 0; frame++)
+                {
+                    session.checkCollisions(0.05f);
+                    closest = Math.Min(closest, Vector2.Distance(missile.position, target.position));
+                }
+                Assert.Empty(session.allMissiles);
+                Assert.True(closest < 20f, "closest approach " + closest);
+            }
+            finally
+            {
+                CONFIG.rendering = true;
+            }
+        }
+    }
+}
