@@ -18,13 +18,14 @@ namespace CoOpSpRpG.Tests
     {
         static bool loaded;
 
-        // Catalogue colours of Tilebag.4: armour, the tiny gun mount (3 x 6, fires straight ahead),
-        // gun group 1 selector, control console (4 x 2 frame).
-        static readonly Color armor = new Color(51, 51, 51);
+        // Catalogue colours of Tilebag.4: the tiny gun mount (3 x 6, fires straight ahead), the
+        // small turret mount (10 x 10, turns on track), turret track, the gun group 1 selector and
+        // the control console (4 x 2 frame).
         static readonly Color gunMount = new Color(2, 127, 70);
+        static readonly Color turretMount = new Color(1, 127, 70);
+        static readonly Color track = new Color(127, 127, 70);
         static readonly Color gunGroup1 = new Color(255, 75, 1);
         static readonly Color controlConsole = new Color(124, 0, 0);
-        const int width = 12, height = 10;
 
         public ShipTests(GraphicsFixture gfx)
         {
@@ -52,17 +53,35 @@ namespace CoOpSpRpG.Tests
         }
 
         /// <summary>
-        /// An armoured hull with a gun mount, a gun group 1 selector beside it and a console beside
-        /// the selector, turned into a ship the way Hull does it.
+        /// Places a module the way the ship designer does: its footprint in the grey marker, its
+        /// colour key on the anchor.
         /// </summary>
-        static Ship BuildShip()
+        static void Place(Color[] design, int width, Color key, int x, int y)
         {
-            Color[] bot = Enumerable.Repeat(armor, width * height).ToArray();
-            bot[1 + 1 * width] = gunMount;          // covers columns 1-3, rows 1-6
-            bot[4 + 3 * width] = gunGroup1;         // right of the mount's row 3
-            bot[5 + 3 * width] = controlConsole;    // right of the selector
-            Ship ship = new Ship(new Color[width * height], bot, (Color[])null, null, null, width, height);
-            ship.turrets = TURRET_BAG.makeTurrets(TurretType.t_e_blaster);
+            foreach (ModTile tile in TILEBAG.getModule(key).tiles)
+                design[x + tile.X / 16 + (y + tile.Y / 16) * width] = new Color(100, 100, 100);
+            design[x + y * width] = key;
+        }
+
+        /// <summary>
+        /// A gun mount, a gun group 1 selector beside it and a console beside the selector.
+        /// </summary>
+        static Ship GunShip()
+        {
+            Color[] design = new Color[12 * 10];
+            Place(design, 12, gunMount, 1, 1);          // columns 1-3, rows 1-6
+            Place(design, 12, gunGroup1, 4, 3);         // right of the mount's row 3
+            Place(design, 12, controlConsole, 5, 3);    // right of the selector
+            return BuildShip(design, 12, 10, TurretType.t_e_blaster);
+        }
+
+        /// <summary>
+        /// Turns a design into a ship the way Hull does it: one turret a mount, then the cosm.
+        /// </summary>
+        static Ship BuildShip(Color[] design, int width, int height, TurretType turretType)
+        {
+            Ship ship = new Ship(new Color[width * height], design, (Color[])null, null, null, width, height);
+            ship.turrets = TURRET_BAG.makeTurrets(turretType);
             foreach (Turret turret in ship.turrets)
             {
                 turret.ship = ship;
@@ -75,10 +94,25 @@ namespace CoOpSpRpG.Tests
             return ship;
         }
 
+        /// <summary>
+        /// Frames as the game runs them: the cosm charges the mounts, the ship turns its turrets,
+        /// the gunner pulls the trigger.
+        /// </summary>
+        static void AimAndFire(Ship ship, Console console, BattleSession session, Vector2 aim)
+        {
+            console.setAim(aim);
+            for (int frame = 0; frame < 20; frame++)
+            {
+                ship.cosm.updateViaRoot(0.05f, session);
+                ship.mandatoryUpdate(0.05f, session);
+                console.fireIfGood(0.2f, session);
+            }
+        }
+
         [Fact]
         public void ADesignGetsItsModulesAndAGunneryConsoleWiredToItsTurret()
         {
-            Ship ship = BuildShip();
+            Ship ship = GunShip();
             Turret turret = ship.turrets[0];
 
             PoweredTurretMount mount = ship.cosm.mounts.Single();
@@ -102,39 +136,55 @@ namespace CoOpSpRpG.Tests
         [Fact]
         public void TheConsoleFiresAtATargetInItsTurretsArcAndNotAtOneOutsideIt()
         {
-            Ship ship = BuildShip();
+            Ship ship = GunShip();
             Console console = ship.consoles[1];
             BattleSession session = new BattleSession();
 
-            // Frames as the game runs them: the cosm charges the mount, the ship turns its turrets,
-            // the gunner pulls the trigger.
-            Action<Vector2> aimAndFire = aim =>
-            {
-                console.setAim(aim);
-                for (int frame = 0; frame < 20; frame++)
-                {
-                    ship.cosm.updateViaRoot(0.05f, session);
-                    ship.mandatoryUpdate(0.05f, session);
-                    console.fireIfGood(0.2f, session);
-                }
-            };
-
-            aimAndFire(new Vector2(500, 0));
+            AimAndFire(ship, console, session, new Vector2(500, 0));
             Assert.Empty(session.myBullets);
             Assert.True(ship.turrets[0].energy >= ship.turrets[0].shotCost);
 
             Vector2 ahead = new Vector2(0, -500);
-            aimAndFire(ahead);
+            AimAndFire(ship, console, session, ahead);
             Bullet shot = Assert.Single(session.myBullets);
-            Vector2 toTarget = Vector2.Normalize(ahead - shot.position);
-            Assert.True(Vector2.Dot(Vector2.Normalize(shot.velocity), toTarget) > 0.99f);
+            Assert.True(Vector2.Dot(Vector2.Normalize(shot.velocity), Vector2.Normalize(ahead - shot.position)) > 0.99f);
+        }
+
+        [Fact]
+        public void TrackBehindATurretMountGivesItsTurretAnArcToSwingAndFireIn()
+        {
+            // Two track pieces behind the mount (spots 7 and 8, pointing at -pi/8 to pi/8): the
+            // turret faces ahead and swings pi/8 either way.
+            Color[] design = new Color[22 * 18];
+            Place(design, 22, turretMount, 8, 4);
+            Place(design, 22, track, 9, 16);
+            Place(design, 22, track, 8, 16);
+            Place(design, 22, gunGroup1, 14, 8);        // right of the mount's widest row
+            Place(design, 22, controlConsole, 15, 8);
+            Ship ship = BuildShip(design, 22, 18, TurretType.s_e_basicblaster);
+            Turret turret = ship.turrets[0];
+            Assert.Equal(0f, turret.direction, 4);
+            Assert.Equal(MathHelper.Pi / 8, turret.arc, 4);
+
+            Console console = ship.consoles[1];
+            BattleSession session = new BattleSession();
+            // Seen from the turret, 60 degrees off the bow is outside the arc, 15 degrees inside.
+            ship.mandatoryUpdate(0.05f, session);
+            Vector2 from = turret.position;
+            AimAndFire(ship, console, session, from + 500 * new Vector2((float)Math.Sin(MathHelper.Pi / 3), -(float)Math.Cos(MathHelper.Pi / 3)));
+            Assert.Empty(session.myBullets);
+            Assert.Equal(MathHelper.Pi / 8, turret.localRotation, 4);
+
+            AimAndFire(ship, console, session, from + 500 * new Vector2((float)Math.Sin(MathHelper.Pi / 12), -(float)Math.Cos(MathHelper.Pi / 12)));
+            Bullet shot = Assert.Single(session.myBullets);
+            Assert.InRange(shot.rotationAngle, 0f, MathHelper.Pi / 8 + 0.01f);
         }
 
         [Fact]
         public void AMissileOfAGivenTypeFliesToItsTarget()
         {
             BattleSession session = new BattleSession();
-            Ship target = BuildShip();
+            Ship target = GunShip();
             target.position = new Vector2(400, -800);
             target.mandatoryUpdate(0.05f, session);
 
