@@ -29,6 +29,8 @@ namespace CoOpSpRpG.Tests
 
         public ShipTests(GraphicsFixture gfx)
         {
+            // Its default: these ships are heard by no player.
+            CONFIG.sound = false;
             if (loaded)
                 return;
             // The loader's steps that ships, turrets and bullets rest on, in the loader's order.
