@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+namespace CoOpSpRpG.Tests
+{
+    /// <summary>
+    /// A ship built from a design of module colours the way the hangar builds one (Hull): TILEBAG's
+    /// catalogue, Ship, MicroCosm; its gunnery console firing through the cosm's power and the
+    /// ship's update; a missile from MISSILEBAG flown by the session.
+    /// </summary>
+    [Collection("Graphics")]
+    public class ShipTests
+    {
+        static bool loaded;
+
+        // Catalogue colours of Tilebag.4: the tiny gun mount (3 x 6, fires straight ahead), the
+        // small turret mount (10 x 10, turns on track), turret track, the gun group 1 selector and
+        // the control console (4 x 2 frame).
+        static readonly Color gunMount = new Color(2, 127, 70);
+        static readonly Color turretMount = new Color(1, 127, 70);
+        static readonly Color track = new Color(127, 127, 70);
+        static readonly Color gunGroup1 = new Color(255, 75, 1);
+        static readonly Color controlConsole = new Color(124, 0, 0);
+
+        public ShipTests(GraphicsFixture gfx)
+        {
+            // Its default: these ships are heard by no player.
+            CONFIG.sound = false;
+            if (loaded)
+                return;
+            // The loader's steps that ships, turrets and bullets rest on, in the loader's order.
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            SCREEN_MANAGER.Device = gfx.Device;
+            SCREEN_MANAGER.GameArt = Table(gfx, "GameArt", 231);
+            SCREEN_MANAGER.TurretDifs = Table(gfx, "TurretDifs", 96);
+            SCREEN_MANAGER.TurretSpecs = Table(gfx, "TurretSpecs", 96);
+            SCREEN_MANAGER.TurretBumps = Table(gfx, "TurretBumps", 96);
+            SCREEN_MANAGER.TurretEmits = Table(gfx, "TurretEmits", 96);
+            // Ships queue their art here; no art thread runs in these tests.
+            ART_THREAD.art = new ConcurrentQueue<Ship>();
+            TURRET_BAG.setupTurrets();
+            TILEBAG.init();
+            BULLETBAG.loadBullets();
+            loaded = true;
+        }
+
+        static Texture2D[] Table(GraphicsFixture gfx, string folder, int length)
+        {
+            return Enumerable.Range(0, length).Select(i => gfx.Content.Load<Texture2D>(folder + "/" + i)).ToArray();
+        }
+
+        /// <summary>
+        /// Places a module the way the ship designer does: its footprint in the grey marker, its
+        /// colour key on the anchor.
+        /// </summary>
+        static void Place(Color[] design, int width, Color key, int x, int y)
+        {
+            foreach (ModTile tile in TILEBAG.getModule(key).tiles)
+                design[x + tile.X / 16 + (y + tile.Y / 16) * width] = new Color(100, 100, 100);
+            design[x + y * width] = key;
+        }
+
+        /// <summary>
+        /// A gun mount, a gun group 1 selector beside it and a console beside the selector.
+        /// </summary>
+        static Ship GunShip()
+        {
+            Color[] design = new Color[12 * 10];
+            Place(design, 12, gunMount, 1, 1);          // columns 1-3, rows 1-6
+            Place(design, 12, gunGroup1, 4, 3);         // right of the mount's row 3
+            Place(design, 12, controlConsole, 5, 3);    // right of the selector
+            return BuildShip(design, 12, 10, TurretType.t_e_blaster);
+        }
+
+        /// <summary>
+        /// Turns a design into a ship the way Hull does it: one turret a mount, then the cosm.
+        /// </summary>
+        static Ship BuildShip(Color[] design, int width, int height, TurretType turretType)
+        {
+            Ship ship = new Ship(new Color[width * height], design, (Color[])null, null, null, width, height);
+            ship.turrets = TURRET_BAG.makeTurrets(turretType);
+            foreach (Turret turret in ship.turrets)
+            {
+                turret.ship = ship;
+                turret.source = ship.id;
+            }
+            ship.data = new CosmMetaData();
+            ship.data.reload = true;
+            ship.cosm = new MicroCosm(ship, ship.topD, ship.botD, 0);
+            ship.artOrigin = ship.cosm.centerOfMass;
+            return ship;
+        }
+
+        /// <summary>
+        /// Frames as the game runs them: the cosm charges the mounts, the ship turns its turrets,
+        /// the gunner pulls the trigger.
+        /// </summary>
+        static void AimAndFire(Ship ship, Console console, BattleSession session, Vector2 aim)
+        {
+            console.setAim(aim);
+            for (int frame = 0; frame < 20; frame++)
+            {
+                ship.cosm.updateViaRoot(0.05f, session);
+                ship.mandatoryUpdate(0.05f, session);
+                console.fireIfGood(0.2f, session);
+            }
+        }
+
+        [Fact]
+        public void ADesignGetsItsModulesAndAGunneryConsoleWiredToItsTurret()
+        {
+            Ship ship = GunShip();
+            Turret turret = ship.turrets[0];
+
+            PoweredTurretMount mount = ship.cosm.mounts.Single();
+            Assert.Same(turret, mount.mounted);
+            Assert.Single(ship.cosm.modules.OfType<ConsoleConnect>());
+            ConsoleAccess access = ship.cosm.consoles.Single();
+
+            Console console = Assert.Single(ship.consoles).Value;
+            Assert.Equal((byte)1, console.group);
+            Assert.Same(ship, console.ship);
+            Assert.Same(console, access.console);
+            Assert.Equal(new[] { turret }, console.turrets);
+            // A mount without turret track fires straight ahead only, from its place on the hull:
+            // column 1 + 1.5 and row 1 + 3, from the design's centre (6, 5).
+            Assert.Equal(0f, turret.direction);
+            Assert.Equal(0f, turret.arc);
+            Assert.False(turret.fullCircle);
+            Assert.Equal(new Vector2(-3.5f, -1f), turret.offset);
+        }
+
+        [Fact]
+        public void TheConsoleFiresAtATargetInItsTurretsArcAndNotAtOneOutsideIt()
+        {
+            Ship ship = GunShip();
+            Console console = ship.consoles[1];
+            BattleSession session = new BattleSession();
+
+            AimAndFire(ship, console, session, new Vector2(500, 0));
+            Assert.Empty(session.myBullets);
+            Assert.True(ship.turrets[0].energy >= ship.turrets[0].shotCost);
+
+            Vector2 ahead = new Vector2(0, -500);
+            AimAndFire(ship, console, session, ahead);
+            Bullet shot = Assert.Single(session.myBullets);
+            Assert.True(Vector2.Dot(Vector2.Normalize(shot.velocity), Vector2.Normalize(ahead - shot.position)) > 0.99f);
+        }
+
+        [Fact]
+        public void TrackBehindATurretMountGivesItsTurretAnArcToSwingAndFireIn()
+        {
+            // Two track pieces behind the mount (spots 7 and 8, pointing at -pi/8 to pi/8): the
+            // turret faces ahead and swings pi/8 either way.
+            Color[] design = new Color[22 * 18];
+            Place(design, 22, turretMount, 8, 4);
+            Place(design, 22, track, 9, 16);
+            Place(design, 22, track, 8, 16);
+            Place(design, 22, gunGroup1, 14, 8);        // right of the mount's widest row
+            Place(design, 22, controlConsole, 15, 8);
+            Ship ship = BuildShip(design, 22, 18, TurretType.s_e_basicblaster);
+            Turret turret = ship.turrets[0];
+            Assert.Equal(0f, turret.direction, 4);
+            Assert.Equal(MathHelper.Pi / 8, turret.arc, 4);
+
+            Console console = ship.consoles[1];
+            BattleSession session = new BattleSession();
+            // Seen from the turret, 60 degrees off the bow is outside the arc, 15 degrees inside.
+            ship.mandatoryUpdate(0.05f, session);
+            Vector2 from = turret.position;
+            AimAndFire(ship, console, session, from + 500 * new Vector2((float)Math.Sin(MathHelper.Pi / 3), -(float)Math.Cos(MathHelper.Pi / 3)));
+            Assert.Empty(session.myBullets);
+            Assert.Equal(MathHelper.Pi / 8, turret.localRotation, 4);
+
+            AimAndFire(ship, console, session, from + 500 * new Vector2((float)Math.Sin(MathHelper.Pi / 12), -(float)Math.Cos(MathHelper.Pi / 12)));
+            Bullet shot = Assert.Single(session.myBullets);
+            Assert.InRange(shot.rotationAngle, 0f, MathHelper.Pi / 8 + 0.01f);
+        }
+
+        [Fact]
+        public void AMissileOfAGivenTypeFliesToItsTarget()
+        {
+            BattleSession session = new BattleSession();
+            Ship target = GunShip();
+            target.position = new Vector2(400, -800);
+            target.mandatoryUpdate(0.05f, session);
+
+            Missile missile = MISSILEBAG.createMissile(MissileType.standard);
+            Assert.Equal(MissileType.standard, missile.type);
+            // Launched as Console.launch does it, heading straight up, the target off to the right.
+            missile.position = Vector2.Zero;
+            missile.grid = target.grid;
+            missile.initVelocity(0f);
+            missile.desiredHeading = 0f;
+            missile.target = target;
+            // Trails belong to the renderer's particle systems, which these tests don't make.
+            CONFIG.rendering = false;
+            try
+            {
+                session.localFireShot(missile);
+                float closest = float.MaxValue;
+                for (int frame = 0; frame < 200 && session.allMissiles.Count > 0; frame++)
+                {
+                    session.checkCollisions(0.05f);
+                    closest = Math.Min(closest, Vector2.Distance(missile.position, target.position));
+                }
+                Assert.Empty(session.allMissiles);
+                Assert.True(closest < 20f, "closest approach " + closest);
+            }
+            finally
+            {
+                CONFIG.rendering = true;
+            }
+        }
+    }
+}
