@@ -552,6 +552,7 @@ namespace CoOpSpRpG
 
         void generateSpecialWeapon(float quality, string special)
         {
+            zeroOutStats();
             penetration = 1;
             flashLength = 10.0f;
             flashWidth = 10.0f;
@@ -598,6 +599,7 @@ namespace CoOpSpRpG
         /// </summary>
         void generateNewWeapon(float quality, GunSpawnFlags flags)
         {
+            zeroOutStats();
             Random tempRandInst = new Random(this.SeedType);
 
             penetration = 1;
