@@ -93,6 +93,26 @@ namespace CoOpSpRpG.Tests
             { "mining laser", () => new Digger() },
             { "radio", () => new Radio() },
             { "trophy", () => new WinnerTrophy() },
+            { "junk data", () => new JunkData(4) },
+            { "crystal branch", () => new CrystalBranch(3) },
+            { "log entry", () => new LogEntryRev2("log_7", "Captain's log", "All quiet.") },
+            { "ship unlock", () => new ShipUnlockDataItem { top = "t", bot = "b", emit = "e", spec = "s", bump = "u", width = 3, height = 4 } },
+            { "gauntlet kit", () => new GauntletTuningKit(5f, new Random(1)) },
+            { "pvp kit", () => new PVPTuneKit(2, new Random(1)) },
+            { "artifact", () => new ArtifactItem(12f) },
+            { "beam distributer", () => {
+                // No code makes one; it only comes from saved data.
+                MemoryStream mem = new MemoryStream();
+                BinaryWriter w = new BinaryWriter(mem);
+                w.Write(6u);
+                w.Write((uint)InventoryItemType.beam_dist_aura);
+                w.Write((uint)BinarySaveDataType.bdauradata_first_draft);
+                w.Write(2f);
+                w.Write(20f);
+                w.Write(0.9f);
+                w.Write(4100u);
+                return load(mem.ToArray());
+            } },
         };
 
         public static IEnumerable<object[]> SavedKinds()
