@@ -9,6 +9,7 @@ namespace CoOpSpRpG.Tests
     /// An economy node's steps: production from inputs, prices from stock, what it lists to a
     /// trader, and its saved state.
     /// </summary>
+    [Collection("Catalogue")]
     public class EconomyTests
     {
         public EconomyTests()

@@ -10,9 +10,11 @@ namespace CoOpSpRpG.Tests
     /// Items through the program's own save code (ITEMBAG.writeItem/readItem) and the inventory
     /// rules of Storage.
     /// </summary>
+    [Collection("Catalogue")]
     public class ItemTests : IDisposable
     {
         static bool prepared;
+        static readonly object preparing = new object();
         readonly bool rendering;
 
         /// <summary>
@@ -22,20 +24,23 @@ namespace CoOpSpRpG.Tests
         /// </summary>
         internal static void prepareCatalogue()
         {
-            if (prepared)
-                return;
-            bool was = CONFIG.rendering;
-            CONFIG.rendering = false;
-            try
+            lock (preparing)
             {
-                ITEMBAG.prepareItems();
-                if (LOOTBAG.researchCosts == null)
-                    LOOTBAG.researchCosts = new Dictionary<uint, uint> { { 100029, 2000 } };
-                prepared = true;
-            }
-            finally
-            {
-                CONFIG.rendering = was;
+                if (prepared)
+                    return;
+                bool was = CONFIG.rendering;
+                CONFIG.rendering = false;
+                try
+                {
+                    ITEMBAG.prepareItems();
+                    if (LOOTBAG.researchCosts == null)
+                        LOOTBAG.researchCosts = new Dictionary<uint, uint> { { 100029, 2000 } };
+                    prepared = true;
+                }
+                finally
+                {
+                    CONFIG.rendering = was;
+                }
             }
         }
 
