@@ -20,7 +20,7 @@ namespace CoOpSpRpG.Tests
         public void TextureBatchReadsAnRgbaPngFromAnotherEncoderInItsOwnChannels()
         {
             // 2 x 1 RGBA PNG made by another encoder: (10, 20, 30, 40) and (200, 150, 100, 255).
-            string path = Path.Combine(Path.GetTempPath(), "pngcodec-rgba.png");
+            string path = Path.Combine(Directory.GetCurrentDirectory(), "pngcodec-rgba.png");
             File.WriteAllBytes(path, Convert.FromBase64String(
                 "iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAYAAAD0In+KAAAAEUlEQVR4nGPgEpHTODEt5T8ACQoDJgqPAuUAAAAASUVORK5CYII="));
 
@@ -56,7 +56,7 @@ namespace CoOpSpRpG.Tests
 
         static string WritePng(string name, byte[] data, ColorComponents components)
         {
-            string path = Path.Combine(Path.GetTempPath(), name);
+            string path = Path.Combine(Directory.GetCurrentDirectory(), name);
             using (var stream = File.Create(path))
                 new ImageWriter().WritePng(data, 2, 1, components, stream);
             return path;

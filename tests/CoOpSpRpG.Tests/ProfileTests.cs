@@ -19,7 +19,7 @@ namespace CoOpSpRpG.Tests
         public void ASavedProfileLandsInItsOwnFolderUnderProfilesAndLoadsBack()
         {
             SCREEN_MANAGER.Device = gfx.Device;
-            string root = Path.Combine(Path.GetTempPath(), "profiletest");
+            string root = Path.Combine(Directory.GetCurrentDirectory(), "profiletest");
             if (Directory.Exists(root))
                 Directory.Delete(root, true);
             // As Game1.loadStuff names it.
