@@ -11,8 +11,36 @@ using Xunit;
 namespace CoOpSpRpG.Tests
 {
     /// <summary>
+    /// One stop of the tour of the main menu: a screen opened through the menu's own action. Each
+    /// subclass in this assembly is visited once, in name order, in the one game the start test runs
+    /// (a MonoGame game runs once in a process).
+    /// </summary>
+    public abstract class MenuVisit
+    {
+        /// <summary>Opens the screen through the menu's own button action.</summary>
+        public abstract void open(RootMenuRev2 menu);
+
+        /// <summary>True once the screen that open leads to is up and running.</summary>
+        public abstract bool arrived();
+
+        /// <summary>Frames the screen runs after it has arrived.</summary>
+        public virtual int frames { get { return 60; } }
+
+        /// <summary>Goes back to the main menu.</summary>
+        public virtual void back() { SCREEN_MANAGER.goto_screen("menu"); }
+
+        /// <summary>Calls one of the menu's private button actions, as its button does.</summary>
+        protected static void press(RootMenuRev2 menu, string action)
+        {
+            typeof(RootMenuRev2).GetMethod(action, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
+                .Invoke(menu, new object[] { null });
+        }
+    }
+
+    /// <summary>
     /// The start: Program's Game1 loads its content, runs the asset loader and shows the main menu;
-    /// the menu's own Exit action ends the program.
+    /// the menu's buttons open their screens (the MenuVisit subclasses); the menu's own Exit action
+    /// ends the program.
     /// </summary>
     public class StartTests
     {
@@ -25,19 +53,62 @@ namespace CoOpSpRpG.Tests
 
             public MenuWatcher(Game game) : base(game) { }
 
+            readonly System.Collections.Generic.Queue<MenuVisit> visits = new System.Collections.Generic.Queue<MenuVisit>(
+                System.Linq.Enumerable.Select(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Where(typeof(MenuVisit).Assembly.GetTypes(),
+                    t => t.IsSubclassOf(typeof(MenuVisit)) && !t.IsAbstract), t => t.Name), t => (MenuVisit)Activator.CreateInstance(t)));
+            MenuVisit visit;
+            bool visitArrived;
+            int framesLeft;
+            TimeSpan visitStarted;
+            public string failure;
+
             public override void Update(GameTime gameTime)
             {
-                if (menuAfter == null && SCREEN_MANAGER.ActiveScreen is RootMenuRev2 menu)
-                {
+                if (menuAfter == null && SCREEN_MANAGER.ActiveScreen is RootMenuRev2)
                     menuAfter = clock.Elapsed;
-                    // The Exit button's action: the next update ends the game.
-                    typeof(RootMenuRev2).GetMethod("actionExit", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(menu, new object[] { null });
-                }
-                else if (menuAfter == null && clock.Elapsed > TimeSpan.FromMinutes(2))
+                if (menuAfter == null)
                 {
-                    timedOut = true;
-                    Game.Exit();
+                    if (clock.Elapsed > TimeSpan.FromMinutes(2))
+                    {
+                        timedOut = true;
+                        Game.Exit();
+                    }
+                    return;
+                }
+                if (visit != null)
+                {
+                    if (!visitArrived)
+                    {
+                        visitArrived = visit.arrived();
+                        if (!visitArrived && clock.Elapsed - visitStarted > TimeSpan.FromMinutes(1))
+                        {
+                            failure = visit.GetType().Name + " did not arrive: " + SCREEN_MANAGER.ActiveScreen;
+                            Game.Exit();
+                        }
+                    }
+                    else if (--framesLeft == 0)
+                    {
+                        visit.back();
+                        visit = null;
+                    }
+                    return;
+                }
+                if (SCREEN_MANAGER.ActiveScreen is RootMenuRev2 menu)
+                {
+                    if (visits.Count > 0)
+                    {
+                        visit = visits.Dequeue();
+                        visitArrived = false;
+                        framesLeft = visit.frames;
+                        visitStarted = clock.Elapsed;
+                        visit.open(menu);
+                    }
+                    else if (!SCREEN_MANAGER.exitRequested)
+                    {
+                        // The Exit button's action: the next update ends the game.
+                        typeof(RootMenuRev2).GetMethod("actionExit", BindingFlags.NonPublic | BindingFlags.Instance)
+                            .Invoke(menu, new object[] { null });
+                    }
                 }
             }
         }
@@ -56,6 +127,7 @@ namespace CoOpSpRpG.Tests
             }
             Assert.False(watcher.timedOut, "no main menu within two minutes: " + SCREEN_MANAGER.ActiveScreen);
             Assert.NotNull(watcher.menuAfter);
+            Assert.Null(watcher.failure);
             Assert.True(SCREEN_MANAGER.exitRequested);
         }
     }
