@@ -47,6 +47,7 @@ namespace CoOpSpRpG
             step(messages, errors, "loading turrets", () => TURRET_BAG.setupTurrets());
             step(messages, errors, "loading modules", () => TILEBAG.init());
             step(messages, errors, "loading bullets", () => BULLETBAG.loadBullets());
+            step(messages, errors, "loading profiles", () => PROGRESS.load());
             step(messages, errors, "loading ships", () => SHIPBAG.loadShips(new List<Profile>()));
             step(messages, errors, "loading flotillas", () => SHIPBAG.loadShipFlotillas(messages));
             step(messages, errors, "loading monsters", () => MONSTERBAG.load());

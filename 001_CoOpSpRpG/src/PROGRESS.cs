@@ -93,9 +93,72 @@ namespace CoOpSpRpG
                
 
         }
+        /// <summary>
+        /// Reads back what save and Profile.save write: the unlocked turrets and mods, then every
+        /// ship profile, one folder each under ProfileDirectory. A missing or unreadable file is
+        /// skipped, as save ignores its failures.
+        /// </summary>
         public static void load()
         {
-
+            try
+            {
+                using (BinaryReader stream = new BinaryReader(File.OpenRead(Path.Combine(Directory.GetCurrentDirectory(), "progg.res"))))
+                {
+                    if (stream.ReadUInt32() == 5u)
+                        for (int i = stream.ReadInt32(); i > 0; i--)
+                        {
+                            TurretType turret = (TurretType)stream.ReadUInt16();
+                            if (!TurretsUnlocked.Contains(turret))
+                                TurretsUnlocked.Add(turret);
+                        }
+                }
+            }
+            catch
+            {
+            }
+            try
+            {
+                using (BinaryReader stream = new BinaryReader(File.OpenRead(Path.Combine(Directory.GetCurrentDirectory(), "proggm.res"))))
+                {
+                    if (stream.ReadUInt32() == 6u)
+                        for (int i = stream.ReadInt32(); i > 0; i--)
+                            unlockMod(new Color(stream.ReadByte(), stream.ReadByte(), stream.ReadByte()));
+                }
+            }
+            catch
+            {
+            }
+            List<Profile> profiles = new List<Profile>();
+            if (Directory.Exists(ProfileDirectory))
+            {
+                foreach (string folder in Directory.GetDirectories(ProfileDirectory))
+                {
+                    try
+                    {
+                        Profile profile = new Profile(folder);
+                        string file = Path.Combine(folder, profile.name);
+                        using (BinaryReader stream = new BinaryReader(File.OpenRead(file + "Profile.tac")))
+                        {
+                            profile.turrets = new TurretType[stream.ReadByte()];
+                            for (int i = 0; i < profile.turrets.Length; i++)
+                                profile.turrets[i] = (TurretType)stream.ReadUInt16();
+                            profile.crew = stream.ReadByte();
+                        }
+                        profile.top = SCREEN_MANAGER.readTexFromPng(file + "Top.png");
+                        profile.bot = SCREEN_MANAGER.readTexFromPng(file + "Bot.png");
+                        profile.emit = SCREEN_MANAGER.readTexFromPng(file + "Emit.png");
+                        profile.spec = SCREEN_MANAGER.readTexFromPng(file + "Spec.png");
+                        profile.bump = SCREEN_MANAGER.readTexFromPng(file + "Bump.png");
+                        if (profile.top != null && profile.bot != null)
+                            profiles.Add(profile);
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+            ShipProfiles = profiles.ToArray();
+            SCREEN_MANAGER.profilesLoaded = true;
         }
         
         /// <summary>
