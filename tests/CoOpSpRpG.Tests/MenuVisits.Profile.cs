@@ -1,12 +1,21 @@
+using Xunit;
+
 namespace CoOpSpRpG.Tests
 {
-    // Stops of the start test's tour of the main menu (StartTests.cs): the profile's buttons.
+    // Stops of the start test's tour of the main menu (StartTests.cs): the profile's buttons. Game1
+    // logs an exception from a screen's update and goes back to the menu, so each stop checks on
+    // leaving that its screen is still the one up.
 
     /// <summary>The menu's Select Ship button opens the ship profile selection screen.</summary>
     public class D1_SelectShipVisit : MenuVisit
     {
         public override void open(RootMenuRev2 menu) { press(menu, "actionSelectProfile"); }
         public override bool arrived() { return SCREEN_MANAGER.ActiveScreen is ProfileSelection; }
+        public override void back()
+        {
+            Assert.True(arrived(), "the profile screen stopped: " + SCREEN_MANAGER.ActiveScreen);
+            base.back();
+        }
     }
 
     /// <summary>With a profile selected, the menu's Edit Ship button opens the ship design screen.</summary>
@@ -22,6 +31,13 @@ namespace CoOpSpRpG.Tests
             PLAYER.profile = profile;
             press(menu, "actionEditProfile");
         }
+
         public override bool arrived() { return SCREEN_MANAGER.ActiveScreen is ShipDesignRev4; }
+
+        public override void back()
+        {
+            Assert.True(arrived(), "the ship design screen stopped: " + SCREEN_MANAGER.ActiveScreen);
+            base.back();
+        }
     }
 }
