@@ -11,9 +11,11 @@
 //   sound     Content/<name>.xnb   a silent SoundEffect (0.1 s)
 //   xgs/xsb/xwb                    XACT settings, sound bank and wave bank with the listed
 //                                  categories, variables and cues, every cue playing one silent wave
-//   png       <path>               a PNG of the given size filled with one RGBA colour
+//   png       <path>               a PNG of the given size whose pixels take the listed RGBA colours
+//                                  in row order, the last colour filling the rest
 //   dir       <path>               an empty folder that the game lists
-// Files that are already up to date (newer than the list and this writer) are left alone.
+// Files that are already up to date (newer than the list and this writer) are left alone. Where
+// two lines name one file, the later line's file is the one written.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,7 +110,7 @@ public class WritePlaceholders : Task
                         path = f[1];
                         int pw, ph;
                         ParseSize(f[2], out pw, out ph);
-                        data = Png.Fill(pw, ph, Convert.ToUInt32(f[3], 16));
+                        data = Png.Fill(pw, ph, Array.ConvertAll(Words(f[3]), c => Convert.ToUInt32(c, 16)));
                         break;
                     default:
                         Log.LogError(ListFile + "(" + lineNo + "): unknown kind '" + kind + "'");
@@ -126,12 +128,15 @@ public class WritePlaceholders : Task
         }
     }
 
+    readonly HashSet<string> writtenNow = new HashSet<string>();
+
     /// <summary>Writes one placeholder unless it is already newer than the list; returns 1 if written.</summary>
     int Write(string path, byte[] data, DateTime listTime)
     {
         string full = Path.Combine(OutputDirectory, path);
-        if (File.Exists(full) && File.GetLastWriteTimeUtc(full) >= listTime)
+        if (File.Exists(full) && File.GetLastWriteTimeUtc(full) >= listTime && !writtenNow.Contains(full))
             return 0;
+        writtenNow.Add(full);
         Directory.CreateDirectory(Path.GetDirectoryName(full));
         File.WriteAllBytes(full, data);
         return 1;
@@ -633,13 +638,14 @@ static class Png
         BigEndian(s, Crc(all, 0, all.Length));
     }
 
-    public static byte[] Fill(int w, int h, uint rgba)
+    public static byte[] Fill(int w, int h, uint[] colours)
     {
         byte[] raw = new byte[h * (1 + w * 4)];
         for (int y = 0; y < h; y++)
             for (int x = 0; x < w; x++)
             {
                 int o = y * (1 + w * 4) + 1 + x * 4;
+                uint rgba = colours[Math.Min(y * w + x, colours.Length - 1)];
                 raw[o] = (byte)(rgba >> 24); raw[o + 1] = (byte)(rgba >> 16); raw[o + 2] = (byte)(rgba >> 8); raw[o + 3] = (byte)rgba;
             }
         MemoryStream z = new MemoryStream();
