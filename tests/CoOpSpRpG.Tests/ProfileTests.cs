@@ -51,5 +51,36 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(new Point(2, 1), new Point(width, height));
             Assert.Equal(new[] { new Color(35, 100, 69), Color.Transparent }, bot);
         }
+
+        [Fact]
+        public void TheProgressLoaderReadsBackEverySavedProfileAndSkipsAnIncompleteFolder()
+        {
+            SCREEN_MANAGER.Device = gfx.Device;
+            string root = Path.Combine(Directory.GetCurrentDirectory(), "progresstest");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            PROGRESS.ProfileDirectory = Profile.directory = Path.Combine(root, "profiles");
+            var texture = new Texture2D(gfx.Device, 2, 1);
+            texture.SetData(new[] { new Color(10, 20, 30, 255), Color.Transparent });
+            var profile = new Profile("Saved Ship");
+            profile.setTop(texture);
+            profile.makeBot();
+            profile.turrets = new[] { TurretType.t_e_blaster };
+            profile.crew = 4;
+            profile.save();
+            // A folder without the profile's files, as a failed save leaves it.
+            Directory.CreateDirectory(Path.Combine(root, "profiles", "Broken Ship"));
+
+            PROGRESS.load();
+
+            Profile loaded = Assert.Single(PROGRESS.ShipProfiles);
+            Assert.Equal("Saved Ship", loaded.name);
+            Assert.Equal(new[] { TurretType.t_e_blaster }, loaded.turrets);
+            Assert.Equal(4, loaded.crew);
+            Color[] bot = new Color[2];
+            loaded.bot.GetData(bot);
+            Assert.Equal(new[] { new Color(35, 100, 69), Color.Transparent }, bot);
+            Assert.True(SCREEN_MANAGER.profilesLoaded);
+        }
     }
 }
