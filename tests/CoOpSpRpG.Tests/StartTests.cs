@@ -88,6 +88,12 @@ namespace CoOpSpRpG.Tests
                     }
                     else if (--framesLeft == 0)
                     {
+                        // Game1 logs a screen's exception and sends it back to the menu.
+                        if (!visit.arrived())
+                        {
+                            failure = visit.GetType().Name + " stopped: " + SCREEN_MANAGER.ActiveScreen;
+                            Game.Exit();
+                        }
                         visit.back();
                         visit = null;
                     }
