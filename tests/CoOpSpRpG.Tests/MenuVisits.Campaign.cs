@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Xunit;
+
+namespace CoOpSpRpG.Tests
+{
+    // Stops of the start test's tour of the main menu (StartTests.cs): the Campaign buttons. Their
+    // dialogs open over the menu itself. Entering a world stays out of the tour: a new world waits
+    // for its start sector's terrain, which only an extension's terrain generator makes, and none
+    // is installed here.
+
+    /// <summary>A Campaign stop whose dialog is one of the menu's popups.</summary>
+    public abstract class CampaignVisit : MenuVisit
+    {
+        protected RootMenuRev2 menu;
+
+        protected T field<T>(string name)
+        {
+            return (T)typeof(RootMenuRev2).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+        }
+
+        protected void call(string action)
+        {
+            typeof(RootMenuRev2).GetMethod(action, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
+                .Invoke(menu, new object[] { null });
+        }
+    }
+
+    /// <summary>New World opens the world name dialog; Accept refuses an empty name and keeps the menu.</summary>
+    public class B1_NewWorldVisit : CampaignVisit
+    {
+        public override void open(RootMenuRev2 menu)
+        {
+            this.menu = menu;
+            press(menu, "actionOpenNewWorldDia");
+        }
+
+        public override bool arrived()
+        {
+            return SCREEN_MANAGER.ActiveScreen == menu && field<GuiElement>("popupNewWorld").isVisible;
+        }
+
+        public override void back()
+        {
+            string alert;
+            while (SCREEN_MANAGER.alerts.TryDequeue(out alert)) ;
+            field<List<GuiElement>>("inputFieldList")[0].inputFieldValue = "";
+            call("actionStartNewWorld");
+            Assert.True(SCREEN_MANAGER.alerts.TryDequeue(out alert));
+            Assert.Equal("Please enter a world name", alert);
+            Assert.Same(menu, SCREEN_MANAGER.ActiveScreen);
+            call("actionCancelNewWorld");
+        }
+    }
+
+    /// <summary>Load World opens the list of the worlds saved in the worldsaves folder.</summary>
+    public class B2_LoadWorldVisit : CampaignVisit
+    {
+        const string saved = "tourworld";
+        string file;
+
+        public override void open(RootMenuRev2 menu)
+        {
+            this.menu = menu;
+            string folder = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "worldsaves");
+            System.IO.Directory.CreateDirectory(folder);
+            file = System.IO.Path.Combine(folder, saved + ".wdb");
+            System.IO.File.WriteAllBytes(file, new byte[0]);
+            press(menu, "actionOpenLoad");
+        }
+
+        public override bool arrived()
+        {
+            return SCREEN_MANAGER.ActiveScreen == menu && field<GuiElement>("popupLoad").isVisible;
+        }
+
+        public override void back()
+        {
+            Assert.Contains(field<ScrollCanvas>("scrollLoadCanvas").elementList, e => e is SaveEntry && e.name == saved);
+            call("actionCloseLoad");
+            Assert.False(field<GuiElement>("popupLoad").isVisible);
+            System.IO.File.Delete(file);
+        }
+    }
+}
