@@ -54,9 +54,10 @@ namespace CoOpSpRpG
             step(messages, errors, "loading skills", () => SKILLBAG.prepareSkills());
             step(messages, errors, "loading research", () => LOOTBAG.prepareLoot());
             step(messages, errors, "loading logs", () => LOGBAG.init());
+            // The tutorials are handed to the resources widget, so the widgets come first.
+            step(messages, errors, "loading widgets", () => SCREEN_MANAGER.initWidgets());
             step(messages, errors, "loading tutorials", () => TUTORIAL_BAG.Init(messages));
             step(messages, errors, "loading music", () => MUSIC.init());
-            step(messages, errors, "loading widgets", () => SCREEN_MANAGER.initWidgets());
             SCREEN_MANAGER.loaded = true;
             messages.Enqueue("assets loaded");
         }
