@@ -54,6 +54,7 @@ namespace CoOpSpRpG
             step(messages, errors, "loading skills", () => SKILLBAG.prepareSkills());
             step(messages, errors, "loading research", () => LOOTBAG.prepareLoot());
             step(messages, errors, "loading logs", () => LOGBAG.init());
+            step(messages, errors, "loading profiles", () => { PROGRESS.load(); SCREEN_MANAGER.profilesLoaded = true; });
             // The tutorials are handed to the resources widget, so the widgets come first.
             step(messages, errors, "loading widgets", () => SCREEN_MANAGER.initWidgets());
             step(messages, errors, "loading tutorials", () => TUTORIAL_BAG.Init(messages));

@@ -93,9 +93,68 @@ namespace CoOpSpRpG
                
 
         }
+        /// <summary>
+        /// Reads back what save writes (the turret and module unlocks), then every ship profile
+        /// that Profile.save left under ProfileDirectory: one folder a profile, whose top and bot
+        /// images must be there. Missing or unreadable files leave the lists as they are.
+        /// </summary>
         public static void load()
         {
-
+            try
+            {
+                string file1 = Path.Combine(Directory.GetCurrentDirectory(), "progg.res");
+                if (File.Exists(file1))
+                    using (BinaryReader stream = new BinaryReader(File.OpenRead(file1)))
+                        if (stream.ReadUInt32() == 5u)
+                            for (int i = stream.ReadInt32(); i > 0; i--)
+                            {
+                                TurretType tur = (TurretType)stream.ReadUInt16();
+                                if (!TurretsUnlocked.Contains(tur))
+                                    TurretsUnlocked.Add(tur);
+                            }
+            }
+            catch
+            {
+            }
+            try
+            {
+                string file2 = Path.Combine(Directory.GetCurrentDirectory(), "proggm.res");
+                if (File.Exists(file2))
+                    using (BinaryReader stream = new BinaryReader(File.OpenRead(file2)))
+                        if (stream.ReadUInt32() == 6u)
+                            for (int i = stream.ReadInt32(); i > 0; i--)
+                                unlockMod(new Color(stream.ReadByte(), stream.ReadByte(), stream.ReadByte()));
+            }
+            catch
+            {
+            }
+            List<Profile> profiles = new List<Profile>();
+            if (ProfileDirectory != null && Directory.Exists(ProfileDirectory))
+            {
+                foreach (string folder in Directory.GetDirectories(ProfileDirectory))
+                {
+                    Profile p = new Profile(folder);
+                    p.top = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Top.png"));
+                    p.bot = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Bot.png"));
+                    if (p.top == null || p.bot == null)
+                        continue;
+                    p.emit = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Emit.png"));
+                    p.spec = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Spec.png"));
+                    p.bump = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Bump.png"));
+                    string mounts = Path.Combine(folder, p.name + "Profile.tac");
+                    if (File.Exists(mounts))
+                        using (BinaryReader reader = new BinaryReader(File.OpenRead(mounts)))
+                        {
+                            p.turrets = new TurretType[reader.ReadByte()];
+                            for (int i = 0; i < p.turrets.Length; i++)
+                                p.turrets[i] = (TurretType)reader.ReadUInt16();
+                            p.crew = reader.ReadByte();
+                        }
+                    profiles.Add(p);
+                }
+            }
+            ShipProfiles = profiles.ToArray();
+            loaded = true;
         }
         
         /// <summary>
