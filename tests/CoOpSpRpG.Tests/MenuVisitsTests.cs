@@ -17,4 +17,18 @@ namespace CoOpSpRpG.Tests
         public override bool arrived() { return SCREEN_MANAGER.ActiveScreen is KeysConfig; }
         public override void back() { SCREEN_MANAGER.pop_screen("menu"); }
     }
+
+    /// <summary>The profile's Select Ship button opens the ship profile screen, its profiles loaded by the start.</summary>
+    public class A3_SelectShipVisit : MenuVisit
+    {
+        public override void open(RootMenuRev2 menu) { press(menu, "actionSelectProfile"); }
+        public override bool arrived() { return SCREEN_MANAGER.ActiveScreen is ProfileSelection; }
+    }
+
+    /// <summary>The profile's Edit Ship button, with no ship profile chosen yet, sends the player to choose one.</summary>
+    public class A4_EditShipVisit : MenuVisit
+    {
+        public override void open(RootMenuRev2 menu) { press(menu, "actionEditProfile"); }
+        public override bool arrived() { return SCREEN_MANAGER.ActiveScreen is ProfileSelection; }
+    }
 }
