@@ -47,6 +47,7 @@ namespace CoOpSpRpG
             step(messages, errors, "loading turrets", () => TURRET_BAG.setupTurrets());
             step(messages, errors, "loading modules", () => TILEBAG.init());
             step(messages, errors, "loading bullets", () => BULLETBAG.loadBullets());
+            step(messages, errors, "loading profiles", () => PROGRESS.load());
             step(messages, errors, "loading ships", () => SHIPBAG.loadShips(new List<Profile>()));
             step(messages, errors, "loading flotillas", () => SHIPBAG.loadShipFlotillas(messages));
             step(messages, errors, "loading monsters", () => MONSTERBAG.load());
@@ -54,7 +55,6 @@ namespace CoOpSpRpG
             step(messages, errors, "loading skills", () => SKILLBAG.prepareSkills());
             step(messages, errors, "loading research", () => LOOTBAG.prepareLoot());
             step(messages, errors, "loading logs", () => LOGBAG.init());
-            step(messages, errors, "loading profiles", () => { PROGRESS.load(); SCREEN_MANAGER.profilesLoaded = true; });
             // The tutorials are handed to the resources widget, so the widgets come first.
             step(messages, errors, "loading widgets", () => SCREEN_MANAGER.initWidgets());
             step(messages, errors, "loading tutorials", () => TUTORIAL_BAG.Init(messages));

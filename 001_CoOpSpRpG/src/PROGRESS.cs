@@ -94,67 +94,71 @@ namespace CoOpSpRpG
 
         }
         /// <summary>
-        /// Reads back what save writes (the turret and module unlocks), then every ship profile
-        /// that Profile.save left under ProfileDirectory: one folder a profile, whose top and bot
-        /// images must be there. Missing or unreadable files leave the lists as they are.
+        /// Reads back what save and Profile.save write: the unlocked turrets and mods, then every
+        /// ship profile, one folder each under ProfileDirectory. A missing or unreadable file is
+        /// skipped, as save ignores its failures.
         /// </summary>
         public static void load()
         {
             try
             {
-                string file1 = Path.Combine(Directory.GetCurrentDirectory(), "progg.res");
-                if (File.Exists(file1))
-                    using (BinaryReader stream = new BinaryReader(File.OpenRead(file1)))
-                        if (stream.ReadUInt32() == 5u)
-                            for (int i = stream.ReadInt32(); i > 0; i--)
-                            {
-                                TurretType tur = (TurretType)stream.ReadUInt16();
-                                if (!TurretsUnlocked.Contains(tur))
-                                    TurretsUnlocked.Add(tur);
-                            }
+                using (BinaryReader stream = new BinaryReader(File.OpenRead(Path.Combine(Directory.GetCurrentDirectory(), "progg.res"))))
+                {
+                    if (stream.ReadUInt32() == 5u)
+                        for (int i = stream.ReadInt32(); i > 0; i--)
+                        {
+                            TurretType turret = (TurretType)stream.ReadUInt16();
+                            if (!TurretsUnlocked.Contains(turret))
+                                TurretsUnlocked.Add(turret);
+                        }
+                }
             }
             catch
             {
             }
             try
             {
-                string file2 = Path.Combine(Directory.GetCurrentDirectory(), "proggm.res");
-                if (File.Exists(file2))
-                    using (BinaryReader stream = new BinaryReader(File.OpenRead(file2)))
-                        if (stream.ReadUInt32() == 6u)
-                            for (int i = stream.ReadInt32(); i > 0; i--)
-                                unlockMod(new Color(stream.ReadByte(), stream.ReadByte(), stream.ReadByte()));
+                using (BinaryReader stream = new BinaryReader(File.OpenRead(Path.Combine(Directory.GetCurrentDirectory(), "proggm.res"))))
+                {
+                    if (stream.ReadUInt32() == 6u)
+                        for (int i = stream.ReadInt32(); i > 0; i--)
+                            unlockMod(new Color(stream.ReadByte(), stream.ReadByte(), stream.ReadByte()));
+                }
             }
             catch
             {
             }
             List<Profile> profiles = new List<Profile>();
-            if (ProfileDirectory != null && Directory.Exists(ProfileDirectory))
+            if (Directory.Exists(ProfileDirectory))
             {
                 foreach (string folder in Directory.GetDirectories(ProfileDirectory))
                 {
-                    Profile p = new Profile(folder);
-                    p.top = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Top.png"));
-                    p.bot = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Bot.png"));
-                    if (p.top == null || p.bot == null)
-                        continue;
-                    p.emit = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Emit.png"));
-                    p.spec = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Spec.png"));
-                    p.bump = SCREEN_MANAGER.readTexFromPng(Path.Combine(folder, p.name + "Bump.png"));
-                    string mounts = Path.Combine(folder, p.name + "Profile.tac");
-                    if (File.Exists(mounts))
-                        using (BinaryReader reader = new BinaryReader(File.OpenRead(mounts)))
+                    try
+                    {
+                        Profile profile = new Profile(folder);
+                        string file = Path.Combine(folder, profile.name);
+                        using (BinaryReader stream = new BinaryReader(File.OpenRead(file + "Profile.tac")))
                         {
-                            p.turrets = new TurretType[reader.ReadByte()];
-                            for (int i = 0; i < p.turrets.Length; i++)
-                                p.turrets[i] = (TurretType)reader.ReadUInt16();
-                            p.crew = reader.ReadByte();
+                            profile.turrets = new TurretType[stream.ReadByte()];
+                            for (int i = 0; i < profile.turrets.Length; i++)
+                                profile.turrets[i] = (TurretType)stream.ReadUInt16();
+                            profile.crew = stream.ReadByte();
                         }
-                    profiles.Add(p);
+                        profile.top = SCREEN_MANAGER.readTexFromPng(file + "Top.png");
+                        profile.bot = SCREEN_MANAGER.readTexFromPng(file + "Bot.png");
+                        profile.emit = SCREEN_MANAGER.readTexFromPng(file + "Emit.png");
+                        profile.spec = SCREEN_MANAGER.readTexFromPng(file + "Spec.png");
+                        profile.bump = SCREEN_MANAGER.readTexFromPng(file + "Bump.png");
+                        if (profile.top != null && profile.bot != null)
+                            profiles.Add(profile);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
             ShipProfiles = profiles.ToArray();
-            loaded = true;
+            SCREEN_MANAGER.profilesLoaded = true;
         }
         
         /// <summary>
