@@ -1,0 +1,40 @@
+// Placeholder sector content, not the game's own: the game's sector art, backdrops and terrain
+// generators came as an extension that is not in the repository. This extension registers, for
+// every key colour that GridRegion.generateKey paints on the sector map, a generator of blank
+// sectors (no terrain, no points of interest), and gives the new game's start sector (280,-200)
+// the "introspawn" point that LoadingWorldScreen places the player's ship at.
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using WaywardExtensions;
+
+namespace PlaceholderExtension
+{
+    public class PlaceholderExtensionLoader : ExtensionLoader
+    {
+        public void load(Dictionary<Color, BackdropExt> backdrops, Dictionary<string, TextureBatch> sectorTextures, Dictionary<Color, TerrainGenerator> sectorGenerators, Dictionary<Color, LightSettings> lightSettings, Dictionary<Color, LightShaftSettings> lightShaftSettings, Dictionary<Color, string[]> audioSettings, List<Color> preloadRequired, Dictionary<Color, IconBatch> mapIcons, Dictionary<Color, string> iconTechniques, List<string> mapDataIncludes, Dictionary<string, POEIcon> interestIcons, Dictionary<Color, BackdropInfo> backdropInfo)
+        {
+            BlankSectorGenerator generator = new BlankSectorGenerator();
+            List<Color> keys = new List<Color> { Color.Black, Color.Yellow, new Color(0, 17, 33), new Color(0, 34, 65), new Color(0, 68, 130),
+                new Color(117, 9, 0), new Color(128, 100, 35), new Color(130, 160, 0), new Color(180, 180, 180), new Color(233, 17, 0),
+                new Color(255, 200, 70), new Color(45, 45, 45), new Color(90, 90, 90) };
+            // (38, 127, B): B is one of GridRegion.pickB's bases plus 0 to 4.
+            foreach (int b in new int[] { 0, 20, 30, 40, 50, 60 })
+                for (int i = 0; i < 5; i++)
+                    keys.Add(new Color(38, 127, b + i));
+            foreach (Color key in keys)
+                sectorGenerators[key] = generator;
+        }
+    }
+
+    public class BlankSectorGenerator : TerrainGenerator
+    {
+        public SectorTerrainList generate(byte generationFlags, float noiseSample, int gridX, int gridY)
+        {
+            SectorTerrainList terrain = new SectorTerrainList(0);
+            terrain.uniqueSources = new List<string>();
+            if (gridX == 280 && gridY == -200)
+                terrain.addPointsOInterest(new Vector2[] { Vector2.Zero }, new string[] { "introspawn" });
+            return terrain;
+        }
+    }
+}
