@@ -1,7 +1,8 @@
 // Build task: writes the blank placeholder content that the game loads (the game's own art, fonts,
 // shaders and sounds are not in the repository). It reads one list, placeholders.txt, and writes
 // each entry beside the executable in the form the game's loader reads:
-//   texture   Content/<name>.xnb   a blank (transparent) Texture2D
+//   texture   Content/<name>.xnb   a blank (transparent) Texture2D, or one whose pixels take the
+//                                  listed RGBA colours as a png line's do
 //   textures  Content/<folder>/<n>.xnb, one blank Texture2D for each n of a range
 //   texture3d Content/<name>.xnb   a blank Texture3D (a colour grading table)
 //   font      Content/<name>.xnb   a SpriteFont for ASCII 32..126 with blank glyphs
@@ -73,7 +74,7 @@ public class WritePlaceholders : Task
                         int w = 64, h = 64;
                         if (f.Length > 2)
                             ParseSize(f[2], out w, out h);
-                        data = Xnb.Texture(w, h);
+                        data = f.Length > 3 ? Xnb.Texture(w, h, Array.ConvertAll(Words(f[3]), c => Convert.ToUInt32(c, 16))) : Xnb.Texture(w, h);
                         break;
                     case "texture3d":
                         path = Path.Combine("Content", f[1] + ".xnb");
@@ -236,12 +237,18 @@ static class Xnb
         b.Raw(rgba);
     }
 
-    public static byte[] Texture(int w, int h)
+    public static byte[] Texture(int w, int h, uint[] colours = null)
     {
+        byte[] rgba = new byte[w * h * 4];
+        for (int i = 0; colours != null && i < w * h; i++)
+        {
+            uint c = colours[Math.Min(i, colours.Length - 1)];
+            rgba[i * 4] = (byte)(c >> 24); rgba[i * 4 + 1] = (byte)(c >> 16); rgba[i * 4 + 2] = (byte)(c >> 8); rgba[i * 4 + 3] = (byte)c;
+        }
         return File(new[] { Ns + "Texture2DReader" }, b =>
         {
             b.Seven(1);
-            TextureData(b, w, h, new byte[w * h * 4]);
+            TextureData(b, w, h, rgba);
         });
     }
 
