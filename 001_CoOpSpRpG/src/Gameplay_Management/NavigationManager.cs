@@ -1292,7 +1292,8 @@ namespace CoOpSpRpG.Gameplay_Management
                         NavEdge edge = NavEdge.MakeNavEdge(A, B, localObstacles, cache);
                         if (edge.Size > 0)
                         {
-                            nManager.NavGraph.AddEdge(edge);
+                            // B may lie in a section not built yet: its vertex comes in with the edge.
+                            nManager.NavGraph.AddVerticesAndEdge(edge);
                             bNavEdgeAdded = true;
                         }
                     }
