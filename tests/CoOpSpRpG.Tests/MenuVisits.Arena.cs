@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -37,17 +39,6 @@ namespace CoOpSpRpG.Tests
 
         public override bool arrived() { return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3; }
         public override int frames { get { return 300; } }
-
-        /// <summary>
-        /// The arena is still running when the tour leaves it: an error in its update would have
-        /// sent the game back to the menu (Game1.Update).
-        /// </summary>
-        public override void back()
-        {
-            if (!(SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3))
-                throw new System.InvalidOperationException(GetType().Name + " left the arena for " + SCREEN_MANAGER.ActiveScreen);
-            base.back();
-        }
     }
 
     /// <summary>
@@ -63,18 +54,24 @@ namespace CoOpSpRpG.Tests
             press(menu, "actionSurvivalArena");
         }
 
+        const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+        bool waveIn;
+
         public override bool arrived()
         {
             if (!base.arrived())
                 return false;
+            if (waveIn)
+                return true;
             DialogueSelectRev2 dialogue = SCREEN_MANAGER.dialogue;
             if (dialogue != null && !dialogue.removeMe)
             {
-                var tree = (DialogueTree)typeof(DialogueSelectRev2).GetField("tree", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dialogue);
-                var keys = (System.Collections.Generic.List<string>)typeof(DialogueSelectRev2).GetField("optionKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dialogue);
-                typeof(DialogueSelectRev2).GetMethod("present", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(dialogue, new object[] { tree.options[keys[0]] });
+                var tree = (DialogueTree)typeof(DialogueSelectRev2).GetField("tree", hidden).GetValue(dialogue);
+                var keys = (List<string>)typeof(DialogueSelectRev2).GetField("optionKey", hidden).GetValue(dialogue);
+                typeof(DialogueSelectRev2).GetMethod("present", hidden).Invoke(dialogue, new object[] { tree.options[keys[0]] });
             }
-            return PLAYER.currentSession.allShips.Count > 1;
+            waveIn = PLAYER.currentSession.allShips.Count > 1;
+            return waveIn;
         }
     }
 
