@@ -33,8 +33,11 @@ namespace CoOpSpRpG.Tests
             Profile profile = new Profile("Arena Test");
             profile.setTop(top);
             profile.setBot(bot);
-            PROGRESS.ShipProfiles = new Profile[] { profile };
-            PLAYER.profile = PROGRESS.ShipProfiles[0];
+            // Added after the loaded profiles, as that screen adds a new one.
+            int index = PROGRESS.ShipProfiles.Length;
+            System.Array.Resize(ref PROGRESS.ShipProfiles, index + 1);
+            PROGRESS.ShipProfiles[index] = profile;
+            PLAYER.profile = PROGRESS.ShipProfiles[index];
         }
 
         public override bool arrived() { return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3; }
