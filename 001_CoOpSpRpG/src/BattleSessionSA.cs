@@ -1720,7 +1720,7 @@ namespace CoOpSpRpG
                 // The home is set only when the missile got a controller. The cast assumes it is a
                 // repair drone controller.
                 if (m.controller != null)
-                    ((m.controller as RepairDroneMissileController).home = PLAYER.currentShip);
+                    (m.controller as RepairDroneMissileController).home = PLAYER.currentShip;
                 count--;
 
             }
@@ -1748,7 +1748,7 @@ namespace CoOpSpRpG
                         m.sourceFaction = ally.faction;
                         localFireShot(m);
                         if (m.controller != null)
-                            ((m.controller as RepairDroneMissileController).home = ally);
+                            (m.controller as RepairDroneMissileController).home = ally;
                         count--;
                     }
                 }

@@ -765,7 +765,7 @@ namespace CoOpSpRpG
             controlServer.SendMessage(m, connection, NetDeliveryMethod.ReliableOrdered);
         }
 
-        public void itemActivation(Vector2 target, byte[] payload)
+        public void itemActivation(Vector2 target, byte[] payload = null)
         {
             syncHeld();
 

@@ -499,7 +499,7 @@ namespace CoOpSpRpG
         /// level 0 contents from any earlier pass this frame. The output is an upscale of that
         /// half-resolution blur.
         /// </summary>
-        public void DrawOverlayBlur(RenderTarget2D input, RenderTarget2D output, int kernelID)
+        public void DrawOverlayBlur(RenderTarget2D input, RenderTarget2D output, int kernelID = 0)
         {
             GraphicsDevice.SamplerStates[0] = SamplerState.LinearClamp;
             GraphicsDevice.SamplerStates[1] = SamplerState.LinearClamp;

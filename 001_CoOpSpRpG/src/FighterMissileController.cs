@@ -277,7 +277,7 @@ namespace CoOpSpRpG
                             {
                                 Vector2 rollPoint1 = Vector2.Zero;
                                 Vector2 rollPoint2 = Vector2.Zero;
-                                ToolBox.RaycastCircle(position, direction, guardTarget.position, orbitDistance, ref rollPoint1, ref rollPoint2);
+                                ToolBox.RaycastCircle(position, direction, guardTarget.position, orbitDistance, out rollPoint1, out rollPoint2);
                                 if (Vector2.Dot(direction, rollPoint1 - position) > Vector2.Dot(direction, rollPoint2 - position))
                                     destination = rollPoint1;
                                 else
@@ -316,7 +316,7 @@ namespace CoOpSpRpG
                         {
                             Vector2 rollPoint1 = Vector2.Zero;
                             Vector2 rollPoint2 = Vector2.Zero;
-                            ToolBox.RaycastCircle(position, direction, guardTarget.position, orbitDistance, ref rollPoint1, ref rollPoint2);
+                            ToolBox.RaycastCircle(position, direction, guardTarget.position, orbitDistance, out rollPoint1, out rollPoint2);
                             if (Vector2.Dot(direction, rollPoint1 - position) > Vector2.Dot(direction, rollPoint2 - position))
                                 destination = rollPoint1;
                             else
@@ -342,7 +342,7 @@ namespace CoOpSpRpG
                             {
                                 Vector2 rollPoint1 = Vector2.Zero;
                                 Vector2 rollPoint2 = Vector2.Zero;
-                                ToolBox.RaycastCircle(position, direction, target.position, orbitDistance, ref rollPoint1, ref rollPoint2);
+                                ToolBox.RaycastCircle(position, direction, target.position, orbitDistance, out rollPoint1, out rollPoint2);
                                 if (Vector2.Dot(direction, rollPoint1 - position) > Vector2.Dot(direction, rollPoint2 - position))
                                     destination = rollPoint1;
                                 else
@@ -376,7 +376,7 @@ namespace CoOpSpRpG
                         {
                             Vector2 rollPoint1 = Vector2.Zero;
                             Vector2 rollPoint2 = Vector2.Zero;
-                            ToolBox.RaycastCircle(position, direction, target.position, orbitDistance, ref rollPoint1, ref rollPoint2);
+                            ToolBox.RaycastCircle(position, direction, target.position, orbitDistance, out rollPoint1, out rollPoint2);
                             if (Vector2.Dot(direction, rollPoint1 - position) > Vector2.Dot(direction, rollPoint2 - position))
                                 destination = rollPoint1;
                             else

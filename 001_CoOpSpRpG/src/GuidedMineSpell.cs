@@ -92,7 +92,7 @@ namespace CoOpSpRpG {
                                 // keeps the base canister.
                                 int mine = 0;
 
-                                var bullet = BULLETBAG.makeBullet((TurretType)(TurretType.x_x_mineCanister+mine));
+                                var bullet = BULLETBAG.makeBullet((TurretType)((int)TurretType.x_x_mineCanister+mine));
                                 bullet.sourceFaction = source.faction;
                                 bullet.rotationAngle = source.rotationAngle;
                                 bullet.velocity = new Vector2();

@@ -244,7 +244,7 @@ namespace CoOpSpRpG
         /// Forwards to the root when one is attached; otherwise the use goes to EVENTS directly so
         /// it is not lost.
         /// </summary>
-        public void reportItemUse(Crew source, MicroCosm cosm, Vector2 target, byte[] payload)
+        public void reportItemUse(Crew source, MicroCosm cosm, Vector2 target, byte[] payload = null)
         {
             if (rootRef != null)
                 rootRef.reportItemUse(source, cosm, target, payload);

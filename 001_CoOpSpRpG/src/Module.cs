@@ -172,7 +172,7 @@ public class Module
                uint needRepair = amt - patched;
                // A is at most 255, so this uint never goes below zero. With A 200 and 80 still to
                // repair, the tile gets 55 and 25 carries to the next tile.
-               uint need = 255 - tiles[p].A;
+               uint need = (uint)(255 - tiles[p].A);
                if (need > 0)
                {
                    if (message == null)

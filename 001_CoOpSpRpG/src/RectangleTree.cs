@@ -82,6 +82,14 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
+        /// The items whose rectangles contain the point.
+        /// </summary>
+        public T[] GetItems(Point point)
+        {
+            return GetItems(new Rectangle(point.X, point.Y, 1, 1));
+        }
+
+        /// <summary>
         /// Whether any item's rectangle contains the point.
         /// </summary>
         public bool highLevelCollideTest(Vector2 position)
@@ -89,6 +97,16 @@ namespace CoOpSpRpG
             Rectangle point = new Rectangle((int)Math.Floor(position.X), (int)Math.Floor(position.Y), 1, 1);
             List<T> results = new List<T>();
             collect(Root, point, results);
+            return results.Count > 0;
+        }
+
+        /// <summary>
+        /// Whether any item's rectangle intersects the area.
+        /// </summary>
+        public bool highLevelCollideTest(Rectangle area)
+        {
+            List<T> results = new List<T>();
+            collect(Root, area, results);
             return results.Count > 0;
         }
 

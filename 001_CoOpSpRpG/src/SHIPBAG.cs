@@ -395,11 +395,11 @@ namespace CoOpSpRpG
                 data.crew = act.data.crew;
                 act.data = data;
                 // Template crew here are not marked factionless, unlike in makeEnemy(int).
-                Ship ship = act.getShip(0);
-                ship.cosm.rearm = true;
-                ship.spawnIndex = index;
-                ship.unlockIndex = index;
-                return ship;
+                Ship templateShip = act.getShip(0);
+                templateShip.cosm.rearm = true;
+                templateShip.spawnIndex = index;
+                templateShip.unlockIndex = index;
+                return templateShip;
             }
             Texture2D norm = null, spec = null, emit = null;
             if (aiNorms.ContainsKey(index))

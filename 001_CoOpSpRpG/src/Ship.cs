@@ -2066,10 +2066,10 @@ namespace CoOpSpRpG {
         /// ends scoop mode.
         /// </summary>
         protected virtual void updateCargo(float elapsed, BattleSession session) {
-            InventoryItem item;
-            while (threadCargo.TryDequeue(out item)) {
-                if (item != null) {
-                    CargoPod cp = new CargoPod(item, position);
+            InventoryItem dumped;
+            while (threadCargo.TryDequeue(out dumped)) {
+                if (dumped != null) {
+                    CargoPod cp = new CargoPod(dumped, position);
                     cp.position.X += (float)( RANDOM.NextDouble() * 100 - 50 );
                     cp.position.Y += (float)( RANDOM.NextDouble() * 100 - 50 );
                     session.cargo.Add(cp);

@@ -43,7 +43,7 @@ namespace CoOpSpRpG
 
         #endregion
 
-        public ShockWaveAnim(float size, Vector2 pos, Microsoft.Xna.Framework.Point g, bool hasImpulse)
+        public ShockWaveAnim(float size, Vector2 pos, Microsoft.Xna.Framework.Point g, bool hasImpulse = true)
         {
             position = pos;
 

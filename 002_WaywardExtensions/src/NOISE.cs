@@ -31,6 +31,14 @@ namespace WaywardExtensions
         }
 
         /// <summary>
+        /// The same noise for a seed kept in double precision.
+        /// </summary>
+        public static float GetNoise(double x, double y, double seed)
+        {
+            return GetNoise(x, y, (float)seed);
+        }
+
+        /// <summary>
         /// Sum of octaves of GetNoise, each at lacunarity times the previous frequency and
         /// persistence times the previous amplitude, scaled back into [0, 1]; z selects the
         /// layer.
