@@ -255,7 +255,7 @@ namespace CoOpSpRpG
         {
             SaveRev2();
 
-            string filename = Path.Combine(Directory.GetCurrentDirectory(), "Keybinds.ini");
+            string filename = Path.Combine(Directory.GetCurrentDirectory(), KeybindFileName);
 
             if (!File.Exists(filename))
             {
