@@ -194,34 +194,34 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// Loads the shaders the screens draw with, and binds the parameters that SCREEN_MANAGER
-        /// keeps for them.
+        /// Loads the shaders the screens draw with, each under the name of its SCREEN_MANAGER
+        /// field, and binds the parameters that SCREEN_MANAGER keeps for them.
         /// </summary>
         private static void loadEffects()
         {
-            SCREEN_MANAGER.transparentEffect = effect("TransparentEffect");
+            SCREEN_MANAGER.transparentEffect = effect("transparentEffect");
             SCREEN_MANAGER.UVlut = effect("UVlut");
-            SCREEN_MANAGER.arcShader = effect("ArcShader");
-            SCREEN_MANAGER.depthTest = effect("DepthTest");
-            SCREEN_MANAGER.baseMat = effect("BaseMat");
-            SCREEN_MANAGER.lights = effect("Lights");
-            SCREEN_MANAGER.combine = effect("Combine");
-            SCREEN_MANAGER.spriteBasic = effect("SpriteBasic");
-            SCREEN_MANAGER.shields = effect("Shields");
-            SCREEN_MANAGER.reflections = effect("Reflections");
-            SCREEN_MANAGER.asteroidShader = effect("AsteroidShader");
-            SCREEN_MANAGER.primitivesEffect = effect("PrimitivesEffect");
-            SCREEN_MANAGER.mapEffects = effect("MapEffects");
-            SCREEN_MANAGER.cellularNoise = effect("CellularNoise");
-            SCREEN_MANAGER.unsharpFilter = effect("UnsharpFilter");
-            SCREEN_MANAGER.cavePrepass = effect("CavePrepass");
+            SCREEN_MANAGER.arcShader = effect("arcShader");
+            SCREEN_MANAGER.depthTest = effect("depthTest");
+            SCREEN_MANAGER.baseMat = effect("baseMat");
+            SCREEN_MANAGER.lights = effect("lights");
+            SCREEN_MANAGER.combine = effect("combine");
+            SCREEN_MANAGER.spriteBasic = effect("spriteBasic");
+            SCREEN_MANAGER.shields = effect("shields");
+            SCREEN_MANAGER.reflections = effect("reflections");
+            SCREEN_MANAGER.asteroidShader = effect("asteroidShader");
+            SCREEN_MANAGER.primitivesEffect = effect("primitivesEffect");
+            SCREEN_MANAGER.mapEffects = effect("mapEffects");
+            SCREEN_MANAGER.cellularNoise = effect("cellularNoise");
+            SCREEN_MANAGER.unsharpFilter = effect("unsharpFilter");
+            SCREEN_MANAGER.cavePrepass = effect("cavePrepass");
             SCREEN_MANAGER.linearGauss = effect("LinearGauss");
-            SCREEN_MANAGER.caveFilter = effect("CaveFilter");
-            SCREEN_MANAGER.minimapEffect = effect("MinimapEffect");
-            SCREEN_MANAGER.environmentEffect = effect("EnvironmentEffect");
-            SCREEN_MANAGER.colorGrading = effect("ColorGrading");
-            SCREEN_MANAGER.nonLinearGauge = effect("NonLinearGauge");
-            SCREEN_MANAGER.mapnoise = effect("Mapnoise");
+            SCREEN_MANAGER.caveFilter = effect("caveFilter");
+            SCREEN_MANAGER.minimapEffect = effect("minimapEffect");
+            SCREEN_MANAGER.environmentEffect = effect("environmentEffect");
+            SCREEN_MANAGER.colorGrading = effect("colorGrading");
+            SCREEN_MANAGER.nonLinearGauge = effect("nonLinearGauge");
+            SCREEN_MANAGER.mapnoise = effect("mapnoise");
 
             EffectParameterCollection p = SCREEN_MANAGER.baseMat.Parameters;
             SCREEN_MANAGER.baseView = p["View"];
@@ -305,7 +305,7 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.spriteBasicBeamMaxLength = p["BeamMaxLength"];
             SCREEN_MANAGER.spriteBasicRotation = p["Rotation"];
             SCREEN_MANAGER.spriteBasicViewportscale = p["ViewportScale"];
-            SCREEN_MANAGER.spriteBasicIntensity = p["Intensity"];
+            SCREEN_MANAGER.spriteBasicIntensity = p["intensity"];
             SCREEN_MANAGER.spriteBasicViewport = p["viewport"];
             SCREEN_MANAGER.spriteBasicVelocity = p["Velocity"];
 
