@@ -192,6 +192,7 @@ namespace CoOpSpRpG
 
         public static MouseState oldMouse;
 
+
         public static MouseAction mouseClickState = MouseAction.none;
         #endregion
 
