@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -14,10 +13,15 @@ namespace CoOpSpRpG.Tests
         [Fact]
         public void AChangedBindingSavedByTheSettingsLoadsBack()
         {
-            string old = Directory.GetCurrentDirectory();
-            string dir = Path.Combine(Path.GetTempPath(), "keybinds-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Directory.SetCurrentDirectory(dir);
+            // The settings live in the working directory; whatever is there is put back afterwards.
+            string[] files = { "config.ini", "keybinds.ini" };
+            byte[][] kept = new byte[files.Length][];
+            for (int i = 0; i < files.Length; i++)
+            {
+                if (File.Exists(files[i]))
+                    kept[i] = File.ReadAllBytes(files[i]);
+                File.Delete(files[i]);
+            }
             try
             {
                 CONFIG.Init();
@@ -47,8 +51,12 @@ namespace CoOpSpRpG.Tests
             }
             finally
             {
-                Directory.SetCurrentDirectory(old);
-                Directory.Delete(dir, true);
+                for (int i = 0; i < files.Length; i++)
+                {
+                    File.Delete(files[i]);
+                    if (kept[i] != null)
+                        File.WriteAllBytes(files[i], kept[i]);
+                }
             }
         }
     }

@@ -26,11 +26,10 @@ namespace CoOpSpRpG.Tests
         [Fact]
         public void EveryStepIsAnnouncedAndAFailingStepIsReportedWithoutStoppingTheRest()
         {
-            string oldDir = Directory.GetCurrentDirectory();
             ContentManager oldContent = SCREEN_MANAGER.Content;
             bool oldLoaded = SCREEN_MANAGER.loaded;
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
-            // The placeholder content is there, but no graphics device: no texture or shader loads.
+            // The placeholder content is beside the tests, but there is no graphics device: no texture or
+            // shader loads.
             SCREEN_MANAGER.Content = new ContentManager(new GameServiceContainer(), "Content");
             SCREEN_MANAGER.loaded = false;
             var messages = new ConcurrentQueue<string>();
@@ -62,7 +61,6 @@ namespace CoOpSpRpG.Tests
             {
                 SCREEN_MANAGER.Content = oldContent;
                 SCREEN_MANAGER.loaded = oldLoaded;
-                Directory.SetCurrentDirectory(oldDir);
             }
         }
     }
