@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace CoOpSpRpG.Tests
@@ -27,10 +28,12 @@ namespace CoOpSpRpG.Tests
         public void EveryStepIsAnnouncedAndAFailingStepIsReportedWithoutStoppingTheRest()
         {
             ContentManager oldContent = SCREEN_MANAGER.Content;
+            GraphicsDevice oldDevice = SCREEN_MANAGER.Device;
             bool oldLoaded = SCREEN_MANAGER.loaded;
-            // The placeholder content is beside the tests, but there is no graphics device: no texture or
-            // shader loads.
+            // The placeholder content is beside the tests, but there is no graphics device (a game run by
+            // another test has ended and disposed its own): no texture or shader loads.
             SCREEN_MANAGER.Content = new ContentManager(new GameServiceContainer(), "Content");
+            SCREEN_MANAGER.Device = null;
             SCREEN_MANAGER.loaded = false;
             var messages = new ConcurrentQueue<string>();
             var errors = new ConcurrentQueue<string>();
@@ -60,6 +63,7 @@ namespace CoOpSpRpG.Tests
             finally
             {
                 SCREEN_MANAGER.Content = oldContent;
+                SCREEN_MANAGER.Device = oldDevice;
                 SCREEN_MANAGER.loaded = oldLoaded;
             }
         }
