@@ -10,6 +10,7 @@ namespace CoOpSpRpG.Tests
     /// (economyLoaded): every node returns under its id and station type, on its grid, with its
     /// stock, and indexed again as a seller and buyer of its goods.
     /// </summary>
+    [Collection("Graphics")]
     public class EconomyTests
     {
         [Fact]

@@ -8,6 +8,7 @@ namespace CoOpSpRpG.Tests
     /// Rebinding as the keys screen does it: the binding made from what is held is stored in
     /// CONFIG.keyBindings, Apply saves the settings, and the next start loads them back.
     /// </summary>
+    [Collection("Graphics")]
     public class KeybindTests
     {
         [Fact]

@@ -14,6 +14,7 @@ namespace CoOpSpRpG.Tests
     /// queue in order, a step that fails is reported on the error queue and the rest still run, and
     /// the game is marked loaded at the end.
     /// </summary>
+    [Collection("Graphics")]
     public class LoaderProcTests
     {
         static readonly string[] steps =
