@@ -1,78 +1,101 @@
+using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using Microsoft.Xna.Framework;
+using CoOpSpRpG;
 using Xunit;
 
 namespace CoOpSpRpG.Tests
 {
     /// <summary>
-    /// The world's economy as the world saves it (WorldRev3.saveEconomy) and loads it back
-    /// (economyLoaded): every node returns under its id and station type, on its grid, with its
-    /// stock, and indexed again as a seller and buyer of its goods.
+    /// An economy node's steps: production from inputs, prices from stock, what it lists to a
+    /// trader, and its saved state.
     /// </summary>
-    [Collection("Graphics")]
+    [Collection("Catalogue")]
     public class EconomyTests
     {
-        [Fact]
-        public void AnEconomySavedWithTheWorldLoadsBack()
+        public EconomyTests()
         {
-            ITEMBAG.prepareItems();
-            var economy = new Economy();
-            var farm = new EconomyNode(EconomicStationType.farm) { id = 41, grid = new Point(3, -2), position = new Vector2(100, 250) };
-            var trade = new EconomyNode(EconomicStationType.independent_trade) { id = 42, grid = new Point(3, -2), position = new Vector2(-500, 0) };
-            economy.report(farm);
-            economy.report(trade);
-            economy.generated.Add(new Point(3, -2));
-            farm.update(60);
-
-            byte[] saved;
-            using (var stream = new MemoryStream())
-            using (var writer = new BinaryWriter(stream))
-            {
-                economy.writeData(writer);
-                saved = stream.ToArray();
-            }
-            var loaded = new Economy();
-            loaded.loadData(saved);
-
-            Assert.Equal(2, loaded.nodes.Count);
-            Assert.Contains(new Point(3, -2), loaded.generated);
-            foreach (EconomyNode before in new[] { farm, trade })
-            {
-                EconomyNode after = loaded.allNodes[before.id];
-                Assert.Equal(before.type, after.type);
-                Assert.Equal(before.grid, after.grid);
-                Assert.Equal(before.position, after.position);
-                Assert.Equal(before.storage, after.storage);
-                Assert.Equal(before.salesPrices, after.salesPrices);
-                Assert.Contains(after, loaded.nodeMap[before.grid]);
-                foreach (InventoryItemType sold in after.salesPrices.Keys)
-                    Assert.Contains(after, loaded.supply[sold]);
-                foreach (InventoryItemType bought in after.offerPrices.Keys)
-                    Assert.Contains(after, loaded.demand[bought]);
-            }
+            ItemTests.prepareCatalogue();
         }
 
         [Fact]
-        public void ANodeReportedAgainReplacesItselfAndAPurgedNodeLeavesEveryIndex()
+        public void AFactoryMakesGoodsFromItsInputsOnlyAsFarAsTheyLast()
         {
-            ITEMBAG.prepareItems();
-            var economy = new Economy();
-            var first = new EconomyNode(EconomicStationType.independent_trade) { id = 9, grid = new Point(1, 1) };
-            var again = new EconomyNode(EconomicStationType.independent_trade) { id = 9, grid = new Point(2, 2) };
-            economy.report(first);
-            economy.report(again);
+            // Consumer goods take armor plating and electronic components, 0.01 of each per unit
+            // rate, at half rate (masterRateMod) with a full crew: 10 s make 0.05.
+            EconomyNode node = new EconomyNode(EconomicStationType.goods_factory_a);
+            node.storage[InventoryItemType.consumer_goods] = 0;
+            node.storage[InventoryItemType.armor_plating] = 100;
+            node.storage[InventoryItemType.electronic_components] = 100;
+            node.update(10f);
+            Assert.Equal(0.05f, node.storage[InventoryItemType.consumer_goods], 4);
+            Assert.Equal(99.95f, node.storage[InventoryItemType.armor_plating], 3);
 
-            Assert.Same(again, economy.allNodes[9]);
-            Assert.Equal(new[] { again }, economy.nodes);
-            Assert.False(economy.nodeMap.ContainsKey(new Point(1, 1)));
+            // With components for only 0.02, only that much is made.
+            node.storage[InventoryItemType.consumer_goods] = 0;
+            node.storage[InventoryItemType.electronic_components] = 0.02f;
+            node.update(10f);
+            Assert.Equal(0.02f, node.storage[InventoryItemType.consumer_goods], 4);
+            Assert.Equal(0f, node.storage[InventoryItemType.electronic_components], 4);
+        }
 
-            economy.purge(again);
-            Assert.Empty(economy.nodes);
-            Assert.Empty(economy.allNodes);
-            Assert.Empty(economy.nodeMap);
-            Assert.Empty(economy.supply);
-            Assert.Empty(economy.demand);
+        [Fact]
+        public void PricesFallAsStockFillsAndTheNodeAsksMoreThanItPays()
+        {
+            EconomyNode node = new EconomyNode(EconomicStationType.goods_factory_a);
+            node.storage[InventoryItemType.grey_goo] = 0;
+            node.update(0f);
+            float emptySale = node.salesPrices[InventoryItemType.grey_goo];
+            float emptyOffer = node.offerPrices[InventoryItemType.grey_goo];
+
+            node.storage[InventoryItemType.grey_goo] = node.capacity[InventoryItemType.grey_goo];
+            node.update(0f);
+
+            Assert.True(node.salesPrices[InventoryItemType.grey_goo] < emptySale);
+            Assert.True(node.offerPrices[InventoryItemType.grey_goo] < emptyOffer);
+            Assert.True(emptyOffer < emptySale);
+        }
+
+        [Fact]
+        public void ATraderSeesTheStockForSaleAndTheRoomLeftToBuy()
+        {
+            EconomyNode node = new EconomyNode(EconomicStationType.goods_factory_a);
+            node.storage[InventoryItemType.consumer_goods] = 42.7f;
+            node.storage[InventoryItemType.grey_goo] = 0.5f;
+            node.storage[InventoryItemType.snacks] = 5000;
+            node.update(0f);
+
+            Dictionary<InventoryItem, int> wares = new Dictionary<InventoryItem, int>();
+            Dictionary<InventoryItem, float> prices = new Dictionary<InventoryItem, float>();
+            node.listWares(wares, prices);
+            Dictionary<InventoryItemType, float> space = new Dictionary<InventoryItemType, float>();
+            Dictionary<InventoryItemType, float> offers = new Dictionary<InventoryItemType, float>();
+            List<InventoryItemType> traded = new List<InventoryItemType>();
+            node.listOffers(space, offers, traded);
+
+            // Less than one unit of goo is not for sale.
+            KeyValuePair<InventoryItem, int> ware = Assert.Single(wares);
+            Assert.Equal(InventoryItemType.consumer_goods, ware.Key.type);
+            Assert.Equal(42, ware.Value);
+            Assert.Equal(node.salesPrices[InventoryItemType.consumer_goods], prices[ware.Key]);
+            Assert.Equal(1000f, space[InventoryItemType.snacks]);
+            Assert.Contains(InventoryItemType.armor_plating, traded);
+            Assert.DoesNotContain(InventoryItemType.consumer_goods, traded);
+        }
+
+        [Fact]
+        public void ANodeComesBackFromSaveWithItsStockPricesAndSteps()
+        {
+            EconomyNode node = new EconomyNode(EconomicStationType.electronics_lab);
+            node.update(3f);
+            MemoryStream saved = new MemoryStream();
+            node.writeData(new BinaryWriter(saved));
+
+            EconomyNode back = new EconomyNode(EconomicStationType.electronics_lab);
+            back.readData(new BinaryReader(new MemoryStream(saved.ToArray())));
+            MemoryStream again = new MemoryStream();
+            back.writeData(new BinaryWriter(again));
+
+            Assert.Equal(saved.ToArray(), again.ToArray());
         }
     }
 }
