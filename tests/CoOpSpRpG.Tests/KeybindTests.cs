@@ -1,0 +1,64 @@
+using System.IO;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace CoOpSpRpG.Tests
+{
+    /// <summary>
+    /// Rebinding as the keys screen does it: the binding made from what is held is stored in
+    /// CONFIG.keyBindings, Apply saves the settings, and the next start loads them back.
+    /// </summary>
+    [Collection("Graphics")]
+    public class KeybindTests
+    {
+        [Fact]
+        public void AChangedBindingSavedByTheSettingsLoadsBack()
+        {
+            // The settings live in the working directory; whatever is there is put back afterwards.
+            string[] files = { "config.ini", "keybinds.ini" };
+            byte[][] kept = new byte[files.Length][];
+            for (int i = 0; i < files.Length; i++)
+            {
+                if (File.Exists(files[i]))
+                    kept[i] = File.ReadAllBytes(files[i]);
+                File.Delete(files[i]);
+            }
+            try
+            {
+                CONFIG.Init();
+                CONFIG.SaveRev2();
+                CONFIG.load();
+                Assert.Equal(Keys.E, CONFIG.keyBindings[(int)BIND_WORDS.OPEN_INVENTORY].bind);
+
+                // The keys screen: Left Control + K held while the inventory binding is picked.
+                KeyBind bind = KeyBind.makeBind(new KeyboardState(Keys.LeftControl, Keys.K), new MouseState());
+                CONFIG.keyBindings[(int)BIND_WORDS.OPEN_INVENTORY] = bind;
+                CONFIG.configChanged = true;
+                CONFIG.save();
+
+                // Anything left in memory is thrown away: load starts from the defaults.
+                CONFIG.keyBindings[(int)BIND_WORDS.OPEN_INVENTORY] = new KeyBind(Keys.E);
+                CONFIG.load();
+
+                KeyBind loaded = CONFIG.keyBindings[(int)BIND_WORDS.OPEN_INVENTORY];
+                Assert.Equal(Keys.K, loaded.bind);
+                Assert.Equal(Keys.LeftControl, loaded.modifier);
+                Assert.False(loaded.mouseBind);
+                Assert.Equal("[LeftControl + K]", loaded.tip);
+                Assert.True(loaded.isPressed(new[] { Keys.LeftControl, Keys.K }, new MouseState()));
+                Assert.False(loaded.isPressed(new[] { Keys.K }, new MouseState()));
+                // The other bindings keep their defaults.
+                Assert.Equal(Keys.I, CONFIG.keyBindings[(int)BIND_WORDS.OPEN_RESEARCH].bind);
+            }
+            finally
+            {
+                for (int i = 0; i < files.Length; i++)
+                {
+                    File.Delete(files[i]);
+                    if (kept[i] != null)
+                        File.WriteAllBytes(files[i], kept[i]);
+                }
+            }
+        }
+    }
+}
