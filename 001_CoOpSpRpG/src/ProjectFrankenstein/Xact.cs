@@ -9,7 +9,7 @@ namespace ProjectFrankenstein
     /// <summary>
     /// The XACT sound engine of the game's audio layer, reading the project's .xgs settings through MonoGame.
     /// </summary>
-    public class AudioEngine : IDisposable
+    public class AudioEngine
     {
         internal readonly Xna.AudioEngine engine;
 
@@ -21,7 +21,6 @@ namespace ProjectFrankenstein
         public AudioCategory GetCategory(string name) { return new AudioCategory(engine.GetCategory(name)); }
         public void SetGlobalVariable(string name, float value) { engine.SetGlobalVariable(name, value); }
         public void Update() { engine.Update(); }
-        public void Dispose() { engine.Dispose(); }
     }
 
     public struct AudioCategory
@@ -36,7 +35,7 @@ namespace ProjectFrankenstein
         public void SetVolume(float volume) { category.SetVolume(volume); }
     }
 
-    public class WaveBank : IDisposable
+    public class WaveBank
     {
         private readonly Xna.WaveBank bank;
 
@@ -46,11 +45,9 @@ namespace ProjectFrankenstein
             if (AudioDevice.IsAvailable)
                 bank = new Xna.WaveBank(audioEngine.engine, nonStreamingWaveBankFilename);
         }
-
-        public void Dispose() { bank?.Dispose(); }
     }
 
-    public class SoundBank : IDisposable
+    public class SoundBank
     {
         private readonly Xna.SoundBank bank;
 
@@ -68,7 +65,6 @@ namespace ProjectFrankenstein
             cue.Apply3D(listener, emitter);
             cue.Play();
         }
-        public void Dispose() { bank.Dispose(); }
     }
 
     public class Cue : IDisposable
