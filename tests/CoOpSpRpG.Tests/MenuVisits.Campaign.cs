@@ -5,9 +5,9 @@ using Xunit;
 namespace CoOpSpRpG.Tests
 {
     // Stops of the start test's tour of the main menu (StartTests.cs): the Campaign buttons. Their
-    // dialogs open over the menu itself. Entering a world stays out of the tour: a new world waits
-    // for its start sector's terrain, which only an extension's terrain generator makes, and none
-    // is installed here.
+    // dialogs open over the menu itself. Entering a world stays out of the tour: a new world now
+    // starts (placeholders/Extension), but leaving it saves the world, and WorldActor's writers
+    // read their temporary stream after disposing its writer.
 
     /// <summary>A Campaign stop whose dialog is one of the menu's popups.</summary>
     public abstract class CampaignVisit : MenuVisit
