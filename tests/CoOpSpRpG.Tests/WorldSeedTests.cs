@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace CoOpSpRpG.Tests
+{
+    public class WorldSeedTests
+    {
+        static List<Point> layout(float seed)
+        {
+            // The stars and gates a world's sector map is painted from, over a stretch of grids.
+            var found = new List<Point>();
+            for (int x = -300; x <= 300; x += 60)
+                for (int y = -300; y <= 300; y += 60)
+                {
+                    var grid = new Point(x, y);
+                    if (GridRegion.hasStar(grid, seed))
+                        found.Add(GridRegion.starPosition(grid, seed));
+                    found.Add(GridRegion.gatePosition(grid, seed));
+                }
+            return found;
+        }
+
+        [Fact]
+        public void TheSameSeedGivesTheSameStarsAndGatesAndAnotherSeedOthers()
+        {
+            List<Point> first = layout(123.5f);
+            Assert.Equal(first, layout(123.5f));
+            Assert.NotEqual(first, layout(-640.25f));
+        }
+    }
+}
