@@ -740,7 +740,7 @@ namespace CoOpSpRpG
             //set up temp space for writes (since we need to know the data length in advance)
             using (MemoryStream ms = new MemoryStream())
             {
-                using (BinaryWriter w = new BinaryWriter(ms))
+                using (BinaryWriter w = new BinaryWriter(ms, System.Text.Encoding.UTF8, true))
                 {
                     w.Write((uint)(ActorType.ship)); //write the type
                     w.Write(item.id); //write the guid
@@ -880,7 +880,7 @@ namespace CoOpSpRpG
             //set up temp space for writes (since we need to know the data length in advance)
             using (MemoryStream ms = new MemoryStream())
             {
-                using (BinaryWriter w = new BinaryWriter(ms))
+                using (BinaryWriter w = new BinaryWriter(ms, System.Text.Encoding.UTF8, true))
                 {
                     w.Write((uint)(ActorType.ore)); //write the type
                     w.Write(item.id); //write the guid
@@ -958,7 +958,7 @@ namespace CoOpSpRpG
             //set up temp space for writes (since we need to know the data length in advance)
             using (MemoryStream ms = new MemoryStream())
             {
-                using (BinaryWriter w = new BinaryWriter(ms))
+                using (BinaryWriter w = new BinaryWriter(ms, System.Text.Encoding.UTF8, true))
                 {
                     w.Write((uint)(ActorType.station)); //write the type
                     w.Write(item.id); //write the guid
@@ -1098,7 +1098,7 @@ namespace CoOpSpRpG
             //set up temp space for writes (since we need to know the data length in advance)
             using (MemoryStream ms = new MemoryStream())
             {
-                using (BinaryWriter w = new BinaryWriter(ms))
+                using (BinaryWriter w = new BinaryWriter(ms, System.Text.Encoding.UTF8, true))
                 {
                     w.Write((uint)(ActorType.shard)); //write the type
                     w.Write(item.id); //write the guid
@@ -1156,7 +1156,7 @@ namespace CoOpSpRpG
             //set up temp space for writes (since we need to know the data length in advance)
             using (MemoryStream ms = new MemoryStream())
             {
-                using (BinaryWriter w = new BinaryWriter(ms))
+                using (BinaryWriter w = new BinaryWriter(ms, System.Text.Encoding.UTF8, true))
                 {
                     w.Write((uint)(ActorType.station)); //write the type
                     w.Write(item.id); //write the guid
@@ -1284,7 +1284,7 @@ namespace CoOpSpRpG
                 //set up temp space for writes (since we need to know the data length in advance)
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    using (BinaryWriter w = new BinaryWriter(ms))
+                    using (BinaryWriter w = new BinaryWriter(ms, System.Text.Encoding.UTF8, true))
                     {
                         w.Write((uint)type); //write the type
                         w.Write(id); //write the guid

@@ -734,13 +734,16 @@ namespace CoOpSpRpG
 
 		/// <summary>
 		/// Blocks the calling (main) thread until the database has gone idle. While waiting, it
-		/// services the two things the database thread may itself be blocked on: cosm teardown
-		/// through PROCESS_REGISTER and GPU region rendering. Without this, queryRegion and the
-		/// awaitingMurder loop would wait forever.
+		/// services the three things the database thread may itself be blocked on: cosm teardown
+		/// through PROCESS_REGISTER, GPU region rendering and MonoGame's queue of GPU work.
+		/// Without this, queryRegion, the awaitingMurder loop and new Ships would wait forever.
 		/// </summary>
 		public void idleSpinSync()
 		{
 			requestedSync.Enqueue(new DataSyncToken());
+			// MonoGame does the GPU work of other threads (the textures of a Ship the database
+			// builds) only when this thread runs its queue.
+			System.Reflection.MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
 			bool cycle = true;
 			while (cycle)
 			{
@@ -754,6 +757,7 @@ namespace CoOpSpRpG
 				{
 					Thread.Sleep(1);
 					PROCESS_REGISTER.update(0);//clear out any system calls from the database
+					runQueued.Invoke(null, null);
 					GridRegion region;
 					if (needsRendering.TryDequeue(out region))
 					{

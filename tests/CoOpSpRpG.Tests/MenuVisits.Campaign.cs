@@ -5,9 +5,7 @@ using Xunit;
 namespace CoOpSpRpG.Tests
 {
     // Stops of the start test's tour of the main menu (StartTests.cs): the Campaign buttons. Their
-    // dialogs open over the menu itself. Entering a world stays out of the tour: a new world now
-    // starts (placeholders/Extension), but leaving it saves the world, and WorldActor's writers
-    // read their temporary stream after disposing its writer.
+    // dialogs open over the menu itself.
 
     /// <summary>A Campaign stop whose dialog is one of the menu's popups.</summary>
     public abstract class CampaignVisit : MenuVisit
@@ -80,6 +78,37 @@ namespace CoOpSpRpG.Tests
             call("actionCloseLoad");
             Assert.False(field<GuiElement>("popupLoad").isVisible);
             System.IO.File.Delete(file);
+        }
+    }
+
+    /// <summary>
+    /// New World with a name generates a world and enters it in the pilot's start ship; the pause
+    /// menu's Exit saves the world and goes back to the main menu.
+    /// </summary>
+    public class B3_NewWorldStartsVisit : CampaignVisit
+    {
+        public override int frames { get { return 120; } }
+
+        public override void open(RootMenuRev2 menu)
+        {
+            this.menu = menu;
+            // The menu refuses the name of a world that an earlier run saved.
+            System.IO.File.Delete(System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "worldsaves", "tournewworld.wdb"));
+            CHARACTER_DATA.createCharacter("Tour Pilot");
+            press(menu, "actionOpenNewWorldDia");
+            field<List<GuiElement>>("inputFieldList")[0].inputFieldValue = "tournewworld";
+            call("actionStartNewWorld");
+        }
+
+        public override bool arrived()
+        {
+            return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3 && PLAYER.currentShip != null;
+        }
+
+        public override void back()
+        {
+            typeof(InGameMenuRev2).GetMethod("exit", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(SCREEN_MANAGER.get_screen("pause"), new object[] { null });
         }
     }
 }

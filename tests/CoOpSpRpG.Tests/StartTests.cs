@@ -124,6 +124,10 @@ namespace CoOpSpRpG.Tests
         {
             // As `dotnet run` does, the game runs in its output folder, beside Content and Data.
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            // Game1 logs a screen's exception to logs/crashlog<n>.bin and goes on at the menu.
+            string logs = Path.Combine(AppContext.BaseDirectory, "logs");
+            if (Directory.Exists(logs))
+                Directory.Delete(logs, true);
             MenuWatcher watcher;
             using (var game = new Game1())
             {
@@ -135,6 +139,11 @@ namespace CoOpSpRpG.Tests
             Assert.NotNull(watcher.menuAfter);
             Assert.Null(watcher.failure);
             Assert.True(SCREEN_MANAGER.exitRequested);
+            // A quest's own failures are logged apart ("Quest update"): the placeholder start ship
+            // has none of the consoles that the first tutorial sets up.
+            if (Directory.Exists(logs))
+                foreach (string log in Directory.GetFiles(logs))
+                    Assert.DoesNotContain("core game update", File.ReadAllText(log));
         }
     }
 }
