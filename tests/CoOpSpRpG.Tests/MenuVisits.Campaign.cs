@@ -111,4 +111,28 @@ namespace CoOpSpRpG.Tests
                 .Invoke(SCREEN_MANAGER.get_screen("pause"), new object[] { null });
         }
     }
+
+    /// <summary>Load World's Load opens the world that B3 saved and enters it again.</summary>
+    public class B4_LoadSavedWorldVisit : CampaignVisit
+    {
+        public override void open(RootMenuRev2 menu)
+        {
+            this.menu = menu;
+            press(menu, "actionOpenLoad");
+            SaveEntry saved = (SaveEntry)field<ScrollCanvas>("scrollLoadCanvas").elementList.Find(e => e is SaveEntry && e.name == "tournewworld");
+            typeof(RootMenuRev2).GetMethod("selectEntry", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { saved });
+            call("loadGame");
+        }
+
+        public override bool arrived()
+        {
+            return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3 && PLAYER.currentShip != null;
+        }
+
+        public override void back()
+        {
+            typeof(InGameMenuRev2).GetMethod("exit", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(SCREEN_MANAGER.get_screen("pause"), new object[] { null });
+        }
+    }
 }
