@@ -45,6 +45,11 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
+        /// MonoGame's step that does the GPU work other threads queue for this one (their textures).
+        /// </summary>
+        public static readonly MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
+
+        /// <summary>
         /// Runs the given thread to completion while keeping the window alive on the calling
         /// thread: it draws a loading animation and pumps window events until the thread ends.
         /// The normal Draw is blocked via suppressDraw for the whole span, so only this loop
@@ -77,7 +82,6 @@ namespace CoOpSpRpG
             float timer = 0;
             object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
             MethodInfo pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
-            MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
             while (doThread.IsAlive)
             {
                 // The real elapsed seconds are divided by bulletTime. With a bulletTime of 1 and

@@ -741,9 +741,6 @@ namespace CoOpSpRpG
 		public void idleSpinSync()
 		{
 			requestedSync.Enqueue(new DataSyncToken());
-			// MonoGame does the GPU work of other threads (the textures of a Ship the database
-			// builds) only when this thread runs its queue.
-			System.Reflection.MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
 			bool cycle = true;
 			while (cycle)
 			{
@@ -757,7 +754,7 @@ namespace CoOpSpRpG
 				{
 					Thread.Sleep(1);
 					PROCESS_REGISTER.update(0);//clear out any system calls from the database
-					runQueued.Invoke(null, null);
+					Game1.runQueued.Invoke(null, null);//the textures of a Ship the database builds
 					GridRegion region;
 					if (needsRendering.TryDequeue(out region))
 					{
