@@ -81,11 +81,26 @@ namespace CoOpSpRpG.Tests
         }
     }
 
+    /// <summary>A Campaign stop that enters a world; the pause menu's Exit saves it and leaves.</summary>
+    public abstract class WorldVisit : CampaignVisit
+    {
+        public override bool arrived()
+        {
+            return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3 && PLAYER.currentShip != null;
+        }
+
+        public override void back()
+        {
+            typeof(InGameMenuRev2).GetMethod("exit", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(SCREEN_MANAGER.get_screen("pause"), new object[] { null });
+        }
+    }
+
     /// <summary>
     /// New World with a name generates a world and enters it in the pilot's start ship; the pause
     /// menu's Exit saves the world and goes back to the main menu.
     /// </summary>
-    public class B3_NewWorldStartsVisit : CampaignVisit
+    public class B3_NewWorldStartsVisit : WorldVisit
     {
         public override int frames { get { return 120; } }
 
@@ -99,21 +114,10 @@ namespace CoOpSpRpG.Tests
             field<List<GuiElement>>("inputFieldList")[0].inputFieldValue = "tournewworld";
             call("actionStartNewWorld");
         }
-
-        public override bool arrived()
-        {
-            return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3 && PLAYER.currentShip != null;
-        }
-
-        public override void back()
-        {
-            typeof(InGameMenuRev2).GetMethod("exit", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(SCREEN_MANAGER.get_screen("pause"), new object[] { null });
-        }
     }
 
     /// <summary>Load World's Load opens the world that B3 saved and enters it again.</summary>
-    public class B4_LoadSavedWorldVisit : CampaignVisit
+    public class B4_LoadSavedWorldVisit : WorldVisit
     {
         public override void open(RootMenuRev2 menu)
         {
@@ -122,17 +126,6 @@ namespace CoOpSpRpG.Tests
             SaveEntry saved = (SaveEntry)field<ScrollCanvas>("scrollLoadCanvas").elementList.Find(e => e is SaveEntry && e.name == "tournewworld");
             typeof(RootMenuRev2).GetMethod("selectEntry", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { saved });
             call("loadGame");
-        }
-
-        public override bool arrived()
-        {
-            return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3 && PLAYER.currentShip != null;
-        }
-
-        public override void back()
-        {
-            typeof(InGameMenuRev2).GetMethod("exit", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(SCREEN_MANAGER.get_screen("pause"), new object[] { null });
         }
     }
 }
