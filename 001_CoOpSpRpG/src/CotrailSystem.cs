@@ -23,14 +23,7 @@ namespace CoOpSpRpG
 
         protected override void LoadParticleEffect()
         {
-            particleEffect = content.Load<Effect>("CotrailEffect").Clone();
-            EffectParameterCollection parameters = particleEffect.Parameters;
-            effectViewParameter = parameters["View"];
-            effectProjectionParameter = parameters["Projection"];
-            effectViewportScaleParameter = parameters["ViewportScale"];
-            effectTimeParameter = parameters["CurrentTime"];
-            parameters["Duration"].SetValue((float)Duration.TotalSeconds);
-            parameters["Texture"].SetValue(content.Load<Texture2D>(TextureName));
+            loadEffect("CotrailEffect");
         }
 
         /// <summary>

@@ -65,6 +65,23 @@ namespace CoOpSpRpG
         protected abstract void LoadParticleEffect();
         protected abstract VertexDeclaration Declaration { get; }
 
+        /// <summary>
+        /// Loads the named effect, cloned so this system's settings stay its own, binds the
+        /// parameters the ring sets as it draws and sets Duration and Texture.
+        /// </summary>
+        protected EffectParameterCollection loadEffect(string name)
+        {
+            particleEffect = content.Load<Effect>(name).Clone();
+            EffectParameterCollection parameters = particleEffect.Parameters;
+            effectViewParameter = parameters["View"];
+            effectProjectionParameter = parameters["Projection"];
+            effectViewportScaleParameter = parameters["ViewportScale"];
+            effectTimeParameter = parameters["CurrentTime"];
+            parameters["Duration"].SetValue((float)Duration.TotalSeconds);
+            parameters["Texture"].SetValue(content.Load<Texture2D>(TextureName));
+            return parameters;
+        }
+
         public void setCamera(Matrix view)
         {
             effectViewParameter.SetValue(view);

@@ -48,13 +48,7 @@ namespace CoOpSpRpG
         /// </summary>
         protected override void LoadParticleEffect()
         {
-            particleEffect = content.Load<Effect>("ParticleEffect").Clone();
-            EffectParameterCollection parameters = particleEffect.Parameters;
-            effectViewParameter = parameters["View"];
-            effectProjectionParameter = parameters["Projection"];
-            effectViewportScaleParameter = parameters["ViewportScale"];
-            effectTimeParameter = parameters["CurrentTime"];
-            parameters["Duration"].SetValue((float)Duration.TotalSeconds);
+            EffectParameterCollection parameters = loadEffect("ParticleEffect");
             parameters["DurationRandomness"].SetValue(DurationRandomness);
             parameters["EndVelocity"].SetValue(EndVelocity);
             parameters["MinColor"].SetValue(MinColor.ToVector4());
@@ -62,7 +56,6 @@ namespace CoOpSpRpG
             parameters["RotateSpeed"].SetValue(new Vector2(MinRotateSpeed, MaxRotateSpeed));
             parameters["StartSize"].SetValue(new Vector2(MinStartSize, MaxStartSize));
             parameters["EndSize"].SetValue(new Vector2(MinEndSize, MaxEndSize));
-            parameters["Texture"].SetValue(content.Load<Texture2D>(TextureName));
         }
 
         /// <summary>
