@@ -47,7 +47,8 @@ namespace CoOpSpRpG
             step(messages, errors, "loading turrets", () => TURRET_BAG.setupTurrets());
             step(messages, errors, "loading modules", () => TILEBAG.init());
             step(messages, errors, "loading bullets", () => BULLETBAG.loadBullets());
-            step(messages, errors, "loading profiles", () => PROGRESS.load());
+            // Hull unlocks are neither saved nor earned, so every start grants all three.
+            step(messages, errors, "loading profiles", () => { PROGRESS.load(); for (int i = 0; i < 3; i++) PROGRESS.unlockShip(i); });
             step(messages, errors, "loading ships", () => SHIPBAG.loadShips(new List<Profile>()));
             step(messages, errors, "loading flotillas", () => SHIPBAG.loadShipFlotillas(messages));
             step(messages, errors, "loading monsters", () => MONSTERBAG.load());

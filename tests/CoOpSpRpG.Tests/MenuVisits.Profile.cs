@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace CoOpSpRpG.Tests
@@ -37,6 +40,46 @@ namespace CoOpSpRpG.Tests
         public override void back()
         {
             Assert.True(arrived(), "the ship design screen stopped: " + SCREEN_MANAGER.ActiveScreen);
+            base.back();
+        }
+    }
+
+    /// <summary>
+    /// Select Ship's New profile, a name and Confirm make a profile on the first unlocked hull and
+    /// open the ship design screen with it.
+    /// </summary>
+    public class D3_NewShipProfileVisit : MenuVisit
+    {
+        const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+        ProfileSelection screen;
+
+        public override void open(RootMenuRev2 menu) { press(menu, "actionSelectProfile"); }
+
+        public override bool arrived()
+        {
+            if (screen == null && SCREEN_MANAGER.ActiveScreen is ProfileSelection selection)
+            {
+                screen = selection;
+                // New acts on a click's release over its button: the pointer is put there and the
+                // last frame's mouse held the left button down.
+                var buttons = (List<AnimatedButton>)typeof(ProfileSelection).GetField("buttons", hidden).GetValue(screen);
+                Mouse.SetPosition(buttons[0].region.Center.X, buttons[0].region.Center.Y);
+                typeof(ProfileSelection).GetField("oldMouse", hidden).SetValue(screen, new MouseState(
+                    buttons[0].region.Center.X, buttons[0].region.Center.Y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+                typeof(ProfileSelection).GetMethod("UpdateInput", hidden).Invoke(screen, null);
+                foreach (char c in "Tour Hull")
+                    typeof(ProfileSelection).GetMethod("keyboardCharacterEntered", hidden).Invoke(screen, new object[] { c });
+                typeof(ProfileSelection).GetMethod("creatSubmitAction", hidden).Invoke(screen, null);
+            }
+            return SCREEN_MANAGER.ActiveScreen is ShipDesignRev4;
+        }
+
+        public override void back()
+        {
+            Assert.True(arrived(), "the ship design screen stopped: " + SCREEN_MANAGER.ActiveScreen);
+            Assert.Equal("Tour Hull", PLAYER.profile.name);
+            Assert.Same(PROGRESS.ShipProfiles[PROGRESS.ShipProfiles.Length - 1], PLAYER.profile);
+            System.IO.Directory.Delete(System.IO.Path.Combine(Profile.directory, "Tour Hull"), true);
             base.back();
         }
     }
