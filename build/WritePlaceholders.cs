@@ -13,7 +13,8 @@
 //   xgs/xsb/xwb                    XACT settings, sound bank and wave bank with the listed
 //                                  categories, variables and cues, every cue playing one silent wave
 //   png       <path>               a PNG of the given size whose pixels take the listed RGBA colours
-//                                  in row order, the last colour filling the rest
+//                                  in row order (RRGGBBAA*n: n of one colour), the last colour
+//                                  filling the rest
 //   dir       <path>               an empty folder that the game lists
 // Files that are already up to date (newer than the list and this writer) are left alone. Where
 // two lines name one file, the later line's file is the one written.
@@ -74,7 +75,7 @@ public class WritePlaceholders : Task
                         int w = 64, h = 64;
                         if (f.Length > 2)
                             ParseSize(f[2], out w, out h);
-                        data = f.Length > 3 ? Xnb.Texture(w, h, Array.ConvertAll(Words(f[3]), c => Convert.ToUInt32(c, 16))) : Xnb.Texture(w, h);
+                        data = f.Length > 3 ? Xnb.Texture(w, h, Colours(f[3])) : Xnb.Texture(w, h);
                         break;
                     case "texture3d":
                         path = Path.Combine("Content", f[1] + ".xnb");
@@ -111,7 +112,7 @@ public class WritePlaceholders : Task
                         path = f[1];
                         int pw, ph;
                         ParseSize(f[2], out pw, out ph);
-                        data = Png.Fill(pw, ph, Array.ConvertAll(Words(f[3]), c => Convert.ToUInt32(c, 16)));
+                        data = Png.Fill(pw, ph, Colours(f[3]));
                         break;
                     default:
                         Log.LogError(ListFile + "(" + lineNo + "): unknown kind '" + kind + "'");
@@ -146,6 +147,19 @@ public class WritePlaceholders : Task
     static string[] Words(string s)
     {
         return s.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+    }
+
+    /// <summary>RGBA colours in hex; "RRGGBBAA*n" stands for n of that colour in a row.</summary>
+    static uint[] Colours(string s)
+    {
+        List<uint> colours = new List<uint>();
+        foreach (string word in Words(s))
+        {
+            string[] p = word.Split('*');
+            for (int n = p.Length > 1 ? int.Parse(p[1]) : 1; n > 0; n--)
+                colours.Add(Convert.ToUInt32(p[0], 16));
+        }
+        return colours.ToArray();
     }
 
     static string Field(string[] f, string key)
