@@ -941,14 +941,9 @@ namespace CoOpSpRpG
             PLAYER.genome = CHARACTER_DATA.getGenome();
             LoadingWorldScreen loadScreen = SCREEN_MANAGER.get_screen("loadWorld") as LoadingWorldScreen;
             loadScreen.loadSelectName = this.inputFieldList[0].inputFieldValue;
-            inputFieldList[0].inputFieldValue = "";
-            this.popupNewWorld.isVisible = false;
-            CHARACTER_DATA.continueFileName = loadScreen.loadSelectName;
             loadScreen.mode = LoadScreenType.make_new_game;
-            // The name is checked only after it has already been copied into the load screen and
-            // into continueFileName. The field is also already cleared and the popup hidden. A
-            // rejected name leaves these values set, and leaves popupActive true with no popup on
-            // screen.
+            // A refused name keeps the popup open with the name typed, so the player can change it
+            // or cancel; only an accepted name is kept for Continue.
             if (loadScreen.loadSelectName != null)
             {
                 if (loadScreen.loadSelectName != "")
@@ -958,6 +953,9 @@ namespace CoOpSpRpG
                     // that the load list reads.
                     if (!File.Exists(Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", loadScreen.loadSelectName + ".wdb")))
                     {
+                        inputFieldList[0].inputFieldValue = "";
+                        this.popupNewWorld.isVisible = false;
+                        CHARACTER_DATA.continueFileName = loadScreen.loadSelectName;
                         CoOpSpRpG.SCREEN_MANAGER.goto_screen("loadWorld");
                     }
                     else

@@ -24,7 +24,7 @@ namespace CoOpSpRpG.Tests
         }
     }
 
-    /// <summary>New World opens the world name dialog; Accept refuses an empty name and keeps the menu.</summary>
+    /// <summary>New World opens the world name dialog; Accept refuses an empty name and keeps the dialog.</summary>
     public class B1_NewWorldVisit : CampaignVisit
     {
         public override void open(RootMenuRev2 menu)
@@ -47,7 +47,10 @@ namespace CoOpSpRpG.Tests
             Assert.True(SCREEN_MANAGER.alerts.TryDequeue(out alert));
             Assert.Equal("Please enter a world name", alert);
             Assert.Same(menu, SCREEN_MANAGER.ActiveScreen);
-            call("actionCancelNewWorld");
+            // The dialog stays for another name: its Cancel takes a click as the menu's update hands it on.
+            GuiElement popup = field<GuiElement>("popupNewWorld");
+            popup.mouseCheck(popup.elementList[1].elementList[1].region, MouseAction.leftClick);
+            Assert.False(field<bool>("popupActive"));
         }
     }
 
