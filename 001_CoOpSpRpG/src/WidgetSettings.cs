@@ -126,7 +126,7 @@ namespace CoOpSpRpG
 			int settingsCanvasHeight = 360;
 			// The underlay is first placed 400 pixels below centre and is hidden at the end of
 			// this method. Resize and the visibility fade set its shown position.
-			popupCanvas.Add( new Canvas( "SettingsUnderlay", SCREEN_MANAGER.white, screenWidth / 2 - (int)popupSettingSize.X / 2, screenHeight / 2 - (int)popupSettingSize.Y / 2 + 400, 0, 0, (int)popupSettingSize.X, (int)popupSettingSize.Y, SortType.horizontal, baseColor2 ) );
+			popupCanvas.Add( new Canvas( "SettingsUnderlay", SCREEN_MANAGER.white, screenWidth / 2 - (int)popupSettingSize.X / 2, screenHeight / 2 - (int)popupSettingSize.Y / 2 + 400, 0, 0, (int)popupSettingSize.X, (int)popupSettingSize.Y, SortType.vertical, baseColor2 ) );
 			// Keeps a direct handle on the root. Anything added to popupCanvas later would change
 			// what Last() returns here and in the show and hide calls.
 			popupSettingsRoot = popupCanvas.Last();
@@ -134,7 +134,7 @@ namespace CoOpSpRpG
 
 			popupSettingsRoot.addLabel( "Video", SCREEN_MANAGER.FF20, 32, 0, 220, 40, baseColor );
 			GuiElement settingsElement;
-			GuiElement settingsElement2 = popupSettingsRoot.AddCanvas( "Settings Video", SCREEN_MANAGER.white, 0, 2, (int)popupSettingSize.X, settingsCanvasHeight, SortType.horizontal );
+			GuiElement settingsElement2 = popupSettingsRoot.AddCanvas( "Settings Video", SCREEN_MANAGER.white, 0, 2, (int)popupSettingSize.X, settingsCanvasHeight, SortType.vertical );
 
 
 			settingsElement2.addLabel( "Screen Mode", SCREEN_MANAGER.FF16, 32, 0, 220, 40, baseColor );
@@ -151,12 +151,12 @@ namespace CoOpSpRpG
 			settings_Borderless = settingsElement.AddCheckBoxAdv( "Borderless", SCREEN_MANAGER.white, 4, 4, checkBoxWidth, checkBoxHeight, this.placeholderF, SCREEN_MANAGER.FF12, baseColor );
 			settings_Windowed = settingsElement.AddCheckBoxAdv( "Windowed", SCREEN_MANAGER.white, 4, 4, checkBoxWidth, checkBoxHeight, this.placeholderF, SCREEN_MANAGER.FF12, baseColor );
 
-			settingsElement2.AddCanvas( "Resolution labels", SCREEN_MANAGER.white, 0, 2, (int)popupSettingSize.X, 28, SortType.vertical );
+			settingsElement2.AddCanvas( "Resolution labels", SCREEN_MANAGER.white, 0, 2, (int)popupSettingSize.X, 28, SortType.horizontal );
 			settingsElement2.elementList.Last().addLabel( "Full screen resolution", SCREEN_MANAGER.FF12, 32, 0, 170, 24, baseColor );
 			settingsElement2.elementList.Last().addLabel( "Windowed resolution", SCREEN_MANAGER.FF12, 32, 0, 80, 24, baseColor );
 
 			int fieldHeight = 32;
-			settingsElement = settingsElement2.AddCanvas( "Resolution options", SCREEN_MANAGER.white, 0, 0, (int)popupSettingSize.X, fieldHeight + 6, SortType.vertical );
+			settingsElement = settingsElement2.AddCanvas( "Resolution options", SCREEN_MANAGER.white, 0, 0, (int)popupSettingSize.X, fieldHeight + 6, SortType.horizontal );
 			settingsElement.addLabel( "x:", SCREEN_MANAGER.FF12, 8, 0, 10, fieldHeight, baseColor );
 			// Every input field also goes into inputFieldList, which is the only route by which
 			// InputChar reaches it.
@@ -198,18 +198,18 @@ namespace CoOpSpRpG
 
 			checkBoxWidth = 128;
 			settingsElement2.addLabel( "Postprocessing", SCREEN_MANAGER.FF16, 32, 0, 220, 28, baseColor );
-			settingsElement = settingsElement2.AddCanvas( "Postprocessing options", SCREEN_MANAGER.white, 0, 2, (int)popupSettingSize.X, 32, SortType.vertical );
+			settingsElement = settingsElement2.AddCanvas( "Postprocessing options", SCREEN_MANAGER.white, 0, 2, (int)popupSettingSize.X, 32, SortType.horizontal );
 			settings_Post_LightShafts = settingsElement.AddCheckBoxAdv( "Lightshaft", SCREEN_MANAGER.white, SCREEN_MANAGER.white, 4, 4, checkBoxWidth, checkBoxHeight, this.placeholderF, SCREEN_MANAGER.FF12, baseColor );
 			settings_Post_Bloom = settingsElement.AddCheckBoxAdv( "HDR Bloom", SCREEN_MANAGER.white, SCREEN_MANAGER.white, 4, 4, checkBoxWidth, checkBoxHeight, this.placeholderF, SCREEN_MANAGER.FF12, baseColor );
 			settings_Post_FXAA = settingsElement.AddCheckBoxAdv( "FXAA", SCREEN_MANAGER.white, SCREEN_MANAGER.white, 4, 4, checkBoxWidth, checkBoxHeight, this.placeholderF, SCREEN_MANAGER.FF12, baseColor );
 
-			settingsElement = popupSettingsRoot.AddCanvas( "Labels bot", SCREEN_MANAGER.white, 0, 2, (int)popupSettingSize.X, 40, SortType.vertical );
+			settingsElement = popupSettingsRoot.AddCanvas( "Labels bot", SCREEN_MANAGER.white, 0, 2, (int)popupSettingSize.X, 40, SortType.horizontal );
 			settingsElement.addLabel( "Gameplay", SCREEN_MANAGER.FF20, 32, 0, 160, 40, baseColor );
 			settingsElement.addLabel( "Audio", SCREEN_MANAGER.FF20, 32, 0, 100, 40, baseColor );
 
 
-			GuiElement botSettingsElement = popupSettingsRoot.AddCanvas( "Bot horizontal", SCREEN_MANAGER.white, 0, 0, (int)popupSettingSize.X, 182, SortType.vertical );
-			settingsElement = botSettingsElement.AddCanvas( "Gameplay", SCREEN_MANAGER.white, 0, 0, 197, 180, SortType.horizontal );
+			GuiElement botSettingsElement = popupSettingsRoot.AddCanvas( "Bot horizontal", SCREEN_MANAGER.white, 0, 0, (int)popupSettingSize.X, 182, SortType.horizontal );
+			settingsElement = botSettingsElement.AddCanvas( "Gameplay", SCREEN_MANAGER.white, 0, 0, 197, 180, SortType.vertical );
 			settings_showGUI = settingsElement.AddCheckBox( "Show GUI", SCREEN_MANAGER.white, SCREEN_MANAGER.MenuArt[269], 0, 2, 197, 28, placeholderF, SCREEN_MANAGER.FF12, baseColor );
 			settings_dragArrow = settingsElement.AddCheckBox( "OneHand Travel", SCREEN_MANAGER.white, SCREEN_MANAGER.MenuArt[269], 0, 2, 197, 28, placeholderF, SCREEN_MANAGER.FF12, baseColor );
 			settings_floatText = settingsElement.AddCheckBox( "Float Text", SCREEN_MANAGER.white, SCREEN_MANAGER.MenuArt[269], 0, 2, 197, 28, placeholderF, SCREEN_MANAGER.FF12, baseColor );
@@ -219,9 +219,9 @@ namespace CoOpSpRpG
 			settings_turnAssist = settingsElement.AddCheckBox( "Turn Assist", SCREEN_MANAGER.white, SCREEN_MANAGER.MenuArt[269], 0, 2, 197, 28, placeholderF, SCREEN_MANAGER.FF12, baseColor );
 
 
-			settingsElement = botSettingsElement.AddCanvas( "Audi / Min camera", SCREEN_MANAGER.white, 2, 0, 197, 180, SortType.horizontal, new Color(0,0,0,0) );
+			settingsElement = botSettingsElement.AddCanvas( "Audi / Min camera", SCREEN_MANAGER.white, 2, 0, 197, 180, SortType.vertical, new Color(0,0,0,0) );
 
-			settingsElement = settingsElement.AddCanvas( "Audio", SCREEN_MANAGER.white, 0, 0, 197, 70, SortType.horizontal );
+			settingsElement = settingsElement.AddCanvas( "Audio", SCREEN_MANAGER.white, 0, 0, 197, 70, SortType.vertical );
 			settingsElement.addLabel( "Master Volume", SCREEN_MANAGER.FF12, 32, -4, 160, 18, baseColor );
 			// Volume sliders run from 0 to 1. Their values go straight to SOUND in applySettings.
 			settingsElement.addSlider( "Master Volume", SCREEN_MANAGER.white, SCREEN_MANAGER.white, 4, 4, 190, 22, 0, 1, placeholderF, SCREEN_MANAGER.FF12 );
@@ -234,7 +234,7 @@ namespace CoOpSpRpG
 
 			// Adds to the right-hand column, because it is the last child of botSettingsElement,
 			// below the audio canvas.
-			settingsElement = botSettingsElement.elementList.Last().AddCanvas( "Min Cam canv", SCREEN_MANAGER.white, 0, 2, 197, 108, SortType.horizontal );
+			settingsElement = botSettingsElement.elementList.Last().AddCanvas( "Min Cam canv", SCREEN_MANAGER.white, 0, 2, 197, 108, SortType.vertical );
 			settingsElement.addLabel( "Min Camera distance", SCREEN_MANAGER.FF12, 32, -4, 160, 18, baseColor );
 			// The range 450 to 1500 must match the clamp in loadSettings, or a loaded value could
 			// fall outside the slider.
@@ -253,7 +253,7 @@ namespace CoOpSpRpG
 			settings_cameraUnlocked = settingsElement.AddCheckBoxAdv( "Unlocked", SCREEN_MANAGER.white, 4, 2, 142, 32, this.placeholderF, SCREEN_MANAGER.FF12, baseColor );
 			settings_cameraCentered = settingsElement.AddCheckBoxAdv( "Centered", SCREEN_MANAGER.white, 4, 2, 142, 32, this.placeholderF, SCREEN_MANAGER.FF12, baseColor );
 
-			settingsElement = popupSettingsRoot.AddCanvas( "Control", SCREEN_MANAGER.white, 0, 0, (int)popupSettingSize.X, 48, SortType.vertical );
+			settingsElement = popupSettingsRoot.AddCanvas( "Control", SCREEN_MANAGER.white, 0, 0, (int)popupSettingSize.X, 48, SortType.horizontal );
 			settingsElement.AddButton( "Apply", SCREEN_MANAGER.white, 4, 4, 113, 40, this.applySettings, SCREEN_MANAGER.FF20, baseColor );
 			settingsElement.AddButton( "Apply & Close", SCREEN_MANAGER.white, 4, 4, 158, 40, this.actionApplyCloseSettings, SCREEN_MANAGER.FF20, baseColor );
 			settingsElement.AddButton( "Close", SCREEN_MANAGER.white, 4, 4, 113, 40, this.actionCloseSettings, SCREEN_MANAGER.FF20, CONFIG.textColorRed );
