@@ -94,7 +94,7 @@ namespace CoOpSpRpG
             // and the 80 pixel button column, e.g. width 400 and height 90 leave 230.
             int metaDataWidth = this.width - this.height - 80;
 
-            var metaDataCanvas = AddCanvas("Metadata canvas", SCREEN_MANAGER.white, 0, 0, metaDataWidth, this.height/3, SortType.horizontal);
+            var metaDataCanvas = AddCanvas("Metadata canvas", SCREEN_MANAGER.white, 0, 0, metaDataWidth, this.height/3, SortType.vertical);
             nameLabel = (Label)metaDataCanvas.AddLabel(this.name, SCREEN_MANAGER.FF16, 0, 0, metaDataWidth, this.height / 3, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 8);
             timePlayedLabel = (Label)metaDataCanvas.AddLabel("time played", SCREEN_MANAGER.FF14, 0, 0, metaDataWidth, this.height / 3, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 8);
 
@@ -109,7 +109,7 @@ namespace CoOpSpRpG
             tier2prog.baseColor = CONFIG.t2UnderColor;
             tier3prog.baseColor = CONFIG.t3UnderColor;
 
-            var buttonCanvas = AddCanvas("Button wrap", SCREEN_MANAGER.white, 0, 0, 80, this.height, SortType.horizontal);
+            var buttonCanvas = AddCanvas("Button wrap", SCREEN_MANAGER.white, 0, 0, 80, this.height, SortType.vertical);
             // The two buttons share the row height: select takes everything except the 28 pixels
             // reserved for delete.
             buttonCanvas.AddButton("Select", SCREEN_MANAGER.white, 0, 0, 80, this.height-28, SelectClick, SCREEN_MANAGER.FF20, CONFIG.textBrightColor);

@@ -82,7 +82,7 @@ namespace CoOpSpRpG
             // field. The handlers read them by these indices.
             inputFieldList.Add(canvas.AddInputField("Enter name", SCREEN_MANAGER.white, 0, 0, 300, 40, null, SCREEN_MANAGER.FF14, CONFIG.textBrightColor, TextInputType.nonUTFchars));
 
-            canvas = canvas.AddCanvas("new profile options", SCREEN_MANAGER.white, 0, 0, 300, 40, SortType.vertical);
+            canvas = canvas.AddCanvas("new profile options", SCREEN_MANAGER.white, 0, 0, 300, 40, SortType.horizontal);
             canvas.AddButton("Accept", SCREEN_MANAGER.white, 0, 0, 150, 40, new BasicButton.ClickEvent(CreateNewProfile), SCREEN_MANAGER.FF16, CONFIG.textBrightColor);
             canvas.AddButton("Cancel", SCREEN_MANAGER.white, 0, 0, 150, 40, new BasicButton.ClickEvent(CloseNewProfil), SCREEN_MANAGER.FF16, CONFIG.textBrightColor);
 
@@ -98,7 +98,7 @@ namespace CoOpSpRpG
             delProfileCanvas.AddLabel("Type DELETE and confirm", SCREEN_MANAGER.FF14, 0, 0, 300, 28, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.left, 5);
             inputFieldList.Add(canvas.AddInputField("", SCREEN_MANAGER.white, 0, 0, 300, 40, null, SCREEN_MANAGER.FF14, CONFIG.textBrightColor, TextInputType.chars));
 
-            canvas = canvas.AddCanvas("new profile options", SCREEN_MANAGER.white, 0, 0, 300, 40, SortType.vertical);
+            canvas = canvas.AddCanvas("new profile options", SCREEN_MANAGER.white, 0, 0, 300, 40, SortType.horizontal);
             canvas.AddButton("Confirm", SCREEN_MANAGER.white, 0, 0, 150, 40, new BasicButton.ClickEvent(DelConfirmProfile), SCREEN_MANAGER.FF16, CONFIG.textBrightColor);
             canvas.AddButton("Cancel", SCREEN_MANAGER.white, 0, 0, 150, 40, new BasicButton.ClickEvent(CloseDelProfile), SCREEN_MANAGER.FF16, CONFIG.textBrightColor);
 
