@@ -479,7 +479,7 @@ namespace CoOpSpRpG
                                 else
                                 {
                                     SCREEN_MANAGER.GameSounds[1].play();
-                                    System.Diagnostics.Process.Start("http://waywardterranfrontier.gamepedia.com/Wayward_Terran_Frontier_Wiki");
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://waywardterranfrontier.gamepedia.com/Wayward_Terran_Frontier_Wiki") { UseShellExecute = true });
                                 }
                                 break;
                             case 3:

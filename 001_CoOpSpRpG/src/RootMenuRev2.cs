@@ -1245,31 +1245,31 @@ namespace CoOpSpRpG
         private void actionVisitDiscord(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            System.Diagnostics.Process.Start("https://chat.example/invite");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://chat.example/invite") { UseShellExecute = true });
         }
 
         private void actionVisitTwitter(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            System.Diagnostics.Process.Start("https://social.example/gamedevs");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://social.example/gamedevs") { UseShellExecute = true });
         }
 
         private void actionVisitFacebook(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            System.Diagnostics.Process.Start("https://community.example/gamepage/");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://community.example/gamepage/") { UseShellExecute = true });
         }
 
         private void actionVisitAMD(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            System.Diagnostics.Process.Start("http://www.abvent.com/support/faq/1606-how-to-change-graphics-card-settings-to-use-your-dedicated-gpu-with-artlantis-on-windows-computer.html");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.abvent.com/support/faq/1606-how-to-change-graphics-card-settings-to-use-your-dedicated-gpu-with-artlantis-on-windows-computer.html") { UseShellExecute = true });
         }
 
         private void actionVisitNvidia(Object sender)
         {
             SCREEN_MANAGER.GameSounds[1].play();
-            System.Diagnostics.Process.Start("https://wiki.example/Set_ModLab_to_use_Dedicated_Graphics");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://wiki.example/Set_ModLab_to_use_Dedicated_Graphics") { UseShellExecute = true });
         }
 
         private void actionUploadFlotilla(Object sender)
@@ -1282,7 +1282,7 @@ namespace CoOpSpRpG
             if (!CONFIG.openMP)
             {
                 SCREEN_MANAGER.GameSounds[1].play();
-                System.Diagnostics.Process.Start("https://wiki.example/Main_Page");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://wiki.example/Main_Page") { UseShellExecute = true });
             }
             else
             {
