@@ -139,11 +139,15 @@ namespace CoOpSpRpG.Tests
             Assert.NotNull(watcher.menuAfter);
             Assert.Null(watcher.failure);
             Assert.True(SCREEN_MANAGER.exitRequested);
-            // A quest's own failures are logged apart ("Quest update"): the placeholder start ship
-            // has none of the consoles that the first tutorial sets up.
+            // A quest's own failures are logged apart ("Quest update"): the first tutorial's setup
+            // finds the start ship's consoles.
             if (Directory.Exists(logs))
                 foreach (string log in Directory.GetFiles(logs))
-                    Assert.DoesNotContain("core game update", File.ReadAllText(log));
+                {
+                    string text = File.ReadAllText(log);
+                    Assert.DoesNotContain("core game update", text);
+                    Assert.False(text.Contains("Quest update") && text.Contains("initialSetupFunc"), text);
+                }
         }
     }
 }
