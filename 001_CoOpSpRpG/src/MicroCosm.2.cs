@@ -204,8 +204,6 @@ namespace CoOpSpRpG
             }
             // The summed distances are scaled down by 16.
             moment /= 16;
-            // The interior's mass is the ship's pixel count, which the ship takes back from here.
-            mass = ship.checkMass();
         }
 
         private void populateNodes()
