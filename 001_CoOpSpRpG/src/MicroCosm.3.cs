@@ -1044,6 +1044,8 @@ namespace CoOpSpRpG
             checkHealthCommit();
             this.setMoment();
             ship.integrityCap = (float)(hullIntegrity - this.moment);
+            // The engines' thrust is divided by the interior's mass: the ship's pixel count.
+            mass = ship.checkMass();
         }
     }
 }

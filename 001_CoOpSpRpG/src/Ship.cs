@@ -1328,8 +1328,8 @@ namespace CoOpSpRpG {
                 warpSpeed = (float)cosm.warpRate.data; 
                 straffAccel = (float)cosm.straffAccel.data; 
                 topSpeed = (float)cosm.topSpeed.data; 
-                // Takes the interior's mass instead of the pixel count and clears massRefresh, so
-                // checkMassFast returns this value until something sets massRefresh again.
+                // Takes the interior's mass (the pixel count it took from this ship) and clears
+                // massRefresh, so checkMassFast returns this value until something sets massRefresh again.
                 mass = cosm.mass; 
                 massRefresh = false; 
                 crewCount = (byte)cosm.crewCounter.data; 
