@@ -107,14 +107,17 @@ namespace CoOpSpRpG.Tests
     {
         public override int frames { get { return 120; } }
 
+        /// <summary>The name the new world is saved under.</summary>
+        protected virtual string world { get { return "tournewworld"; } }
+
         public override void open(RootMenuRev2 menu)
         {
             this.menu = menu;
             // The menu refuses the name of a world that an earlier run saved.
-            System.IO.File.Delete(System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "worldsaves", "tournewworld.wdb"));
+            System.IO.File.Delete(System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "worldsaves", world + ".wdb"));
             CHARACTER_DATA.createCharacter("Tour Pilot");
             press(menu, "actionOpenNewWorldDia");
-            field<List<GuiElement>>("inputFieldList")[0].inputFieldValue = "tournewworld";
+            field<List<GuiElement>>("inputFieldList")[0].inputFieldValue = world;
             call("actionStartNewWorld");
         }
     }

@@ -10,23 +10,17 @@ namespace CoOpSpRpG.Tests
 
     /// <summary>
     /// A new world's pilot, on the node beside the start ship's navigation console, takes the
-    /// console through the interact action; the flight view it leads to moves the ship under W.
+    /// console with the call the interact key makes; the flight view it leads to moves the ship under W.
     /// </summary>
-    public class B5_NewWorldShipFliesVisit : WorldVisit
+    public class B5_NewWorldShipFliesVisit : B3_NewWorldStartsVisit
     {
         int step;
         int held;
         Vector2 start;
 
-        public override void open(RootMenuRev2 menu)
-        {
-            this.menu = menu;
-            System.IO.File.Delete(System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "worldsaves", "tourflight.wdb"));
-            CHARACTER_DATA.createCharacter("Tour Pilot");
-            press(menu, "actionOpenNewWorldDia");
-            field<List<GuiElement>>("inputFieldList")[0].inputFieldValue = "tourflight";
-            call("actionStartNewWorld");
-        }
+        public override int frames { get { return 60; } }
+
+        protected override string world { get { return "tourflight"; } }
 
         /// <summary>The keys down as MonoGame's keyboard reports them to Keyboard.GetState.</summary>
         static List<Keys> keys

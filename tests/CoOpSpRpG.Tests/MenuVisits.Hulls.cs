@@ -10,18 +10,9 @@ namespace CoOpSpRpG.Tests
     /// A new profile on an unlocked hull (23, the first that PROGRESS.unlockShip gives), made as the
     /// profile screen makes one, opens in the ship design screen with cells to place a module on.
     /// </summary>
-    public class D4_UnlockedHullVisit : MenuVisit
+    public class D4_UnlockedHullVisit : D2_EditShipVisit
     {
-        public override void open(RootMenuRev2 menu)
-        {
-            var profile = new Profile("Hull Ship");
-            profile.setTop(SCREEN_MANAGER.ShipTops[23]);
-            profile.setBot(SCREEN_MANAGER.ShipBots[SHIPBAG.bestMatchBot[23]]);
-            PLAYER.profile = profile;
-            press(menu, "actionEditProfile");
-        }
-
-        public override bool arrived() { return SCREEN_MANAGER.ActiveScreen is ShipDesignRev4; }
+        protected override int hull { get { return 23; } }
 
         public override void back()
         {

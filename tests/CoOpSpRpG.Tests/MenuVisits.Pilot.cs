@@ -34,25 +34,21 @@ namespace CoOpSpRpG.Tests
             widget.GetType().GetMethod(method, hidden).Invoke(widget, new object[] { sender });
         }
 
-        static void inside(GuiElement canvas, GuiElement outer)
+        static void inside(GuiElement outer)
         {
-            foreach (GuiElement element in canvas.elementList)
-            {
+            foreach (GuiElement element in A3_SettingsPopupVisit.controls(outer))
                 if (element is BasicButton)
                     Assert.True(outer.region.Contains(element.region), element.name + " at " + element.region + " lies outside " + outer.region);
-                if (element.elementList != null)
-                    inside(element, outer);
-            }
         }
 
         public override void back()
         {
-            inside(dialog, dialog);
+            inside(dialog);
             ((List<GuiElement>)widget.GetType().GetField("inputFieldList", hidden).GetValue(widget))[0].inputFieldValue = pilot;
             call("CreateNewProfile", null);
             ScrollCanvas list = (ScrollCanvas)widget.GetType().GetField("scrollCanvas", hidden).GetValue(widget);
             ProfileEntry entry = (ProfileEntry)list.elementList.Find(e => e.name == pilot);
-            inside(entry, entry);
+            inside(entry);
             entry.SelectClick(null);
             Assert.False((bool)widget.GetType().GetField("active").GetValue(widget));
             Assert.Equal(pilot, CHARACTER_DATA.selected);

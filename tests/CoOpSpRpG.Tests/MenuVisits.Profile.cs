@@ -24,13 +24,16 @@ namespace CoOpSpRpG.Tests
     /// <summary>With a profile selected, the menu's Edit Ship button opens the ship design screen.</summary>
     public class D2_EditShipVisit : MenuVisit
     {
+        /// <summary>The hull the profile is made from.</summary>
+        protected virtual int hull { get { return 0; } }
+
         public override void open(RootMenuRev2 menu)
         {
             // A profile made as the selection screen's New profile makes one from a hull: its top
             // art and the bottom art SHIPBAG matches to it.
             var profile = new Profile("Tour Ship");
-            profile.setTop(SCREEN_MANAGER.ShipTops[0]);
-            profile.setBot(SCREEN_MANAGER.ShipBots[SHIPBAG.bestMatchBot[0]]);
+            profile.setTop(SCREEN_MANAGER.ShipTops[hull]);
+            profile.setBot(SCREEN_MANAGER.ShipBots[SHIPBAG.bestMatchBot[hull]]);
             PLAYER.profile = profile;
             press(menu, "actionEditProfile");
         }

@@ -29,7 +29,8 @@ namespace CoOpSpRpG.Tests
 
         public override bool arrived() { return root.alphaMultiplier == 1 && !root.animateRegion; }
 
-        static IEnumerable<GuiElement> controls(GuiElement canvas)
+        /// <summary>Every element inside a canvas, its nested canvases' too.</summary>
+        internal static IEnumerable<GuiElement> controls(GuiElement canvas)
         {
             foreach (GuiElement element in canvas.elementList)
             {
