@@ -26,6 +26,9 @@ namespace CoOpSpRpG.Tests
         /// <summary>Frames the screen runs after it has arrived.</summary>
         public virtual int frames { get { return 60; } }
 
+        /// <summary>How long the stop may take to arrive: a stop that plays a quest takes longer.</summary>
+        public virtual TimeSpan timeout { get { return TimeSpan.FromMinutes(1); } }
+
         /// <summary>Goes back to the main menu.</summary>
         public virtual void back() { SCREEN_MANAGER.goto_screen("menu"); }
 
@@ -80,7 +83,7 @@ namespace CoOpSpRpG.Tests
                     if (!visitArrived)
                     {
                         visitArrived = visit.arrived();
-                        if (!visitArrived && clock.Elapsed - visitStarted > TimeSpan.FromMinutes(1))
+                        if (!visitArrived && clock.Elapsed - visitStarted > visit.timeout)
                         {
                             failure = visit.GetType().Name + " did not arrive: " + SCREEN_MANAGER.ActiveScreen;
                             Game.Exit();
