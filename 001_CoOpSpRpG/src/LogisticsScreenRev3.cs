@@ -2420,7 +2420,7 @@ namespace CoOpSpRpG
             {
                 SCREEN_MANAGER.postProcessing.DrawOverlayBlur(lightRT, diffuseRT, 0);
             }
-            SCREEN_MANAGER.postProcessing.Draw(lightRT, shieldsRT);
+            SCREEN_MANAGER.postProcessing.Draw(lightRT, shieldsRT, null);
             #endregion
             #region cleanup
             // Lights are bid each frame, so the bag must be reset after it is used.
