@@ -2694,6 +2694,8 @@ namespace CoOpSpRpG
 
             exTemp = readTemplate("splodemap28x28");
             splodelist[14] = exTemp.map;
+            // A breaking reactor blasts its cosm with this map (MicroCosm.explode).
+            explosions[ExplosionType.standard_reactor] = exTemp;
 
             exTemp = readTemplate("splodemap20x38");
             splodelist[15] = exTemp.map;
