@@ -2,7 +2,12 @@
 // generators came as an extension that is not in the repository. This extension registers, for
 // every key colour that GridRegion.generateKey paints on the sector map, a generator of blank
 // sectors (no terrain, no points of interest), and gives the new game's start sector (280,-200)
-// the "introspawn" point that LoadingWorldScreen places the player's ship at.
+// the points its start and first tutorial (Tutorial2) read: "introspawn" at the origin, where
+// LoadingWorldScreen places the player's ship, facing up (-Y); "waypoint_1" and "waypoint_2" at
+// (0,-1500) and (0,-3000), straight ahead (the start ship has no thruster to turn with), for the
+// two location stages; three "badguyspawn" points beyond them, (-2500,-4500), (0,-5500) and
+// (2500,-4500), where stages 8 and 10 spawn the attackers; and "pest" at (1500,1000), behind the
+// start, where the setup places a ship.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using WaywardExtensions;
@@ -33,7 +38,9 @@ namespace PlaceholderExtension
             SectorTerrainList terrain = new SectorTerrainList(0);
             terrain.uniqueSources = new List<string>();
             if (gridX == 280 && gridY == -200)
-                terrain.addPointsOInterest(new Vector2[] { Vector2.Zero }, new string[] { "introspawn" });
+                terrain.addPointsOInterest(new Vector2[] { Vector2.Zero, new Vector2(0, -1500), new Vector2(0, -3000),
+                    new Vector2(-2500, -4500), new Vector2(0, -5500), new Vector2(2500, -4500), new Vector2(1500, 1000) },
+                    new string[] { "introspawn", "waypoint_1", "waypoint_2", "badguyspawn", "badguyspawn", "badguyspawn", "pest" });
             return terrain;
         }
     }
