@@ -128,6 +128,12 @@ namespace CoOpSpRpG {
         public bool dataChangedT;
         public bool dataChangedB;
         public bool dataChangedE;
+        /// <summary>Held by an upload of the textures (setData) and by their disposal; set once they are gone.</summary>
+        readonly object artLock = new object();
+        bool artGone;
+        /// <summary>MonoGame's test for the game's own thread, the one that runs the GPU work of its queue.</summary>
+        static readonly System.Reflection.MethodInfo onGameThread = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+            .GetMethod("IsOnUIThread", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
         public bool wantAutoRedock;
         public bool massRefresh;
 
@@ -778,7 +784,10 @@ namespace CoOpSpRpG {
                 }
             }
             // Each texture is disposed in its own try, so one failure does not leave the others
-            // undisposed.
+            // undisposed; not while an upload of them is on its way.
+            takeArt();
+            artGone = true;
+            try {
             if (top != null)
                 try {
                     top.Dispose();
@@ -821,6 +830,22 @@ namespace CoOpSpRpG {
                 catch {
                     //ignored
                 }
+            }
+            finally {
+                System.Threading.Monitor.Exit(artLock);
+            }
+        }
+
+        /// <summary>
+        /// MonoGame runs a texture upload begun on another thread (the art thread's setData) on the
+        /// game's own thread, from a queue, up to a frame later; so uploads and the disposal of the
+        /// textures take turns, and the game's thread runs that queue while it waits for its turn.
+        /// </summary>
+        void takeArt() {
+            bool gameThread = (bool)onGameThread.Invoke(null, null);
+            while (!System.Threading.Monitor.TryEnter(artLock, 1))
+                if (gameThread)
+                    Game1.runQueued.Invoke(null, null);
         }
 
         /// <summary>
@@ -3327,11 +3352,13 @@ namespace CoOpSpRpG {
         }
 
         /// <summary>
-        /// Uploads only dirty layers, and only when rendering; without rendering the flags stay
-        /// set. Emit, spec and bump share one flag.
+        /// Uploads only dirty layers, and only when rendering and while the textures are there;
+        /// without rendering the flags stay set. Emit, spec and bump share one flag.
         /// </summary>
         public void setData() {
-            if (CONFIG.rendering) {
+            takeArt();
+            try {
+            if (CONFIG.rendering && !artGone) {
                 if (dataChangedT) {
                     dataChangedT = false;
                     top.SetData(topD);
@@ -3349,6 +3376,10 @@ namespace CoOpSpRpG {
                     if (bump != null)
                         bump.SetData(bumpD);
                 }
+            }
+            }
+            finally {
+                System.Threading.Monitor.Exit(artLock);
             }
         }
 
