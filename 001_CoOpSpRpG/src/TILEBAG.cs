@@ -93,11 +93,39 @@ namespace CoOpSpRpG
             }
         }
         /// <summary>
-        /// The module catalogue of the second map set (" - 1") is not part of this repository, so
-        /// nothing is registered from its maps; the sets before and after it load as usual.
+        /// Registers the tier-1 module tiles of the second map set (" - 1") in the same steps as
+        /// loadTilesImproved3: pick the id, build the tiles from modsData, set stats, attach a
+        /// tooltip, register. Of the set only the control console (146, 0, 22) is written; the
+        /// other colours of the set stay unregistered.
         /// </summary>
         public static void loadTilesImproved2(Color[][][] modsData)
         {
+            ToolTip toolTip;
+
+            int sheet = 1;
+            // col is the id each module is registered under, fakeCol the id whose layout buildMod
+            // reads.
+            Color col = new Color(146, 000, 22);
+            Color fakeCol;
+            ModTile[] mod;
+
+            //control console
+            col.G = 0;
+            fakeCol = col;
+            mod = buildMod(fakeCol, modsData);
+            ConsoleAccess consoleAccess = new ConsoleAccess(mod);
+            consoleAccess.cost = 50;
+            consoleAccess.tileSheet = sheet;
+            consoleAccess.techLevel = 1;
+            consoleAccess.toolTip = "Control Console\nThis is how you control your ship.\nneeds to have a role designated by a\nselector tile";
+
+            toolTip = new ToolTip();
+            toolTip.tip = "Control Console";
+            toolTip.description = "This is how you control your ship. It needs to have a role designated by a selector tile.";
+            toolTip.cost = "" + consoleAccess.cost;
+            consoleAccess.tip = toolTip;
+
+            addModule(col, fakeCol, consoleAccess, 0);
         }
         /// <summary>
         /// Reads TilesMap0 to TilesMap4 with the given suffix into five [row][column] grids. Pixels
