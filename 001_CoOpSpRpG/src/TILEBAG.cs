@@ -116,7 +116,7 @@ namespace CoOpSpRpG
             ConsoleAccess consoleAccess = new ConsoleAccess(mod);
             consoleAccess.cost = 50;
             consoleAccess.tileSheet = sheet;
-            consoleAccess.techLevel = 1;
+            // Tech level 0, as the deprecated consoles': it takes no ore, so a new player can build it.
             consoleAccess.toolTip = "Control Console\nThis is how you control your ship.\nneeds to have a role designated by a\nselector tile";
 
             toolTip = new ToolTip();

@@ -61,33 +61,8 @@ namespace CoOpSpRpG.Tests
             return played && base.arrived();
         }
 
-        /// <summary>
-        /// TEMPORARY START, until the first tutorial's stop (B6) saves world "tourtutorial" on this
-        /// branch: a new world brought to the first tutorial's end by its own finishing call, then
-        /// left through the pause menu's Exit, which saves it.
-        /// </summary>
-        IEnumerable<string> temporaryStart()
-        {
-            string file = Path.Combine(Directory.GetCurrentDirectory(), "worldsaves", world + ".wdb");
-            if (File.Exists(file))
-                File.Delete(file);
-            CHARACTER_DATA.createCharacter("Tour Pilot");
-            press(menu, "actionOpenNewWorldDia");
-            field<List<GuiElement>>("inputFieldList")[0].inputFieldValue = world;
-            call("actionStartNewWorld");
-            Tutorial2 first = null;
-            while (!base.arrived() || (first = PLAYER.currentGame.activeQuests.OfType<Tutorial2>().FirstOrDefault()) == null || first.currentStage.stage < 2)
-                yield return "new world";
-            typeof(Tutorial2).GetMethod("finishQuest", BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null).Invoke(first, null);
-            yield return "first tutorial finished";
-            base.back();
-            while (!(SCREEN_MANAGER.ActiveScreen is RootMenuRev2))
-                yield return "saving";
-        }
-
         IEnumerable<string> play()
         {
-            foreach (string s in temporaryStart()) yield return s;
             press(menu, "actionOpenLoad");
             SaveEntry entry = (SaveEntry)field<ScrollCanvas>("scrollLoadCanvas").elementList.Find(e => e is SaveEntry && e.name == world);
             typeof(RootMenuRev2).GetMethod("selectEntry", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { entry });
@@ -275,13 +250,17 @@ namespace CoOpSpRpG.Tests
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen.Name == "logistics", "logistics")) yield return s;
         }
 
-        /// <summary>Walks to the pilot console and takes it.</summary>
+        /// <summary>
+        /// Walks onto the node the pilot console gives its user, from below (past the selector
+        /// beside it), and takes the console with the interact key.
+        /// </summary>
         static IEnumerable<string> takeConsole()
         {
             ConsoleAccess pilot = PROCESS_REGISTER.currentCosm.consoles.First(c => c.console != null && c.console.group == 0);
-            foreach (string s in walkTo(PROCESS_REGISTER.currentCosm.walkingLocation(pilot.node.index))) yield return s;
-            // TEMPORARY until the interact key can take a console: the call the key makes.
-            PROCESS_REGISTER.currentCosm.publisher.activate(pilot, PLAYER.avatar, PLAYER.avatar.position);
+            Vector2 seat = PROCESS_REGISTER.currentCosm.walkingLocation(pilot.node.index);
+            foreach (string s in walkTo(seat + new Vector2(0, 24))) yield return s;
+            foreach (string s in walkTo(seat)) yield return s;
+            foreach (string s in tap(CONFIG.keyBindings[4].bind)) yield return s;
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is VNavigationRev3, "at the console")) yield return s;
         }
 
