@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,8 +12,9 @@ namespace CoOpSpRpG.Tests
 
     /// <summary>
     /// A New World named "tourtutorial" plays the first tutorial (Tutorial2) as a player does: crew 0
-    /// is selected and ordered to console 1 with the crew key, the pilot takes the navigation console
-    /// and flies on through both waypoints until no attacker is near. The tutorial ends on crew 0 of
+    /// is selected and ordered to console 1 with the crew key, the pilot walks onto the navigation
+    /// console with the movement keys and takes it with the interact key (as B5 does), and flies on
+    /// through both waypoints until no attacker is near. The tutorial ends on crew 0 of
     /// a design-67 ship on the home grid, beside the home base, with Tutorial1 begun, and no log
     /// written. The pause menu's Exit saves the world for the next stop.
     /// </summary>
@@ -25,16 +25,11 @@ namespace CoOpSpRpG.Tests
         int logs;
         Vector2 start;
         Vector2 target;
+        readonly ConsoleWalk walk = new ConsoleWalk(0);
 
         public override TimeSpan timeout { get { return TimeSpan.FromMinutes(6); } }
 
         protected override string world { get { return "tourtutorial"; } }
-
-        /// <summary>The keys down as MonoGame's keyboard reports them to Keyboard.GetState.</summary>
-        static List<Keys> keys
-        {
-            get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
-        }
 
         static string logFolder { get { return Path.Combine(Directory.GetCurrentDirectory(), "logs"); } }
 
@@ -128,33 +123,32 @@ namespace CoOpSpRpG.Tests
                                 frame = step = 1;
                             return false;
                         }
-                        // The pilot, on the node the navigation console gives its user, takes it
-                        // as the interact key does (ShipNavigationRev3): the console's tiles all
-                        // block, so none of them carries the trigger the key looks for.
-                        ConsoleAccess pilot = cosm.consoles.First(c => c.console != null && c.console.group == 0);
-                        PLAYER.avatar.position = cosm.walkingLocation(pilot.node.index);
-                        cosm.publisher.activate(pilot, PLAYER.avatar, PLAYER.avatar.position);
                         step++;
                         return false;
                     }
                 case 5:
-                    if (!(SCREEN_MANAGER.ActiveScreen is VNavigationRev3))
-                        return false;
-                    keys.Add(CONFIG.keyBindings[0].bind);
-                    step++;
+                    // The pilot walks onto the navigation console and takes it with the interact key.
+                    if (walk.taken())
+                        step++;
                     return false;
                 case 6:
+                    if (!(SCREEN_MANAGER.ActiveScreen is VNavigationRev3))
+                        return false;
+                    ConsoleWalk.keys.Add(CONFIG.keyBindings[0].bind);
+                    step++;
+                    return false;
+                case 7:
                     // Past both location stages the ship has flown a real distance.
                     if (tutorial != null && tutorial.currentStage != null && tutorial.currentStage.stage < 7)
                         return false;
                     Assert.True(Vector2.Distance(start, PLAYER.currentShip.position) > 1000f, "flown " + Vector2.Distance(start, PLAYER.currentShip.position));
                     step++;
                     return false;
-                case 7:
+                case 8:
                     // On, away from the attackers, until the tutorial has ended (finishQuest).
                     if (tutorial != null)
                         return false;
-                    keys.Remove(CONFIG.keyBindings[0].bind);
+                    ConsoleWalk.keys.Remove(CONFIG.keyBindings[0].bind);
                     step++;
                     return false;
                 default:
