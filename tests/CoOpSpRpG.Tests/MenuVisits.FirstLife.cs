@@ -26,13 +26,7 @@ namespace CoOpSpRpG.Tests
         bool played;
         string[] logsBefore;
 
-        public override TimeSpan timeout { get { return TimeSpan.FromMinutes(15); } }
-
-        /// <summary>The keys down as MonoGame's keyboard reports them to Keyboard.GetState.</summary>
-        static List<Keys> keys
-        {
-            get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
-        }
+        public override TimeSpan timeout { get { return TimeSpan.FromMinutes(10); } }
 
         static string[] logs()
         {
@@ -149,8 +143,8 @@ namespace CoOpSpRpG.Tests
             foreach (string s in boardThrough(wreck, home)) yield return s;
             foreach (string s in until(() => dialogueOpen, "back with the wreck")) yield return s;
             foreach (string s in answer()) yield return s;
-            // Stages 59 to 62: Logistics again; the menu of a ship docked at the base offers Scrap,
-            // and its option acts on the ship the menu was opened on.
+            // Stages 59 to 62: Logistics again; a right click on a ship docked at the base opens
+            // its menu, whose Scrap scraps it.
             foreach (string s in until(() => tutorial.stage == 59, "scrap tip")) yield return s;
             foreach (string s in useLogistics()) yield return s;
             foreach (string s in until(() => dialogueOpen, "scrap dialogue")) yield return s;
@@ -158,8 +152,15 @@ namespace CoOpSpRpG.Tests
             foreach (string s in until(() => tutorial.stage == 62, "scrap it tip")) yield return s;
             screen = (LogisticsScreenRev3)SCREEN_MANAGER.ActiveScreen;
             Assert.Contains(wreck, home.docked);
-            typeof(LogisticsScreenRev3).GetField("selected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, wreck);
-            typeof(LogisticsScreenRev3).GetMethod("doRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { "Scrap" });
+            // A point of the wreck's box in no other ship's, where the pointer hovers the wreck.
+            Vector2 onWreck = Enumerable.Range(1, 9).SelectMany(i => Enumerable.Range(1, 9).Select(j => new Vector2(wreck.bBox.X + wreck.bBox.Width * i / 10f, wreck.bBox.Y + wreck.bBox.Height * j / 10f)))
+                .First(p => !PLAYER.currentSession.allShips.Values.Any(x => x != wreck && x.bBox.Contains((int)p.X, (int)p.Y)));
+            foreach (string s in rightClick(screen, onWreck, () => field(screen, "hover") == wreck)) yield return s;
+            foreach (string s in until(() => field(screen, "activeMenu") != null, "ship menu")) yield return s;
+            DropDown options = (DropDown)field(screen, "activeMenu");
+            int scrap = ((List<string>)typeof(DropDown).GetField("options", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(options)).IndexOf("Scrap");
+            Rectangle row = ((ScaleBox[])typeof(DropDown).GetField("boxes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(options))[scrap].region;
+            foreach (string s in rightClick(screen, new Vector2(row.Center.X, row.Center.Y), () => row.Contains((Vector2)field(screen, "mousePos")))) yield return s;
             foreach (string s in until(() => dialogueOpen, "final dialogue")) yield return s;
             foreach (string s in answer()) yield return s;
             // Stage 10000: the tutorial is done and the main game's quests begin.
@@ -188,12 +189,12 @@ namespace CoOpSpRpG.Tests
         {
             foreach (Keys k in held.Except(down).ToList())
             {
-                keys.Remove(k);
+                ConsoleWalk.keys.Remove(k);
                 held.Remove(k);
             }
             foreach (Keys k in down.Except(held).ToList())
             {
-                keys.Add(k);
+                ConsoleWalk.keys.Add(k);
                 held.Add(k);
             }
         }
@@ -250,17 +251,12 @@ namespace CoOpSpRpG.Tests
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen.Name == "logistics", "logistics")) yield return s;
         }
 
-        /// <summary>
-        /// Walks onto the node the pilot console gives its user, from below (past the selector
-        /// beside it), and takes the console with the interact key.
-        /// </summary>
+        /// <summary>Walks onto the pilot console's user node and takes it with the interact key.</summary>
         static IEnumerable<string> takeConsole()
         {
-            ConsoleAccess pilot = PROCESS_REGISTER.currentCosm.consoles.First(c => c.console != null && c.console.group == 0);
-            Vector2 seat = PROCESS_REGISTER.currentCosm.walkingLocation(pilot.node.index);
-            foreach (string s in walkTo(seat + new Vector2(0, 24))) yield return s;
-            foreach (string s in walkTo(seat)) yield return s;
-            foreach (string s in tap(CONFIG.keyBindings[4].bind)) yield return s;
+            ConsoleWalk walk = new ConsoleWalk(0);
+            while (!walk.taken())
+                yield return "to the console";
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is VNavigationRev3, "at the console")) yield return s;
         }
 
@@ -366,6 +362,32 @@ namespace CoOpSpRpG.Tests
             hold(CONFIG.keyBindings[18].bind);
             foreach (string s in until(() => ship.dockedAt != null || ship.docked.Count > 0, "docking")) yield return s;
             hold();
+        }
+
+        static object field(LogisticsScreenRev3 screen, string name)
+        {
+            return typeof(LogisticsScreenRev3).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+        }
+
+        /// <summary>
+        /// Puts the pointer over a point of the Logistics view through the screen's camera (it
+        /// unprojects the pointer with its Y flipped) until the screen finds it over what it
+        /// should, then releases the right button there: the screen's last frame held it down.
+        /// </summary>
+        static IEnumerable<string> rightClick(LogisticsScreenRev3 screen, Vector2 at, Func<bool> over)
+        {
+            Point pointer;
+            do
+            {
+                Vector3 p = SCREEN_MANAGER.Device.Viewport.Project(new Vector3(at, 0), (Matrix)field(screen, "project"), (Matrix)field(screen, "view"), Matrix.Identity);
+                pointer = new Point((int)Math.Round(p.X), SCREEN_MANAGER.Device.Viewport.Height - (int)Math.Round(p.Y));
+                Mouse.SetPosition(pointer.X, pointer.Y);
+                yield return "point at " + at;
+            }
+            while (!over());
+            typeof(LogisticsScreenRev3).GetField("oldMouse", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen,
+                new MouseState(pointer.X, pointer.Y, Mouse.GetState().ScrollWheelValue, ButtonState.Released, ButtonState.Released, ButtonState.Pressed, ButtonState.Released, ButtonState.Released));
+            yield return "right click";
         }
 
         /// <summary>A Logistics element by name, the hull list's selector panel included.</summary>
