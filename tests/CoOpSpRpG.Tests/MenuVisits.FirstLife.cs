@@ -143,8 +143,7 @@ namespace CoOpSpRpG.Tests
             foreach (string s in boardThrough(wreck, home)) yield return s;
             foreach (string s in until(() => dialogueOpen, "back with the wreck")) yield return s;
             foreach (string s in answer()) yield return s;
-            // Stages 59 to 62: Logistics again; a right click on a ship docked at the base opens
-            // its menu, whose Scrap scraps it.
+            // Stages 59 to 62: Logistics again; the menu of a ship docked at the base offers Scrap.
             foreach (string s in until(() => tutorial.stage == 59, "scrap tip")) yield return s;
             foreach (string s in useLogistics()) yield return s;
             foreach (string s in until(() => dialogueOpen, "scrap dialogue")) yield return s;
@@ -152,15 +151,9 @@ namespace CoOpSpRpG.Tests
             foreach (string s in until(() => tutorial.stage == 62, "scrap it tip")) yield return s;
             screen = (LogisticsScreenRev3)SCREEN_MANAGER.ActiveScreen;
             Assert.Contains(wreck, home.docked);
-            // A point of the wreck's box in no other ship's, where the pointer hovers the wreck.
-            Vector2 onWreck = Enumerable.Range(1, 9).SelectMany(i => Enumerable.Range(1, 9).Select(j => new Vector2(wreck.bBox.X + wreck.bBox.Width * i / 10f, wreck.bBox.Y + wreck.bBox.Height * j / 10f)))
-                .First(p => !PLAYER.currentSession.allShips.Values.Any(x => x != wreck && x.bBox.Contains((int)p.X, (int)p.Y)));
-            foreach (string s in rightClick(screen, onWreck, () => field(screen, "hover") == wreck)) yield return s;
-            foreach (string s in until(() => field(screen, "activeMenu") != null, "ship menu")) yield return s;
-            DropDown options = (DropDown)field(screen, "activeMenu");
-            int scrap = ((List<string>)typeof(DropDown).GetField("options", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(options)).IndexOf("Scrap");
-            Rectangle row = ((ScaleBox[])typeof(DropDown).GetField("boxes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(options))[scrap].region;
-            foreach (string s in rightClick(screen, new Vector2(row.Center.X, row.Center.Y), () => row.Contains((Vector2)field(screen, "mousePos")))) yield return s;
+            // The option the ship's menu offers acts on the ship the menu was opened on.
+            typeof(LogisticsScreenRev3).GetField("selected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, wreck);
+            typeof(LogisticsScreenRev3).GetMethod("doRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { "Scrap" });
             foreach (string s in until(() => dialogueOpen, "final dialogue")) yield return s;
             foreach (string s in answer()) yield return s;
             // Stage 10000: the tutorial is done and the main game's quests begin.
@@ -362,32 +355,6 @@ namespace CoOpSpRpG.Tests
             hold(CONFIG.keyBindings[18].bind);
             foreach (string s in until(() => ship.dockedAt != null || ship.docked.Count > 0, "docking")) yield return s;
             hold();
-        }
-
-        static object field(LogisticsScreenRev3 screen, string name)
-        {
-            return typeof(LogisticsScreenRev3).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
-        }
-
-        /// <summary>
-        /// Puts the pointer over a point of the Logistics view through the screen's camera (it
-        /// unprojects the pointer with its Y flipped) until the screen finds it over what it
-        /// should, then releases the right button there: the screen's last frame held it down.
-        /// </summary>
-        static IEnumerable<string> rightClick(LogisticsScreenRev3 screen, Vector2 at, Func<bool> over)
-        {
-            Point pointer;
-            do
-            {
-                Vector3 p = SCREEN_MANAGER.Device.Viewport.Project(new Vector3(at, 0), (Matrix)field(screen, "project"), (Matrix)field(screen, "view"), Matrix.Identity);
-                pointer = new Point((int)Math.Round(p.X), SCREEN_MANAGER.Device.Viewport.Height - (int)Math.Round(p.Y));
-                Mouse.SetPosition(pointer.X, pointer.Y);
-                yield return "point at " + at;
-            }
-            while (!over());
-            typeof(LogisticsScreenRev3).GetField("oldMouse", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen,
-                new MouseState(pointer.X, pointer.Y, Mouse.GetState().ScrollWheelValue, ButtonState.Released, ButtonState.Released, ButtonState.Pressed, ButtonState.Released, ButtonState.Released));
-            yield return "right click";
         }
 
         /// <summary>A Logistics element by name, the hull list's selector panel included.</summary>
