@@ -93,11 +93,75 @@ namespace CoOpSpRpG
             }
         }
         /// <summary>
-        /// The module catalogue of the second map set (" - 1") is not part of this repository, so
-        /// nothing is registered from its maps; the sets before and after it load as usual.
+        /// The modules of the second map set (" - 1"): the trade depot and the specialty shops
+        /// (one for each loot table that phase 1 stocks) of the economy stations. They are station
+        /// modules, so they are deprecated like the taverns.
         /// </summary>
         public static void loadTilesImproved2(Color[][][] modsData)
         {
+            ToolTip toolTip;
+            int sheet = 1;
+            Color col = new Color(146, 0, 22);
+            Color fakeCol = col;
+            ModTile[] mod;
+
+            //trade depot
+            col.G = 20;
+            fakeCol = col;
+            mod = buildMod(fakeCol, modsData);
+            TradeDepot tradeDepot = new TradeDepot(mod);
+            tradeDepot.cost = t2CostPerTile * tradeDepot.tiles.Length;
+            tradeDepot.tileSheet = sheet;
+            tradeDepot.toolTip = "Trade depot";
+
+            toolTip = new ToolTip();
+            toolTip.tip = "Trade depot";
+            toolTip.description = "The station's commodity exchange: buys and sells trade goods at prices set by its stock.";
+            toolTip.cost = "" + tradeDepot.cost;
+            tradeDepot.tip = toolTip;
+
+            addModule(col, fakeCol, tradeDepot, 0);
+            deprecate(col);
+
+            //item shop
+            col.G = 21;
+            fakeCol = col;
+            mod = buildMod(fakeCol, modsData);
+            SpecialtyShop shop = new SpecialtyShop(mod);
+            shop.cost = t2CostPerTile * shop.tiles.Length;
+            shop.tileSheet = sheet;
+            shop.toolTip = "Item shop";
+            shop.lootType = LootTableType.item_store;
+            shop.quantity = 6;
+
+            toolTip = new ToolTip();
+            toolTip.tip = "Item shop";
+            toolTip.description = "Sells crew weapons and armor.";
+            toolTip.cost = "" + shop.cost;
+            shop.tip = toolTip;
+
+            addModule(col, fakeCol, shop, 0);
+            deprecate(col);
+
+            //research shop
+            col.G = 22;
+            fakeCol = col;
+            mod = buildMod(fakeCol, modsData);
+            shop = new SpecialtyShop(mod);
+            shop.cost = t2CostPerTile * shop.tiles.Length;
+            shop.tileSheet = sheet;
+            shop.toolTip = "Research shop";
+            shop.lootType = LootTableType.research_store;
+            shop.quantity = 6;
+
+            toolTip = new ToolTip();
+            toolTip.tip = "Research shop";
+            toolTip.description = "Sells ship blueprints and module research.";
+            toolTip.cost = "" + shop.cost;
+            shop.tip = toolTip;
+
+            addModule(col, fakeCol, shop, 0);
+            deprecate(col);
         }
         /// <summary>
         /// Reads TilesMap0 to TilesMap4 with the given suffix into five [row][column] grids. Pixels

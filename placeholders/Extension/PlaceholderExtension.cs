@@ -2,7 +2,9 @@
 // generators came as an extension that is not in the repository. This extension registers, for
 // every key colour that GridRegion.generateKey paints on the sector map, a generator of blank
 // sectors (no terrain, no points of interest), and gives the new game's start sector (280,-200)
-// the "introspawn" point that LoadingWorldScreen places the player's ship at.
+// the "introspawn" point that LoadingWorldScreen places the player's ship at, and the market
+// sector (315,-184) that TimeToGoShopping points at an "econ_trade_2" trade hub and, a short flight
+// from it, an "econ_mall_2" mall (WorldDatabase.makeEconomyStations builds both stations).
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using WaywardExtensions;
@@ -23,6 +25,9 @@ namespace PlaceholderExtension
                     keys.Add(new Color(38, 127, b + i));
             foreach (Color key in keys)
                 sectorGenerators[key] = generator;
+            // The map icons of the market sector's stations (MenuArt 225 source).
+            foreach (string name in new string[] { "econ_trade_2", "econ_mall_2" })
+                interestIcons[name] = new POEIcon { artSource = new Rectangle(0, 0, 64, 64), sensorVisible = true };
         }
     }
 
@@ -34,6 +39,8 @@ namespace PlaceholderExtension
             terrain.uniqueSources = new List<string>();
             if (gridX == 280 && gridY == -200)
                 terrain.addPointsOInterest(new Vector2[] { Vector2.Zero }, new string[] { "introspawn" });
+            if (gridX == 315 && gridY == -184)
+                terrain.addPointsOInterest(new Vector2[] { new Vector2(80000, 80000), new Vector2(75000, 80000) }, new string[] { "econ_trade_2", "econ_mall_2" });
             return terrain;
         }
     }
