@@ -93,17 +93,41 @@ namespace CoOpSpRpG
             }
         }
         /// <summary>
-        /// The modules of the second map set (" - 1"): the trade depot and the specialty shops
-        /// (one for each loot table that phase 1 stocks) of the economy stations. They are station
-        /// modules, so they are deprecated like the taverns.
+        /// Registers the tier-1 module tiles of the second map set (" - 1") in the same steps as
+        /// loadTilesImproved3: pick the id, build the tiles from modsData, set stats, attach a
+        /// tooltip, register. Of the set only the control console (146, 0, 22), the trade depot
+        /// (146, 20, 22) and the specialty shops of the loot tables that phase 1 stocks (146, 21, 22
+        /// and 146, 22, 22) are written; the other colours of the set stay unregistered. The depot
+        /// and the shops are station modules, so they are deprecated like the taverns.
         /// </summary>
         public static void loadTilesImproved2(Color[][][] modsData)
         {
             ToolTip toolTip;
+
             int sheet = 1;
-            Color col = new Color(146, 0, 22);
-            Color fakeCol = col;
+            // col is the id each module is registered under, fakeCol the id whose layout buildMod
+            // reads.
+            Color col = new Color(146, 000, 22);
+            Color fakeCol;
             ModTile[] mod;
+
+            //control console
+            col.G = 0;
+            fakeCol = col;
+            mod = buildMod(fakeCol, modsData);
+            ConsoleAccess consoleAccess = new ConsoleAccess(mod);
+            consoleAccess.cost = 50;
+            consoleAccess.tileSheet = sheet;
+            consoleAccess.techLevel = 1;
+            consoleAccess.toolTip = "Control Console\nThis is how you control your ship.\nneeds to have a role designated by a\nselector tile";
+
+            toolTip = new ToolTip();
+            toolTip.tip = "Control Console";
+            toolTip.description = "This is how you control your ship. It needs to have a role designated by a selector tile.";
+            toolTip.cost = "" + consoleAccess.cost;
+            consoleAccess.tip = toolTip;
+
+            addModule(col, fakeCol, consoleAccess, 0);
 
             //trade depot
             col.G = 20;
