@@ -10,8 +10,11 @@
 // start, where the setup places a ship.
 // The market sector (315,-184) that TimeToGoShopping points at holds an "econ_trade_2" trade hub
 // and, a short flight from it, an "econ_mall_2" mall (WorldDatabase.makeEconomyStations builds both
-// stations).
+// stations). A map data file (Extensions/315_-184.png, one pixel of a preloaded key colour) has the
+// market sector generated with the new world, so its stations, icons and economy nodes are there
+// from the start.
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Xna.Framework;
 using WaywardExtensions;
 
@@ -31,6 +34,8 @@ namespace PlaceholderExtension
                     keys.Add(new Color(38, 127, b + i));
             foreach (Color key in keys)
                 sectorGenerators[key] = generator;
+            preloadRequired.Add(new Color(90, 90, 90));
+            mapDataIncludes.Add(Path.Combine(Directory.GetCurrentDirectory(), "Extensions", "315_-184.png"));
             // The map icons of the market sector's stations (MenuArt 225 source).
             foreach (string name in new string[] { "econ_trade_2", "econ_mall_2" })
                 interestIcons[name] = new POEIcon { artSource = new Rectangle(0, 0, 64, 64), sensorVisible = true };
