@@ -25,6 +25,7 @@ namespace CoOpSpRpG.Tests
         int frame;
         int docking;
         bool through;
+        readonly ConsoleWalk pilot = new ConsoleWalk(0);
         EconomyNode hub;
         Station station;
         TradeOverlay overlay;
@@ -70,7 +71,7 @@ namespace CoOpSpRpG.Tests
         /// <summary>
         /// TEMPORARY START until B7 exists on this branch: a new world whose first tutorial is
         /// finished by its own finishQuest and whose second tutorial takes its own normal end
-        /// (stage 10000, setPhase(1)); the pilot stands at the pilot console.
+        /// (stage 10000, setPhase(1)).
         /// </summary>
         bool temporaryStart()
         {
@@ -79,8 +80,6 @@ namespace CoOpSpRpG.Tests
                 return false;
             typeof(Tutorial2).GetMethod("finishQuest", BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null).Invoke(tutorial, null);
             PLAYER.currentGame.activeQuests.OfType<Tutorial1>().First().stage = 10000;
-            ConsoleAccess pilot = PROCESS_REGISTER.currentCosm.consoles.First(c => c.console != null && c.console.group == 0);
-            PLAYER.avatar.position = PROCESS_REGISTER.currentCosm.walkingLocation(pilot.node.index);
             return true;
         }
 
@@ -201,14 +200,12 @@ namespace CoOpSpRpG.Tests
                         step++;
                     return false;
                 case 1:
-                    // Phase 1 has begun; the pilot takes the pilot console with the call the
-                    // interact key makes (ShipNavigationRev3).
+                    // Phase 1 has begun; the pilot walks onto the pilot console and takes it with
+                    // the interact key.
                     if (PLAYER.currentGame.phase != 1 || !(SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3))
                         return false;
-                    ConsoleAccess pilot = PROCESS_REGISTER.currentCosm.consoles.First(c => c.console != null && c.console.group == 0);
-                    PLAYER.avatar.position = PROCESS_REGISTER.currentCosm.walkingLocation(pilot.node.index);
-                    PROCESS_REGISTER.currentCosm.publisher.activate(pilot, PLAYER.avatar, PLAYER.avatar.position);
-                    step++;
+                    if (pilot.taken())
+                        step++;
                     return false;
                 case 2:
                     if (!(SCREEN_MANAGER.ActiveScreen is VNavigationRev3) || PLAYER.currentConsole == null)
