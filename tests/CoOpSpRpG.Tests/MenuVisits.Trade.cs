@@ -149,7 +149,7 @@ namespace CoOpSpRpG.Tests
             return view == null ? null : typeof(ShipNavigationRev3).GetField("inventoryOverlay", hidden).GetValue(view) as TradeOverlay;
         }
 
-        T field<T>(string name)
+        T tradeField<T>(string name)
         {
             return (T)typeof(TradeOverlay).GetField(name, hidden).GetValue(overlay);
         }
@@ -170,8 +170,8 @@ namespace CoOpSpRpG.Tests
         /// <summary>The screen box of the first slot of a storage that holds an item passing the test.</summary>
         Rectangle slotOf(string boxesField, string slotsField, Func<int, bool> holds)
         {
-            var slots = field<Dictionary<Rectangle, int>>(slotsField);
-            foreach (Rectangle box in field<List<Rectangle>>(boxesField))
+            var slots = tradeField<Dictionary<Rectangle, int>>(slotsField);
+            foreach (Rectangle box in tradeField<List<Rectangle>>(boxesField))
                 if (holds(slots[box]))
                     return box;
             return Rectangle.Empty;
@@ -352,9 +352,9 @@ namespace CoOpSpRpG.Tests
                     Assert.Same(hub, overlay.node);
                     // Buys a ware of the market: a right click on it opens the quantity picker.
                     {
-                        Storage wares = field<Storage>("shopStorage");
+                        Storage wares = tradeField<Storage>("shopStorage");
                         Rectangle box = slotOf("shopBoxes", "shopSlots", s => wares.seeItem(s) != null);
-                        ware = wares.seeItem(field<Dictionary<Rectangle, int>>("shopSlots")[box]).type;
+                        ware = wares.seeItem(tradeField<Dictionary<Rectangle, int>>("shopSlots")[box]).type;
                         credits = CHARACTER_DATA.credits;
                         stock = hub.storage[ware];
                         click(box, true);
@@ -362,17 +362,17 @@ namespace CoOpSpRpG.Tests
                     step++;
                     return false;
                 case 10:
-                    if (!field<bool>("tradingOverlay"))
+                    if (!tradeField<bool>("tradingOverlay"))
                         return false;
-                    click(field<AnimatedButton>("buy").region, false);
+                    click(tradeField<AnimatedButton>("buy").region, false);
                     step++;
                     return false;
                 case 11:
-                    if (field<bool>("tradingOverlay"))
+                    if (tradeField<bool>("tradingOverlay"))
                         return false;
                 {
                     // The goods go to the docked ship's cargo bays first, then to the inventory.
-                    Storage[] holds = field<Storage[]>("shipStores") ?? new Storage[0];
+                    Storage[] holds = tradeField<Storage[]>("shipStores") ?? new Storage[0];
                     int held = PLAYER.avatar.countItemOfType(ware) + holds.Sum(h => h.countItemByType(ware));
                     Assert.True(held > 0, "nothing bought");
                     Assert.True(CHARACTER_DATA.credits < credits, "the purchase cost nothing");
@@ -385,13 +385,13 @@ namespace CoOpSpRpG.Tests
                     step++;
                     return false;
                 case 12:
-                    if (!field<bool>("tradingOverlay"))
+                    if (!tradeField<bool>("tradingOverlay"))
                         return false;
-                    click(field<AnimatedButton>("sell").region, false);
+                    click(tradeField<AnimatedButton>("sell").region, false);
                     step++;
                     return false;
                 case 13:
-                    if (field<bool>("tradingOverlay"))
+                    if (tradeField<bool>("tradingOverlay"))
                         return false;
                     Assert.True(CHARACTER_DATA.credits > credits, "the sale paid nothing");
                     Assert.True(hub.storage[ware] > stock, "the hub's stock did not grow");
@@ -416,8 +416,8 @@ namespace CoOpSpRpG.Tests
                     overlay = openTrade();
                     if (overlay == null)
                         return false;
-                    Storage stock = field<Storage>("shopStorage");
-                    float[] prices = field<float[]>("prices");
+                    Storage stock = tradeField<Storage>("shopStorage");
+                    float[] prices = tradeField<float[]>("prices");
                     credits = CHARACTER_DATA.credits;
                     Rectangle box = slotOf("shopBoxes", "shopSlots", s => stock.seeItem(s) != null && prices[s] <= credits);
                     Assert.NotEqual(Rectangle.Empty, box);
