@@ -95,8 +95,10 @@ namespace CoOpSpRpG
         /// <summary>
         /// Registers the tier-1 module tiles of the second map set (" - 1") in the same steps as
         /// loadTilesImproved3: pick the id, build the tiles from modsData, set stats, attach a
-        /// tooltip, register. Of the set only the control console (146, 0, 22) is written; the
-        /// other colours of the set stay unregistered.
+        /// tooltip, register. Of the set only the control console (146, 0, 22), the trade depot
+        /// (146, 20, 22) and the specialty shops of the loot tables that phase 1 stocks (146, 21, 22
+        /// and 146, 22, 22) are written; the other colours of the set stay unregistered. The depot
+        /// and the shops are station modules, so they are deprecated like the taverns.
         /// </summary>
         public static void loadTilesImproved2(Color[][][] modsData)
         {
@@ -126,6 +128,64 @@ namespace CoOpSpRpG
             consoleAccess.tip = toolTip;
 
             addModule(col, fakeCol, consoleAccess, 0);
+
+            //trade depot
+            col.G = 20;
+            fakeCol = col;
+            mod = buildMod(fakeCol, modsData);
+            TradeDepot tradeDepot = new TradeDepot(mod);
+            tradeDepot.cost = t2CostPerTile * tradeDepot.tiles.Length;
+            tradeDepot.tileSheet = sheet;
+            tradeDepot.toolTip = "Trade depot";
+
+            toolTip = new ToolTip();
+            toolTip.tip = "Trade depot";
+            toolTip.description = "The station's commodity exchange: buys and sells trade goods at prices set by its stock.";
+            toolTip.cost = "" + tradeDepot.cost;
+            tradeDepot.tip = toolTip;
+
+            addModule(col, fakeCol, tradeDepot, 0);
+            deprecate(col);
+
+            //item shop
+            col.G = 21;
+            fakeCol = col;
+            mod = buildMod(fakeCol, modsData);
+            SpecialtyShop shop = new SpecialtyShop(mod);
+            shop.cost = t2CostPerTile * shop.tiles.Length;
+            shop.tileSheet = sheet;
+            shop.toolTip = "Item shop";
+            shop.lootType = LootTableType.item_store;
+            shop.quantity = 6;
+
+            toolTip = new ToolTip();
+            toolTip.tip = "Item shop";
+            toolTip.description = "Sells crew weapons and armor.";
+            toolTip.cost = "" + shop.cost;
+            shop.tip = toolTip;
+
+            addModule(col, fakeCol, shop, 0);
+            deprecate(col);
+
+            //research shop
+            col.G = 22;
+            fakeCol = col;
+            mod = buildMod(fakeCol, modsData);
+            shop = new SpecialtyShop(mod);
+            shop.cost = t2CostPerTile * shop.tiles.Length;
+            shop.tileSheet = sheet;
+            shop.toolTip = "Research shop";
+            shop.lootType = LootTableType.research_store;
+            shop.quantity = 6;
+
+            toolTip = new ToolTip();
+            toolTip.tip = "Research shop";
+            toolTip.description = "Sells ship blueprints and module research.";
+            toolTip.cost = "" + shop.cost;
+            shop.tip = toolTip;
+
+            addModule(col, fakeCol, shop, 0);
+            deprecate(col);
         }
         /// <summary>
         /// Reads TilesMap0 to TilesMap4 with the given suffix into five [row][column] grids. Pixels

@@ -8,7 +8,13 @@
 // two location stages; three "badguyspawn" points beyond them, (-2500,-4500), (0,-5500) and
 // (2500,-4500), where stages 8 and 10 spawn the attackers; and "pest" at (1500,1000), behind the
 // start, where the setup places a ship.
+// The market sector (315,-184) that TimeToGoShopping points at holds an "econ_trade_2" trade hub
+// and, a short flight from it, an "econ_mall_2" mall (WorldDatabase.makeEconomyStations builds both
+// stations). A map data file (Extensions/315_-184.png, one pixel of a preloaded key colour) has the
+// market sector generated with the new world, so its stations, icons and economy nodes are there
+// from the start.
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Xna.Framework;
 using WaywardExtensions;
 
@@ -28,6 +34,11 @@ namespace PlaceholderExtension
                     keys.Add(new Color(38, 127, b + i));
             foreach (Color key in keys)
                 sectorGenerators[key] = generator;
+            preloadRequired.Add(new Color(90, 90, 90));
+            mapDataIncludes.Add(Path.Combine(Directory.GetCurrentDirectory(), "Extensions", "315_-184.png"));
+            // The map icons of the market sector's stations (MenuArt 225 source).
+            foreach (string name in new string[] { "econ_trade_2", "econ_mall_2" })
+                interestIcons[name] = new POEIcon { artSource = new Rectangle(0, 0, 64, 64), sensorVisible = true };
         }
     }
 
@@ -41,6 +52,8 @@ namespace PlaceholderExtension
                 terrain.addPointsOInterest(new Vector2[] { Vector2.Zero, new Vector2(0, -1500), new Vector2(0, -3000),
                     new Vector2(-2500, -4500), new Vector2(0, -5500), new Vector2(2500, -4500), new Vector2(1500, 1000) },
                     new string[] { "introspawn", "waypoint_1", "waypoint_2", "badguyspawn", "badguyspawn", "badguyspawn", "pest" });
+            if (gridX == 315 && gridY == -184)
+                terrain.addPointsOInterest(new Vector2[] { new Vector2(80000, 80000), new Vector2(75000, 80000) }, new string[] { "econ_trade_2", "econ_mall_2" });
             return terrain;
         }
     }
