@@ -69,11 +69,11 @@ namespace CoOpSpRpG.Tests
         }
 
         /// <summary>
-        /// TEMPORARY START until B7 exists on this branch: a new world whose first tutorial is
-        /// finished by its own finishQuest and whose second tutorial takes its own normal end
-        /// (stage 10000, setPhase(1)).
+        /// The stop's start: a new world whose first tutorial is finished by its own finishQuest
+        /// and whose second tutorial takes its own normal end (stage 10000, setPhase(1)), so the
+        /// player flies design 67 (B7's saved world leaves him on the home base by the shuttle).
         /// </summary>
-        bool temporaryStart()
+        bool phaseOneStart()
         {
             Tutorial2 tutorial = PLAYER.currentGame == null ? null : PLAYER.currentGame.activeQuests.OfType<Tutorial2>().FirstOrDefault();
             if (!base.arrived() || tutorial == null || tutorial.currentStage.stage < 2)
@@ -196,7 +196,7 @@ namespace CoOpSpRpG.Tests
             switch (step)
             {
                 case 0:
-                    if (temporaryStart())
+                    if (phaseOneStart())
                         step++;
                     return false;
                 case 1:
