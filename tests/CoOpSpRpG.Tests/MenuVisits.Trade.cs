@@ -37,24 +37,18 @@ namespace CoOpSpRpG.Tests
 
         protected override string world { get { return "tourtrade"; } }
 
-        /// <summary>The keys down as MonoGame's keyboard reports them to Keyboard.GetState.</summary>
-        static List<Keys> keys
-        {
-            get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
-        }
-
         static void hold(int binding, bool down)
         {
             Keys key = CONFIG.keyBindings[binding].bind;
-            if (down && !keys.Contains(key))
-                keys.Add(key);
+            if (down && !ConsoleWalk.keys.Contains(key))
+                ConsoleWalk.keys.Add(key);
             if (!down)
-                keys.Remove(key);
+                ConsoleWalk.keys.Remove(key);
         }
 
         static void releaseAll()
         {
-            keys.Clear();
+            ConsoleWalk.keys.Clear();
         }
 
         Keys tapped = Keys.None;
@@ -65,7 +59,7 @@ namespace CoOpSpRpG.Tests
         {
             tapped = key;
             tapFrames = 6;
-            keys.Add(key);
+            ConsoleWalk.keys.Add(key);
         }
 
         /// <summary>
@@ -184,7 +178,7 @@ namespace CoOpSpRpG.Tests
             if (tapped != Keys.None)
             {
                 if (--tapFrames == 3)
-                    keys.Remove(tapped);
+                    ConsoleWalk.keys.Remove(tapped);
                 if (tapFrames == 0)
                     tapped = Keys.None;
                 return false;
