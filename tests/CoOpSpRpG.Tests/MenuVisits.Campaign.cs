@@ -122,14 +122,17 @@ namespace CoOpSpRpG.Tests
         }
     }
 
-    /// <summary>Load World's Load opens the world that B3 saved and enters it again.</summary>
+    /// <summary>Load World's Load opens the world that B3 saved (a later stop names another) and enters it again.</summary>
     public class B4_LoadSavedWorldVisit : WorldVisit
     {
+        /// <summary>The saved world the stop loads.</summary>
+        protected virtual string world { get { return "tournewworld"; } }
+
         public override void open(RootMenuRev2 menu)
         {
             this.menu = menu;
             press(menu, "actionOpenLoad");
-            SaveEntry saved = (SaveEntry)field<ScrollCanvas>("scrollLoadCanvas").elementList.Find(e => e is SaveEntry && e.name == "tournewworld");
+            SaveEntry saved = (SaveEntry)field<ScrollCanvas>("scrollLoadCanvas").elementList.Find(e => e is SaveEntry && e.name == world);
             typeof(RootMenuRev2).GetMethod("selectEntry", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { saved });
             call("loadGame");
         }
