@@ -24,6 +24,7 @@ namespace CoOpSpRpG.Tests
         int step;
         int frame;
         int docking;
+        bool lining = true;
         bool through;
         readonly ConsoleWalk pilot = new ConsoleWalk(0);
         EconomyNode hub;
@@ -75,6 +76,12 @@ namespace CoOpSpRpG.Tests
             typeof(Tutorial2).GetMethod("finishQuest", BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null).Invoke(tutorial, null);
             PLAYER.currentGame.activeQuests.OfType<Tutorial1>().First().stage = 10000;
             return true;
+        }
+
+        /// <summary>The way a heading points: 0 is up the screen (-Y).</summary>
+        static Vector2 heading(float a)
+        {
+            return new Vector2((float)Math.Sin(a), -(float)Math.Cos(a));
         }
 
         static float wrap(float a)
@@ -247,9 +254,13 @@ namespace CoOpSpRpG.Tests
                 }
                 case 4:
                 {
-                    // Docking, in dock mode: the ship turns so the two airlocks face each other and
-                    // moves its own airlock in front of the hub's and onto it (thrust, brake and
-                    // strafe keys), slow enough to stop on it.
+                    // Docking, in dock mode, lined up as a player does: design 67 turns about its
+                    // middle, far from its airlock, and its reverse key only brakes. So its middle
+                    // first goes where, turned so the two airlocks face each other, its airlock
+                    // lies in front of the hub's (out from it, along its facing, and a little short
+                    // of it along the hub's edge); there it stops and turns; then it closes in along
+                    // that line with the thrust and brake keys and across it with the strafe keys.
+                    // A ship that passes the airlock or turns off lines up again.
                     if (!ship.dockingActive)
                     {
                         tap(CONFIG.keyBindings[16].bind);
@@ -258,18 +269,48 @@ namespace CoOpSpRpG.Tests
                     DockSpot mine = ship.docking[0];
                     DockSpot theirs = station.docking[0];
                     float facing = wrap(station.rotationAngle + theirs.rotationOffset + MathHelper.Pi - mine.rotationOffset);
-                    bool turned = turnTo(facing, 0.05f) || Math.Abs(wrap(facing - ship.rotationAngle)) < 0.1f;
-                    // The hub's airlock is on its edge: outward is from its middle to the airlock.
-                    Vector2 outward = Vector2.Normalize(theirs.position - station.position);
-                    Vector2 gap = theirs.position + outward * (turned ? 0 : 60) - mine.position;
-                    float slow = (float)Math.Sqrt(gap.Length() * Math.Max(1, ship.forwardAccel));
-                    Vector2 wanted = gap.Length() > 0 ? Vector2.Normalize(gap) * Math.Min(Math.Min(gap.Length() * 0.6f, 60), slow) : Vector2.Zero;
+                    float off = Math.Abs(wrap(facing - ship.rotationAngle));
+                    Vector2 along = heading(facing);
+                    Vector2 outward = heading(station.rotationAngle + theirs.rotationOffset + MathHelper.Pi);
+                    Vector2 gap = theirs.position - mine.position;
+                    float ahead = Vector2.Dot(gap, along), across = -Vector2.Dot(gap, outward);
+                    if (!lining && (ahead < -10 || off > 0.15f))
+                        lining = true;
+                    Vector2 wanted;
+                    if (lining)
+                    {
+                        Vector2 spot = theirs.position + outward * 60 - along * 120;
+                        Vector2 middle = spot - Vector2.Transform(mine.position - ship.position, Matrix.CreateRotationZ(facing - ship.rotationAngle));
+                        Vector2 toMiddle = middle - ship.position;
+                        float distance = toMiddle.Length();
+                        if (distance > 60)
+                        {
+                            // Nose first, slow enough to brake there.
+                            float toward = (float)Math.Atan2(toMiddle.X, -toMiddle.Y);
+                            turnTo(toward, 0.05f);
+                            float speed = Math.Min(60, (float)Math.Sqrt(0.2f * Math.Max(1, ship.forwardAccel) * distance));
+                            wanted = Math.Abs(wrap(toward - ship.rotationAngle)) < 0.3f ? toMiddle / distance * speed : Vector2.Zero;
+                        }
+                        else
+                        {
+                            wanted = toMiddle * 0.3f;
+                            if (turnTo(facing, 0.03f) && ship.velocity.Length() < 3)
+                                lining = false;
+                        }
+                    }
+                    else
+                    {
+                        turnTo(facing, 0.03f);
+                        // Across the line only as much as the way left along it allows.
+                        wanted = along * MathHelper.Clamp(ahead * 0.4f, 0, 25)
+                            - outward * MathHelper.Clamp((across - Math.Min(60, Math.Max(0, ahead - 20) * 0.5f)) * 0.5f, -15, 15);
+                    }
                     Vector2 change = wanted - ship.velocity;
-                    Vector2 forward = new Vector2((float)Math.Sin(ship.rotationAngle), -(float)Math.Cos(ship.rotationAngle));
-                    float ahead = Vector2.Dot(change, forward), right = Vector2.Dot(change, new Vector2(-forward.Y, forward.X));
-                    hold(0, ahead > 1);
+                    Vector2 forward = heading(ship.rotationAngle);
+                    float thrust = Vector2.Dot(change, forward), right = Vector2.Dot(change, new Vector2(-forward.Y, forward.X));
+                    hold(0, thrust > 1);
                     // The reverse key brakes to a stop: only while moving on too fast.
-                    hold(3, ahead < -1 && Vector2.Dot(ship.velocity, forward) > 1);
+                    hold(3, thrust < -1 && Vector2.Dot(ship.velocity, forward) > 1);
                     hold(46, right > 2.5f);
                     hold(45, right < -2.5f);
                     // The dock key docks while the two airlocks are in reach.
