@@ -97,8 +97,9 @@ namespace CoOpSpRpG
         /// loadTilesImproved3: pick the id, build the tiles from modsData, set stats, attach a
         /// tooltip, register. Of the set only the control console (146, 0, 22), the trade depot
         /// (146, 20, 22) and the specialty shops of the loot tables that phase 1 stocks (146, 21, 22
-        /// and 146, 22, 22) are written; the other colours of the set stay unregistered. The depot
-        /// and the shops are station modules, so they are deprecated like the taverns.
+        /// and 146, 22, 22) are written; the colours the research table unlocks get placeholder
+        /// modules, and the set's other colours stay unregistered. The depot and the shops are
+        /// station modules, so they are deprecated like the taverns.
         /// </summary>
         public static void loadTilesImproved2(Color[][][] modsData)
         {
@@ -186,6 +187,46 @@ namespace CoOpSpRpG
 
             addModule(col, fakeCol, shop, 0);
             deprecate(col);
+
+            //placeholder modules: the set's other colours that the research table unlocks (LOOTBAG's
+            //module entries) and no loader registers, with the two others it names that no loader
+            //registers. What each of them is isn't known, so as blank art stands in for missing art,
+            //each is a plain module of one tile that doesn't block, at the console's cost and tech level.
+            List<Color> placeholders = new List<Color>();
+            foreach (byte g in new byte[] {
+                0, 4, 17, 18, 19, 20, 24, 28, 29, 31, 33, 35, 39, 43, 44, 46, 48, 51, 59, 67, 71, 79,
+                83, 87, 88, 90, 92, 93, 94, 95, 96, 98, 100, 110, 112, 116, 120, 124, 128, 132, 136,
+                140, 142, 146, 150, 154, 158, 162, 166, 170, 172, 174, 176, 178, 180, 182, 186, 190,
+                194, 198, 202, 210, 211, 218, 223, 231, 235, 239, 240, 241, 242, 243, 244, 246, 250 })
+                placeholders.Add(new Color(144, g, 22));
+            foreach (byte g in new byte[] {
+                0, 4, 8, 10, 12, 14, 16, 18, 19, 23, 27, 31, 35, 41, 55, 59, 63, 70, 72, 74, 75, 79,
+                83, 87, 91, 95, 97, 103, 107, 110, 112, 114, 116, 120, 122, 124, 128, 132, 133, 135,
+                136, 138, 140, 144, 152, 156, 164, 168, 176, 180, 181, 182, 192, 194, 196, 221, 226,
+                230, 234, 242, 254 })
+                placeholders.Add(new Color(145, g, 22));
+            placeholders.Add(new Color(146, 4, 22));
+            placeholders.Add(new Color(146, 44, 22));
+            placeholders.Add(new Color(8, 127, 69));
+            placeholders.Add(new Color(146, 6, 24));
+            foreach (Color placeholder in placeholders)
+            {
+                col = placeholder;
+                fakeCol = col;
+                mod = buildMod(fakeCol, modsData);
+                Module module = new Module(mod);
+                module.cost = consoleAccess.cost;
+                module.tileSheet = sheet;
+                module.toolTip = "Tier-1 placeholder module\nA blank stand-in for a module of the tier-1 set.";
+
+                toolTip = new ToolTip();
+                toolTip.tip = "Tier-1 placeholder module";
+                toolTip.description = "A blank stand-in for a module of the tier-1 set.";
+                toolTip.cost = "" + module.cost;
+                module.tip = toolTip;
+
+                addModule(col, fakeCol, module, 0);
+            }
         }
         /// <summary>
         /// Reads TilesMap0 to TilesMap4 with the given suffix into five [row][column] grids. Pixels

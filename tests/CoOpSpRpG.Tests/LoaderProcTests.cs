@@ -68,5 +68,20 @@ namespace CoOpSpRpG.Tests
                 SCREEN_MANAGER.loaded = oldLoaded;
             }
         }
+
+        /// <summary>
+        /// The research step's own check: every colour a research entry unlocks as a module is one
+        /// that the module loaders registered, the starting modules of a campaign pilot included.
+        /// </summary>
+        [Fact]
+        public void TheResearchStepFindsAModuleForEveryModuleItUnlocks()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            // The steps before it that research reads, in the loader's order.
+            TURRET_BAG.setupTurrets();
+            TILEBAG.init();
+            // Its check throws on a module colour that no module has.
+            LOOTBAG.prepareLoot();
+        }
     }
 }
