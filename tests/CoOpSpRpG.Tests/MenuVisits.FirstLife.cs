@@ -28,7 +28,7 @@ namespace CoOpSpRpG.Tests
 
         public override TimeSpan timeout { get { return TimeSpan.FromMinutes(10); } }
 
-        static string[] logs()
+        internal static string[] logs()
         {
             string folder = Path.Combine(AppContext.BaseDirectory, "logs");
             return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
@@ -167,9 +167,9 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(logsBefore, logs());
         }
 
-        static bool dialogueOpen { get { return SCREEN_MANAGER.dialogue != null && !SCREEN_MANAGER.dialogue.removeMe; } }
+        internal static bool dialogueOpen { get { return SCREEN_MANAGER.dialogue != null && !SCREEN_MANAGER.dialogue.removeMe; } }
 
-        static IEnumerable<string> until(Func<bool> condition, string what)
+        internal static IEnumerable<string> until(Func<bool> condition, string what)
         {
             while (!condition())
                 yield return what;
@@ -193,7 +193,7 @@ namespace CoOpSpRpG.Tests
         }
 
         /// <summary>Presses and lets go of a key, as the game reads it once a frame.</summary>
-        static IEnumerable<string> tap(Keys key)
+        internal static IEnumerable<string> tap(Keys key)
         {
             for (int i = 0; i < 6; i++)
             {
@@ -206,7 +206,7 @@ namespace CoOpSpRpG.Tests
         /// Answers the open dialogue with its number keys: at each line the first option that is
         /// one of the given ones, else its first option.
         /// </summary>
-        static IEnumerable<string> answer(params string[] picks)
+        internal static IEnumerable<string> answer(params string[] picks)
         {
             while (dialogueOpen)
             {
@@ -216,7 +216,7 @@ namespace CoOpSpRpG.Tests
         }
 
         /// <summary>Walks the avatar to a spot with the movement keys, straight on.</summary>
-        static IEnumerable<string> walkTo(Vector2 target)
+        internal static IEnumerable<string> walkTo(Vector2 target)
         {
             while (Vector2.Distance(PLAYER.avatar.position, target) > 5)
             {
