@@ -63,6 +63,7 @@ namespace CoOpSpRpG.Tests
             bool visitArrived;
             int framesLeft;
             TimeSpan visitStarted;
+            MenuVisit left;
             public string failure;
 
             public override void Update(GameTime gameTime)
@@ -98,9 +99,17 @@ namespace CoOpSpRpG.Tests
                             Game.Exit();
                         }
                         visit.back();
+                        left = visit;
+                        visitStarted = clock.Elapsed;
                         visit = null;
                     }
                     return;
+                }
+                // A stop's way back (a world's save and exit) that never reaches the menu fails the tour.
+                if (left != null && !(SCREEN_MANAGER.ActiveScreen is RootMenuRev2) && clock.Elapsed - visitStarted > TimeSpan.FromMinutes(3))
+                {
+                    failure = left.GetType().Name + " did not return to the menu: " + SCREEN_MANAGER.ActiveScreen;
+                    Game.Exit();
                 }
                 if (SCREEN_MANAGER.ActiveScreen is RootMenuRev2 menu)
                 {
