@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static CoOpSpRpG.Tests.B7_SecondTutorialVisit;
 
 namespace CoOpSpRpG.Tests
 {
@@ -32,12 +32,6 @@ namespace CoOpSpRpG.Tests
         protected override string world { get { return "tourtutorial"; } }
 
         public override TimeSpan timeout { get { return TimeSpan.FromMinutes(3); } }
-
-        static string[] logs()
-        {
-            string folder = Path.Combine(AppContext.BaseDirectory, "logs");
-            return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
-        }
 
         public override void open(RootMenuRev2 menu)
         {
@@ -157,66 +151,6 @@ namespace CoOpSpRpG.Tests
                 // Once the server has it, the game's next look at the pointer finds it.
                 XSync(display, false);
             }
-        }
-
-        static IEnumerable<string> until(Func<bool> condition, string what)
-        {
-            while (!condition())
-                yield return what;
-        }
-
-        /// <summary>Presses and lets go of a key, as the game reads it once a frame.</summary>
-        static IEnumerable<string> tap(Keys key)
-        {
-            ConsoleWalk.keys.Add(key);
-            for (int i = 0; i < 3; i++)
-                yield return "tap " + key;
-            ConsoleWalk.keys.Remove(key);
-            for (int i = 0; i < 3; i++)
-                yield return "tap " + key;
-        }
-
-        /// <summary>Walks to the base's logistics console with the movement keys and uses it with the interact key.</summary>
-        static IEnumerable<string> useLogistics()
-        {
-            MicroCosm cosm = PROCESS_REGISTER.currentCosm;
-            ScreenAccess console = cosm.modules.OfType<ScreenAccess>().First(m => m.screen == "logistics");
-            // The node whose first corner is the console's tile.
-            int tile = console.tiles[0].X;
-            Vector2 target = cosm.walkingLocation(tile % cosm.width + tile / cosm.width * (cosm.width - 1));
-            while (Vector2.Distance(PLAYER.avatar.position, target) > 5)
-            {
-                Vector2 d = target - PLAYER.avatar.position;
-                Keys[] walk = { CONFIG.keyBindings[2].bind, CONFIG.keyBindings[1].bind, CONFIG.keyBindings[3].bind, CONFIG.keyBindings[0].bind };
-                bool[] down = { d.X > 3, d.X < -3, d.Y > 3, d.Y < -3 };
-                for (int i = 0; i < 4; i++)
-                {
-                    ConsoleWalk.keys.Remove(walk[i]);
-                    if (down[i])
-                        ConsoleWalk.keys.Add(walk[i]);
-                }
-                yield return "walk to the console";
-            }
-            foreach (Keys k in new[] { CONFIG.keyBindings[0].bind, CONFIG.keyBindings[1].bind, CONFIG.keyBindings[2].bind, CONFIG.keyBindings[3].bind })
-                ConsoleWalk.keys.Remove(k);
-            foreach (string s in tap(CONFIG.keyBindings[4].bind)) yield return s;
-            foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen.Name == "logistics", "logistics")) yield return s;
-        }
-
-        /// <summary>An element by name, a Logistics hull list's selector panel included.</summary>
-        static GuiElement find(GuiElement element, string name)
-        {
-            if (element.name == name)
-                return element;
-            foreach (GuiElement child in element.elementList ?? new List<GuiElement>())
-            {
-                GuiElement found = find(child, name);
-                if (found != null)
-                    return found;
-            }
-            if (element is LogisticCanvas)
-                return find((GuiElement)typeof(LogisticCanvas).GetField("selectorCanvas", hidden).GetValue(element), name);
-            return null;
         }
     }
 }

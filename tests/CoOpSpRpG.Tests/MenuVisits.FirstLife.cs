@@ -233,7 +233,7 @@ namespace CoOpSpRpG.Tests
         }
 
         /// <summary>Walks to the base's logistics console and uses it with the interact key.</summary>
-        static IEnumerable<string> useLogistics()
+        internal static IEnumerable<string> useLogistics()
         {
             MicroCosm cosm = PROCESS_REGISTER.currentCosm;
             ScreenAccess logistics = cosm.modules.OfType<ScreenAccess>().First(m => m.screen == "logistics");
@@ -358,7 +358,7 @@ namespace CoOpSpRpG.Tests
         }
 
         /// <summary>A Logistics element by name, the hull list's selector panel included.</summary>
-        static GuiElement find(GuiElement element, string name)
+        internal static GuiElement find(GuiElement element, string name)
         {
             if (element.name == name)
                 return element;
