@@ -13,6 +13,12 @@
 // stations). A map data file (Extensions/315_-184.png, one pixel of a preloaded key colour) has the
 // market sector generated with the new world, so its stations, icons and economy nodes are there
 // from the start.
+// The player's home sector (316,-183), where the home base lies at (-40000,40000), holds the two
+// derelict stations that DerelictFactionRev2.generateGridStations builds for phase 1's quests: a
+// "start_asteroid" mine 6000 east of the base, the station FirstFlightQuest sends the player to,
+// and, 50000 east of the base (beyond a ship's scan range of it and of the mine), a dungeon
+// station "station_r1_a_#v" with an "ambush_1_#v" point on it, which gives the dungeon its
+// centre; the dungeon wakes as a ship's scan range reaches it and ExploreForVat points there.
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
@@ -54,6 +60,9 @@ namespace PlaceholderExtension
                     new string[] { "introspawn", "waypoint_1", "waypoint_2", "badguyspawn", "badguyspawn", "badguyspawn", "pest" });
             if (gridX == 315 && gridY == -184)
                 terrain.addPointsOInterest(new Vector2[] { new Vector2(80000, 80000), new Vector2(75000, 80000) }, new string[] { "econ_trade_2", "econ_mall_2" });
+            if (gridX == 316 && gridY == -183)
+                terrain.addPointsOInterest(new Vector2[] { new Vector2(-34000, 40000), new Vector2(10000, 40000), new Vector2(10000, 40000) },
+                    new string[] { "start_asteroid", "station_r1_a_#v", "ambush_1_#v" });
             return terrain;
         }
     }
