@@ -1,0 +1,410 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace CoOpSpRpG.Tests
+{
+    // Stops of the start test's tour (StartTests.cs): phase 1's derelict stations of the home sector.
+
+    /// <summary>
+    /// A stop that loads the world the second tutorial's stop saved in phase 1 and plays a quest
+    /// with the game's keys and screens, a frame at a time; its dialogues are answered with the
+    /// number keys. The pause menu's Exit saves the world for the next stop.
+    /// </summary>
+    public abstract class DerelictVisit : B4_LoadSavedWorldVisit
+    {
+        const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+        IEnumerator<string> script;
+        bool played;
+        string[] logsBefore;
+        int answering;
+        readonly List<Keys> held = new List<Keys>();
+
+        protected override string world { get { return "tourtutorial"; } }
+
+        public override TimeSpan timeout { get { return TimeSpan.FromMinutes(8); } }
+
+        static string[] logs()
+        {
+            string folder = Path.Combine(AppContext.BaseDirectory, "logs");
+            return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+        }
+
+        public override void open(RootMenuRev2 menu)
+        {
+            logsBefore = logs();
+            base.open(menu);
+            script = play().GetEnumerator();
+        }
+
+        public override bool arrived()
+        {
+            if (!played)
+            {
+                // A dialogue pauses the session: its lines are answered with key 1 first.
+                if (dialogueOpen || answering > 0)
+                {
+                    hold();
+                    answering = (answering + 1) % 6;
+                    if (answering == 1)
+                        ConsoleWalk.keys.Add(Keys.D1);
+                    if (answering == 4)
+                        ConsoleWalk.keys.Remove(Keys.D1);
+                    return false;
+                }
+                played = !script.MoveNext();
+                if (played)
+                    Assert.Equal(logsBefore, logs());
+            }
+            return played && base.arrived();
+        }
+
+        /// <summary>True once the world is entered, as WorldVisit.arrived.</summary>
+        protected static bool inWorld { get { return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3 && PLAYER.currentShip != null; } }
+
+        /// <summary>The stop's play, a step a frame.</summary>
+        protected abstract IEnumerable<string> play();
+
+        protected static bool dialogueOpen { get { return SCREEN_MANAGER.dialogue != null && !SCREEN_MANAGER.dialogue.removeMe; } }
+
+        protected static IEnumerable<string> until(Func<bool> condition, string what)
+        {
+            while (!condition())
+                yield return what;
+        }
+
+        /// <summary>Holds these keys down, and no other this stop holds.</summary>
+        protected void hold(params Keys[] down)
+        {
+            foreach (Keys k in held.Except(down).ToList())
+            {
+                ConsoleWalk.keys.Remove(k);
+                held.Remove(k);
+            }
+            foreach (Keys k in down.Except(held).ToList())
+            {
+                ConsoleWalk.keys.Add(k);
+                held.Add(k);
+            }
+        }
+
+        protected static Keys key(int binding) { return CONFIG.keyBindings[binding].bind; }
+
+        /// <summary>Presses and lets go of a key, as the game reads it once a frame.</summary>
+        protected IEnumerable<string> tap(Keys k)
+        {
+            for (int i = 0; i < 6; i++)
+            {
+                hold(i < 3 ? new[] { k } : new Keys[0]);
+                yield return "tap " + k;
+            }
+        }
+
+        /// <summary>Walks the avatar to a spot of the interior with the movement keys.</summary>
+        protected IEnumerable<string> walkTo(Vector2 target)
+        {
+            while (Vector2.Distance(PLAYER.avatar.position, target) > 4.5f)
+            {
+                Vector2 d = target - PLAYER.avatar.position;
+                var down = new List<Keys>();
+                if (d.X > 3) down.Add(key(2));
+                if (d.X < -3) down.Add(key(1));
+                if (d.Y > 3) down.Add(key(3));
+                if (d.Y < -3) down.Add(key(0));
+                hold(down.ToArray());
+                yield return "walk to " + target;
+            }
+            hold();
+        }
+
+        /// <summary>The walking spot whose top left tile is the module's first tile.</summary>
+        protected static Vector2 standAt(Module module)
+        {
+            MicroCosm cosm = PROCESS_REGISTER.currentCosm;
+            int tile = module.tiles[0].X;
+            return cosm.walkingLocation(tile % cosm.width + tile / cosm.width * (cosm.width - 1));
+        }
+
+        /// <summary>Walks onto a module and uses it with the interact key.</summary>
+        protected IEnumerable<string> use(Module module)
+        {
+            foreach (string s in walkTo(standAt(module))) yield return s;
+            foreach (string s in tap(key(4))) yield return s;
+        }
+
+        /// <summary>Walks onto the pilot console's user node and takes it with the interact key.</summary>
+        protected IEnumerable<string> takeConsole()
+        {
+            ConsoleWalk walk = new ConsoleWalk(0);
+            while (!walk.taken())
+                yield return "to the console";
+            foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is VNavigationRev3, "at the console")) yield return s;
+        }
+
+        /// <summary>Leaves the console (its F key) for the ship's interior.</summary>
+        protected IEnumerable<string> leaveConsole()
+        {
+            foreach (string s in tap(key(29))) yield return s;
+            foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3, "off the console")) yield return s;
+        }
+
+        /// <summary>Walks from a ship into the one docked at it, out through their airlocks.</summary>
+        protected IEnumerable<string> boardThrough(Ship from, Ship to)
+        {
+            DockSpot spot = from.docking.First(d => d.docked != null && d.docked.parent == to);
+            int origin = spot.airlock.tiles[0].X, width = PROCESS_REGISTER.currentCosm.width;
+            // Along the airlock's middle row to its outer edge, where its portal takes the walker.
+            foreach (string s in walkTo(new Vector2(origin % width * 16 + 6, (origin / width + 2) * 16))) yield return s;
+            hold(key(1));
+            foreach (string s in until(() => PLAYER.currentShip == to, "through the airlock")) yield return s;
+            hold();
+        }
+
+        static float wrap(float angle)
+        {
+            while (angle > MathHelper.Pi) angle -= MathHelper.TwoPi;
+            while (angle < -MathHelper.Pi) angle += MathHelper.TwoPi;
+            return angle;
+        }
+
+        static Vector2 forward(float rotation)
+        {
+            return new Vector2((float)Math.Sin(rotation), -(float)Math.Cos(rotation));
+        }
+
+        static float heading(Vector2 direction)
+        {
+            return (float)Math.Atan2(direction.X, -direction.Y);
+        }
+
+        /// <summary>The turn key that brings the ship to a heading, none once it coasts there.</summary>
+        static List<Keys> turnKeys(float toward)
+        {
+            Ship ship = PLAYER.currentShip;
+            float error = wrap(toward - ship.rotationAngle);
+            float coast = ship.rotationVelocity * Math.Abs(ship.rotationVelocity) / (2 * Math.Max(ship.turnRate, 0.01f));
+            if (error - coast > 0.01f)
+                return new List<Keys> { key(2) };
+            if (error - coast < -0.01f)
+                return new List<Keys> { key(1) };
+            return new List<Keys>();
+        }
+
+        /// <summary>
+        /// Flies the ship from its console to a point: turned to it, on the travel drive while
+        /// far, thrust while the drag would not stop the ship before it, until it is there.
+        /// </summary>
+        protected IEnumerable<string> cruise(Func<Vector2> target, float within, Func<bool> stop = null)
+        {
+            Ship ship = PLAYER.currentShip;
+            while ((Vector2.Distance(target(), ship.position) > within || ship.velocity.Length() > 20) && (stop == null || !stop()))
+            {
+                Vector2 to = target() - ship.position;
+                float speed = ship.velocity.Length();
+                bool aligned = Math.Abs(wrap(heading(to) - ship.rotationAngle)) < 0.1f;
+                if ((to.Length() > 8000 && aligned && ship.boostStage == 0) || (to.Length() < 6000 && ship.boostStage > 1))
+                {
+                    foreach (string s in tap(key(15))) yield return s;
+                    continue;
+                }
+                var down = turnKeys(heading(to));
+                if (aligned && to.Length() - speed * speed / 8 > within * 0.8f)
+                    down.Add(key(0));
+                else if (!aligned || to.Length() < within)
+                    down.Add(key(3));
+                hold(down.ToArray());
+                yield return "cruise";
+            }
+            hold();
+        }
+
+        /// <summary>
+        /// Docks the ship at a station's free airlock, in dock mode: turned so the two airlocks face
+        /// each other, its own airlock moved in front of the station's and onto it, and the dock key
+        /// pressed once the game offers the dock.
+        /// </summary>
+        protected IEnumerable<string> dock(Ship other)
+        {
+            Ship ship = PLAYER.currentShip;
+            if (!ship.dockingActive)
+                foreach (string s in tap(key(16))) yield return s;
+            DockSpot mine = ship.docking.First();
+            DockSpot theirs = other.docking.First(d => d.docked == null);
+            while (ship.dockAvailable[1] == null)
+            {
+                float facing = other.rotationAngle + theirs.rotationOffset + MathHelper.Pi - mine.rotationOffset;
+                bool turned = Math.Abs(wrap(facing - ship.rotationAngle)) < 0.1f;
+                Vector2 outward = Vector2.Normalize(theirs.position - other.position);
+                Vector2 gap = theirs.position + outward * (turned ? 0 : 300) - mine.position;
+                float slow = (float)Math.Sqrt(gap.Length() * Math.Max(1, ship.forwardAccel));
+                Vector2 wanted = gap.Length() > 0 ? Vector2.Normalize(gap) * Math.Min(Math.Min(gap.Length() * 0.6f, 60), slow) : Vector2.Zero;
+                Vector2 change = wanted - ship.velocity;
+                var down = turnKeys(facing);
+                float ahead = Vector2.Dot(change, forward(ship.rotationAngle)), right = Vector2.Dot(change, forward(ship.rotationAngle + MathHelper.PiOver2));
+                if (ahead > 1) down.Add(key(0));
+                if (ahead < -1) down.Add(key(3));
+                if (right > 2.5f) down.Add(key(46));
+                if (right < -2.5f) down.Add(key(45));
+                hold(down.ToArray());
+                yield return "dock";
+            }
+            hold(key(18));
+            foreach (string s in until(() => ship.dockedAt != null || ship.docked.Count > 0, "docking")) yield return s;
+            hold();
+        }
+
+        /// <summary>
+        /// Puts the pointer on a spot of the open inventory screen and lets its next update see
+        /// the left button released there after a frame that held it down.
+        /// </summary>
+        protected IEnumerable<string> click(Rectangle region)
+        {
+            Point p = region.Center;
+            Mouse.SetPosition(p.X, p.Y);
+            yield return "point";
+            typeof(ScreenOverlay).GetField("oldMouse", hidden).SetValue(inventory, new MouseState(p.X, p.Y, Mouse.GetState().ScrollWheelValue,
+                ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+            yield return "click";
+            yield return "clicked";
+        }
+
+        protected static CharacterInventory inventory { get { return SCREEN_MANAGER.popupOverlay as CharacterInventory; } }
+
+        protected static T field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, hidden).GetValue(o);
+        }
+
+        /// <summary>Opens a cargo bay of the current station with the interact key.</summary>
+        protected IEnumerable<string> openBay(CargoBay bay)
+        {
+            foreach (string s in use(bay)) yield return s;
+            foreach (string s in until(() => inventory != null && field<Storage>(inventory, "openStorage") == bay.storage, "cargo bay open")) yield return s;
+        }
+
+        /// <summary>Closes the inventory screen with Escape.</summary>
+        protected IEnumerable<string> closeInventory()
+        {
+            foreach (string s in tap(Keys.Escape)) yield return s;
+            foreach (string s in until(() => inventory == null, "inventory closed")) yield return s;
+        }
+
+        /// <summary>Where the player's current ship is docked with the given one, walks aboard it.</summary>
+        protected IEnumerable<string> boardDocked(Func<Ship, bool> which)
+        {
+            Ship here = PLAYER.currentShip;
+            Ship to = here.docked.Concat(here.dockedAt == null ? new Ship[0] : new[] { here.dockedAt }).FirstOrDefault(which);
+            if (to != null)
+                foreach (string s in boardThrough(here, to)) yield return s;
+        }
+    }
+
+    /// <summary>
+    /// "Explore a bit" (FirstFlightQuest): in phase 1, as the second tutorial left the player on
+    /// the home base, Logistics' "Tractor to dock" brings the shuttle to the base; the player
+    /// boards it, flies it to the abandoned asteroid mine near the base, docks, walks aboard to a
+    /// cargo bay and takes its loot with the inventory screen's Take All: the gold ore ends the
+    /// quest.
+    /// </summary>
+    public class E3_AsteroidMineVisit : DerelictVisit
+    {
+        protected override IEnumerable<string> play()
+        {
+            foreach (string s in until(() => inWorld && PLAYER.currentGame.phase == 1, "loading")) yield return s;
+            Assert.Contains(PLAYER.currentGame.activeQuests, q => q is FirstFlightQuest);
+            Station home = (Station)PLAYER.currentShip;
+            Assert.Equal(PLAYER.currentGame.homeBaseId, home.id);
+            Ship shuttle = PLAYER.currentSession.allShips.Values.Where(x => !(x is Station) && x.faction == 2).OrderBy(x => Vector2.Distance(x.position, home.position)).First();
+            if (!home.docked.Contains(shuttle))
+            {
+                // Logistics, from its console: the menu of a ship near the base offers "Tractor to dock".
+                MicroCosm cosm = PROCESS_REGISTER.currentCosm;
+                ScreenAccess logistics = cosm.modules.OfType<ScreenAccess>().First(m => m.screen == "logistics");
+                foreach (string s in use(logistics)) yield return s;
+                foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen.Name == "logistics", "logistics")) yield return s;
+                LogisticsScreenRev3 screen = (LogisticsScreenRev3)SCREEN_MANAGER.ActiveScreen;
+                typeof(LogisticsScreenRev3).GetField("selected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, shuttle);
+                typeof(LogisticsScreenRev3).GetMethod("doRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { "Tractor to dock" });
+                foreach (string s in until(() => home.docked.Contains(shuttle), "tractored")) yield return s;
+                foreach (string s in tap(key(KeyConfig.enterDoor))) yield return s;
+                foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3, "out of logistics")) yield return s;
+            }
+            foreach (string s in boardThrough(home, shuttle)) yield return s;
+            foreach (string s in takeConsole()) yield return s;
+            foreach (string s in tap(key(17))) yield return s;
+            foreach (string s in until(() => shuttle.dockedAt == null && shuttle.docked.Count == 0, "undocked")) yield return s;
+            // The quest picks the station nearest its "start_asteroid" point once the ship is out.
+            FirstFlightQuest quest = PLAYER.currentGame.activeQuests.OfType<FirstFlightQuest>().Single();
+            foreach (string s in until(() => quest.stage >= 3, "quest dialogue")) yield return s;
+            ulong id = (ulong)typeof(FirstFlightQuest).GetField("stationID", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(quest);
+            Station mine = PLAYER.currentSession.stations.OfType<Station>().Single(x => x.id == id);
+            foreach (string s in cruise(() => mine.docking[0].position + Vector2.Normalize(mine.docking[0].position - mine.position) * 800, 300)) yield return s;
+            foreach (string s in dock(mine)) yield return s;
+            foreach (string s in leaveConsole()) yield return s;
+            foreach (string s in boardThrough(shuttle, mine)) yield return s;
+            // Aboard: the quest's dialogue, then a cargo bay's loot taken with Take All.
+            foreach (string s in until(() => quest.stage >= 8, "aboard the mine")) yield return s;
+            CargoBay bay = PROCESS_REGISTER.currentCosm.cargoBays.First(b => b.storage != null && b.storage.countItemByType(InventoryItemType.gold_ore) > 0);
+            foreach (string s in openBay(bay)) yield return s;
+            foreach (string s in click(field<ImageButton>(inventory, "takeAll").region)) yield return s;
+            Assert.True(PLAYER.avatar.countItemOfType(InventoryItemType.gold_ore) > 0, "no gold ore taken");
+            foreach (string s in closeInventory()) yield return s;
+            foreach (string s in until(() => PLAYER.currentGame.completedQuests.Contains("first_flight"), "quest completed")) yield return s;
+            Assert.DoesNotContain(quest, PLAYER.currentGame.activeQuests);
+        }
+    }
+
+    /// <summary>
+    /// "Station parts" (ExploreForVat): in phase 1 the player flies from the mine (where E3 left
+    /// him) toward the home sector's dungeon station until his scan range wakes it and the quest
+    /// points there, docks, walks aboard, takes the vat chip (research 300101) from a cargo bay
+    /// to his inventory; aboard a station with it, the quest ends.
+    /// </summary>
+    public class E4_DerelictStationVisit : DerelictVisit
+    {
+        protected override IEnumerable<string> play()
+        {
+            foreach (string s in until(() => inWorld && PLAYER.currentGame.phase == 1, "loading")) yield return s;
+            ExploreForVat quest = PLAYER.currentGame.activeQuests.OfType<ExploreForVat>().Single();
+            // Aboard the ship docked where the player is, to its pilot console; undocked.
+            if (PLAYER.currentShip is Station)
+                foreach (string s in boardDocked(x => !(x is Station))) yield return s;
+            Ship ship = PLAYER.currentShip;
+            Assert.False(ship is Station);
+            foreach (string s in takeConsole()) yield return s;
+            if (ship.dockedAt != null || ship.docked.Count > 0)
+                foreach (string s in tap(key(17))) yield return s;
+            foreach (string s in until(() => ship.dockedAt == null && ship.docked.Count == 0, "undocked")) yield return s;
+            // East of the mine until the quest's dialogue has named the station.
+            Vector2 east = ship.position + new Vector2(60000, 0);
+            Vector2 arrow = Vector2.Zero;
+            Func<Vector2> target = () => quest.stage >= 3 ? (arrow = (Vector2)typeof(ExploreForVat).GetField("arrowLocation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(quest)) : east;
+            foreach (string s in cruise(target, 300, () => quest.stage > 0)) yield return s;
+            foreach (string s in until(() => quest.stage >= 3, "quest dialogue")) yield return s;
+            target();
+            Station station = PLAYER.currentSession.stations.OfType<Station>().First(x => Vector2.Distance(x.position, arrow) < 1);
+            foreach (string s in cruise(() => station.docking[0].position + Vector2.Normalize(station.docking[0].position - station.position) * 800, 300)) yield return s;
+            foreach (string s in dock(station)) yield return s;
+            foreach (string s in leaveConsole()) yield return s;
+            foreach (string s in boardThrough(ship, station)) yield return s;
+            // The chip, from the bay that holds it: picked up from its slot and put in an empty
+            // slot of the inventory.
+            CargoBay bay = PROCESS_REGISTER.currentCosm.cargoBays.First(b => b.storage != null && b.storage.inventory != null &&
+                b.storage.inventory.Any(i => i is ResearchLoot && ((ResearchLoot)i).lootId == 300101));
+            foreach (string s in openBay(bay)) yield return s;
+            Rectangle chip = bay.storage.boxes.First(r => bay.storage.seeItem(bay.storage.slots[r]) is ResearchLoot && ((ResearchLoot)bay.storage.seeItem(bay.storage.slots[r])).lootId == 300101);
+            foreach (string s in click(chip)) yield return s;
+            var slots = field<Dictionary<Rectangle, int>>(inventory, "slots");
+            Rectangle free = field<List<Rectangle>>(inventory, "boxes").First(r => slots.ContainsKey(r) && PLAYER.avatar.seeItem(slots[r]) == null);
+            foreach (string s in click(free)) yield return s;
+            foreach (string s in closeInventory()) yield return s;
+            foreach (string s in until(() => PLAYER.currentGame.completedQuests.Contains("find_a_vat"), "quest completed")) yield return s;
+            Assert.DoesNotContain(quest, PLAYER.currentGame.activeQuests);
+        }
+    }
+}
