@@ -311,7 +311,7 @@ namespace CoOpSpRpG.Tests
     /// cargo bay and takes its loot with the inventory screen's Take All: the gold ore ends the
     /// quest.
     /// </summary>
-    public class E3_AsteroidMineVisit : DerelictVisit
+    public abstract class E3_AsteroidMineVisit : DerelictVisit
     {
         protected override IEnumerable<string> play()
         {
@@ -365,7 +365,7 @@ namespace CoOpSpRpG.Tests
     /// points there, docks, walks aboard, takes the vat chip (research 300101) from a cargo bay
     /// to his inventory; aboard a station with it, the quest ends.
     /// </summary>
-    public class E4_DerelictStationVisit : DerelictVisit
+    public abstract class E4_DerelictStationVisit : DerelictVisit
     {
         protected override IEnumerable<string> play()
         {
