@@ -273,7 +273,15 @@ namespace CoOpSpRpG.Tests
             yield return "clicked";
         }
 
-        protected static CharacterInventory inventory { get { return SCREEN_MANAGER.popupOverlay as CharacterInventory; } }
+        /// <summary>The inventory screen the interior view holds open, if any.</summary>
+        protected static CharacterInventory inventory
+        {
+            get
+            {
+                ShipNavigationRev3 view = SCREEN_MANAGER.ActiveScreen as ShipNavigationRev3;
+                return view == null ? null : typeof(ShipNavigationRev3).GetField("inventoryOverlay", hidden).GetValue(view) as CharacterInventory;
+            }
+        }
 
         protected static T field<T>(object o, string name)
         {
@@ -283,6 +291,8 @@ namespace CoOpSpRpG.Tests
         /// <summary>Opens a cargo bay of the current station with the interact key.</summary>
         protected IEnumerable<string> openBay(CargoBay bay)
         {
+            // Out of the airlock along its row first, then along the floor to the bay.
+            foreach (string s in walkTo(new Vector2(standAt(bay).X, PLAYER.avatar.position.Y))) yield return s;
             foreach (string s in use(bay)) yield return s;
             foreach (string s in until(() => inventory != null && field<Storage>(inventory, "openStorage") == bay.storage, "cargo bay open")) yield return s;
         }
@@ -300,7 +310,12 @@ namespace CoOpSpRpG.Tests
             Ship here = PLAYER.currentShip;
             Ship to = here.docked.Concat(here.dockedAt == null ? new Ship[0] : new[] { here.dockedAt }).FirstOrDefault(which);
             if (to != null)
+            {
+                // To the airlock's middle row first, then along it.
+                DockSpot spot = here.docking.First(d => d.docked != null && d.docked.parent == to);
+                foreach (string s in walkTo(new Vector2(PLAYER.avatar.position.X, (spot.airlock.tiles[0].X / PROCESS_REGISTER.currentCosm.width + 2) * 16))) yield return s;
                 foreach (string s in boardThrough(here, to)) yield return s;
+            }
         }
     }
 
@@ -311,7 +326,7 @@ namespace CoOpSpRpG.Tests
     /// cargo bay and takes its loot with the inventory screen's Take All: the gold ore ends the
     /// quest.
     /// </summary>
-    public abstract class E3_AsteroidMineVisit : DerelictVisit
+    public class E3_AsteroidMineVisit : DerelictVisit
     {
         protected override IEnumerable<string> play()
         {
@@ -319,7 +334,8 @@ namespace CoOpSpRpG.Tests
             Assert.Contains(PLAYER.currentGame.activeQuests, q => q is FirstFlightQuest);
             Station home = (Station)PLAYER.currentShip;
             Assert.Equal(PLAYER.currentGame.homeBaseId, home.id);
-            Ship shuttle = PLAYER.currentSession.allShips.Values.Where(x => !(x is Station) && x.faction == 2).OrderBy(x => Vector2.Distance(x.position, home.position)).First();
+            // The shuttle B7 flew: the ship nearest the base (the first tutorial's ship lies farther out).
+            Ship shuttle = PLAYER.currentSession.allShips.Values.Where(x => !(x is Station)).OrderBy(x => Vector2.Distance(x.position, home.position)).First();
             if (!home.docked.Contains(shuttle))
             {
                 // Logistics, from its console: the menu of a ship near the base offers "Tractor to dock".
@@ -397,11 +413,8 @@ namespace CoOpSpRpG.Tests
             CargoBay bay = PROCESS_REGISTER.currentCosm.cargoBays.First(b => b.storage != null && b.storage.inventory != null &&
                 b.storage.inventory.Any(i => i is ResearchLoot && ((ResearchLoot)i).lootId == 300101));
             foreach (string s in openBay(bay)) yield return s;
-            Rectangle chip = bay.storage.boxes.First(r => bay.storage.seeItem(bay.storage.slots[r]) is ResearchLoot && ((ResearchLoot)bay.storage.seeItem(bay.storage.slots[r])).lootId == 300101);
-            foreach (string s in click(chip)) yield return s;
-            var slots = field<Dictionary<Rectangle, int>>(inventory, "slots");
-            Rectangle free = field<List<Rectangle>>(inventory, "boxes").First(r => slots.ContainsKey(r) && PLAYER.avatar.seeItem(slots[r]) == null);
-            foreach (string s in click(free)) yield return s;
+            foreach (string s in click(field<ImageButton>(inventory, "takeAll").region)) yield return s;
+            Assert.Contains(PLAYER.avatar.inventory, i => i is ResearchLoot && ((ResearchLoot)i).lootId == 300101);
             foreach (string s in closeInventory()) yield return s;
             foreach (string s in until(() => PLAYER.currentGame.completedQuests.Contains("find_a_vat"), "quest completed")) yield return s;
             Assert.DoesNotContain(quest, PLAYER.currentGame.activeQuests);
