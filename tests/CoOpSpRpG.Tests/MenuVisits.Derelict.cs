@@ -381,6 +381,8 @@ namespace CoOpSpRpG.Tests
     /// points there, docks, walks aboard, takes the vat chip (research 300101) from a cargo bay
     /// to his inventory; aboard a station with it, the quest ends.
     /// </summary>
+    // Held out of the tour (abstract) for now: it flies, wakes the dungeon, is pointed there and
+    // docks, but aboard, the station's monsters kill the avatar on its way to the cargo bay.
     public abstract class E4_DerelictStationVisit : DerelictVisit
     {
         protected override IEnumerable<string> play()
