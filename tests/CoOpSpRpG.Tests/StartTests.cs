@@ -90,7 +90,9 @@ namespace CoOpSpRpG.Tests
                             Game.Exit();
                         }
                     }
-                    else if (--framesLeft == 0)
+                    // A way back asked for while the game's own screen change waits would be
+                    // dropped (goto_screen keeps the first request): it waits for that change.
+                    else if (--framesLeft <= 0 && !(bool)typeof(SCREEN_MANAGER).GetField("goToScreen", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
                     {
                         // Game1 logs a screen's exception and sends it back to the menu.
                         if (!visit.arrived())
@@ -149,7 +151,7 @@ namespace CoOpSpRpG.Tests
             }
             Assert.False(watcher.timedOut, "no main menu within two minutes: " + SCREEN_MANAGER.ActiveScreen);
             Assert.NotNull(watcher.menuAfter);
-            Assert.Null(watcher.failure);
+            Assert.True(watcher.failure == null, watcher.failure);
             Assert.True(SCREEN_MANAGER.exitRequested);
             // A quest's own failures are logged apart ("Quest update"): the first tutorial's setup
             // finds the start ship's consoles.
