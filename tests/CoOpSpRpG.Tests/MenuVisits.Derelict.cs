@@ -161,7 +161,9 @@ namespace CoOpSpRpG.Tests
             // Along the airlock's middle row to its outer edge, where its portal takes the walker.
             foreach (string s in walkTo(new Vector2(origin % width * 16 + 6, (origin / width + 2) * 16))) yield return s;
             hold(key(1));
-            foreach (string s in until(() => PLAYER.currentShip == to, "through the airlock")) yield return s;
+            // Aboard once the other interior has placed the avatar at its airlock's entry: until
+            // then its position is still the one it had in the ship it left.
+            foreach (string s in until(() => PLAYER.currentShip == to && PLAYER.avatar.currentCosm == to.cosm, "through the airlock")) yield return s;
             hold();
         }
 
@@ -381,8 +383,9 @@ namespace CoOpSpRpG.Tests
     /// points there, docks, walks aboard, takes the vat chip (research 300101) from a cargo bay
     /// to his inventory; aboard a station with it, the quest ends.
     /// </summary>
-    // Held out of the tour (abstract) for now: it flies, wakes the dungeon, is pointed there and
-    // docks, but aboard, the station's monsters kill the avatar on its way to the cargo bay.
+    // Held out of the tour (abstract) for now: it flies, wakes the dungeon, is pointed there,
+    // docks, walks aboard to the chip's cargo bay (the monsters there did not attack) and presses
+    // Take All, but the chip does not reach the avatar's inventory (full after E3's loot?).
     public abstract class E4_DerelictStationVisit : DerelictVisit
     {
         protected override IEnumerable<string> play()
@@ -410,8 +413,7 @@ namespace CoOpSpRpG.Tests
             foreach (string s in dock(station)) yield return s;
             foreach (string s in leaveConsole()) yield return s;
             foreach (string s in boardThrough(ship, station)) yield return s;
-            // The chip, from the bay that holds it: picked up from its slot and put in an empty
-            // slot of the inventory.
+            // The chip, from the bay that holds it, with the inventory screen's Take All.
             CargoBay bay = PROCESS_REGISTER.currentCosm.cargoBays.First(b => b.storage != null && b.storage.inventory != null &&
                 b.storage.inventory.Any(i => i is ResearchLoot && ((ResearchLoot)i).lootId == 300101));
             foreach (string s in openBay(bay)) yield return s;
