@@ -90,9 +90,7 @@ namespace CoOpSpRpG.Tests
                             Game.Exit();
                         }
                     }
-                    // A way back asked for while the game's own screen change waits would be
-                    // dropped (goto_screen keeps the first request): it waits for that change.
-                    else if (--framesLeft <= 0 && !(bool)typeof(SCREEN_MANAGER).GetField("goToScreen", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+                    else if (--framesLeft == 0)
                     {
                         // Game1 logs a screen's exception and sends it back to the menu.
                         if (!visit.arrived())
