@@ -64,6 +64,8 @@ namespace CoOpSpRpG.Tests
             return played && base.arrived();
         }
 
+        public override string ToString() { return base.ToString() + " at " + (script == null ? "" : script.Current); }
+
         /// <summary>True once the world is entered, as WorldVisit.arrived.</summary>
         protected static bool inWorld { get { return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3 && PLAYER.currentShip != null; } }
 
@@ -383,10 +385,7 @@ namespace CoOpSpRpG.Tests
     /// points there, docks, walks aboard, takes the vat chip (research 300101) from a cargo bay
     /// to his inventory; aboard a station with it, the quest ends.
     /// </summary>
-    // Held out of the tour (abstract) for now: it flies, wakes the dungeon, is pointed there,
-    // docks, walks aboard to the chip's cargo bay (the monsters there did not attack) and presses
-    // Take All, but the chip does not reach the avatar's inventory (full after E3's loot?).
-    public abstract class E4_DerelictStationVisit : DerelictVisit
+    public class E4_DerelictStationVisit : DerelictVisit
     {
         protected override IEnumerable<string> play()
         {
@@ -413,15 +412,23 @@ namespace CoOpSpRpG.Tests
             foreach (string s in dock(station)) yield return s;
             foreach (string s in leaveConsole()) yield return s;
             foreach (string s in boardThrough(ship, station)) yield return s;
-            // The chip, from the bay that holds it, with the inventory screen's Take All.
+            // The chip, from the bay that holds it: a click on its slot picks it up, one on a free
+            // slot of the avatar's puts it there (Take All would fill the avatar's free slots with
+            // the bay's other loot first).
             CargoBay bay = PROCESS_REGISTER.currentCosm.cargoBays.First(b => b.storage != null && b.storage.inventory != null &&
                 b.storage.inventory.Any(i => i is ResearchLoot && ((ResearchLoot)i).lootId == 300101));
             foreach (string s in openBay(bay)) yield return s;
-            foreach (string s in click(field<ImageButton>(inventory, "takeAll").region)) yield return s;
-            Assert.Contains(PLAYER.avatar.inventory, i => i is ResearchLoot && ((ResearchLoot)i).lootId == 300101);
-            foreach (string s in closeInventory()) yield return s;
+            int chip = Array.FindIndex(bay.storage.inventory, i => i is ResearchLoot && ((ResearchLoot)i).lootId == 300101);
+            int free = Array.IndexOf(PLAYER.avatar.inventory, null);
+            foreach (string s in click(bay.storage.slots.First(p => p.Value == chip).Key)) yield return s;
+            foreach (string s in click(field<Dictionary<Rectangle, int>>(inventory, "slots").First(p => p.Value == free).Key)) yield return s;
+            // Aboard a station with the chip, the quest's closing dialogue plays; then it takes the
+            // chip from the avatar into research.
             foreach (string s in until(() => PLAYER.currentGame.completedQuests.Contains("find_a_vat"), "quest completed")) yield return s;
             Assert.DoesNotContain(quest, PLAYER.currentGame.activeQuests);
+            Assert.True(CHARACTER_DATA.hasResearchExclusion(300101), "the chip's research is not granted");
+            Assert.Null(PLAYER.avatar.inventory[free]);
+            foreach (string s in closeInventory()) yield return s;
         }
     }
 }

@@ -32,6 +32,9 @@ namespace CoOpSpRpG.Tests
         /// <summary>Goes back to the main menu.</summary>
         public virtual void back() { SCREEN_MANAGER.goto_screen("menu"); }
 
+        /// <summary>The stop's name, and where it stands in its play if it tells.</summary>
+        public override string ToString() { return GetType().Name; }
+
         /// <summary>Calls one of the menu's private button actions, as its button does.</summary>
         protected static void press(RootMenuRev2 menu, string action)
         {
@@ -86,7 +89,7 @@ namespace CoOpSpRpG.Tests
                         visitArrived = visit.arrived();
                         if (!visitArrived && clock.Elapsed - visitStarted > visit.timeout)
                         {
-                            failure = visit.GetType().Name + " did not arrive: " + SCREEN_MANAGER.ActiveScreen;
+                            failure = visit + " did not arrive: " + SCREEN_MANAGER.ActiveScreen;
                             Game.Exit();
                         }
                     }
