@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static CoOpSpRpG.Tests.B7_SecondTutorialVisit;
 
 namespace CoOpSpRpG.Tests
 {
@@ -28,12 +28,6 @@ namespace CoOpSpRpG.Tests
         protected override string world { get { return "tourtutorial"; } }
 
         public override TimeSpan timeout { get { return TimeSpan.FromMinutes(8); } }
-
-        static string[] logs()
-        {
-            string folder = Path.Combine(AppContext.BaseDirectory, "logs");
-            return Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
-        }
 
         public override void open(RootMenuRev2 menu)
         {
@@ -71,14 +65,6 @@ namespace CoOpSpRpG.Tests
 
         /// <summary>The stop's play, a step a frame.</summary>
         protected abstract IEnumerable<string> play();
-
-        protected static bool dialogueOpen { get { return SCREEN_MANAGER.dialogue != null && !SCREEN_MANAGER.dialogue.removeMe; } }
-
-        protected static IEnumerable<string> until(Func<bool> condition, string what)
-        {
-            while (!condition())
-                yield return what;
-        }
 
         /// <summary>Holds these keys down, and no other this stop holds.</summary>
         protected void hold(params Keys[] down)
@@ -169,36 +155,6 @@ namespace CoOpSpRpG.Tests
             hold();
         }
 
-        static float wrap(float angle)
-        {
-            while (angle > MathHelper.Pi) angle -= MathHelper.TwoPi;
-            while (angle < -MathHelper.Pi) angle += MathHelper.TwoPi;
-            return angle;
-        }
-
-        static Vector2 forward(float rotation)
-        {
-            return new Vector2((float)Math.Sin(rotation), -(float)Math.Cos(rotation));
-        }
-
-        static float heading(Vector2 direction)
-        {
-            return (float)Math.Atan2(direction.X, -direction.Y);
-        }
-
-        /// <summary>The turn key that brings the ship to a heading, none once it coasts there.</summary>
-        static List<Keys> turnKeys(float toward)
-        {
-            Ship ship = PLAYER.currentShip;
-            float error = wrap(toward - ship.rotationAngle);
-            float coast = ship.rotationVelocity * Math.Abs(ship.rotationVelocity) / (2 * Math.Max(ship.turnRate, 0.01f));
-            if (error - coast > 0.01f)
-                return new List<Keys> { key(2) };
-            if (error - coast < -0.01f)
-                return new List<Keys> { key(1) };
-            return new List<Keys>();
-        }
-
         /// <summary>
         /// Flies the ship from its console to a point: turned to it, on the travel drive while
         /// far, thrust while the drag would not stop the ship before it, until it is there.
@@ -216,7 +172,7 @@ namespace CoOpSpRpG.Tests
                     foreach (string s in tap(key(15))) yield return s;
                     continue;
                 }
-                var down = turnKeys(heading(to));
+                var down = turnKeys(heading(to)).ToList();
                 if (aligned && to.Length() - speed * speed / 8 > within * 0.8f)
                     down.Add(key(0));
                 else if (!aligned || to.Length() < within)
@@ -248,7 +204,7 @@ namespace CoOpSpRpG.Tests
                 float slow = (float)Math.Sqrt(gap.Length() * Math.Max(1, ship.forwardAccel));
                 Vector2 wanted = gap.Length() > 0 ? Vector2.Normalize(gap) * Math.Min(Math.Min(gap.Length() * 0.6f, 60), slow) : Vector2.Zero;
                 Vector2 change = wanted - ship.velocity;
-                var down = turnKeys(facing);
+                var down = turnKeys(facing).ToList();
                 float ahead = Vector2.Dot(change, forward(ship.rotationAngle)), right = Vector2.Dot(change, forward(ship.rotationAngle + MathHelper.PiOver2));
                 if (ahead > 1) down.Add(key(0));
                 if (ahead < -1) down.Add(key(3));

@@ -265,7 +265,7 @@ namespace CoOpSpRpG.Tests
             hold();
         }
 
-        static float wrap(float angle)
+        internal static float wrap(float angle)
         {
             while (angle > MathHelper.Pi)
                 angle -= MathHelper.TwoPi;
@@ -275,18 +275,18 @@ namespace CoOpSpRpG.Tests
         }
 
         /// <summary>The direction a ship at this rotation faces (Ship.updateMovement's forward).</summary>
-        static Vector2 forward(float rotation)
+        internal static Vector2 forward(float rotation)
         {
             return new Vector2((float)Math.Sin(rotation), -(float)Math.Cos(rotation));
         }
 
-        static float heading(Vector2 direction)
+        internal static float heading(Vector2 direction)
         {
             return (float)Math.Atan2(direction.X, -direction.Y);
         }
 
         /// <summary>The turn key that brings the ship to this heading, or none once it coasts there.</summary>
-        static Keys[] turnKeys(float toward)
+        internal static Keys[] turnKeys(float toward)
         {
             Ship ship = PLAYER.currentShip;
             float error = wrap(toward - ship.rotationAngle);
