@@ -17,31 +17,11 @@ namespace CoOpSpRpG.Tests
     /// keys, and leaves the bar by its LEAVE button: "Return for conversation" (ComeTalkToMe) is
     /// completed, no log written. The pause menu's Exit saves the world.
     /// </summary>
-    public class E1_BarVisit : B4_LoadSavedWorldVisit
+    public class E1_BarVisit : TutorialWorldVisit
     {
         const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
-        IEnumerator<string> script;
-        bool played;
-        string[] logsBefore;
 
         public override TimeSpan timeout { get { return TimeSpan.FromMinutes(3); } }
-
-        protected override string world { get { return "tourtutorial"; } }
-
-        public override void open(RootMenuRev2 menu)
-        {
-            logsBefore = B7_SecondTutorialVisit.logs();
-            base.open(menu);
-            script = play().GetEnumerator();
-        }
-
-        /// <summary>Plays a frame's worth of the visit; arrived once it has ended.</summary>
-        public override bool arrived()
-        {
-            if (!played)
-                played = !script.MoveNext();
-            return played && base.arrived();
-        }
 
         static bool barOpen
         {
@@ -60,7 +40,7 @@ namespace CoOpSpRpG.Tests
                 new MouseState(p.X, p.Y, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
         }
 
-        IEnumerable<string> play()
+        protected override IEnumerable<string> play()
         {
             foreach (string s in B7_SecondTutorialVisit.until(() => base.arrived() && PLAYER.currentGame != null, "loading")) yield return s;
             Assert.Equal(1, PLAYER.currentGame.phase);

@@ -137,4 +137,41 @@ namespace CoOpSpRpG.Tests
             call("loadGame");
         }
     }
+
+    /// <summary>
+    /// A stop that loads the world the second tutorial's stop saved in phase 1 and plays there with
+    /// the game's keys and screens, a step a frame; the pause menu's Exit saves the world.
+    /// </summary>
+    public abstract class TutorialWorldVisit : B4_LoadSavedWorldVisit
+    {
+        IEnumerator<string> script;
+        bool played;
+        /// <summary>The logs there were when the stop opened.</summary>
+        protected string[] logsBefore;
+
+        protected override string world { get { return "tourtutorial"; } }
+
+        public override void open(RootMenuRev2 menu)
+        {
+            logsBefore = B7_SecondTutorialVisit.logs();
+            base.open(menu);
+            script = play().GetEnumerator();
+        }
+
+        /// <summary>Plays a frame's worth of the stop; arrived once it has ended.</summary>
+        public override bool arrived()
+        {
+            if (!played && !waiting())
+                played = !script.MoveNext();
+            return played && base.arrived();
+        }
+
+        /// <summary>True while the stop lets a frame pass without a step of its play.</summary>
+        protected virtual bool waiting() { return false; }
+
+        /// <summary>The stop's play, a step a frame.</summary>
+        protected abstract IEnumerable<string> play();
+
+        public override string ToString() { return base.ToString() + " at " + (script == null ? "" : script.Current); }
+    }
 }

@@ -12,59 +12,33 @@ namespace CoOpSpRpG.Tests
     // Stops of the start test's tour (StartTests.cs): phase 1's derelict stations of the home sector.
 
     /// <summary>
-    /// A stop that loads the world the second tutorial's stop saved in phase 1 and plays a quest
-    /// with the game's keys and screens, a frame at a time; its dialogues are answered with the
-    /// number keys. The pause menu's Exit saves the world for the next stop.
+    /// A stop that plays a quest in the world the second tutorial's stop saved in phase 1; its
+    /// dialogues are answered with the number keys.
     /// </summary>
-    public abstract class DerelictVisit : B4_LoadSavedWorldVisit
+    public abstract class DerelictVisit : TutorialWorldVisit
     {
         const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-        IEnumerator<string> script;
-        bool played;
-        string[] logsBefore;
         int answering;
         readonly List<Keys> held = new List<Keys>();
 
-        protected override string world { get { return "tourtutorial"; } }
-
         public override TimeSpan timeout { get { return TimeSpan.FromMinutes(8); } }
 
-        public override void open(RootMenuRev2 menu)
+        /// <summary>A dialogue pauses the session: its lines are answered with key 1 first.</summary>
+        protected override bool waiting()
         {
-            logsBefore = logs();
-            base.open(menu);
-            script = play().GetEnumerator();
+            if (!dialogueOpen && answering == 0)
+                return false;
+            hold();
+            answering = (answering + 1) % 6;
+            if (answering == 1)
+                ConsoleWalk.keys.Add(Keys.D1);
+            if (answering == 4)
+                ConsoleWalk.keys.Remove(Keys.D1);
+            return true;
         }
-
-        public override bool arrived()
-        {
-            if (!played)
-            {
-                // A dialogue pauses the session: its lines are answered with key 1 first.
-                if (dialogueOpen || answering > 0)
-                {
-                    hold();
-                    answering = (answering + 1) % 6;
-                    if (answering == 1)
-                        ConsoleWalk.keys.Add(Keys.D1);
-                    if (answering == 4)
-                        ConsoleWalk.keys.Remove(Keys.D1);
-                    return false;
-                }
-                played = !script.MoveNext();
-                if (played)
-                    Assert.Equal(logsBefore, logs());
-            }
-            return played && base.arrived();
-        }
-
-        public override string ToString() { return base.ToString() + " at " + (script == null ? "" : script.Current); }
 
         /// <summary>True once the world is entered, as WorldVisit.arrived.</summary>
         protected static bool inWorld { get { return SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3 && PLAYER.currentShip != null; } }
-
-        /// <summary>The stop's play, a step a frame.</summary>
-        protected abstract IEnumerable<string> play();
 
         /// <summary>Holds these keys down, and no other this stop holds.</summary>
         protected void hold(params Keys[] down)
@@ -332,6 +306,7 @@ namespace CoOpSpRpG.Tests
             foreach (string s in closeInventory()) yield return s;
             foreach (string s in until(() => PLAYER.currentGame.completedQuests.Contains("first_flight"), "quest completed")) yield return s;
             Assert.DoesNotContain(quest, PLAYER.currentGame.activeQuests);
+            Assert.Equal(logsBefore, logs());
         }
     }
 
@@ -385,6 +360,7 @@ namespace CoOpSpRpG.Tests
             Assert.True(CHARACTER_DATA.hasResearchExclusion(300101), "the chip's research is not granted");
             Assert.Null(PLAYER.avatar.inventory[free]);
             foreach (string s in closeInventory()) yield return s;
+            Assert.Equal(logsBefore, logs());
         }
     }
 }

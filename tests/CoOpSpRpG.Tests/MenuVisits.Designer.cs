@@ -21,34 +21,14 @@ namespace CoOpSpRpG.Tests
     /// stored bottom art changes. The designer's Exit goes back to Logistics, and the door key out
     /// to the base, where the pause menu's Exit saves the world.
     /// </summary>
-    public class E2_ShipDesignerVisit : B4_LoadSavedWorldVisit
+    public class E2_ShipDesignerVisit : TutorialWorldVisit
     {
         const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
         const string design = "Tour Design";
-        IEnumerator<string> script;
-        bool played;
-        string[] logsBefore;
-
-        protected override string world { get { return "tourtutorial"; } }
 
         public override TimeSpan timeout { get { return TimeSpan.FromMinutes(3); } }
 
-        public override void open(RootMenuRev2 menu)
-        {
-            logsBefore = logs();
-            base.open(menu);
-            script = play().GetEnumerator();
-        }
-
-        /// <summary>Plays a frame's worth of the stop; arrived once it is back on the base.</summary>
-        public override bool arrived()
-        {
-            if (!played)
-                played = !script.MoveNext();
-            return played && base.arrived();
-        }
-
-        IEnumerable<string> play()
+        protected override IEnumerable<string> play()
         {
             foreach (string s in until(() => base.arrived(), "loading")) yield return s;
             Assert.Equal(PLAYER.currentGame.homeBaseId, PLAYER.currentShip.id);
