@@ -14,7 +14,8 @@ namespace CoOpSpRpG.Tests
     /// Load World opens the world the second tutorial's stop saved in phase 1, the player on the
     /// home base. He walks to its tavern with the movement keys and takes it with the interact key;
     /// in the bar screen he clicks One's talk button and answers his conversation with the number
-    /// keys, and leaves the bar by its LEAVE button: "Return for conversation" (ComeTalkToMe) is
+    /// keys, talks to the robot barkeep by his talk button (a drink ordered leads back to his
+    /// greeting), and leaves the bar by its LEAVE button: "Return for conversation" (ComeTalkToMe) is
     /// completed, no log written. The pause menu's Exit saves the world.
     /// </summary>
     public class E1_BarVisit : TutorialWorldVisit
@@ -62,6 +63,18 @@ namespace CoOpSpRpG.Tests
             foreach (string s in B7_SecondTutorialVisit.until(() => B7_SecondTutorialVisit.dialogueOpen, "One's conversation")) yield return s;
             foreach (string s in B7_SecondTutorialVisit.answer()) yield return s;
             foreach (string s in B7_SecondTutorialVisit.until(() => typeof(BarScreen).GetField("activeConvo", hidden).GetValue(bar) == null, "conversation ends")) yield return s;
+            // The barkeep's talk button: "Yes", the first drink, his reply's first line, which is
+            // thanked and loops back to his greeting, then "No" ends his conversation.
+            click((Rectangle)typeof(BarAgentDrawer).GetField("talkCollide", hidden).GetValue(agents.Single(a => a.agent is RobotBarkeep)));
+            foreach (string s in B7_SecondTutorialVisit.until(() => B7_SecondTutorialVisit.dialogueOpen, "barkeep's conversation")) yield return s;
+            Func<string> line = () => ((DialogueTree)typeof(DialogueSelectRev2).GetField("tree", hidden).GetValue(SCREEN_MANAGER.dialogue)).text;
+            for (int i = 0; i < 3; i++)
+                foreach (string s in B7_SecondTutorialVisit.tap(Keys.D1)) yield return s;
+            Assert.Equal("THANK YOU FRIEND", line());
+            foreach (string s in B7_SecondTutorialVisit.tap(Keys.D1)) yield return s;
+            Assert.Equal("WOULD YOU LIKE A DRINK?", line());
+            foreach (string s in B7_SecondTutorialVisit.answer("No")) yield return s;
+            foreach (string s in B7_SecondTutorialVisit.until(() => typeof(BarScreen).GetField("activeConvo", hidden).GetValue(bar) == null, "barkeep's conversation ends")) yield return s;
             click(((Clickable)typeof(BarScreen).GetField("close", hidden).GetValue(bar)).region);
             foreach (string s in B7_SecondTutorialVisit.until(() => !barOpen, "leave the bar")) yield return s;
             // The quest is tested while the session runs, which the bar paused.
