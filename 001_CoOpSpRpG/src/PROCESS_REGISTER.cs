@@ -179,7 +179,7 @@ namespace CoOpSpRpG
                     break;
                 case GameState.paused:
                     initStuff();
-                    if (transition != null)
+                    if (transition != null || toMurder.Count > 0)
                     {
                         pauseTransitionCheck();
                     }
@@ -634,6 +634,7 @@ namespace CoOpSpRpG
                     }
                     all.Remove(curr);
                     murderCompleted.Enqueue(curr);
+                    toMurder.Remove(curr);
 
                 }
                 else if (curr == transition)
@@ -687,6 +688,7 @@ namespace CoOpSpRpG
                     }
                     all.Remove(curr);
                     murderCompleted.Enqueue(curr);
+                    toMurder.Remove(curr);
 
                 }else if (curr == transition)
                 {

@@ -217,5 +217,30 @@ namespace CoOpSpRpG.Tests
                 CONFIG.rendering = true;
             }
         }
+
+        /// <summary>
+        /// On the way to the main menu the world's database stores every ship and waits until the
+        /// game has taken each ship's cosm out; with the game paused (a dialogue open) the cosm
+        /// is still handed back, so the save ends.
+        /// </summary>
+        [Fact]
+        public void APausedGameHandsBackACosmTheDatabaseTakesOut()
+        {
+            MicroCosm cosm = GunShip().cosm;
+            PROCESS_REGISTER.pause();
+            try
+            {
+                PROCESS_REGISTER.initQueue.Enqueue(cosm);
+                PROCESS_REGISTER.update(0);
+                PROCESS_REGISTER.murderRequested.Enqueue(cosm);
+                PROCESS_REGISTER.update(0);
+                Assert.True(PROCESS_REGISTER.murderCompleted.TryDequeue(out MicroCosm done));
+                Assert.Same(cosm, done);
+            }
+            finally
+            {
+                PROCESS_REGISTER.stop();
+            }
+        }
     }
 }
