@@ -182,6 +182,8 @@ namespace CoOpSpRpG
                     if (transition != null || toMurder.Count > 0)
                     {
                         pauseTransitionCheck();
+                        if (syncSafe())
+                            finishMurders();
                     }
                     break;
                 // Saving drains every queue and every registered cosm through saveDataShutdown,
@@ -855,6 +857,16 @@ namespace CoOpSpRpG
                     }
                 }
             }
+            finishMurders();
+        }
+
+        /// <summary>
+        /// Hands back every cosm still marked for removal, saving those that are registered. The
+        /// paused state uses it too, once no worker holds a cosm, for what no queue holds (the
+        /// player's own cosm).
+        /// </summary>
+        static void finishMurders()
+        {
             //moved down here to prevent the cosm being immediately dead, we need the first update to finish before handling this
             foreach (var z in toMurder)
             {

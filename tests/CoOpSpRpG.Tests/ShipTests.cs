@@ -220,22 +220,25 @@ namespace CoOpSpRpG.Tests
 
         /// <summary>
         /// On the way to the main menu the world's database stores every ship and waits until the
-        /// game has taken each ship's cosm out; with the game paused (a dialogue open) the cosm
-        /// is still handed back, so the save ends.
+        /// game has taken each ship's cosm out; with the game paused (a dialogue open) a waiting
+        /// cosm and one no queue holds (the player's own) are still handed back, so the save ends.
         /// </summary>
         [Fact]
-        public void APausedGameHandsBackACosmTheDatabaseTakesOut()
+        public void APausedGameHandsBackTheCosmsTheDatabaseTakesOut()
         {
-            MicroCosm cosm = GunShip().cosm;
+            MicroCosm cosm = GunShip().cosm, own = GunShip().cosm;
             PROCESS_REGISTER.pause();
             try
             {
                 PROCESS_REGISTER.initQueue.Enqueue(cosm);
                 PROCESS_REGISTER.update(0);
                 PROCESS_REGISTER.murderRequested.Enqueue(cosm);
+                PROCESS_REGISTER.murderRequested.Enqueue(own);
                 PROCESS_REGISTER.update(0);
                 Assert.True(PROCESS_REGISTER.murderCompleted.TryDequeue(out MicroCosm done));
                 Assert.Same(cosm, done);
+                Assert.True(PROCESS_REGISTER.murderCompleted.TryDequeue(out done));
+                Assert.Same(own, done);
             }
             finally
             {
