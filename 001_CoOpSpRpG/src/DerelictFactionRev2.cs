@@ -970,9 +970,21 @@ namespace CoOpSpRpG
         {
             updateMiningReturn(elapsed);
             updateFlotillas();
+            registerGeneratedDungeons();
+            updateGatePatrols();
+            
+            triggerSessionDungeons();
+            updateDungeons(elapsed);
+        }
+
+        /// <summary>
+        /// generatedDungeons is concurrent, so stations can be generated off the update thread.
+        /// Each dungeon is moved into the single-threaded structures only here, from the update
+        /// and, for a sector generated while the session is paused, from the save.
+        /// </summary>
+        void registerGeneratedDungeons()
+        {
             Dungeon d;
-            // generatedDungeons is concurrent, so stations can be generated off the update thread.
-            // Each dungeon is moved into the single-threaded structures only here.
             while(generatedDungeons.TryDequeue(out d))
             {
                 if (dungeons == null)
@@ -989,10 +1001,6 @@ namespace CoOpSpRpG
                 allDungeons.Add(d);
                 dungeonQueue.Enqueue(d);
             }
-            updateGatePatrols();
-            
-            triggerSessionDungeons();
-            updateDungeons(elapsed);
         }
 
         /// <summary>
@@ -2054,6 +2062,9 @@ namespace CoOpSpRpG
             w.Write((UInt32)BinarySaveDataType.derelict_faction_specific);
             w.Write((UInt32)BinarySaveDataType.derelict_faction_second_draft);
             w.Write(initialized);
+            // Factions don't update while the session is paused (a dialogue open), so a dungeon
+            // generated then would still be queued, and not saved.
+            registerGeneratedDungeons();
             w.Write(dungeons!=null);
             if(dungeons!=null)
             {

@@ -24,7 +24,7 @@ namespace CoOpSpRpG.Tests
 
         public override TimeSpan timeout { get { return TimeSpan.FromMinutes(3); } }
 
-        static bool barOpen
+        internal static bool barOpen
         {
             get { return ((IEnumerable<Screen>)typeof(SCREEN_MANAGER).GetField("overlays", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Contains(SCREEN_MANAGER.get_screen("bar")); }
         }
@@ -33,7 +33,7 @@ namespace CoOpSpRpG.Tests
         /// Puts the pointer on a spot of the bar screen and lets its next update see the left
         /// button released there after a frame that held it down.
         /// </summary>
-        static void click(Rectangle region)
+        internal static void click(Rectangle region)
         {
             Point p = region.Center;
             Mouse.SetPosition(p.X, p.Y);

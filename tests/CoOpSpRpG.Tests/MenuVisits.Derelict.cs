@@ -115,6 +115,26 @@ namespace CoOpSpRpG.Tests
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3, "off the console")) yield return s;
         }
 
+        /// <summary>
+        /// Brings a ship near the home base to its dock, unless it is docked there: Logistics, from
+        /// its console, where the menu of a ship near the base offers "Tractor to dock".
+        /// </summary>
+        protected IEnumerable<string> tractorToDock(Station home, Ship ship)
+        {
+            if (home.docked.Contains(ship))
+                yield break;
+            MicroCosm cosm = PROCESS_REGISTER.currentCosm;
+            ScreenAccess logistics = cosm.modules.OfType<ScreenAccess>().First(m => m.screen == "logistics");
+            foreach (string s in use(logistics)) yield return s;
+            foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen.Name == "logistics", "logistics")) yield return s;
+            LogisticsScreenRev3 screen = (LogisticsScreenRev3)SCREEN_MANAGER.ActiveScreen;
+            typeof(LogisticsScreenRev3).GetField("selected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, ship);
+            typeof(LogisticsScreenRev3).GetMethod("doRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { "Tractor to dock" });
+            foreach (string s in until(() => home.docked.Contains(ship), "tractored")) yield return s;
+            foreach (string s in tap(key(KeyConfig.enterDoor))) yield return s;
+            foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3, "out of logistics")) yield return s;
+        }
+
         /// <summary>Walks from a ship into the one docked at it, out through their airlocks.</summary>
         protected IEnumerable<string> boardThrough(Ship from, Ship to)
         {
@@ -238,6 +258,22 @@ namespace CoOpSpRpG.Tests
             foreach (string s in until(() => inventory == null, "inventory closed")) yield return s;
         }
 
+        /// <summary>
+        /// Aboard the ship docked where the player is (if he is on a station), to its pilot
+        /// console, and undocked.
+        /// </summary>
+        protected IEnumerable<string> launch()
+        {
+            if (PLAYER.currentShip is Station)
+                foreach (string s in boardDocked(x => !(x is Station))) yield return s;
+            Ship ship = PLAYER.currentShip;
+            Assert.False(ship is Station);
+            foreach (string s in takeConsole()) yield return s;
+            if (ship.dockedAt != null || ship.docked.Count > 0)
+                foreach (string s in tap(key(17))) yield return s;
+            foreach (string s in until(() => ship.dockedAt == null && ship.docked.Count == 0, "undocked")) yield return s;
+        }
+
         /// <summary>Where the player's current ship is docked with the given one, walks aboard it.</summary>
         protected IEnumerable<string> boardDocked(Func<Ship, bool> which)
         {
@@ -270,20 +306,7 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(PLAYER.currentGame.homeBaseId, home.id);
             // The shuttle B7 flew: the ship nearest the base (the first tutorial's ship lies farther out).
             Ship shuttle = PLAYER.currentSession.allShips.Values.Where(x => !(x is Station)).OrderBy(x => Vector2.Distance(x.position, home.position)).First();
-            if (!home.docked.Contains(shuttle))
-            {
-                // Logistics, from its console: the menu of a ship near the base offers "Tractor to dock".
-                MicroCosm cosm = PROCESS_REGISTER.currentCosm;
-                ScreenAccess logistics = cosm.modules.OfType<ScreenAccess>().First(m => m.screen == "logistics");
-                foreach (string s in use(logistics)) yield return s;
-                foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen.Name == "logistics", "logistics")) yield return s;
-                LogisticsScreenRev3 screen = (LogisticsScreenRev3)SCREEN_MANAGER.ActiveScreen;
-                typeof(LogisticsScreenRev3).GetField("selected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, shuttle);
-                typeof(LogisticsScreenRev3).GetMethod("doRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { "Tractor to dock" });
-                foreach (string s in until(() => home.docked.Contains(shuttle), "tractored")) yield return s;
-                foreach (string s in tap(key(KeyConfig.enterDoor))) yield return s;
-                foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3, "out of logistics")) yield return s;
-            }
+            foreach (string s in tractorToDock(home, shuttle)) yield return s;
             foreach (string s in boardThrough(home, shuttle)) yield return s;
             foreach (string s in takeConsole()) yield return s;
             foreach (string s in tap(key(17))) yield return s;
@@ -323,14 +346,8 @@ namespace CoOpSpRpG.Tests
             foreach (string s in until(() => inWorld && PLAYER.currentGame.phase == 1, "loading")) yield return s;
             ExploreForVat quest = PLAYER.currentGame.activeQuests.OfType<ExploreForVat>().Single();
             // Aboard the ship docked where the player is, to its pilot console; undocked.
-            if (PLAYER.currentShip is Station)
-                foreach (string s in boardDocked(x => !(x is Station))) yield return s;
+            foreach (string s in launch()) yield return s;
             Ship ship = PLAYER.currentShip;
-            Assert.False(ship is Station);
-            foreach (string s in takeConsole()) yield return s;
-            if (ship.dockedAt != null || ship.docked.Count > 0)
-                foreach (string s in tap(key(17))) yield return s;
-            foreach (string s in until(() => ship.dockedAt == null && ship.docked.Count == 0, "undocked")) yield return s;
             // East of the mine until the quest's dialogue has named the station.
             Vector2 east = ship.position + new Vector2(60000, 0);
             Vector2 arrow = Vector2.Zero;

@@ -105,7 +105,7 @@ namespace CoOpSpRpG.Tests
         }
 
         /// <summary>The point in the player's sector coordinates of a spot in another sector.</summary>
-        static Vector2 local(Point grid, Vector2 spot)
+        internal static Vector2 local(Point grid, Vector2 spot)
         {
             Point g = PLAYER.currentSession.grid;
             return spot + new Vector2(grid.X - g.X, grid.Y - g.Y) * 200000f;
