@@ -287,14 +287,58 @@ namespace CoOpSpRpG.Tests
                 foreach (string s in boardThrough(here, to)) yield return s;
             }
         }
+
+        /// <summary>
+        /// Waits on a spot of the interior with the gun aimed (right button) and, once a monster
+        /// comes within the gun's reach, fires (left button) with the pointer toward it (short of
+        /// it, on screen), then toward the nearest once its health has dropped, until a blow has
+        /// lowered the avatar's own health or the avatar is dead; then lets go of both buttons.
+        /// </summary>
+        protected IEnumerable<string> fight(Vector2 at)
+        {
+            foreach (string s in walkTo(at)) yield return s;
+            byte health = PLAYER.avatar.health;
+            Monster first = null;
+            int before = 0;
+            E2_ShipDesignerVisit.Pointer.button(3, true);
+            while (PLAYER.avatar.state != CrewState.dead && (first == null || first.health >= before || PLAYER.avatar.health >= health))
+            {
+                Monster next = PROCESS_REGISTER.currentCosm.monsters.Where(m => m.health > 0).OrderBy(m => Vector2.Distance(m.position, PLAYER.avatar.position)).First();
+                if (first == null && Vector2.Distance(next.position, PLAYER.avatar.position) < 600)
+                {
+                    first = next;
+                    before = next.health;
+                    E2_ShipDesignerVisit.Pointer.button(1, true);
+                }
+                Vector2 to = (first != null && first.health >= before ? first : next).position - PLAYER.avatar.position;
+                B6_FirstTutorialVisit.pointAt(PLAYER.avatar.position + to * Math.Min(1, 160 / to.Length()));
+                yield return "fight";
+            }
+            E2_ShipDesignerVisit.Pointer.button(1, false);
+            E2_ShipDesignerVisit.Pointer.button(3, false);
+            Assert.True(first != null && first.health < before, "no shot hurt the monster");
+        }
+
+        /// <summary>The respawn screen the avatar's death opens: its Return home clones him at the home base.</summary>
+        protected IEnumerable<string> returnHome()
+        {
+            foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is Respawning && field<float>(SCREEN_MANAGER.ActiveScreen, "wasteTimer") >= 10, "respawn screen")) yield return s;
+            Point home = field<List<Clickable>>(SCREEN_MANAGER.ActiveScreen, "buttons").First(b => b.action == 0).region.Center;
+            Mouse.SetPosition(home.X, home.Y);
+            yield return "point";
+            typeof(Respawning).GetField("oldMouse", hidden).SetValue(SCREEN_MANAGER.ActiveScreen, new MouseState(home.X, home.Y, 0,
+                ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+            foreach (string s in until(() => inWorld && PLAYER.avatar.state != CrewState.dead && PLAYER.currentShip.id == PLAYER.currentGame.homeBaseId, "cloned at home")) yield return s;
+        }
     }
 
     /// <summary>
     /// "Explore a bit" (FirstFlightQuest): in phase 1, as the second tutorial left the player on
     /// the home base, Logistics' "Tractor to dock" brings the shuttle to the base; the player
     /// boards it, flies it to the abandoned asteroid mine near the base, docks, walks aboard to a
-    /// cargo bay and takes its loot with the inventory screen's Take All: the gold ore ends the
-    /// quest.
+    /// cargo bay beside the airlock and takes its loot with the inventory screen's Take All: the
+    /// gold ore ends the quest. He is back aboard the shuttle before the mine's monsters, which
+    /// start in its hall at the far end of a corridor, reach him.
     /// </summary>
     public class E3_AsteroidMineVisit : DerelictVisit
     {
@@ -329,6 +373,8 @@ namespace CoOpSpRpG.Tests
             foreach (string s in closeInventory()) yield return s;
             foreach (string s in until(() => PLAYER.currentGame.completedQuests.Contains("first_flight"), "quest completed")) yield return s;
             Assert.DoesNotContain(quest, PLAYER.currentGame.activeQuests);
+            // Back aboard the shuttle before the mine's monsters come down the corridor.
+            foreach (string s in boardDocked(x => x == shuttle)) yield return s;
             Assert.Equal(logsBefore, logs());
         }
     }
@@ -337,7 +383,10 @@ namespace CoOpSpRpG.Tests
     /// "Station parts" (ExploreForVat): in phase 1 the player flies from the mine (where E3 left
     /// him) toward the home sector's dungeon station until his scan range wakes it and the quest
     /// points there, docks, walks aboard, takes the vat chip (research 300101) from a cargo bay
-    /// to his inventory; aboard a station with it, the quest ends.
+    /// beside the airlock to his inventory; aboard a station with it, the quest ends. Then he
+    /// fights: he waits at the corridor's end by the airlock, aims and fires at the first monster
+    /// that comes down it until its health drops and a blow lowers his own, and goes back through
+    /// the airlock to his ship (dead, he is cloned at the home base, where E5 starts).
     /// </summary>
     public class E4_DerelictStationVisit : DerelictVisit
     {
@@ -377,6 +426,12 @@ namespace CoOpSpRpG.Tests
             Assert.True(CHARACTER_DATA.hasResearchExclusion(300101), "the chip's research is not granted");
             Assert.Null(PLAYER.avatar.inventory[free]);
             foreach (string s in closeInventory()) yield return s;
+            // The fight: at the corridor's end by the airlock (eight tiles right of its left edge,
+            // on its middle row), the first monster that comes is shot until a blow lands; then
+            // back through the airlock to the ship, or, dead, cloned at the home base.
+            int origin = station.docking.First(d => d.docked != null && d.docked.parent == ship).airlock.tiles[0].X, width = PROCESS_REGISTER.currentCosm.width;
+            foreach (string s in fight(new Vector2((origin % width + 8) * 16, (origin / width + 2) * 16))) yield return s;
+            foreach (string s in PLAYER.avatar.state == CrewState.dead ? returnHome() : boardDocked(x => x == ship)) yield return s;
             Assert.Equal(logsBefore, logs());
         }
     }

@@ -110,7 +110,7 @@ namespace CoOpSpRpG.Tests
         }
 
         /// <summary>The X server's pointer buttons, pressed or let go as a player's hand does (XTEST).</summary>
-        static class Pointer
+        internal static class Pointer
         {
             [DllImport("libX11.so.6")]
             static extern IntPtr XOpenDisplay(IntPtr name);

@@ -45,7 +45,7 @@ namespace CoOpSpRpG.Tests
         /// Puts the pointer over a place in the ship's interior, through the ship screen's camera
         /// (the screen unprojects the pointer with its Y flipped).
         /// </summary>
-        static void pointAt(Vector2 interior)
+        internal static void pointAt(Vector2 interior)
         {
             Vector3 at = SCREEN_MANAGER.Device.Viewport.Project(new Vector3(interior, 0),
                 (Matrix)typeof(ShipNavigationRev3).GetField("projection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SCREEN_MANAGER.ActiveScreen),
