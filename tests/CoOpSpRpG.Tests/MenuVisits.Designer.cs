@@ -32,6 +32,10 @@ namespace CoOpSpRpG.Tests
         {
             foreach (string s in until(() => base.arrived(), "loading")) yield return s;
             Assert.Equal(PLAYER.currentGame.homeBaseId, PLAYER.currentShip.id);
+            // The pilot's design of that name that an earlier run saved is deleted first, as the hull
+            // list's Delete does; Logistics lists the designs as it opens.
+            foreach (string h in CHARACTER_DATA.unlockedHulls())
+                CHARACTER_DATA.deleteDesign(h, design);
             foreach (string s in useLogistics()) yield return s;
             // Spawn ship's action opens the hull list; New Design asks for a name.
             LogisticsScreenRev3 logistics = (LogisticsScreenRev3)SCREEN_MANAGER.ActiveScreen;
