@@ -26,7 +26,11 @@ namespace CoOpSpRpG.Tests
         /// <summary>Frames the screen runs after it has arrived.</summary>
         public virtual int frames { get { return 60; } }
 
-        /// <summary>How long the stop may take to arrive: a stop that plays a quest takes longer.</summary>
+        /// <summary>
+        /// How long the stop may take to arrive, in the game's own time (its fixed step, 1/60 s an
+        /// update): a slower machine plays the same stop in more of the clock's. A stop that plays a
+        /// quest takes longer.
+        /// </summary>
         public virtual TimeSpan timeout { get { return TimeSpan.FromMinutes(1); } }
 
         /// <summary>Goes back to the main menu.</summary>
@@ -87,7 +91,7 @@ namespace CoOpSpRpG.Tests
                     if (!visitArrived)
                     {
                         visitArrived = visit.arrived();
-                        if (!visitArrived && clock.Elapsed - visitStarted > visit.timeout)
+                        if (!visitArrived && gameTime.TotalGameTime - visitStarted > visit.timeout)
                         {
                             failure = visit + " did not arrive: " + SCREEN_MANAGER.ActiveScreen;
                             Game.Exit();
@@ -103,13 +107,13 @@ namespace CoOpSpRpG.Tests
                         }
                         visit.back();
                         left = visit;
-                        visitStarted = clock.Elapsed;
+                        visitStarted = gameTime.TotalGameTime;
                         visit = null;
                     }
                     return;
                 }
                 // A stop's way back (a world's save and exit) that never reaches the menu fails the tour.
-                if (left != null && !(SCREEN_MANAGER.ActiveScreen is RootMenuRev2) && clock.Elapsed - visitStarted > TimeSpan.FromMinutes(3))
+                if (left != null && !(SCREEN_MANAGER.ActiveScreen is RootMenuRev2) && gameTime.TotalGameTime - visitStarted > TimeSpan.FromMinutes(3))
                 {
                     failure = left.GetType().Name + " did not return to the menu: " + SCREEN_MANAGER.ActiveScreen;
                     Game.Exit();
@@ -121,7 +125,7 @@ namespace CoOpSpRpG.Tests
                         visit = visits.Dequeue();
                         visitArrived = false;
                         framesLeft = visit.frames;
-                        visitStarted = clock.Elapsed;
+                        visitStarted = gameTime.TotalGameTime;
                         visit.open(menu);
                     }
                     else if (!SCREEN_MANAGER.exitRequested)
