@@ -200,10 +200,17 @@ namespace CoOpSpRpG.Tests
                 Vector2 change = wanted - ship.velocity;
                 var down = turnKeys(facing).ToList();
                 float ahead = Vector2.Dot(change, forward(ship.rotationAngle)), right = Vector2.Dot(change, forward(ship.rotationAngle + MathHelper.PiOver2));
-                if (ahead > 1) down.Add(key(0));
-                if (ahead < -1) down.Add(key(3));
-                if (right > 2.5f) down.Add(key(46));
-                if (right < -2.5f) down.Add(key(45));
+                // Thrust and strafe push along the ship's own axes, so not while it still turns: they
+                // would push it every way and could leave it drifting forward, which reverse thrust (a
+                // fifth of the engines', less than the drag on a ship at rest) does not take back;
+                // stopped with the airlock behind it, beyond the game's dock assist (60), it never docked.
+                if (Math.Abs(wrap(facing - ship.rotationAngle)) < 0.3f)
+                {
+                    if (ahead > 1) down.Add(key(0));
+                    if (ahead < -1) down.Add(key(3));
+                    if (right > 2.5f) down.Add(key(46));
+                    if (right < -2.5f) down.Add(key(45));
+                }
                 hold(down.ToArray());
                 yield return "dock";
             }
