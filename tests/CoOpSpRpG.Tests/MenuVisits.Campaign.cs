@@ -115,6 +115,11 @@ namespace CoOpSpRpG.Tests
             this.menu = menu;
             // The menu refuses the name of a world that an earlier run saved.
             System.IO.File.Delete(System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "worldsaves", world + ".wdb"));
+            // The pilot that an earlier run played keeps its loot and spent credits: the run's first
+            // world deletes it, as the profile window's Delete does (the later stops that open as
+            // this one does go on with the new pilot).
+            if (GetType() == typeof(B3_NewWorldStartsVisit))
+                CHARACTER_DATA.deleteCharacter("Tour Pilot");
             CHARACTER_DATA.createCharacter("Tour Pilot");
             press(menu, "actionOpenNewWorldDia");
             field<List<GuiElement>>("inputFieldList")[0].inputFieldValue = world;
