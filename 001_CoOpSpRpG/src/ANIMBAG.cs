@@ -1080,12 +1080,12 @@ namespace CoOpSpRpG
                 if (ship.particleEmitters[index].hullMasked)
                 {
                     // A hull-masked emitter checks its pixel in botD. An index out of range or a
-                    // fully transparent pixel ends the method right here. Emitters later in the
-                    // array are then skipped for this call, not just this one.
+                    // fully transparent pixel skips this emitter. Emitters later in the array
+                    // still run.
                     int hmi = ship.particleEmitters[index].hullMaskPixelIndex;
                     if(hmi < 0 || hmi >= ship.botD.Length || ship.botD[hmi].A == 0)
                     {
-                        return;
+                        continue;
                     }
                 }
                 // Rotation is applied after adding the offset, so the emitter turns about the
