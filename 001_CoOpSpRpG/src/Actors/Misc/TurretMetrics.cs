@@ -58,6 +58,14 @@ namespace CoOpSpRpG.Actors.Misc
       this.FireAll_Range = float.PositiveInfinity;
       this.MaximumRange = 0;
       this.MaximumPD_Range = 0;
+      this.WeaponCount = 0;
+      this.PDCount = 0;
+      this.BeamWeaponCount = 0;
+      this.bOptimalWeaponsFound = false;
+      this.bOptimalPDsFound = false;
+      this.FireAll_EPS = 0;
+      this.FireAll_BulletSpeed = 0;
+      this.FireAll_TrackingSpeed = 0;
 
       // Energy per second summed per turret type: the first dictionary covers all counted weapons,
       // the second covers flak only.
@@ -225,7 +233,7 @@ namespace CoOpSpRpG.Actors.Misc
         return -1;
 
       float firstCapCost = firstCM.BeamCost * first.CurrentFiringTime;
-      float otherCapCost = firstCM.BeamCost * other.CurrentFiringTime;
+      float otherCapCost = otherCM.BeamCost * other.CurrentFiringTime;
       if (firstCapCost > otherCapCost)
         return 1;
       if (firstCapCost < otherCapCost)
