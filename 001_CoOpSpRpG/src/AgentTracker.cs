@@ -145,11 +145,12 @@ namespace CoOpSpRpG
             for (int i = 0; i < size; i++)
             {
                 name = r.ReadString();
+                ulong loc = r.ReadUInt64();
 
                 foreach (NPCAgent act in allAgents)
                 {
                     if (act.name == name)
-                        agentLocations[act] = r.ReadUInt64();
+                        agentLocations[act] = loc;
                 }
             }
 
@@ -157,11 +158,12 @@ namespace CoOpSpRpG
             for (int i = 0; i < size; i++)
             {
                 name = r.ReadString();
+                string zone = r.ReadString();
 
                 foreach (NPCAgent act in allAgents)
                 {
                     if (act.name == name)
-                        agentRoamZones[act] = r.ReadString();
+                        agentRoamZones[act] = zone;
                 }
             }
 
@@ -373,9 +375,10 @@ namespace CoOpSpRpG
 
                     if (swapper != null)
                     {
-                        // Throws KeyNotFoundException if the id was recorded only through
-                        // agentLocations and has no population entry.
-                        agentPopulation[swapper.id] = agentPopulation[id];
+                        // An id recorded only through agentLocations has no population entry to
+                        // move.
+                        if (agentPopulation.ContainsKey(id))
+                            agentPopulation[swapper.id] = agentPopulation[id];
                         foreach (NPCAgent a in agentLocations.Keys)
                         {
                             if (agentLocations[a] == id)
@@ -756,8 +759,10 @@ namespace CoOpSpRpG
                                     else
                                         shady = sh as ShadyDealer;
                                     shady.offersQuest = true;
-                                    agents.Add(shady);
-                                    seenAgents.Add(shady);
+                                    if (!agents.Contains(shady))
+                                        agents.Add(shady);
+                                    if (!seenAgents.Contains(shady))
+                                        seenAgents.Add(shady);
                                     agentLocations[shady] = stationID;
                                     shady.getStayDuration();
                                 }
