@@ -216,7 +216,7 @@ namespace CoOpSpRpG
                 using (BinaryWriter writer = new BinaryWriter(memStr))
                 {
                     writer.Write((byte)10);
-                    writer.Write((bool)toggleState);
+                    writer.Write(anchorState != AnchorState.packing && (anchorState == AnchorState.standby) == toggleState);
                 }
 
                 sendToInterior(memStr.ToArray(), source, session);
@@ -233,6 +233,8 @@ namespace CoOpSpRpG
                     {
                         case 1:
                             active = reader.ReadBoolean();
+                            if (!active && (anchorState == AnchorState.deploying || anchorState == AnchorState.active))
+                                toggleState = true;
                             // The exterior always writes true or false only; reading the vectors
                             // fails on these short messages, and the catch around parse drops the
                             // error after active has been set.
@@ -263,8 +265,8 @@ namespace CoOpSpRpG
                                 requestActive = reader.ReadBoolean();
                                 if (requestActive)
                                 {
-                                    // A request on a non-functioning module is cleared silently,
-                                    // with no reply to the exterior.
+                                    // A request on a non-functioning module is cleared and the
+                                    // exterior is told it is inactive.
                                     if (mod.functioning)
                                     {
                                         MemoryStream memStr = new MemoryStream();
@@ -278,6 +280,13 @@ namespace CoOpSpRpG
                                     else
                                     {
                                         requestActive = false;
+                                        MemoryStream memStr = new MemoryStream();
+                                        using (BinaryWriter writer = new BinaryWriter(memStr))
+                                        {
+                                            writer.Write((byte)1);
+                                            writer.Write((bool)false);
+                                        }
+                                        sendToExterior(memStr.ToArray(), mod.cosm);
                                     }
                                 }
                                 else
