@@ -597,9 +597,10 @@ namespace CoOpSpRpG
         private void setupPlayerHailReceive()
         {
             // Pauses and queues the unpause in results. No dialogue is opened here, so
-            // processResults only runs if something else triggers it.
+            // processResults runs straight away to release the pause.
             PLAYER.currentSession.pause();
             results.Add(new ResponseImmediateAction(unpause));
+            processResults();
         }
 
         private void setupNPCtalk()
