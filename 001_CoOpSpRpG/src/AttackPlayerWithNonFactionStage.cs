@@ -80,9 +80,8 @@ namespace CoOpSpRpG
 
                 //spawn enemies
                 int whichPoint = 0;
-                // If no point matches, spawnpoints is empty and indexing it throws once count is
-                // at least 1.
-                for (int i = 0; i < count; i++)
+                // If no point matches, spawnpoints is empty and no enemy is spawned.
+                for (int i = 0; i < count && spawnpoints.Count > 0; i++)
                 {
                     //wrap around when there are more enemies than spawn points
                     if (whichPoint >= spawnpoints.Count)
