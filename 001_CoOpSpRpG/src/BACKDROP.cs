@@ -1064,6 +1064,10 @@ namespace CoOpSpRpG
                     SCREEN_MANAGER.debug1 += e.Message + "\n";
                 }
             }
+            if (sectorArt == null)
+            {
+                sectorArt = new Dictionary<string, TextureBatch>();
+            }
             // Runs last, after every loader has added its art.
             foreach (string key in sectorArt.Keys)
             {
