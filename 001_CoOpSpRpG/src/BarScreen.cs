@@ -132,12 +132,11 @@ namespace CoOpSpRpG
             if (PLAYER.currentSession.GetType() == typeof(BattleSessionSC))
             {
                 BattleSessionSC sesh = PLAYER.currentSession as BattleSessionSC;
-                // If sesh.agents is null, agents and crew are left as they were; on a first open
-                // they stay null and positionThings will throw on crew.Count.
+                // If sesh.agents is null, agents and crew are both left empty.
+                agents = new List<BarAgentDrawer>();
+                crew = new List<BarAgentDrawer>();
                 if (sesh.agents != null)
                 {
-                    agents = new List<BarAgentDrawer>(sesh.agents.Count);
-                    crew = new List<BarAgentDrawer>();
                     foreach (NPCAgent a in sesh.agents)
                     {
                         BarAgentDrawer agent = new BarAgentDrawer(a);
