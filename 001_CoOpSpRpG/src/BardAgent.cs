@@ -26,7 +26,7 @@ namespace CoOpSpRpG
 			stayDuration = 300;
 			adopted = r.ReadBoolean();
 			exp = r.ReadUInt64();
-			// canJoin is restored from adopted here; the dialogue actions set only adopted.
+			// canJoin is restored from adopted here; the dialogue actions set both.
 			canJoin = adopted;
 			makeTemplate();
 		}
@@ -140,6 +140,7 @@ namespace CoOpSpRpG
 			subtree17.action = new ResponseImmediateAction(()=>
 				{
 					adopted = true;
+					canJoin = true;
 					SCREEN_MANAGER.alerts.Enqueue("Crew unlocked: Bard");
 				});
 			subtree14.text = ("Okay, that's fair but...");
@@ -158,6 +159,7 @@ namespace CoOpSpRpG
 			subtree20.action = new ResponseImmediateAction(()=>
 				{
 					adopted = true;
+					canJoin = true;
 					SCREEN_MANAGER.alerts.Enqueue("Crew unlocked: Bard");
 				});
 			SCREEN_MANAGER.dialogue = new DialogueSelectRev2(this, subtree);
