@@ -154,7 +154,7 @@ namespace CoOpSpRpG
 
                 foreach (WaywardExtensions.TerrainItemTeplate t in terrainList.items[i])
                 {
-                    terrain.Add(new SpaceTerrain(source.diffNames[i], diffuse, normal, specular,emissive, collisionBool, t.position, t.rotation,
+                    terrain.Add(new SpaceTerrain(source.diffNames[terrainList.textureIndex[i]], diffuse, normal, specular,emissive, collisionBool, t.position, t.rotation,
                         collisionRadius, assetCanDig, assetChunkList, i));
                 }
             }
