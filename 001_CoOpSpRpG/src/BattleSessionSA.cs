@@ -63,6 +63,7 @@ namespace CoOpSpRpG
         public void Dispose()
         {
             Dispose(true);            
+            GC.SuppressFinalize(this);
         }
 
         public void Dispose(bool disposing)
