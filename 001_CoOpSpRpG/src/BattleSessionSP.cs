@@ -979,7 +979,7 @@ namespace CoOpSpRpG
                 }
                 if (session.grid.Y + 1 == this.grid.Y)
                 {
-                    session.neighbors[3] = this.neighbors[2];
+                    session.neighbors[3] = this.neighbors[1];
 
                     session.neighbors[5] = this;
                     session.neighbors[6] = this.neighbors[4];
@@ -1012,14 +1012,14 @@ namespace CoOpSpRpG
                     session.neighbors[6] = this.neighbors[3];
                 }
             }
-            // Wraps visitors by 100000 per step rather than 200000. The leavers found are then
+            // Wraps visitors by 200000 per step, one full sector width. The leavers found are then
             // thrown away.
             foreach (var v in sessionVisitors)
             {
                 while (v.position.X > 100000f)
                 {
                     v.grid.X++;
-                    v.position.X -= 100000f;
+                    v.position.X -= 200000f;
                     foreach (var d in v.docked)
                     {
                         d.grid = v.grid;
@@ -1028,7 +1028,7 @@ namespace CoOpSpRpG
                 while (v.position.Y > 100000f)
                 {
                     v.grid.Y++;
-                    v.position.Y -= 100000f;
+                    v.position.Y -= 200000f;
                     foreach (var d in v.docked)
                     {
                         d.grid = v.grid;
@@ -1037,7 +1037,7 @@ namespace CoOpSpRpG
                 while (v.position.X < -100000f)
                 {
                     v.grid.X--;
-                    v.position.X += 100000f;
+                    v.position.X += 200000f;
                     foreach (var d in v.docked)
                     {
                         d.grid = v.grid;
@@ -1046,7 +1046,7 @@ namespace CoOpSpRpG
                 while (v.position.Y < -100000f)
                 {
                     v.grid.Y--;
-                    v.position.Y += 100000f;
+                    v.position.Y += 200000f;
                     foreach (var d in v.docked)
                     {
                         d.grid = v.grid;
