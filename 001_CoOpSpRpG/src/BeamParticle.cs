@@ -247,8 +247,6 @@ namespace CoOpSpRpG
             Vector2 cur = this.source + step;
             int pos = precision;
 
-            aimed = null;
-
             if (aimed != null)
             {
                 while (pos < this.range)
