@@ -586,7 +586,8 @@ namespace CoOpSpRpG
             // arrayRT[1]. Any shafts it held are lost.
             DrawFullscreenQuad(arrayRT[1], lightshaftsRT, gaussianBlur);
             gaussViewport.SetValue(new Vector2(arrayRT[1].Width, arrayRT[1].Height));
-            // The technique stays horizontal for this second pass.
+            // The second pass blurs vertically.
+            gaussianBlur.CurrentTechnique = gaussVerticalPass;
             DrawFullscreenQuad(lightshaftsRT, arrayRT[1], gaussianBlur);
             GraphicsDevice.SetRenderTarget(renderTargetOutput);
             bloomCombineHDREffect.CurrentTechnique = mapTech;
