@@ -59,6 +59,8 @@ namespace CoOpSpRpG
 
             effect = e;
             color = Color.White;
+            armorDamageMulti = 1;
+            shieldDamageMulti = 1;
         }
 
         /// <summary>
