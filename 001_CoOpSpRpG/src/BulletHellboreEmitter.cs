@@ -268,8 +268,8 @@ namespace CoOpSpRpG
             {
                 if (this.itemRef != null)
                 {
-                    PARTICLE.tSystems[8].updateTrail(this.itemRef, new Vector3(lastPos, 0));
-                    PARTICLE.tSystems[9].updateTrail(this.itemRefB, new Vector3(lastPos, 0));
+                    PARTICLE.tSystems[16].updateTrail(this.itemRef, new Vector3(lastPos, 0));
+                    PARTICLE.tSystems[17].updateTrail(this.itemRefB, new Vector3(lastPos, 0));
                     PARTICLE.tSystems[10].updateTrail(this.itemRefC, new Vector3(lastPos, 0));
                 }
                 visible = false;
@@ -409,6 +409,8 @@ namespace CoOpSpRpG
         public void reset()
         {
             prevDist = 99999999;
+            detonateNow = null;
+            this.visible = true;
         }
         public ShockFlakDetonation()
             : base()
