@@ -87,10 +87,11 @@ namespace CoOpSpRpG {
         /// <summary>
         /// For every profile that already excludes all research ids 400600 to 400614, this also
         /// unlocks modules 400480, 400481 and 400222 unless they are already excluded. It walks
-        /// profiles by calling select, so it ends with deselect. Afterwards the caller must select
-        /// a profile again before any per-profile read or write.
+        /// profiles by calling select, then deselects and selects again the profile that was
+        /// selected before.
         /// </summary>
         private static void fixupMissing() {
+            string previous = selected;
             foreach (string s in getCharacterList()) {
                 select(s);
                 bool fix = true;
@@ -113,6 +114,7 @@ namespace CoOpSpRpG {
                 }
             }
             deselect();
+            select(previous);
         }
 
         private static void createAllTables() {
@@ -726,10 +728,13 @@ namespace CoOpSpRpG {
 
         /// <summary>
         /// Every per-profile query binds to selected. Setting the check flags makes the next read
-        /// of credits, capacity, crew and play time reload from the database for this name.
+        /// of credits, capacity, crew, play time, exp and core nodes reload from the database for
+        /// this name.
         /// </summary>
         public static void select(string name) {
             selected = name;
+            expCheck = true;
+            nodeCheck = true;
             creditCheck = true;
             capCheck = true;
             crewCheck = true;
@@ -1631,7 +1636,7 @@ namespace CoOpSpRpG {
                 // completeShipHashResearch sets paid to cost, which removes it from this list.
                 if (paid < cost) {
                     ResearchProgress p = new ResearchProgress(1, cost);
-                    p.researchType = ResearchType.ship;
+                    p.researchType = ResearchType.ship_hash;
                     p.paid = (uint) (int) reader["paid"];
 
                     p.topHash = reader["topHash"].ToString();
