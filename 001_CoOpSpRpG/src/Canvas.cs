@@ -593,6 +593,8 @@ namespace CoOpSpRpG
                     }
                 case SortType.none:
                     {
+                        cposx = posX + offsetX;
+                        cposy = posY + offsetY;
                         break;
                     }
             }
@@ -771,6 +773,7 @@ namespace CoOpSpRpG
                     }
                 case SortType.none:
                     {
+                        elementList.Add(new CheckBoxR2(name, baseTexture, fillTexture, posX + offsetX, posY + offsetY, offsetX, offsetY, bwidth, bheight, method));
                         break;
                     }
             }
@@ -798,6 +801,7 @@ namespace CoOpSpRpG
                     }
                 case SortType.none:
                     {
+                        elementList.Add(new CheckBoxR2(name, baseTexture, fillTexture, posX + offsetX, posY + offsetY, offsetX, offsetY, bwidth, bheight, method, font, fontColor));
                         break;
                     }
             }
@@ -947,6 +951,7 @@ namespace CoOpSpRpG
                     headPosition += bwidth + offsetX;
                     break;
                 case SortType.none:
+                    elementList.Add(new ProgressBar(name, posX + offsetX, posY + offsetY, offsetX, offsetY, bwidth, bheight, font, max, color));
                     break;
             }
             return elementList.Last();
@@ -984,6 +989,7 @@ namespace CoOpSpRpG
                     headPosition += bwidth + offsetX;
                     break;
                 case SortType.none:
+                    elementList.Add(new TextBoxStatic(name, font, posX + offsetX, posY + offsetY, offsetX, offsetY, bwidth, bheight, color, verticalAlignment, verticalOffset, innerBorder));
                     break;
             }
             return elementList.Last();
@@ -1197,11 +1203,11 @@ namespace CoOpSpRpG
                     headPosition += bheight + offsetY;
                     break;
                 case SortType.horizontal:
-                    elementList.Add(new Canvas(name, texture, posX + offsetX + headPosition, posY + offsetY, offsetX, offsetY, bwidth, bheight, sort));
+                    elementList.Add(new StackCanvas(name, texture, posX + offsetX + headPosition, posY + offsetY, offsetX, offsetY, bwidth, bheight, sort));
                     headPosition += bwidth + offsetX;
                     break;
                 case SortType.none:
-                    elementList.Add(new Canvas(name, texture, posX + offsetX, posY + offsetY, offsetX, offsetY, bwidth, bheight, sort));
+                    elementList.Add(new StackCanvas(name, texture, posX + offsetX, posY + offsetY, offsetX, offsetY, bwidth, bheight, sort));
                     break;
             }
             return elementList.Last();
