@@ -130,7 +130,7 @@ namespace CoOpSpRpG
 
         public override void shutDown(Vector2 lastPos, bool hit)
         {
-            if (trailRef != null && itemRef != null)
+            if (trailRef != null && prevID != -1)
             {
                 // Closes the trail at the final position with zero direction before the ID is
                 // cleared.
