@@ -87,7 +87,7 @@ namespace CoOpSpRpG {
                 // so they move with the box.
                 region = WaywardExtensions.ToolBox.lerpRectangle(originRegion, targetRegion, phaseRegion);
                 checkUnderRegion = new Rectangle(region.X + width - height, region.Y, height, height);
-                checkRegion = new Rectangle(region.X + width - height, region.Y, height, height);
+                checkRegion = font != null ? new Rectangle(region.X + width - height, region.Y, height, height) : new Rectangle(region.X + 2, region.Y + 2, region.Width - 4, region.Height - 4);
                 textPosition = new Vector2(region.X + 8, (float)Math.Round(region.Y + (region.Height / 2 - textSize.Y / 2)));
                 // On the last step region snaps to the target, since phase can pass 1 when a frame
                 // overshoots the duration.
