@@ -109,6 +109,8 @@ namespace CoOpSpRpG
                 {
                     PointLightFlash.flash(0.1f, new Vector2(0.75f, 90), Color.White, detonateNow.position);
                 }
+
+                detonateNow = null;
             }
         }
 
