@@ -962,7 +962,7 @@ namespace CoOpSpRpG
                     {
                         // The home base icon skips the grid and scan-range checks that other
                         // stations need.
-                        if (station.id == PLAYER.currentGame.homeBaseId)
+                        if (PLAYER.currentGame != null && station.id == PLAYER.currentGame.homeBaseId)
                         {
                             batch.Draw(SCREEN_MANAGER.GameArt[32], station.position, null, Color.White, 0, UNavigation.iconHomeffset, constantScale,
                                 SpriteEffects.None, 0.30f);
