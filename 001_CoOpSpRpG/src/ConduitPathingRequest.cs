@@ -650,18 +650,24 @@ namespace CoOpSpRpG
             leftIndex  = TILE_HELPERS.offsetIndex(currentIndex, -1, 0, parentScreen.designWidth);
             rightIndex = TILE_HELPERS.offsetIndex(currentIndex,  1, 0, parentScreen.designWidth);
 
+            int column = currentIndex % parentScreen.designWidth;
+            bool hasAbove = aboveIndex >= 0;
+            bool hasBelow = belowIndex < parentScreen.design.Length;
+            bool hasLeft = column > 0;
+            bool hasRight = column < parentScreen.designWidth - 1;
+
             // Checks in order: an empty tile, the end on a conduit of this tier, then a tile whose
             // connect flag faces back toward the current tile. The last is taken only when it is
             // the end or allowConnection is set.
-            if (TILEBAG.isEmptyTileColor(ref parentScreen.design[aboveIndex]))
+            if (hasAbove && TILEBAG.isEmptyTileColor(ref parentScreen.design[aboveIndex]))
             {
                 result.Add(aboveIndex);
             }
-            else if (aboveIndex == endIndex && isValidConduitKey(ref parentScreen.design[aboveIndex]))
+            else if (hasAbove && aboveIndex == endIndex && isValidConduitKey(ref parentScreen.design[aboveIndex]))
             {
                 result.Add(aboveIndex);
             }
-            else if (parentScreen.tiles[aboveIndex].connectDown)
+            else if (hasAbove && parentScreen.tiles[aboveIndex].connectDown)
             {
                 // look for connections that can be made to other keyed conduit spaces or LED panel place-able modules (larger equipment)
                 if (allowConnection || endIndex == aboveIndex)
@@ -670,15 +676,15 @@ namespace CoOpSpRpG
                 }
             }
 
-            if (TILEBAG.isEmptyTileColor(ref parentScreen.design[belowIndex]))
+            if (hasBelow && TILEBAG.isEmptyTileColor(ref parentScreen.design[belowIndex]))
             {
                 result.Add(belowIndex);
             }
-            else if (belowIndex == endIndex && isValidConduitKey(ref parentScreen.design[belowIndex]))
+            else if (hasBelow && belowIndex == endIndex && isValidConduitKey(ref parentScreen.design[belowIndex]))
             {
                 result.Add(belowIndex);
             }
-            else if (parentScreen.tiles[belowIndex].connectUp)
+            else if (hasBelow && parentScreen.tiles[belowIndex].connectUp)
             {
                 // look for connections that can be made to other keyed conduit spaces or LED panel place-able modules (larger equipment)
                 if (allowConnection || endIndex == belowIndex)
@@ -687,15 +693,15 @@ namespace CoOpSpRpG
                 }
             }
 
-            if (TILEBAG.isEmptyTileColor(ref parentScreen.design[leftIndex]))
+            if (hasLeft && TILEBAG.isEmptyTileColor(ref parentScreen.design[leftIndex]))
             {
                 result.Add(leftIndex);
             }
-            else if (leftIndex == endIndex && isValidConduitKey(ref parentScreen.design[leftIndex]))
+            else if (hasLeft && leftIndex == endIndex && isValidConduitKey(ref parentScreen.design[leftIndex]))
             {
                 result.Add(leftIndex);
             }
-            else if (parentScreen.tiles[leftIndex].connectRight)
+            else if (hasLeft && parentScreen.tiles[leftIndex].connectRight)
             {
                 // look for connections that can be made to other keyed conduit spaces or LED panel place-able modules (larger equipment)
                 if (allowConnection || endIndex == leftIndex)
@@ -704,15 +710,15 @@ namespace CoOpSpRpG
                 }
             }
 
-            if (TILEBAG.isEmptyTileColor(ref parentScreen.design[rightIndex]))
+            if (hasRight && TILEBAG.isEmptyTileColor(ref parentScreen.design[rightIndex]))
             {
                 result.Add(rightIndex);
             }
-            else if (rightIndex == endIndex && isValidConduitKey(ref parentScreen.design[rightIndex]))
+            else if (hasRight && rightIndex == endIndex && isValidConduitKey(ref parentScreen.design[rightIndex]))
             {
                 result.Add(rightIndex);
             }
-            else if (parentScreen.tiles[rightIndex].connectLeft)
+            else if (hasRight && parentScreen.tiles[rightIndex].connectLeft)
             {
                 // look for connections that can be made to other keyed conduit spaces or LED panel place-able modules (larger equipment)
                 if (allowConnection || endIndex == rightIndex)
