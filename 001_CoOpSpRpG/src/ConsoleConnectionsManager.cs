@@ -363,7 +363,11 @@ namespace CoOpSpRpG
                 // Removes from each set without changing the dictionary, so looping over Keys is
                 // allowed.
                 if (ConsoleConnectorLinks[console].Remove(connector))
+                {
                     updateVisuals = true;
+                    if (GroupConsoles.ContainsKey(connector.group) && !ConsoleConnectorLinks[console].Any(c => c.group == connector.group))
+                        GroupConsoles[connector.group].Remove(console);
+                }
             }
             if (GroupConnectors.ContainsKey(connector.group))
             {
