@@ -1067,9 +1067,9 @@ namespace CoOpSpRpG
                             //Running away by default means you want to arrive over there
                             ship.throttle = .99f;
 
-                            // target is used without a null check here; RunAway sets it from
-                            // closestEnemy, which can return null.
-                            bool collaindingTargetVisible = !session.LineTrace(ship.position, target.position);
+                            // RunAway sets target from closestEnemy, which can return null, so a
+                            // missing target counts as not visible.
+                            bool collaindingTargetVisible = target != null && !session.LineTrace(ship.position, target.position);
 
                             float desiredPathControlRange = 0;
                             float velMag = ship.velocity.Length();
@@ -5030,7 +5030,6 @@ namespace CoOpSpRpG
                                 else
                                 {
                                     desiredDestination = selectNewPatrolDestination(session, ship, console);
-                                    owner.team.destination = desiredDestination;
                                 }
 
                             }
@@ -5390,9 +5389,9 @@ namespace CoOpSpRpG
                 #region launcher check
                 if (console.launchers != null)
                 {
-                    // Integer division: 16 launchers or fewer give whole seconds, e.g. 3 launchers
-                    // give 5 s; more than 16 give 0, so missiles fire every frame.
-                    this.missileFreq = 16 / console.launchers.Length;
+                    // 16 seconds shared across the launchers, e.g. 4 launchers give 4 s; an empty
+                    // array keeps the 16 s period.
+                    this.missileFreq = 16f / Math.Max(1, console.launchers.Length);
                     foreach (LaunchPoint item in console.launchers)
                     {
                         if (item != null && item.tube.Count > 0)
@@ -5504,7 +5503,7 @@ namespace CoOpSpRpG
                 }
                 if (console.launchers != null)
                 {
-                    this.missileFreq = 16 / console.launchers.Length;
+                    this.missileFreq = 16f / Math.Max(1, console.launchers.Length);
                     foreach (LaunchPoint item in console.launchers)
                     {
                         if (item != null && item.tube.Count > 0)
@@ -5596,7 +5595,8 @@ namespace CoOpSpRpG
                     float turretPriority = 1;
                     float highestEPS = 0;
                     int bestTurretArc = 3;
-                    float beamCost=metric.ConsoleMetrics[metric.CurrentStrongestBeamConsole].BeamCost;
+                    bool hasBeamConsole = metric.CurrentStrongestBeamConsole != null && metric.ConsoleMetrics.ContainsKey(metric.CurrentStrongestBeamConsole);
+                    float beamCost = hasBeamConsole ? metric.ConsoleMetrics[metric.CurrentStrongestBeamConsole].BeamCost : 0;
                     int beamPriorityArc = metric.CurrentStrongestBeamArc;
                     float beamAdjust=1;
 
@@ -5635,7 +5635,7 @@ namespace CoOpSpRpG
 
                     // If the beam costs at least as much as the best turret's output, the ship
                     // fights as a beam ship at beam range.
-                    if (beamCost >= highestEPS)
+                    if (hasBeamConsole && beamCost >= highestEPS)
                     {
                         isBeamShip = true;
                         this.targetOrientationPreferenceID = beamPriorityArc;
