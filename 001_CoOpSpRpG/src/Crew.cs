@@ -1004,7 +1004,7 @@ namespace CoOpSpRpG
                             }
                         }
                     }
-                    else
+                    else if (con.node != null)
                     {
                         path = plotPath(con.node.index, 1);
                         if (path != null)
@@ -3167,7 +3167,7 @@ namespace CoOpSpRpG
                                 }
                             }
                             // With no passable neighbours `possibilities` is 0 and `Next(0)`
-                            // yields 0. The loop then runs to index 8 unless a check below returns
+                            // yields 0. The loop then runs to index 7 unless a check below returns
                             // first.
                             int choice = RANDOM.Next(possibilities);
                             int randNode = -1;
@@ -3175,7 +3175,7 @@ namespace CoOpSpRpG
                             // Picks the `choice`-th passable neighbour, counting from zero. For
                             // example, with passable neighbours at 1, 4 and 6 and `choice` 1, this
                             // stops at `randNode` 4.
-                            while (hitSomething < choice && randNode < 8)
+                            while (hitSomething < choice && randNode < 7)
                             {
                                 randNode++;
                                 if (nodey.neighbors[randNode] != null && nodey.neighbors[randNode].passable)
@@ -3307,7 +3307,12 @@ namespace CoOpSpRpG
                         if (strafeSpot == Vector2.Zero)
                         {
                             int possibilities = 0;
-                            SmartNode nodey = currentCosm.smartNodes[currentCosm.nodeAt(position)];
+                            int currNode = currentCosm.nodeAt(position);
+                            if (currNode == -1)
+                            {
+                                return;
+                            }
+                            SmartNode nodey = currentCosm.smartNodes[currNode];
                             for (int i = 0; i < 8; i++)
                             {
                                 if (nodey.neighbors[i] != null && nodey.neighbors[i].passable)
@@ -3318,7 +3323,7 @@ namespace CoOpSpRpG
                             int choice = RANDOM.Next(possibilities);
                             int randNode = -1;
                             int hitSomething = -1;
-                            while (hitSomething < choice && randNode < 8)
+                            while (hitSomething < choice && randNode < 7)
                             {
                                 randNode++;
                                 if (nodey.neighbors[randNode] != null && nodey.neighbors[randNode].passable)
