@@ -234,10 +234,10 @@ namespace CoOpSpRpG
                     if (names[i] != null)
                     {
                         Rectangle nR = new Rectangle(
-                            (int)(_position.X + offsets[i + 1].X),
-                            (int)(_position.Y + offsets[i + 1].Y),
-                            SCREEN_MANAGER.GameArt[(int)GameArts.letter_default].Width,
-                            SCREEN_MANAGER.GameArt[(int)GameArts.letter_default].Height
+                            (int)(_position.X + offsets[i + 1].X * CONFIG.uiScale),
+                            (int)(_position.Y + offsets[i + 1].Y * CONFIG.uiScale),
+                            (int)(SCREEN_MANAGER.GameArt[(int)GameArts.letter_default].Width * CONFIG.uiScale),
+                            (int)(SCREEN_MANAGER.GameArt[(int)GameArts.letter_default].Height * CONFIG.uiScale)
                         );
                         if (clickCollide.Intersects(nR))
                         {
@@ -327,7 +327,7 @@ namespace CoOpSpRpG
                     int found = 0;
                     // found counts matches of checkname. A dead member starts at one, so its own
                     // match in the loop below also clears it.
-                    if (crew != null && crew[i] != null && crew[i].state == CrewState.dead)
+                    if (crew != null && i < crew.Length && crew[i] != null && crew[i].state == CrewState.dead)
                     {
                         crew[i] = null;
                         names[i] = null;
@@ -339,7 +339,7 @@ namespace CoOpSpRpG
                         {
                             if (found > 0)
                             {
-                                crew[i] = null;
+                                if (i < crew.Length) { crew[i] = null; }
                                 names[i] = null;
                             }
                             found++;
