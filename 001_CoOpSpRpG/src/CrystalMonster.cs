@@ -263,6 +263,33 @@ namespace CoOpSpRpG
                 default:
                     return;
             }
+
+            // Spread costs are not stored, so they are rebuilt from the loaded genome.
+            for (int i = 0; i < genome.tiles.Length; i++)
+            {
+                for (int j = 0; j < genome.tiles.Length; j++)
+                {
+                    CrystalGene gene = genome.tiles[i][j];
+                    if (gene != null)
+                    {
+                        if (gene.crystalType == CrystalType.growth)
+                        {
+                            spreadCostE += gene.cost;
+                            spreadCostM += gene.cost;
+                        }
+                        if (gene.crystalType == CrystalType.shell)
+                        {
+                            spreadCostE += 90;
+                            spreadCostM += 90;
+                        }
+                        if (gene.crystalType == CrystalType.battery)
+                        {
+                            spreadCostM += 10;
+                            spreadCostE += 90;
+                        }
+                    }
+                }
+            }
         }
 
         public void writeData(BinaryWriter w)
