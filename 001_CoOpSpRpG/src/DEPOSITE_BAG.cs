@@ -572,6 +572,7 @@ namespace CoOpSpRpG
             wavecontent = new List<int>();
             wavecontent.Add(111);
             template.AddWave(wavecontent, 0.56f);
+            wavecontent = new List<int>();
             wavecontent.Add(121);
             template.AddWave(wavecontent, 0.36f);
             wavecontent = new List<int>();
