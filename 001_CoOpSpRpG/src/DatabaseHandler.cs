@@ -102,7 +102,7 @@ namespace CoOpSpRpG
             SQLiteCommand command9 = new SQLiteCommand("create table IF NOT EXISTS pos (guid varchar(36) PRIMARY KEY, hash varchar(36), gridx INT, gridy INT, positionx REAL, positiony REAL)", dBCon);
             command9.ExecuteNonQuery();
 
-            SQLiteCommand command10 = new SQLiteCommand("create table IF NOT EXISTS trades (time BIGINT, gridx INT, gridy INT, guid varchar(36), PRIMARY KEY (gridx, gridy, guid))", dBCon);
+            SQLiteCommand command10 = new SQLiteCommand("create table IF NOT EXISTS sessions (gridx INT, gridy INT, terrain BLOB, ore BLOB, stations BLOB, wrecks BLOB, PRIMARY KEY (gridx, gridy))", dBCon);
             command10.ExecuteNonQuery();
 
             SQLiteCommand command11 = new SQLiteCommand("create table IF NOT EXISTS trades (time BIGINT, gridx INT, gridy INT, guid varchar(36), PRIMARY KEY (gridx, gridy, guid))", dBCon);
