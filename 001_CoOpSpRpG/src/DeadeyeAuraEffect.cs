@@ -40,6 +40,7 @@ namespace CoOpSpRpG
             this.damageMult = damage;
             this.velocityMult = bulletVelocity;
             this.aimedMult = aimBonus;
+            this.timeSinceShot = 0;
             this.tip = null;
         }
 
