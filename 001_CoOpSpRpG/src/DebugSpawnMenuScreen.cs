@@ -707,6 +707,10 @@ namespace CoOpSpRpG
 
             // Only the first tray entry is written; station mode admits only one ship into an
             // empty tray.
+            if (flotillaShips.Count == 0)
+            {
+                return;
+            }
             Ship s = flotillaShips.First().Value;
             if (s.cosm != null)
             {
@@ -959,12 +963,14 @@ namespace CoOpSpRpG
                 // and 16 ms per frame, that is about 19 units per frame.
                 cameraPos.Z += 0.8f * cameraPos.Z * elapsed;
                 cameraPos.Z = MathHelper.Clamp(cameraPos.Z, minScale, maxScale);
+                scrollSpot = cameraPos.Z;
             }
 
             if (CONFIG.keyBindings[22].isPressed(a, m))
             {
                 cameraPos.Z -= 0.8f * cameraPos.Z * elapsed;
                 cameraPos.Z = MathHelper.Clamp(cameraPos.Z, minScale, maxScale);
+                scrollSpot = cameraPos.Z;
             }
 
 
@@ -1524,7 +1530,18 @@ namespace CoOpSpRpG
             latencyPos = new Vector2(SCREEN_MANAGER.Device.Viewport.Width - 300, 0);
             screenWidth = SCREEN_MANAGER.Device.Viewport.Width;
             screenHeight = SCREEN_MANAGER.Device.Viewport.Height;
-            positionThings();
+            if (screenWidth > 0 && screenHeight > 0)
+            {
+                bool[] glows = screenItems.Select(c => c.glow).ToArray();
+                screenItems.Clear();
+                buttons.Clear();
+                checkBoxes.Clear();
+                positionThings();
+                for (int i = 0; i < glows.Length && i < screenItems.Count; i++)
+                {
+                    screenItems[i].glow = glows[i];
+                }
+            }
             screenRect = new Rectangle(0, 0, screenWidth, screenHeight);
             base.resize();
         }
