@@ -644,7 +644,6 @@ namespace CoOpSpRpG
             asteroidPositions = new List<Vector2>();
             SetTempalte(t);
 
-            oreSlots = new List<NodeSlot>();
             rotationMatrix = Matrix.CreateRotationZ(rotation);
 
             int count = r.ReadInt32();
