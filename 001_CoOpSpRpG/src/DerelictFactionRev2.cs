@@ -174,7 +174,7 @@ namespace CoOpSpRpG
                     // needs the game to be in phase 2, more than 20 exclusions, event locations
                     // and at least one room spot.
                     if (PLAYER.currentGame.phase == 2 && CHARACTER_DATA.exclusionsCount() > 20&&
-                        !spawnedPhase3 && d.eventLocations != null && d.roomSpots != null && d.roomSpots.Count > 0)
+                        !spawnedPhase3 && d.eventLocations != null && d.eventLocations.Count > 0 && d.roomSpots != null && d.roomSpots.Count > 0)
                     {
                         spawnPhase3StartStuff(d);
                         spawnedPhase3 = true;
@@ -639,7 +639,7 @@ namespace CoOpSpRpG
                     // The Max means that every point in the set is always used. The used-index
                     // probe stops only because numberOfTurrets never exceeds iid.Count. For
                     // example, 3 points and 2 crewed stations give Max(0..2, 3) = 3 turrets.
-                    int numberOfTurrets = Math.Max(RANDOM.Next(piratesSpawned+1), iid.Count);
+                    int numberOfTurrets = Math.Min(Math.Max(RANDOM.Next(piratesSpawned+1), iid.Count), iid.Count);
                     List<int> used = new List<int>();
                     for (int i = 0; i < numberOfTurrets; i++)
                     {
