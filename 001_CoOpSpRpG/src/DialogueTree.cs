@@ -162,11 +162,19 @@ namespace CoOpSpRpG
 			if (branches != null) {
 				for (int i = 0; i < branches.Length; i++) {
 					if (branches [i] == result) {
-						if (responseText.Length > 1)
+						int count = 0;
+						for (int k = 0; k < branches.Length; k++)
 						{
-							DialogueTextMaker[] newText = new DialogueTextMaker[responseText.Length-1];
-							DialogueConditions[] newConditions = new DialogueConditions[responseText.Length-1];
-							DialogueTree[] newBranches = new DialogueTree[responseText.Length-1];
+							if (branches [k] == result)
+							{
+								count++;
+							}
+						}
+						if (responseText.Length > count)
+						{
+							DialogueTextMaker[] newText = new DialogueTextMaker[responseText.Length-count];
+							DialogueConditions[] newConditions = new DialogueConditions[responseText.Length-count];
+							DialogueTree[] newBranches = new DialogueTree[responseText.Length-count];
 							int j = 0;
 							for (int i2 = 0; i2 < branches.Length; i2++)
 							{
