@@ -117,6 +117,7 @@ namespace CoOpSpRpG
                         {
                             //remove crystal
                             cosm.crystals.Remove(crystal);
+                            harvestTimer = 0;
                             if (magic)
                             {crystal.magicHarvest(cosm);}
                             else
@@ -153,8 +154,9 @@ namespace CoOpSpRpG
                             col = (int)perpetrate.X / 16;
                             row = (int)perpetrate.Y / 16;
                             //check to see if it is inside the room
-                            if (col > cosm.width ||
-                                row > cosm.height)
+                            if (col < 0 || row < 0 ||
+                                col >= cosm.width ||
+                                row >= cosm.height)
                             {//out side
                                 break;
                             }
