@@ -73,7 +73,7 @@ namespace CoOpSpRpG
             else
             {
                 width = this.region.Width;
-                height = (int)((float)PLAYER.currentShip.top.Height * ((float)this.region.Width / (float)PLAYER.currentShip.top.Width));
+                height = PLAYER.currentShip != null ? (int)((float)PLAYER.currentShip.top.Height * ((float)this.region.Width / (float)PLAYER.currentShip.top.Width)) : this.region.Height;
             }
             // The angle matches the quarter turn given by r.
             switch (r)
