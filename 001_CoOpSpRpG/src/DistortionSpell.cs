@@ -24,13 +24,15 @@ namespace CoOpSpRpG
         public DistortionSpell()
         {
             typeFlag = SpellTypeFlag.dodge;
+            icon = new Rectangle(0, 128, 72, 32);
         }
         /// <summary>
-        /// Only this constructor sets the icon and only the parameterless one sets typeFlag, so
-        /// each instance gets one or the other.
+        /// Both constructors set the icon and typeFlag, so
+        /// each instance gets both.
         /// </summary>
         public DistortionSpell(int tier)
         {
+            typeFlag = SpellTypeFlag.dodge;
             icon = new Rectangle(0, 128, 72, 32);
         }
 
