@@ -203,13 +203,18 @@ namespace CoOpSpRpG
             else
             {
                 // Uses the airlock's own cosm when one exists. If the airlock is missing or has no
-                // cosm, a fresh cosm is built for the whole ship, replacing any existing
-                // parent.cosm.
+                // cosm, the ship's existing cosm is used, or a fresh one is built for the whole ship
+                // when there is none.
                 if (parent.cosm != null && airlock != null && airlock.cosm != null)
                 {
                     //just get the crew down here, technically we could have the holds from the hosting ship float over!  Just do that
                     c.pendingPosition = internalDestination * WaywardArtemis.Tile.v_dim;
                     airlock.cosm.addCrew(c);
+                }
+                else if (parent.cosm != null)
+                {
+                    c.pendingPosition = internalDestination * WaywardArtemis.Tile.v_dim;
+                    parent.cosm.addCrew(c);
                 }
                 else
                 {
