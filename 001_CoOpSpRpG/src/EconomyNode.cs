@@ -1855,6 +1855,7 @@ namespace CoOpSpRpG
                 if (shopTimer <= 0)
                     shops = null;
             }
+            if (logic != null)
             foreach (EconomyLogic s in this.logic)
             {
                 s.update(this, elapsed);
@@ -1916,6 +1917,7 @@ namespace CoOpSpRpG
 
             // There is no count before this block. The reader relies on its own `data.Length`, so
             // a type whose data array changes size cannot read older files.
+            if (data != null)
             for (int i = 0; i < data.Length; i++)
             {
                 data[i].writeData(w);
@@ -1983,6 +1985,7 @@ namespace CoOpSpRpG
                 this.capacity[k] = v;
             }
 
+            if (data != null)
             for (int i = 0; i < data.Length; i++)
             {
                 data[i].readData(r);
