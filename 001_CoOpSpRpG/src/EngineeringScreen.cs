@@ -693,6 +693,7 @@ namespace CoOpSpRpG
                 {
                     if (i != selectedRoute - 1 && mouseRect.Intersects(routeSelectors[i]))
                     {
+                        mapAccess = false;
                         getRoute(i + 1);
                     }
                 }
@@ -1283,6 +1284,14 @@ namespace CoOpSpRpG
                 List<List<Point>[]> newList = new List<List<Point>[]>();
                 foreach (EngineeringRoom eng in PROCESS_REGISTER.currentCosm.engineeringRooms)
                 {
+                    // A room whose routes were never edited keeps its routeCount slots, empty, so
+                    // the reader, which takes routeCount entries per room, gives later rooms their own.
+                    if (eng.pointLists == null)
+                    {
+                        for (int k = 0; k < eng.routeCount; k++)
+                            newList.Add(new List<Point>[3] { new List<Point>(), new List<Point>(), new List<Point>() });
+                        continue;
+                    }
                     foreach (List<Point>[] store in eng.pointLists)
                     {
                         newList.Add(store);
