@@ -31,9 +31,9 @@ public class EverettsCoherenceQuest : TriggerEvent{
 		EVENTS.iconScanned -= scanIcon;
 	}
 	/// <summary>
-	/// Reads the same fields, in the same order, that writeData writes. foundShip, sid, arrowGrid
-	/// and timer are not restored. If found was saved, the waypoint is set again so the arrow and
-	/// tooltip come back after a load.
+	/// Reads the same fields, in the same order, that writeData writes. foundShip, sid and timer
+	/// are not restored, and arrowGrid is rebuilt from startGrid. If found was saved and the arrow
+	/// had not yet been removed, the waypoint is set again so the arrow and tooltip come back.
 	/// </summary>
 	public EverettsCoherenceQuest(BinaryReader r){
 		name = staticName;
@@ -43,7 +43,8 @@ public class EverettsCoherenceQuest : TriggerEvent{
 		startGrid = new Point(r.ReadInt32(),r.ReadInt32());
 		endGrid = new Point(r.ReadInt32(),r.ReadInt32());
 		EVENTS.iconScanned += scanIcon;
-		if(found){
+		if(found && !(foundEnd && stage>8)){
+			arrowGrid = new Point(startGrid.X+2,startGrid.Y+2);
 			setWaypoint();
 		}
 	}
@@ -337,8 +338,8 @@ public class EverettsCoherenceQuest : TriggerEvent{
 	}
 
 	/// <summary>
-	/// Builds the arrow from arrowGrid. After a load arrowGrid has not been restored, so it holds
-	/// its default value.
+	/// Builds the arrow from arrowGrid. After a load arrowGrid is rebuilt from startGrid before
+	/// this is called.
 	/// </summary>
 	void setWaypoint(){
 		PLAYER.addGreenArrow( name, arrowGrid, Vector2.Zero, this );
