@@ -55,10 +55,11 @@ namespace CoOpSpRpG
             // ignores further "everett_b" scans when foundShip is true, so the extra subscription
             // only keeps "everett_r" handling alive.
             EVENTS.iconScanned += new IconScannedEvent(scanIcon);
-            // The arrow is not saved, so a loaded quest that has already found the distortion
-            // redraws it. The waypoint offset is random, so it lands somewhere new after every
+            // The arrow is not saved, so a loaded quest redraws whichever arrow its stage was
+            // showing. The search waypoint offset is random, so it lands somewhere new after every
             // load.
-            if (this.found) { this.setSearchWaypoint(); }
+            if (this.foundEnd && this.stage == 0) { this.setSearchWaypoint(); }
+            else if (this.foundEnd && this.stage >= 2 && this.stage <= 8) { this.setShipWaypoint(); }
         }
 
         /// <summary>
@@ -244,10 +245,11 @@ namespace CoOpSpRpG
                         return true;
 
                     case 1:
-                        // Dialogue stages wait until the open dialogue has marked itself removeMe.
+                        // Dialogue stages wait until the open dialogue has marked itself removeMe,
+                        // or go on at once if no dialogue exists, as after a load.
                         // Each dialogue pauses the session, so every one of these stages unpauses
                         // after it closes.
-                        if (this.dialogue != null && this.dialogue.removeMe)
+                        if (this.dialogue == null || this.dialogue.removeMe)
                         {
                             this.setShipWaypoint();
                             this.stage++;
@@ -317,7 +319,7 @@ namespace CoOpSpRpG
                         break;
 
                     case 5:
-                        if(this.dialogue!= null && this.dialogue.removeMe)
+                        if(this.dialogue == null || this.dialogue.removeMe)
                         {
                             this.stage++;
                             PLAYER.currentSession.unpause();
@@ -352,7 +354,7 @@ namespace CoOpSpRpG
                         break;
 
                     case 8:
-                        if (this.dialogue != null && this.dialogue.removeMe)
+                        if (this.dialogue == null || this.dialogue.removeMe)
                         {
                             this.stage++;
                             PLAYER.currentSession.unpause();
@@ -385,7 +387,7 @@ namespace CoOpSpRpG
                         break;
 
                     case 10:
-                        if (this.dialogue != null && this.dialogue.removeMe)
+                        if (this.dialogue == null || this.dialogue.removeMe)
                         {
                             this.stage++;
                             PLAYER.currentSession.unpause();
@@ -416,7 +418,7 @@ namespace CoOpSpRpG
                         break;
 
                     case 12:
-                        if (this.dialogue != null && this.dialogue.removeMe)
+                        if (this.dialogue == null || this.dialogue.removeMe)
                         {
                             this.stage++;
                             // hackingAvailable was set to 0 at spawn. Setting it to 1 is the point
@@ -444,7 +446,7 @@ namespace CoOpSpRpG
                         break;
 
                     case 14:
-                        if (this.dialogue != null  && this.dialogue.removeMe)
+                        if (this.dialogue == null || this.dialogue.removeMe)
                         {
                             PLAYER.currentSession.unpause();
                             // The quest completes only after the last dialogue closes. The session
@@ -479,7 +481,7 @@ namespace CoOpSpRpG
                         break;
 
                     case 1:
-                        if (this.dialogue != null && this.dialogue.removeMe)
+                        if (this.dialogue == null || this.dialogue.removeMe)
                         {
                             PLAYER.currentSession.unpause();
 
