@@ -125,7 +125,7 @@ namespace CoOpSpRpG
                     // several of the three spawned.
                     if (dialogue != null && dialogue.removeMe)
                     {
-                        for(int i=0;i<PLAYER.avatar.inventory.Length;i++)
+                        for(int i=0;PLAYER.avatar != null && PLAYER.avatar.inventory != null && i<PLAYER.avatar.inventory.Length;i++)
                         {
                             if(PLAYER.avatar.inventory[i] != null && PLAYER.avatar.inventory[i].type == InventoryItemType.data_chip)
                             {
