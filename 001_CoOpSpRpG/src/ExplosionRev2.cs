@@ -205,9 +205,8 @@ namespace CoOpSpRpG
                             dragVals[i] = Math.Min(Vector2.Distance(sp.position, position) / waveRadius, 0.9f);
 
                             sp.drawColor.A = (byte)20;
-                            // Particles are reused from the pool, so halving tints whatever color
-                            // the particle already had; a reused particle can be darker than a new
-                            // one.
+                            // Particles are reset to a fresh grey when returned to the pool, so
+                            // halving gives reused and new particles the same tint.
                             sp.drawColor.R /= 2;
                             sp.drawColor.G /= 2;
                             sp.drawColor.B /= 2;
@@ -553,7 +552,10 @@ namespace CoOpSpRpG
                     if (cloud != null)
                     {
                         foreach (SmokeParticle s in cloud)
+                        {
+                            s.reset();
                             SmokeParticle.storage.Enqueue(s);
+                        }
                     }
                     // Return right after releasing the cloud, so pooled particles are not touched
                     // again by this explosion.
