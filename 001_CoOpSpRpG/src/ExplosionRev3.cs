@@ -359,6 +359,10 @@ namespace CoOpSpRpG {
                         shardSize = 0.7f;
                         shards = new Vector3[3 + RANDOM.Next(1)];
                         shardVels = new Vector3[shards.Length];
+                        for(int i = 0; i < shards.Length; i++) {
+                            shards[i] = new Vector3(position.X + (float)(RANDOM.NextDouble() * wude - pude), position.Y + (float)(RANDOM.NextDouble() * wude - pude), 0);
+                            shardVels[i] = new Vector3((float)(RANDOM.NextDouble() * wude - pude) * shardSpeed, (float)(RANDOM.NextDouble() * wude - pude) * shardSpeed, (float)(RANDOM.NextDouble() * wude - pude) * shardSpeed);
+                        }
                         animIndex = 1;
                         stageTimer = 0;
                         stageDuration = 0.3f;
@@ -370,7 +374,7 @@ namespace CoOpSpRpG {
                         waveInitial1 = 20;
                         waveFinal1 = 650;
                         waveDuration1 = 0.25f;
-                        waveIntensity2 = 3;
+                        waveIntensity1 = 3;
                         waveNormalIntensity1 = 0.2f;
                         waveMapID1 = 3;
                         waveNormalID1 = 0;
