@@ -343,6 +343,7 @@ namespace CoOpSpRpG
             ulong nuid = world.getUID();
             w.id = nuid;
             w.dominantTeam = new CrewTeam();
+            w.dominantTeam.ownedShip = nuid;
             foreach (ulong h in hostility)
             {
                 w.dominantTeam.threaten(h);
