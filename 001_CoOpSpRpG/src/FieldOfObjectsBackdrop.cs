@@ -255,7 +255,13 @@ namespace CoOpSpRpG
                 Color[] temp = new Color[layerWidth * layerHeight];
                 SCREEN_MANAGER.Device.SetRenderTarget(null);
                 rt.GetData<Color>(temp);
+                rt.Dispose();
+                s.Dispose();
 
+                if (this.layer0 != null)
+                {
+                    this.layer0.Dispose();
+                }
                 this.layer0 = new Texture2D(SCREEN_MANAGER.Device, layerWidth, layerHeight);
                 this.layer0.SetData<Color>(temp);
             }
