@@ -891,7 +891,6 @@ namespace CoOpSpRpG
                     {
                         #region goocheck
                         //build
-                        mod.goo = 5000;
                         // Build progress per second is buildRate divided by buildCost. With the
                         // defaults, 20 over 200 is 0.1, so a build takes 10 seconds. Goo is
                         // charged in proportion, 0.1 goo per second out of 1 goo per build.
