@@ -22,6 +22,8 @@ namespace CoOpSpRpG
 		public void reset(){
 			// Large starting distance so the first frame never counts as moving away from the aim.
 			prevDist = 100000000f;
+			detonateNow = null;
+			visible = true;
 		}
 
 		public FlakDetonation() : base()
