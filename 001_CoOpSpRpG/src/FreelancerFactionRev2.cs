@@ -1072,6 +1072,7 @@ namespace CoOpSpRpG
                             catch
                             { despawnShip(traderID); }
                         }
+                        searchCounts[traderID] = s;
                     }
                 }
                 else
