@@ -740,7 +740,7 @@ namespace CoOpSpRpG
             //center
             vertices[0] = new VertexPositionTexture(new Vector3(0, 0, 0), new Vector2(.5f, .5f));
             float startAngle = -sliceAngle / 2;
-            float angle = sliceAngle / sides;
+            float angle = sliceAngle / (sides - 1);
             for (ushort i = 1; i < (sides + 1); i++)
             {
                 float slice = startAngle + angle * (i - 1);
@@ -788,7 +788,7 @@ namespace CoOpSpRpG
             effect.CurrentTechnique.Passes[0].Apply();
             SCREEN_MANAGER.Device.SetVertexBuffer(vertexBuffer);
             SCREEN_MANAGER.Device.Indices = indexBuffer;
-            SCREEN_MANAGER.Device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, indexBuffer.IndexCount);
+            SCREEN_MANAGER.Device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, indexBuffer.IndexCount / 3);
         }
     }
 
