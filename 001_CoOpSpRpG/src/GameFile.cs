@@ -83,7 +83,7 @@ namespace CoOpSpRpG
             }
             // Null entries are removed before the factions are initialised so the loop below does
             // not hit them.
-            PLAYER.currentWorld.factions.Remove(null);
+            PLAYER.currentWorld.factions.RemoveAll(f => f == null);
             if (tutorialRun)
             {
                 foreach (FactionControllerRev2 fc in PLAYER.currentWorld.factions)
