@@ -250,6 +250,13 @@ namespace CoOpSpRpG.Gameplay_Management
 
             this.pendingNavSections.Clear();
             this.lockedNavSections.Clear();
+
+            //the graph is empty again, so every section must be rebuilt
+            if (NavSectionMap.Count > 0)
+            {
+                this.pendingNavSections2.Clear();
+                Init();
+            }
         }
         /// <summary>
         /// Runs once per frame. In section mode it does one thing per frame: a queued removal, a
