@@ -196,10 +196,9 @@ namespace CoOpSpRpG
                     return true;
                 }
             }
-            // dialogue stays set after the intro, so once any talk has closed, the stage 1 and 3
-            // branches below are unreachable. Stage 3 only advances because itDropped starts while
-            // no talk is open.
-            if (dialogue != null && dialogue.removeMe == true)
+            // dialogue stays set after the intro, so the first branch is limited to stages 4 and 5
+            // and the stage 1 and 3 branches below stay reachable.
+            if (dialogue != null && dialogue.removeMe == true && stage >= 4)
             {
                 // Stage 4 waits for the drop talk and for the screen to be free before starting
                 // Gary's finish talk.
