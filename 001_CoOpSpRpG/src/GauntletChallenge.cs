@@ -70,6 +70,7 @@ namespace CoOpSpRpG {
                 /// </summary>
                 public GauntletChallenge(PlanetGauntlet g, BinaryReader r, BattleSessionG session) {
                         gauntlet = g;
+                        timers = new float[1];
                         long length = r.ReadInt64();
                         MemoryStream stream = new MemoryStream();
                         BinaryWriter w = new BinaryWriter(stream);
@@ -78,6 +79,7 @@ namespace CoOpSpRpG {
                         }
                         stream.Position = 0;
                         BinaryReader rNew = new BinaryReader(stream);
+                        r = rNew;
                         // Set once every scalar header field has been read. If reading fails after
                         // this point, the challenge is known well enough to rebuild it.
                         bool entered = false;
@@ -442,7 +444,7 @@ namespace CoOpSpRpG {
                 void checkAirlocks() {
                         foreach (Station s in rewardStations) {
                                 if (s.dockingActive == doorsLocked) {
-                                        s.toggleDocking(doorsLocked);
+                                        s.toggleDocking(!doorsLocked);
                                 }
                         }
                 }
@@ -878,6 +880,10 @@ namespace CoOpSpRpG {
                                                                 case 2:
                                                                         rewardType = ChallengeRewardType.tuning_kit;
                                                                         break;
+                                                        }
+                                                        if (!bonusReward) {
+                                                                dialogueStage++;
+                                                                goto case 1;
                                                         }
                                                         break;
                                                 case 1:
@@ -1609,7 +1615,7 @@ namespace CoOpSpRpG {
                 }
 
                 void bossDialogue() {
-                        challengeType = ChallengeType.clear_enemies;
+                        challengeType = ChallengeType.boss_battle;
                         DialogueTree tree = new DialogueTree();
                         DialogueTree option1 = new DialogueTree();
                         tree.text = "Defeat the boss in order to unlock travel to the next sector.";
