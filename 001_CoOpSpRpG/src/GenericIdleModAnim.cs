@@ -92,9 +92,12 @@ namespace CoOpSpRpG
                 }
                 setArt();
             }
-            // Once set, drawit is never cleared here, so the sprite keeps drawing after the module
-            // stops.
+            // drawit is set while the module works and cleared once it stops.
             drawit = true;
+        }
+        else
+        {
+            drawit = false;
         }
         }
 
@@ -121,8 +124,8 @@ namespace CoOpSpRpG
                     // Rotation values outside 0 to 3 draw nothing.
                     switch (rotation)
                     {
-                        // Case 0 omits homeOffset while still pivoting on artOrigin, so this frame
-                        // is drawn centred on offset rather than on the tile.
+                        // Case 0 omits homeOffset while pivoting on artOrigin: ANIMBAG's rotation 0
+                        // offsets (the box centre for anims 11 and 20) already place the centre.
                         case 0:
                             batch.Draw(art, offset + specialOffset, artSource, Color.White, rotationOffset, artOrigin, 1, SpriteEffects.None, 0);
                             break;
