@@ -318,13 +318,15 @@ namespace CoOpSpRpG
 
         /// <summary>
         /// Restores only the name and sex; destination, reward and randomizers are not saved, so
-        /// convoRandomizer stays null and startDialogue would fail on it.
+        /// the randomizers are picked afresh here.
         /// </summary>
         public GenericPassenger(BinaryReader r)
             : base()
         {
             name = r.ReadString();
             male = r.ReadBoolean();
+
+            pickRandomizers();
 
             // Loaded passengers use different portrait keys from new ones and get no tiny
             // portrait.
