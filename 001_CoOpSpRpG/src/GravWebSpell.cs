@@ -156,8 +156,19 @@ namespace CoOpSpRpG
                 }
                 else
                 {
-                    // Leaving range clears the local toggle only; active stays set until the
-                    // module says otherwise.
+                    // Leaving range clears the local toggle and asks the module to stop; active
+                    // stays set until the module says otherwise.
+                    if (toggleState)
+                    {
+                        MemoryStream writer = new MemoryStream();
+                        using (BinaryWriter write = new BinaryWriter(writer))
+                        {
+                            write.Write((byte)10);
+                            write.Write(false);
+                            write.Write(targetShip.id);
+                        }
+                        sendToInterior(writer.ToArray(), source, session);
+                    }
                     toggleState = false;
                     DeactiveExterior();
                 }
