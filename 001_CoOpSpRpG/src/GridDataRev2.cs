@@ -128,7 +128,7 @@ namespace CoOpSpRpG
             {
                 // Each old station is reported with its id and position before the list is
                 // replaced, so the agent tracker can follow the replacement.
-                if (game != null)
+                if (game != null && population != null)
                 {
                     foreach (WorldActor a in population)
                         game.agentTracker.stationReplacementStarted(a.id, a.position);
@@ -1193,19 +1193,32 @@ namespace CoOpSpRpG
                                 saveLater.Add(a);
                         }
 
-                        // This retry loop has no limit. It sleeps a full second per pass and
-                        // writes at most one pending actor each time, breaking after Remove so the
-                        // foreach is not left enumerating a changed list.
+                        // This retry loop sleeps a full second per pass and writes at most one
+                        // pending actor each time, breaking after Remove so the foreach is not left
+                        // enumerating a changed list. After enough failed passes the pending
+                        // actors are forced out, as in writeTerrainData.
+                        int failedAttempts = 0;
                         while (saveLater.Count > 0)
                         {
                             System.Threading.Thread.Sleep(1000);
+                            bool failed = true;
                             foreach (WorldActor a in saveLater)
                             {
                                 if (a.writeData(w))
                                 {
                                     saveLater.Remove(a);
+                                    failed = false;
                                     break;
                                 }
+                            }
+                            if (failed && failedAttempts++ > 20)
+                            {
+                                foreach (WorldActor a in saveLater)
+                                {
+                                    a.writeFinished = true;
+                                    a.writeData(w);
+                                }
+                                saveLater.Clear();
                             }
                         }
                     }
