@@ -64,12 +64,12 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// Loading sets the type to absorbspeed_orb rather than marv_aura. If the leading tag is
+        /// Loading keeps the type marv_aura. If the leading tag is
         /// not 81, the rest of the record is not read and every stat stays zero.
         /// </summary>
         public GunnerySpecialistAura(System.IO.BinaryReader r)
         {
-            this.type = InventoryItemType.absorbspeed_orb;
+            this.type = InventoryItemType.marv_aura;
             this.isUtility = true;
             this.iconArtSource = new Rectangle(1536, 64, 64, 64);
 
@@ -220,7 +220,7 @@ namespace CoOpSpRpG
         /// </summary>
         public LogisticsAura(System.IO.BinaryReader r)
         {
-            this.type = InventoryItemType.absorbspeed_orb;
+            this.type = InventoryItemType.tony_aura;
             this.isUtility = true;
             this.iconArtSource = new Rectangle(1536, 64, 64, 64);
 
@@ -337,7 +337,7 @@ namespace CoOpSpRpG
         /// </summary>
         public ObservantAura(System.IO.BinaryReader r)
         {
-            this.type = InventoryItemType.absorbspeed_orb;
+            this.type = InventoryItemType.bard_aura;
             this.isUtility = true;
             this.iconArtSource = new Rectangle(1536, 64, 64, 64);
 
@@ -424,8 +424,7 @@ namespace CoOpSpRpG
     }
 
     /// <summary>
-    /// Created with the same type as the gunnery item, marv_aura, and its loader keeps that type,
-    /// unlike the other auras.
+    /// Created with the same type as the gunnery item, marv_aura, and its loader keeps that type.
     /// </summary>
     public class PilotSpecialistAura : InventoryItem
     {
@@ -657,7 +656,7 @@ namespace CoOpSpRpG
 
         public PlasmaScienceAura(System.IO.BinaryReader r)
         {
-            this.type = InventoryItemType.absorbspeed_orb;
+            this.type = InventoryItemType.marv_aura;
             this.isUtility = true;
             this.iconArtSource = new Rectangle(1536, 64, 64, 64);
 
