@@ -494,9 +494,9 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// SeedType comes from a time-seeded Random, and SeedStats is drawn after 0 to 9 extra
-        /// draws taken from the shared RANDOM, so the two seeds differ between guns built in the
-        /// same tick.
+        /// SeedType comes from an unseeded Random, which .NET seeds from the system's random
+        /// source, and SeedStats is drawn after 0 to 9 extra draws taken from the shared RANDOM,
+        /// so the two seeds differ between guns built in the same tick.
         /// </summary>
         public Gun(float quality, GunSpawnFlags flags = GunSpawnFlags.none)
         {
@@ -623,6 +623,7 @@ namespace CoOpSpRpG
                 quality = 0;
                 // Negative quality always forces a pistol.
                 flags = GunSpawnFlags.force_pistol;
+                GenerationFlags |= GunSpawnFlags.force_pistol;
             }
 
             Quality = MathHelper.Clamp(quality, 10.0f, 39.9f);
@@ -687,6 +688,7 @@ namespace CoOpSpRpG
                 {
                     Quality = 10;
                     this.category = CrewGunType.hand_gun;
+                    GenerationFlags |= GunSpawnFlags.force_pistol;
                 }
                 else if(Quality < 20)
                 {
@@ -772,9 +774,11 @@ namespace CoOpSpRpG
                 {
                     Quality = 29;
                     this.category = CrewGunType.railgun;
+                    GenerationFlags |= GunSpawnFlags.force_special;
                     if (noautoshotgun)
                     {
                         this.category = CrewGunType.assault_rifle;
+                        GenerationFlags |= GunSpawnFlags.force_assault_rifle;
                     }
                 }
             }
