@@ -135,7 +135,10 @@ namespace CoOpSpRpG
 
         public void Action_StartHack(GuiElement sender)
         {
-            hackingInProgress = true;
+            if (!lockedOut)
+            {
+                hackingInProgress = true;
+            }
         }
 
         void displayMessage(int category)
@@ -180,19 +183,15 @@ namespace CoOpSpRpG
 
             PLAYER.unfocus = true;
 
-            // The station-security block is assigned before the hackingAvailable check, which then
-            // sets bail again either way.
+            // The station-security block is assigned before the hackingAvailable check, which can
+            // only set bail, never clear it.
             if (PLAYER.currentShip.faction == 5 && PLAYER.currentShip.dockedAt != null && PLAYER.currentShip.dockedAt.GetType() == typeof(Station))
             {
                 bail = true;
                 addMessage("Hacking prevented by station security");
             }
 
-            if (PLAYER.currentShip.hackingAvailable > 0)
-            {
-                bail = false;
-            }
-            else
+            if (PLAYER.currentShip.hackingAvailable <= 0)
             {
                 bail = true;
                 addMessage("This hull can not be unlocked via hacking");
@@ -209,6 +208,8 @@ namespace CoOpSpRpG
                 bail = true;
                 addMessage("Hull is missing asset layers, unlock impossible");
             }
+
+            lockedOut = bail;
 
             if (bail)
             {
