@@ -2,8 +2,8 @@ using Microsoft.Xna.Framework;
 namespace CoOpSpRpG
 {
     /// <summary>
-    /// Scales damage received. A ratio below 1 means less damage, yet the constructor flags any
-    /// ratio below 1 as a debuff.
+    /// Scales damage received. A ratio below 1 means less damage, and the constructor flags any
+    /// ratio above 1 as a debuff.
     /// </summary>
     public class HardenEffect : StatusEffect
     {
@@ -17,8 +17,8 @@ namespace CoOpSpRpG
             this.shield = shieldRatio;
             this.armor = armorRatio;
             this.all = allRatio;
-            // isDebuff is set when any ratio is below 1.
-            isDebuff = shield < 1 || armor < 1 || all < 1;
+            // isDebuff is set when any ratio is above 1.
+            isDebuff = shield > 1 || armor > 1 || all > 1;
             this.icon = new Rectangle(102, 1, 32, 32);
         }
 
