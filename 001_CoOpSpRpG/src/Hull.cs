@@ -155,24 +155,24 @@ namespace CoOpSpRpG
 
             if (emitD == null || emitD.Length != topD.Length)
             {
-                emitD = new Color[length];
-                for (int i = 0; i < length; i++)
+                emitD = new Color[topD.Length];
+                for (int i = 0; i < topD.Length; i++)
                 {
                     emitD[i] = Color.Black;
                 }
             }
             if (specD == null || specD.Length != topD.Length)
             {
-                specD = new Color[length];
-                for (int i = 0; i < length; i++)
+                specD = new Color[topD.Length];
+                for (int i = 0; i < topD.Length; i++)
                 {
                     specD[i] = new Color(178, 178, 178, 255);
                 }
             }
             if (bumpD == null || bumpD.Length != topD.Length)
             {
-                bumpD = new Color[length];
-                for (int i = 0; i < length; i++)
+                bumpD = new Color[topD.Length];
+                for (int i = 0; i < topD.Length; i++)
                 {
                     bumpD[i] = new Color(127, 127, 255, 255);
                 }
