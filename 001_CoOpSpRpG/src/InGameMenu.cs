@@ -207,10 +207,18 @@ namespace CoOpSpRpG
                     SCREEN_MANAGER.GameSounds[1].play();
 
                     // Without a current game, this returns to the main menu. With a game in
-                    // progress, the click only plays a sound and clears debug1.
+                    // progress, the game is saved first and the exit goes through the loading
+                    // screen in database_shutdown mode, which then shows the main menu.
                     if (PLAYER.currentGame == null)
                     {
                         SCREEN_MANAGER.goto_screen("menu");
+                    }
+                    else
+                    {
+                        PLAYER.currentSession.unpause();
+                        PLAYER.currentGame.save(PLAYER.currentGame.defaultFileName);
+                        ((LoadingWorldScreen)SCREEN_MANAGER.get_screen("loadWorld")).mode = LoadScreenType.database_shutdown;
+                        SCREEN_MANAGER.goto_screen("loadWorld");
                     }
 
                     SCREEN_MANAGER.debug1 = "";
