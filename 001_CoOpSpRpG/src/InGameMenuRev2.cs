@@ -530,7 +530,8 @@ namespace CoOpSpRpG
 
         private void openExitDia(GuiElement inp)
         {
-            exit(null);
+            baseCanvas.ElementAt(0).setVisibilityFadeSelf(false);
+            exitCanvas.ElementAt(0).setVisibilityFadeSelf(true);
         }
 
         /// <summary>
