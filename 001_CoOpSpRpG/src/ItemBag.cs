@@ -159,6 +159,7 @@ namespace CoOpSpRpG
                     case InventoryItemType.fire_extinguisher:
                         {
                             item = new Extinguisher(1f);
+                            r.ReadUInt32();
                         }
                         break;
                     case InventoryItemType.fire_extinguisher_2:
