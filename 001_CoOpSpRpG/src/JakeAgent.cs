@@ -21,8 +21,7 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// Reads only the adopted flag, though writeData also writes exp after it; the reader of
-        /// the following data is left misaligned.
+        /// Reads the adopted flag and exp in the order writeData writes them.
         /// </summary>
         public JakeAgent(BinaryReader r) : base() 
         {
@@ -30,6 +29,7 @@ namespace CoOpSpRpG
             portraitLarge = "Jake";
             stayDuration = 300;
             adopted = r.ReadBoolean();
+            exp = r.ReadUInt64();
             canJoin = adopted;
             makeTemplate();
         }
