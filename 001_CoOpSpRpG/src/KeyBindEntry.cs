@@ -47,6 +47,7 @@ namespace CoOpSpRpG
     float phase2 = 0;
     bool mouseOverA;
     bool mouseOverB;
+    bool dualBinding;
 
     SpriteFont font;
     Color fontColor2;
@@ -114,6 +115,8 @@ namespace CoOpSpRpG
       this.offsetX = offsetX;
       this.offsetY = offsetY;
       this.bindOutput1 = bind1;
+      this.bindOutput2 = bind2;
+      this.dualBinding = true;
       this.keybind = keybind;
       this.index = index;
       baseColor = new Color(124, 162, 167, 110);
@@ -122,7 +125,7 @@ namespace CoOpSpRpG
 
       this.posX = posX;
       this.posY = posY;
-
+      this.fontColor2 = fontColor2;
 
       this.font = font;
       this.fontColor = fontColor;
@@ -135,6 +138,14 @@ namespace CoOpSpRpG
         textSize = new Vector2((float)((region.Width / 2) + 4), (float)((region.Height / 2) + 4));
       }
 
+      try
+      {
+        textSize2 = font.MeasureString(this.keybind.tip);
+      }
+      catch
+      {
+        textSize2 = new Vector2((float)((region.Width / 2) + 4), (float)((region.Height / 2) + 4));
+      }
 
       region = new Rectangle(posX, posY, width, height);
       int middlePoint = 120;
@@ -197,7 +208,7 @@ namespace CoOpSpRpG
     }
 
     /// <summary>
-    /// During the slide, regionA is rebuilt from the single-binding layout only.
+    /// During the slide, the cells are rebuilt from the row's own layout.
     /// </summary>
     public override void moveRegion(float elapsed)
     {
@@ -206,15 +217,29 @@ namespace CoOpSpRpG
         elapsedRegion += elapsed;
         phaseRegion = elapsedRegion / regionMoveDuration;
         region = WaywardExtensions.ToolBox.lerpRectangle(originRegion, targetRegion, phaseRegion);
-        regionA = new Rectangle(region.X + textAreaWidth, region.Y, width - (textAreaWidth + 1), height);
+        layoutCells();
 
         if (elapsedRegion >= regionMoveDuration)
         {
           animateRegion = false;
           region = targetRegion;
-          regionA = new Rectangle(region.X + textAreaWidth, region.Y, width - (textAreaWidth + 1), height);
+          layoutCells();
           elapsedRegion = 0;
         }
+      }
+    }
+
+    private void layoutCells()
+    {
+      if (dualBinding)
+      {
+        int middlePoint = 120;
+        regionA = new Rectangle(region.X + middlePoint, region.Y, (width - middlePoint) / 2 - 1, height);
+        regionB = new Rectangle(region.X + ((width - middlePoint) / 2 + 2 + middlePoint), region.Y, (width - middlePoint) / 2 - 1, height);
+      }
+      else
+      {
+        regionA = new Rectangle(region.X + textAreaWidth, region.Y, width - (textAreaWidth + 1), height);
       }
     }
 
@@ -232,8 +257,8 @@ namespace CoOpSpRpG
           mouseOverB = true;
         }
         mouseOver = true;
-        // Any left click inside the row calls bindOutput1, whichever cell was hit.
-        if(mouseClick == MouseAction.leftClick) bindOutput1(this);
+        // A left click on the second cell calls bindOutput2; any other left click inside the row calls bindOutput1.
+        if(mouseClick == MouseAction.leftClick) { if (mouseOverB && bindOutput2 != null) bindOutput2(this); else bindOutput1(this); }
         if(mouseOverEvent != null) mouseOverEvent(this);
       }
     }
