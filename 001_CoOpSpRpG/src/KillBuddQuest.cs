@@ -112,19 +112,14 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// Builds a new tip on every test call. Once Budd's ship exists the station counter is
-        /// dropped, and on later calls the arrow is moved to follow his ship.
+        /// Updates the tip that setTip built on every test call. Once Budd's ship exists the station
+        /// counter is dropped, and on later calls the arrow is moved to follow his ship.
         /// </summary>
         void updateTip()
         {
-            tip = new ToolTip();
-            tip.tip = "Kill Budd";
-            tip.setDescription("This jerk thinks he can ambush us and take our things. Go to his home base and blow up stations until he comes out to fight, then blow him up real good.");
-
             if (facRef != null && stationKills != null)
             {
-                // The count is written into the old stat object, which is not attached to the new
-                // tip built above.
+                // The count is written into the station counter row of the shown tip.
                 stationKills.value = facRef.lostStations.ToString() + " of 9";
 
                 if (facRef.buddShip != null)
@@ -200,9 +195,8 @@ namespace CoOpSpRpG
                     break;
             }
 
-            // This reads lostStations without a null check, so a pirate faction must exist by this
-            // point.
-            if (facRef.lostStations >= 9)
+            // This reads lostStations only once a pirate faction has been found.
+            if (facRef != null && facRef.lostStations >= 9)
             {
                 // Stage 30 is at or above 20, so the final confrontation plays only once. The boss
                 // must exist in the current session, and the camera turns to him only when a
