@@ -96,14 +96,15 @@ namespace CoOpSpRpG
 
         public override bool test(float elapsed)
         {
-            // Fires once, because stage moves to 1. This assumes the tip already exists, since
-            // updateTip builds it on the first call.
+            // Fires once, because stage moves to 1. The tip is built here if updateTip has not
+            // built it yet.
             if (stage == 0 && progress >= goal)
             {
                 AnnaAgent a = PLAYER.currentGame.agentTracker.getAgent("Anna") as AnnaAgent;
                 a.favor = 4;
                 stage++;
 
+                updateTip();
                 tip.setDescription("Return to Anna at pirates\' cove for your reward.");
                 return true;
             }
