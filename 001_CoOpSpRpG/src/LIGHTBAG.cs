@@ -106,6 +106,7 @@ namespace CoOpSpRpG
                     attenuations[nextfree] = attenuation;
                     mergeGrps[nextfree] = group;
                     used[nextfree] = true;
+                    priority[nextfree] = relevance;
                     nextfree = nextfree + 1;
                     return;
                 }
@@ -191,7 +192,7 @@ namespace CoOpSpRpG
             int pos = 0;
             for (int i = 1; i < lightCount; i++)
             {
-                if (priority[i] * attenuations2[i].X * attenuations[i].Y < low)
+                if (priority[i] * attenuations[i].X * attenuations[i].Y < low)
                 {
                     low = priority[i];
                     pos = i;
