@@ -66,6 +66,7 @@ namespace CoOpSpRpG
                 return log;
             // The name is recorded before the read, so a failed read still updates lastLog.
             lastLog = fileName;
+            log = null;
             
             if (!System.IO.File.Exists(fileName))
                 return "loading...";
@@ -100,6 +101,7 @@ namespace CoOpSpRpG
             if (log != null && fileName == lastLog)
                 return log;
             lastLog = fileName;
+            log = null;
 
             // The match is a substring test, so every file whose path contains the name gets read.
             // The text from the last match read is the one kept.
