@@ -180,7 +180,7 @@ namespace CoOpSpRpG
             }
 
             // selectEvent fires for the kept previous entry even when the id was out of range.
-            if (focusedEntry != null)
+            if (focusedEntry != null && focusedEntry.nameList.Count > 0)
                 selectEvent.Invoke(focusedEntry.name, focusedEntry.nameList[Math.Max(focusedEntry.variantID - 1, 0)]);
         }
 
@@ -538,12 +538,13 @@ namespace CoOpSpRpG
                             break;
                     }
                     // The scroll range is recomputed from the running total after each card, so
-                    // after the loop it is the total length minus the region width; a list shorter
-                    // than the view gives 0.
-                    if (headPosition < region.Width)
+                    // after the loop it is the total length minus the region length along the sort
+                    // direction; a list shorter than the view gives 0.
+                    int viewLength = sortType == SortType.vertical ? region.Height : region.Width;
+                    if (headPosition < viewLength)
                         maxValue = 0;
                     else
-                        maxValue = headPosition - region.Width;
+                        maxValue = headPosition - viewLength;
 
                     if (focusedEntry != null)
                     {
@@ -621,9 +622,9 @@ namespace CoOpSpRpG
             elapsedRegion = 0.0f;
             animateRegion = true;
 
-            // Unlike update, this uses the region height and is not clamped, so a short list gives
-            // a negative range.
-            maxValue = headPosition - region.Height;
+            // Like update, this uses the region length along the sort direction, and a short list
+            // gives 0.
+            maxValue = Math.Max(0, headPosition - (ST == SortType.vertical ? region.Height : region.Width));
 
             sliderValue = maxValue * scroll;
         }
