@@ -102,6 +102,7 @@ namespace CoOpSpRpG
             selected = null;
             pause = false;
             drawSpawn = false;
+            selectingSpawn = false;
             screenWidth = SCREEN_MANAGER.Device.Viewport.Width;
             screenHeight = SCREEN_MANAGER.Device.Viewport.Height;
             shipPlane = new Microsoft.Xna.Framework.Plane(new Vector3(0f, 0f, 0f), new Vector3(1f, 0f, 0f), new Vector3(0f, 1f, 0f));
@@ -779,7 +780,15 @@ namespace CoOpSpRpG
             latencyPos = new Vector2(SCREEN_MANAGER.Device.Viewport.Width - 300, 0);
             screenWidth = SCREEN_MANAGER.Device.Viewport.Width;
             screenHeight = SCREEN_MANAGER.Device.Viewport.Height;
+            Clickable[] oldButtons = buttons;
             positionThings();
+            if (oldButtons != null)
+            {
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    buttons[i].visible = oldButtons[i].visible;
+                }
+            }
             quitBackground = new Rectangle(screenWidth / 2 - 100, screenHeight / 2 - 34, 200, 60);
             quitBackground2 = new Rectangle(screenWidth / 2 - 98, screenHeight / 2 - 32, 196, 56);
             screenRect = new Rectangle(0, 0, screenWidth, screenHeight);
@@ -1159,7 +1168,7 @@ namespace CoOpSpRpG
                                 // The loop stops when getFirstItem returns null, so
                                 // threadDumpCargo must take each item out of storage or this never
                                 // ends.
-                                while (item != null)
+                                while (item != null && PROCESS_REGISTER.currentCosm != null)
                                 {
                                     PROCESS_REGISTER.currentCosm.threadDumpCargo(item);
                                     item = b.storage.getFirstItem();
@@ -1173,7 +1182,7 @@ namespace CoOpSpRpG
                     foreach (var s in selected.data.storage)
                     {
                         InventoryItem item = s.getFirstItem();
-                        while (item != null)
+                        while (item != null && PROCESS_REGISTER.currentCosm != null)
                         {
                             PROCESS_REGISTER.currentCosm.threadDumpCargo(item);
                             item = s.getFirstItem();
