@@ -101,7 +101,7 @@ namespace CoOpSpRpG
 
             }
 
-            LOOTBAG.getLoot(lootCount, data, LOOTBAG.stationLoot);
+            LOOTBAG.getLoot(lootCount, data, loot);
 
 
             return data;
