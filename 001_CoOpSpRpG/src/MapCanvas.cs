@@ -149,7 +149,7 @@ namespace CoOpSpRpG
             
             // The clamp runs after UpdateView, so a clamped position only reaches the view matrix
             // on the next change.
-            cameraPos.X = MathHelper.Clamp(cameraPos.X, 0, mapRegion.Width/2f);
+            cameraPos.X = MathHelper.Clamp(cameraPos.X, 0, mapRegion.Width);
             cameraPos.Y = MathHelper.Clamp(cameraPos.Y, 0, mapRegion.Height);
             
             foreach (var item in icons)
