@@ -73,7 +73,7 @@ namespace CoOpSpRpG
         {
             // lastConvo == 1 means the closed dialogue was the intro. Every exit from the intro
             // tree ends the conversation, so closing it at any point counts as adoption.
-            if (SCREEN_MANAGER.dialogue.removeMe && lastConvo == 1)
+            if (SCREEN_MANAGER.dialogue != null && SCREEN_MANAGER.dialogue.removeMe && lastConvo == 1)
             {
                 adopted = true;
                 canJoin = true;
@@ -181,6 +181,7 @@ namespace CoOpSpRpG
 
             DialogueTree d2_4_1 = new DialogueTree();
             d2_4_1.text = "Well I don't know why else you would be looking for the stuff, but I'm certain you won't find any here.";
+            d2_3_2.addOption("No, I just like coffee.", d2_4_1);
             
             DialogueTree d2_2_1 = new DialogueTree();
             d2_2_1.text = "Uhh, pretty standard tavern + inn sort of arrangement. I think the owner lives here and rents out rooms to local work crews and travelling merchants.";
