@@ -93,7 +93,7 @@ namespace CoOpSpRpG
             // positionThings.
             categoryNameArt = new Texture2D[5];
             // Cat 1 is ballistic
-            categoryNameArt[0] = content.Load<Texture2D>("mastery_cat_");
+            categoryNameArt[0] = content.Load<Texture2D>("mastery_cat_2");
             
             //Cat 2 is Energy
             categoryNameArt[1] = content.Load<Texture2D>("mastery_cat_3");
