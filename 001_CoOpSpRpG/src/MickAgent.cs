@@ -38,7 +38,7 @@ namespace CoOpSpRpG
         {
             // Opcode 2 is set only on the final node of the quest branch, so the quest is added
             // only when the player reaches it.
-            if (SCREEN_MANAGER.dialogue.removeMe && SCREEN_MANAGER.dialogue.opcode == 2)
+            if (SCREEN_MANAGER.dialogue != null && SCREEN_MANAGER.dialogue.removeMe && SCREEN_MANAGER.dialogue.opcode == 2)
             {
                 PLAYER.currentGame.activeQuests.Add(new MickyAmbushQuest());
                 questGiven = true;
