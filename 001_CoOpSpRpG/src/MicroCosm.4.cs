@@ -443,6 +443,7 @@ namespace CoOpSpRpG
             {
                 ship.consoles = new Dictionary<byte, Console>();
             }
+            List<LaunchPoint> drillPoints = new List<LaunchPoint>(); //drills of all groups so far.
             foreach (byte group in groups)//Per-LinkConsole group, set up in the MicroCosm.
             {
                 Console link; //Get the console.
@@ -539,19 +540,23 @@ namespace CoOpSpRpG
                 }
                 link.ship = ship;//And the ship... again.
                 link.group = group;//and group.
-                // ship.launchers is rebuilt on every group pass, so only the last group's drills
-                // end up appended after the ship's own launch points.
+                // ship.launchers is rebuilt on every group pass, with the drills of every group
+                // seen so far appended after the ship's own launch points.
                 ship.consoles[group] = link; //Everyone done? Ok: Now we add it to the ship.
                 if (link.drills != null) //If there are launchpoint drills...
                 {
-                    ship.launchers = new LaunchPoint[launchers.Count + link.drills.Length];//Connect the drills too!
+                    drillPoints.AddRange(link.drills);
+                }
+                if (drillPoints.Count > 0)
+                {
+                    ship.launchers = new LaunchPoint[launchers.Count + drillPoints.Count];//Connect the drills too!
                     for (int i = 0; i < launchers.Count; i++)
                     {
                         ship.launchers[i] = launchers[i].point;
                     }
-                    for (int i = 0; i < link.drills.Length; i++)
+                    for (int i = 0; i < drillPoints.Count; i++)
                     {
-                        ship.launchers[i + launchers.Count] = link.drills[i];
+                        ship.launchers[i + launchers.Count] = drillPoints[i];
                     }
                 }
                 else //Otherwise, this doesn't happen.
