@@ -172,17 +172,19 @@ namespace CoOpSpRpG
                     spreadVaccume((uint)pointer);
                     manager.registerTask(pointer);
                 }
-                // Damage taken by the top layer is not subtracted from randDamage. Only
-                // floor-layer damage drains the pool.
+                // Damage taken by the top layer is also subtracted from randDamage, so both
+                // layers drain the pool.
                 if (chunk > 0)
                 {
                     if (top[pointer].A >= chunk)
                     {
+                        randDamage -= chunk;
                         top[pointer].A -= chunk;
                         update.add(pointer, true, true, chunk);
                     }
                     else if (top[pointer].A > 0)
                     {
+                        randDamage -= top[pointer].A;
                         update.add(pointer, true, true, top[pointer].A);
                         top[pointer].A = 0;
                     }
