@@ -406,6 +406,11 @@ namespace CoOpSpRpG
             {
                 if (alive)
                     addDrillDirt();
+                if (station == null)
+                {
+                    alive = false;
+                    anim.alive = false;
+                }
                 if (alive)
                     addCaves();
                 if (alive)
@@ -504,7 +509,7 @@ namespace CoOpSpRpG
                 }
                 //north
                 index = pix + 2 - width;
-                if (index < target.collisionData.Length)
+                if (index >= 0 && index < target.collisionData.Length)
                     if (target.collisionData[index])
                         weights[1] += 1;
                 for (int i = 2; i < 34; i++)
@@ -758,7 +763,7 @@ namespace CoOpSpRpG
                         Color[] tempB3 = new Color[SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_S].Width * SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_S].Height];
                         SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_S].GetData(tempB3);
                         int collapsePoint3 = pix % target.top.Width - 3 + nieghborsEast;
-                        int row3 = pix / target.top.Width - 5 - nieghborsNorth;
+                        int row3 = pix / target.top.Width - 5 + nieghborsNorth;
                         int read3 = 0;
                         for (int srcRow = row3; srcRow < row3 + SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_S].Height; srcRow++)
                             for (int srcCol = collapsePoint3; srcCol < collapsePoint3 + SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_S].Width; srcCol++)
@@ -781,7 +786,7 @@ namespace CoOpSpRpG
                         Color[] tempB4 = new Color[SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_W].Width * SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_W].Height];
                         SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_W].GetData(tempB4);
                         int collapsePoint4 = pix % target.top.Width - 6 + nieghborsEast;
-                        int row4 = pix / target.top.Width - 3 - nieghborsNorth;
+                        int row4 = pix / target.top.Width - 3 + nieghborsNorth;
                         int read4 = 0;
                         for (int srcRow = row4; srcRow < row4 + SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_W].Height; srcRow++)
                             for (int srcCol = collapsePoint4; srcCol < collapsePoint4 + SCREEN_MANAGER.GameArt[(int)ART_INTERIORS.SPACE_CAVE_D_W].Width; srcCol++)
@@ -1194,6 +1199,8 @@ namespace CoOpSpRpG
         /// </summary>
         public void commit()
         {
+            if (station == null)
+                return;
             station.setID(PLAYER.currentWorld.getUID());
             PLAYER.currentSession.stations.Add(station);
             MicroCosm mc = new MicroCosm(station, station.topD, station.botD, 0);
