@@ -76,7 +76,7 @@ namespace CoOpSpRpG
 
                     // Keeps the aim within maxDivergence radians of the launch heading. At 0.32
                     // that is about 18 degrees either side.
-                    float newAIM = MathHelper.Clamp(vecAngle, ballisticAngle - maxDivergence, ballisticAngle + maxDivergence);
+                    float newAIM = ballisticAngle + MathHelper.Clamp(MathHelper.WrapAngle(vecAngle - ballisticAngle), -maxDivergence, maxDivergence);
 
                     dist = SCREEN_MANAGER.AngleToVector(newAIM); dist.Normalize();
                     // Keeps the target distance between minRange and maxRange, which default to
