@@ -224,8 +224,11 @@ namespace CoOpSpRpG
 					else if (dist <= PLAYER.currentConsole.viewRange)
 					{
 						newSpot = Vector2.Transform(currentIcon.position, transform);
-						currentIcon.seen = true;
-						EVENTS.scanIcon(currentIcon, PLAYER.currentSession.grid);
+						if (!currentIcon.seen)
+						{
+							currentIcon.seen = true;
+							EVENTS.scanIcon(currentIcon, PLAYER.currentSession.grid);
+						}
 						PLAYER.currentSession.icons[i] = currentIcon;
 						if (dist <= maxRange)
 						{
