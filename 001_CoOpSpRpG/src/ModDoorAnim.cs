@@ -38,8 +38,8 @@ namespace CoOpSpRpG
             rotation = r;
             homeOffset = new Vector2(source.Width / 2f, source.Height / 2f);
             artOrigin = homeOffset;
-            // Rotations 1, 3, 5 and 7 swap the centre offset because the frame is drawn sideways.
-            if (rotation == 1 || rotation == 3||rotation==7||rotation==5)
+            // Rotations 1, 3, 6 and 7 swap the centre offset because the frame is drawn sideways.
+            if (rotation == 1 || rotation == 3||rotation==7||rotation==6)
             {
                 float a = homeOffset.X;
                 homeOffset.X = homeOffset.Y;
