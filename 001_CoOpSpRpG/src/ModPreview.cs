@@ -139,7 +139,7 @@ namespace CoOpSpRpG
 			{
 				batch.Draw(previewArt, position, null, Color.White, 0.0f, previewOrigin, scale, SpriteEffects.None, 0.0f);
 			}
-			else if (module.tileSheet >= 0)
+			else if (module != null && module.tileSheet >= 0)
 			{
 				batch.Draw(SCREEN_MANAGER.TileArt[module.tileSheet], position, tileRect, Color.White, 0.0f, previewOrigin, scale, SpriteEffects.None, 0.0f);
 			}
