@@ -39,7 +39,7 @@ namespace CoOpSpRpG
 
         /// <summary>
         /// Stays Invalid until an update handle is started. While it is valid, Update polls upload
-        /// progress every frame, and it returns to Invalid only after a successful submit.
+        /// progress every frame, and it returns to Invalid only after a submit result arrives.
         /// </summary>
         UGCUpdateHandle_t currentHandle = UGCUpdateHandle_t.Invalid;
 
@@ -267,6 +267,7 @@ namespace CoOpSpRpG
             explanation = SCREEN_MANAGER.wrapText(SCREEN_MANAGER.FFMed, "This script allows you to upload a directory containing mod files to the steam workshop. Please make certain the directory contains ONLY your mod files, as the script will attempt to upload the entire directory. Upload option is locked until all fields are filled.", 800);
             foundFiles = "";
             pathEditor.text = "";
+            validDir = false;
 
             nameEditor.text = "Enter a name for your item.";
             nameEditor.hasPreviewText = true;
@@ -786,8 +787,7 @@ namespace CoOpSpRpG
                 messageQueue.Enqueue("I/O Failure submitting item.");
                 return;
             }
-            // On failure the handle stays set, so progress polling continues and no error result
-            // is reported.
+            // On failure the result is reported and progress polling stops.
             if (callback.m_eResult == EResult.k_EResultOK)
             {
                 messageQueue.Enqueue("item submitted. Holy cow did it work? What now?");
@@ -795,6 +795,11 @@ namespace CoOpSpRpG
                 // Uses the id saved when the update started, either the typed id or the newly
                 // created one.
                 SteamFriends.ActivateGameOverlayToWebPage("http://steamcommunity.com/sharedfiles/filedetails/?id=" + this.currentFileSubmitIdString);
+                currentHandle = UGCUpdateHandle_t.Invalid;
+            }
+            else
+            {
+                messageQueue.Enqueue("Item submit failed: " + callback.m_eResult);
                 currentHandle = UGCUpdateHandle_t.Invalid;
             }
         }
