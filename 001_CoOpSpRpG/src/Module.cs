@@ -205,7 +205,7 @@ public class Module
            {
                cosm.publisher.publishCosm (message); 
            }
-           if (patched < amt)
+           if (patched >= amt)
            {
                return true;//returns true if damage was fully patched. 
            }
