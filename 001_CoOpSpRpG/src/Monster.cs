@@ -195,6 +195,10 @@ namespace CoOpSpRpG
         public Monster(int t)
         {
             type = t;
+            if (MONSTERBAG.monsterChallenge.ContainsKey(t))
+            {
+                challenge = MONSTERBAG.monsterChallenge[t];
+            }
             art = SCREEN_MANAGER.Content.Load<Texture2D>(MONSTERBAG.monsterArt[t]);
             heartBeat = (float)RANDOM.NextDouble();
             if (MONSTERBAG.monsterWidth.ContainsKey(t))
@@ -521,7 +525,7 @@ namespace CoOpSpRpG
                                             int roll = RANDOM.Next(candidates);
                                             int candY = -1;
                                             int candX = -1;
-                                            while (candX < roll && candY < 8)
+                                            while (candX < roll && candY < 7)
                                             {
                                                 candY++;
                                                 if (strafeNode.neighbors[candY] != null && strafeNode.neighbors[candY].passable)
@@ -811,10 +815,10 @@ namespace CoOpSpRpG
             {
                 return null;
             }
-            // d is encoded by the callers with the full tile width, but it is decoded here with
-            // the narrower node stride.
-            int locx = d % columns;
-            int locy = d / columns;
+            // d is encoded by the callers with the full tile width, so it is decoded with that
+            // width and shifted by the same one-row, one-column node offset.
+            int locx = d % currentCosm.width - 1;
+            int locy = d / currentCosm.width - 1;
             bool finished = false;
             Queue<SmartNode> searching = new Queue<SmartNode>();
             currentCosm.resetNodes();
@@ -958,6 +962,10 @@ namespace CoOpSpRpG
             if (damage >= health)
             {
                 animState = MonsterState.dying;
+                if (dead)
+                {
+                    grantExp(cosm);
+                }
                 // Effects and sound only play when the hit happens in the cosm being viewed.
                 if (cosm == PROCESS_REGISTER.currentCosm)
                 {
@@ -1130,9 +1138,9 @@ namespace CoOpSpRpG
                         currentAnim.update(elapsed);
                         if (currentAnim.finished)
                         {
-                            // Experience is granted only by the death animation ending. A monster
-                            // killed with no death animation is marked dead directly and grants
-                            // none.
+                            // Experience is granted here when the death animation ends. A monster
+                            // killed with no death animation is marked dead directly and is granted
+                            // experience in applyDamage.
                             dead = true;
                             grantExp(currentCosm);
                         }
