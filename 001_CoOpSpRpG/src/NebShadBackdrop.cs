@@ -395,7 +395,6 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.asteroidShader.Parameters["View"].SetValue(view);
             SCREEN_MANAGER.asteroidShader.Parameters["Projection"].SetValue(projection);
 
-            PARTICLE.update(elapsed);
             PARTICLE.setCamera(view);
 
             SCREEN_MANAGER.arcProject.SetValue(projection);
