@@ -700,7 +700,7 @@ namespace CoOpSpRpG
         {
             aggressivity = MathHelper.Clamp(aggressivity, 0.0f, 1.0f);
             cleverness = MathHelper.Clamp(cleverness, 0.0f, 1.0f);
-            if (isActor && actor.data != null)
+            if (isActor && actor.data != null && actor.data.crew != null)
             {
                 foreach (Crew c in actor.data.crew)
                 {
@@ -711,7 +711,7 @@ namespace CoOpSpRpG
 
         public void setCrewAimingPreference(AimingBehaviorType type)
         {
-            if (isActor && actor.data != null)
+            if (isActor && actor.data != null && actor.data.crew != null)
             {
                 foreach (Crew c in actor.data.crew)
                 {
@@ -984,7 +984,7 @@ namespace CoOpSpRpG
                 int freeslots = countFreeInventorySlots();
                 int stacksize = (int)ITEMBAG.getStackSize(type);
                 // Can go negative when fewer than 5 slots are free and the roll exceeds them; a
-                // negative qt passes the capacity check below.
+                // qt of zero or less buys nothing below.
                 int qt = ((freeslots - RANDOM.Next(5)) * stacksize);
                 // Integer truncation after the division; a price of zero in the dictionary makes
                 // this division the failing step.
@@ -999,7 +999,7 @@ namespace CoOpSpRpG
                 }
                 // Stock is taken from the node before the cargo is added, so if adding throws, the
                 // node has already lost the items.
-                if (capacity >= qt)
+                if (qt > 0 && capacity >= qt)
                 {
                     node.storage[type] -= qt;
                     addCargoByType(type, qt);
