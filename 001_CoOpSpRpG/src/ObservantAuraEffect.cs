@@ -64,8 +64,8 @@ namespace CoOpSpRpG
             }
             // The "Sensor strength" multiplier is applied to tempView.
             ship.tempView *= senseMult;
-            // viewAdd multiplies tempScanStrength, so a value of 0 zeroes it for the frame.
-            ship.tempScanStrength *= viewAdd;
+            // viewAdd is added to tempScanStrength as a flat "Scan range" value.
+            ship.tempScanStrength += viewAdd;
             ship.tempBulletDuration *= bulletDurMult;
             // Dodge is additive with other dodge sources.
             ship.tempDodge += dodgeChance;
