@@ -268,9 +268,13 @@ namespace CoOpSpRpG
             {
                 return false;
             }
-            // The constructor runs Generate before this Add. Add throws if a request with this
-            // name is already queued.
-            SpaceTerrain.ObstacleDataGenerationRequests.Add(name, new ObstacleDataGenerationRequest(name, tex));
+            // The constructor runs Generate first. Only a request that produced no data stays
+            // queued, replacing any earlier request with this name.
+            ObstacleDataGenerationRequest request = new ObstacleDataGenerationRequest(name, tex);
+            if (!SpaceTerrain.ObstaclesData.ContainsKey(name))
+            {
+                SpaceTerrain.ObstacleDataGenerationRequests[name] = request;
+            }
             return true;
         }
         public static bool MakeNew(SpaceTerrain asteroid) //Returns false when fails.
