@@ -90,7 +90,7 @@ namespace CoOpSpRpG
         {
             // The finisher runs on every frame the closing dialogue is polled, until the caller
             // stops calling this method.
-            if (SCREEN_MANAGER.dialogue.removeMe)
+            if (SCREEN_MANAGER.dialogue != null && SCREEN_MANAGER.dialogue.removeMe)
             {
               conversationFinishers[currentConversation]();
             }
