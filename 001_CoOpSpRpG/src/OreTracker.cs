@@ -68,10 +68,11 @@ namespace CoOpSpRpG
                     var oreCount = r.ReadInt32();
                     for (int i = 0; i < oreCount; i++)
                     {
-                        // Ore times that were read are not put back into oreTime. Only the spawner
-                        // lists survive a load.
+                        // Ore times that were read are put back into oreTime together with the
+                        // spawner lists.
                         Point grid = new Point(r.ReadInt32(), r.ReadInt32());
                         var time = r.ReadSingle();
+                        oreTime[grid] = time;
                         var hasSpawners = r.ReadBoolean();
                         if (hasSpawners)
                         {
