@@ -243,9 +243,9 @@ namespace CoOpSpRpG
             {
                 // Mass sort: entries with a negative currentValue always go after non-negative
                 // ones, which keep ascending order. Example: values 5, -1, 2 end up as 2, 5, -1.
-                // Two negative values compare as 1 both ways, so their relative order is not
-                // defined by this comparer.
-                return !(x.currentValue < 0) ? !(y.currentValue < 0) ? x.currentValue.CompareTo(y.currentValue) : -1 : 1;
+                // Two negative values compare equal, so their relative order is not defined by
+                // this comparer.
+                return !(x.currentValue < 0) ? !(y.currentValue < 0) ? x.currentValue.CompareTo(y.currentValue) : -1 : !(y.currentValue < 0) ? 1 : 0;
             });
             scrollBase.reposition(false);
             // Reposition runs after the sort so the focused entry is placed by its new index, not
