@@ -206,9 +206,8 @@ namespace CoOpSpRpG
                     }
 
                     processingCount = 0;
-                    // saveDataShutdown removes from "all" while this loop enumerates it. The List
-                    // enumerator throws InvalidOperationException after the first removal.
-                    foreach (var checkk in all)
+                    // saveDataShutdown removes from "all", so this loop enumerates a copy of it.
+                    foreach (var checkk in all.ToList())
                     {
                         saveDataShutdown(checkk);
                     }
@@ -390,11 +389,12 @@ namespace CoOpSpRpG
             while (initQueue.TryDequeue(out rm));
             while (waiting.TryDequeue(out rm));
             while (finished.TryDequeue(out rm));
-            while (initQueue.TryDequeue(out rm));
-            while (waiting.TryDequeue(out rm));
-            while (finished.TryDequeue(out rm));
+            while (active.TryDequeue(out rm));
+            while (realJobs.TryDequeue(out rm));
+            while (realReturn.TryDequeue(out rm));
             workers.Clear();
             processingCount = 0;
+            outForUpdate = false;
         }
 
         public static void pause()
@@ -515,7 +515,8 @@ namespace CoOpSpRpG
         
         /// <summary>
         /// A watched player cosm is updated synchronously on the main thread. An unwatched one is
-        /// sent to a worker through realJobs, with at most one job out at a time.
+        /// sent to a worker through realJobs, with at most one job out at a time, and none while a
+        /// transition waits, so that finishAll can swap it out once it is back.
         /// </summary>
         private static void realtimeUpdate(float elapsed)
         {
@@ -569,7 +570,7 @@ namespace CoOpSpRpG
                     realtimeAccumulator += elapsed;
                     return;
                 }
-                if (realtime != null)
+                if (realtime != null && transition == null)
                 {
                     realtime.watched = false;
                     realElapsed = realtimeAccumulator + elapsed;
@@ -641,7 +642,8 @@ namespace CoOpSpRpG
                 }
                 else if (curr == transition)
                 {
-                    waiting.Enqueue(realtime);
+                    if (realtime != null)
+                        waiting.Enqueue(realtime);
                     realtime = transition;
                     transition = null;
                 }
@@ -694,7 +696,8 @@ namespace CoOpSpRpG
 
                 }else if (curr == transition)
                 {
-                    waiting.Enqueue(realtime);
+                    if (realtime != null)
+                        waiting.Enqueue(realtime);
                     realtime = transition;
                     transition = null;
                 }
@@ -768,7 +771,12 @@ namespace CoOpSpRpG
                 processingCount--;
                 if (done != null)
                 {
-                    if (done == transition)
+                    if (done == transition && outForUpdate)
+                    {
+                        //the old player cosm is still out on a worker, swap on a later pass
+                        waiting.Enqueue(done);
+                    }
+                    else if (done == transition)
                     {
                         //place the old cosm in, set the new cosm
                         if(realtime != null)
