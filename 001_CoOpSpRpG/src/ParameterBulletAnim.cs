@@ -198,9 +198,16 @@ namespace CoOpSpRpG
 
         public override void drawAdd(SpriteBatch batch)
         {
-            // Called without a null check, so trail must be assigned for any instance drawn in the
-            // additive pass.
-            trail.drawAdd(batch);
+            // The additive blaster anims have no trail, so the trail is drawn only when assigned.
+            if (additive && visible && art != null)
+            {
+                for (int i = 0; i < addDrawCount; i++)
+                {
+                    batch.Draw(art, position, artSource, drawColor, rotationAngle, origin, size, SpriteEffects.None, 0);
+                }
+            }
+            if (trail != null)
+                trail.drawAdd(batch);
         }
     }
 }
