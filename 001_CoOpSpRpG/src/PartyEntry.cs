@@ -142,15 +142,15 @@ namespace CoOpSpRpG
 
         public override void reposition(bool autoscale)
         {
-            // Visible children are stacked by accumulating their height plus offsetY.
+            // Visible children are placed side by side by accumulating their width plus offsetX.
             headPosition = 0;
 
             foreach (GuiElement i in elementList)
             {
                 if (i.isVisible)
                 {
-                    i.reposition(posX + i.offsetX, posY + i.offsetY + headPosition, false);
-                    headPosition = headPosition + i.height + i.offsetY;
+                    i.reposition(posX + i.offsetX + headPosition, posY + i.offsetY, false);
+                    headPosition = headPosition + i.width + i.offsetX;
                 }
             }
         }
