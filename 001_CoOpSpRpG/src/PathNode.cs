@@ -51,9 +51,9 @@ namespace CoOpSpRpG
             //our existing path is more costly
             int index = this.index - width;
 
-            // Bounds are checked only against the flat array, so nothing stops row wraparound.
-            // With width 10, the node at index 10 has index 9, the end of the row above, as its
-            // left neighbour.
+            // Vertical and diagonal bounds are checked only against the flat array, so nothing stops row wraparound there.
+            // With width 10, the node at index 10 would have index 9, the end of the row above, as its
+            // left neighbour, so the same-row checks below also test the column.
             if (index >= 0 && index < (length) && world[index].passable && !world[index].visited)
             {
                 // Orthogonal steps cost 10 and diagonal steps cost 14, roughly 10 times the square
@@ -157,7 +157,7 @@ namespace CoOpSpRpG
             // cost 10.
             index = this.index - 1;
 
-            if (index >= 0 && index < (length) && world[index].passable && !world[index].visited)
+            if (this.index % width != 0 && index >= 0 && index < (length) && world[index].passable && !world[index].visited)
             {
                 if (world[index].cost > this.cost + 10)
                 {
@@ -173,7 +173,7 @@ namespace CoOpSpRpG
             }
             index = this.index + 1;
 
-            if (index >= 0 && index < (length) && world[index].passable && !world[index].visited)
+            if (this.index % width != width - 1 && index >= 0 && index < (length) && world[index].passable && !world[index].visited)
             {
                 if (world[index].cost > this.cost + 10)
                 {
