@@ -39,19 +39,23 @@ namespace CoOpSpRpG {
 			stage = r.ReadUInt32();
 			pissed = r.ReadBoolean();
 			finalWave = r.ReadBoolean();
+			if (stage >= 13 && stage <= 18) {
+				EVENTS.playerDeath += watchForDeath;
+			}
 		}
 
 		public override void writeData(BinaryWriter w) {
 			// Only these stages can resume cleanly after loading; any other stage is walked down
 			// to the nearest lower entry, e.g. stage 13 saves as 11 and stage 9 saves as 3.
-			uint[] allowed = new uint[] { 0, 3, 11, 15, 60 };
+			uint[] allowed = new uint[] { 0, 3, 11, 15, 60, 99 };
+			uint saved = stage;
 
-			// Terminates because 0 is in the list, so stage never wraps below zero.
-			while (!allowed.Contains(stage)) {
-				stage--;
+			// Terminates because 0 is in the list, so the saved stage never wraps below zero.
+			while (!allowed.Contains(saved)) {
+				saved--;
 			}
 
-			w.Write(stage);
+			w.Write(saved);
 			w.Write(pissed);
 			w.Write(finalWave);
 		}
