@@ -30,7 +30,7 @@ namespace CoOpSpRpG {
 			// Stage 0 waits for the ship and stage 2 needs a live dialogue, so resuming is only
 			// allowed at these stages. For example, a save at 4 loads as 3 and replays the second
 			// dialogue.
-			uint[] okaySave = new uint[] { 0, 1, 3, 5 };
+			uint[] okaySave = new uint[] { 0, 3, 5 };
 
 			while (!okaySave.Contains(stage)) {
 				stage--;
