@@ -130,9 +130,9 @@ namespace CoOpSpRpG
                             for (int b = 0; b <PLAYER.currentSession
                                     .pointsOfInterest.Length; b++)
                             {
-                                // There is no break after a match, so several "port_pc" entries in
-                                // range could each open a dialogue and advance the stage in the
-                                // same tick.
+                                // The loop stops after the first match, so only one "port_pc"
+                                // entry in range opens a dialogue and advances the stage in a
+                                // tick.
                                 if (PLAYER.currentSession.valuesOfInterest[b]
                                         == "port_pc" && Vector2
                                         .Distance(PLAYER.currentShip.position,
@@ -172,6 +172,7 @@ namespace CoOpSpRpG
                                         this.goAwayDialogue();
                                     }
                                     stage++;
+                                    break;
                                 }
                             }
                         }
