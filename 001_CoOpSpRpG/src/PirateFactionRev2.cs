@@ -372,7 +372,7 @@ namespace CoOpSpRpG
             }
 
             //Flotillas move around and occasionally return to their home spot.
-            foreach (ulong flotillaLead in flotillas) {
+            foreach (ulong flotillaLead in flotillas.ToList()) {
                 if (ships.ContainsKey(flotillaLead)) {
                     if (ships[flotillaLead].isAtDestination) {
                         Point thisLoc = ships[flotillaLead].grid;
