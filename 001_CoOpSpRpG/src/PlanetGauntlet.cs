@@ -266,15 +266,15 @@ namespace CoOpSpRpG
 
                         PLAYER.removeGreenArrow(nextFloorString);
 
-                        // Tier 1 is index 1 of dungeonGrids, while beginDungeon uses index 0.
-                        // After this increment the next floor is dungeonGrids[tier].
+                        // Tier 1 is index 0 of dungeonGrids, the grid beginDungeon uses.
+                        // After this increment the next floor is dungeonGrids[tier - 1].
                         tier += 1;
 
                         Point newLocation = PLAYER.currentShip.grid;
 
                         // When there are no more floor grids, the index is out of range and the
                         // ship stays on its current grid.
-                        try { newLocation = dungeonGrids[tier]; }
+                        try { newLocation = dungeonGrids[tier - 1]; }
                         catch { newLocation = PLAYER.currentShip.grid; }
 
 
