@@ -140,16 +140,16 @@ namespace CoOpSpRpG
 
         public override void reposition(bool autoscale)
         {
-            // The children are stacked by adding each visible child's height plus offsetY to
-            // headPosition, so hidden children take up no space.
+            // The children are laid out side by side by adding each visible child's width plus
+            // offsetX to headPosition, so hidden children take up no space.
             headPosition = 0;
 
             foreach (GuiElement i in elementList)
             {
                 if (i.isVisible)
                 {
-                    i.reposition(posX + i.offsetX, posY + i.offsetY + headPosition, false);
-                    headPosition = headPosition + i.height + i.offsetY;
+                    i.reposition(posX + i.offsetX + headPosition, posY + i.offsetY, false);
+                    headPosition = headPosition + i.width + i.offsetX;
                 }
             }
         }
