@@ -79,9 +79,8 @@ namespace CoOpSpRpG
             // "+" plate is drawn at x = 246 and the loop below stops after the sixth icon.
             if (resourceList.Count > 6)
             {
-                // Unlike every other draw in this method, the Y here uses only the scaled icon
-                // offset and does not add position.Y.
-                batch.Draw(SCREEN_MANAGER.white, new Rectangle((int)(246 * CONFIG.uiScale + position.X), (int)(iconPosition.Y * CONFIG.uiScale), (int)(addUnderSource.Width * CONFIG.uiScale), (int)(addUnderSource.Height * CONFIG.uiScale)), addUnderSource, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0);
+                // The Y here adds position.Y to the scaled icon offset, like the other draws.
+                batch.Draw(SCREEN_MANAGER.white, new Rectangle((int)(246 * CONFIG.uiScale + position.X), (int)position.Y + (int)(iconPosition.Y * CONFIG.uiScale), (int)(addUnderSource.Width * CONFIG.uiScale), (int)(addUnderSource.Height * CONFIG.uiScale)), addUnderSource, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0);
             }
             else
             {
@@ -610,6 +609,7 @@ namespace CoOpSpRpG
             redPop = r.ReadBytes(nodeCount);
             greenPop = r.ReadBytes(nodeCount);
             bluePop = r.ReadBytes(nodeCount);
+            hasStuff = true;
         }
 
         public void writeData(String fileName)
