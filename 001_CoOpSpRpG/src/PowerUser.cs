@@ -284,7 +284,7 @@ namespace CoOpSpRpG
                                     localCap = localCap.parent;
                                 }
 
-                                if (localCap == this)  // hope that the walker was first because we don't store a reference to the final walker!
+                                if (localCap == this && use > 0)  // hope that the walker was first because we don't store a reference to the final walker!
                                 {
                                     // find what is available.
                                     use = Math.Min(use, localWalker.currentPower);
