@@ -195,8 +195,8 @@ namespace CoOpSpRpG
 
             this.periodicSyncTimer += elapsed;
             // Sends a report every two seconds even with no change, so the turret's copy stays in
-            // step. This also applies in ammo mode.
-            if (this.periodicSyncTimer > 2.0F)  // periodically also report power regardless.
+            // step. This applies only in energy mode.
+            if (this.periodicSyncTimer > 2.0F && !this.usesAmmo)  // periodically also report power regardless.
             {
                 this.energyReports.Enqueue(this.currentPower);
                 this.lastPower = this.currentPower;
