@@ -539,6 +539,7 @@ namespace CoOpSpRpG
                     PLAYER.currentGame.completeQuest(this);
                     return true;
                 }
+                dialogue = null;
             }
             return false;
         }
@@ -626,8 +627,8 @@ namespace CoOpSpRpG
                 {
                     if (m.type == ModuleType.bedroom)
                     {
-                        // The option text is rebuilt for each bedroom, so with several bedrooms
-                        // the last random pick becomes randname; it is the name kill() uses.
+                        // The offer is built once, at the first bedroom, so randname is both the
+                        // name shown and the name kill() uses.
                         if (PLAYER.currentGame.team.hasCrew())
                         {
                             randname = PLAYER.currentGame.team.randomCrewName();
@@ -635,6 +636,7 @@ namespace CoOpSpRpG
 
                             notFound.text = roomOfferResponse[RANDOM.Next(roomOfferResponse.Length)];
                             notFound.addOption("It's done. Enjoy your new room.(kill " + randname + ")", killYesOption);
+                            break;
                         }
                     }
                 }
