@@ -98,9 +98,9 @@ namespace CoOpSpRpG
             nameLabel = (Label)metaDataCanvas.AddLabel(this.name, SCREEN_MANAGER.FF16, 0, 0, metaDataWidth, this.height / 3, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 8);
             timePlayedLabel = (Label)metaDataCanvas.AddLabel("time played", SCREEN_MANAGER.FF14, 0, 0, metaDataWidth, this.height / 3, CONFIG.textBrightColor, VerticalAlignment.center, 0, HorizontalAlignment.right, 8);
 
-            // The research canvas uses SortType.none, so the three bars keep the offsets given
-            // here instead of being flowed.
-            var researchCanvas = metaDataCanvas.AddCanvas("Research prog canvas", SCREEN_MANAGER.white, 0, 0, metaDataWidth, this.height / 3, SortType.none);
+            // The research canvas uses SortType.horizontal, so the three bars are flowed side by
+            // side with the offsets given here as gaps.
+            var researchCanvas = metaDataCanvas.AddCanvas("Research prog canvas", SCREEN_MANAGER.white, 0, 0, metaDataWidth, this.height / 3, SortType.horizontal);
             tier1prog = (TierProgressMiniBar)researchCanvas.AddMiniTier("t1", SCREEN_MANAGER.white, 2, 4, metaDataWidth / 3 - 8, this.height / 3 - 8, LOOTBAG.tier1MaxProgress, CONFIG.t1ReserachColor);
             tier2prog = (TierProgressMiniBar)researchCanvas.AddMiniTier("t2", SCREEN_MANAGER.white, 5, 4, metaDataWidth / 3 - 8, this.height / 3 - 8, LOOTBAG.tier2MaxProgress, CONFIG.t2ReserachColor);
             tier3prog = (TierProgressMiniBar)researchCanvas.AddMiniTier("t3", SCREEN_MANAGER.white, 5, 4, metaDataWidth / 3 - 8, this.height / 3 - 8, LOOTBAG.tier3MaxProgress, CONFIG.t3ReserachColor);
@@ -124,8 +124,8 @@ namespace CoOpSpRpG
             {
                 this.tier2prog.addMilesStone(item.value);
             }
-            // The third bar takes its markers from the tier 2 milestone list.
-            foreach (var item in LOOTBAG.tier2MileStones)
+            // The third bar takes its markers from the tier 3 milestone list.
+            foreach (var item in LOOTBAG.tier3MileStones)
             {
                 this.tier3prog.addMilesStone(item.value);
             }
