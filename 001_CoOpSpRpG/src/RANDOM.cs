@@ -186,9 +186,8 @@ namespace CoOpSpRpG
       }
       public static Vector2 getCircleSlicePoint(float startAngle, float maxSpread, float radius)
       {
-          // getRandomNumberUniform applies sqrt, which biases the offset toward +maxSpread rather
-          // than spreading it evenly.
-          double theta = startAngle + getRandomNumberUniform(-(double)maxSpread, (double)maxSpread);
+          // getRandomNumber spreads the offset evenly between -maxSpread and +maxSpread.
+          double theta = startAngle + getRandomNumber(-(double)maxSpread, (double)maxSpread);
           float x = (float)(radius * Math.Sin(theta));
           float y = (float)(radius * -Math.Cos(theta));
           return new Vector2(x, y);
