@@ -95,7 +95,7 @@ namespace CoOpSpRpG
             if (region.Intersects(mousePos))
             {
                 mouseOver = true;
-                if (mouseClick == MouseAction.leftClick)
+                if (mouseClick == MouseAction.leftClick && isActive)
                 {
                     // state is only ever set to true here; callers clear it to deselect.
                     this.state = true;
