@@ -13,6 +13,7 @@ namespace CoOpSpRpG
 
         public Radiator(ModTile[] list) : base(list) 
         {
+            this.heaters = new List<Reactor>();
             this.type = ModuleType.radiator;
         }
 
