@@ -40,9 +40,8 @@ namespace CoOpSpRpG
                     {
                         int gridX = (int)(target.X / 16);
                         int gridY = (int)(target.Y / 16);
-                        // The bound uses <= and has no lower check, so the index can fall just
-                        // past the grid or go negative.
-                        if (gridX <= cosm.width && gridY <= cosm.height)
+                        // The bounds keep the index inside the grid.
+                        if (target.X >= 0 && target.Y >= 0 && gridX < cosm.width && gridY < cosm.height)
                         {
                             uint encodedIndex = (uint)(gridX + gridY * cosm.width);
                             cosm.orders[radio.selected.id] = encodedIndex;
@@ -54,7 +53,7 @@ namespace CoOpSpRpG
                     {
                         int gridX = (int)(target.X / 16);
                         int gridY = (int)(target.Y / 16);
-                        if (gridX <= cosm.width && gridY <= cosm.height)
+                        if (target.X >= 0 && target.Y >= 0 && gridX < cosm.width && gridY < cosm.height)
                         {
                             int encodedIndex = gridX + gridY * cosm.width;
                             // A click with nobody selected is queued as a plain cell click.
