@@ -379,8 +379,8 @@ namespace CoOpSpRpG
             
             @do.text = "Besides, you've already stepped in this one big time. I mean...how many guys did you kill trying " +
                        "to get into this room alone?";
-            @do.addOption("...An excellent point.", dx);
-            @do.addOption("I suppose I could surrender a little of the moral high ground to that.", dx);
+            @do.addOption("...An excellent point.", dy);
+            @do.addOption("I suppose I could surrender a little of the moral high ground to that.", dy);
 
             dy.text = "Great! So I'm adding research and objectives. You next move will be in the quest journal. " +
                       "We're going to blow up the SSC leadership and cut them off from the gate network. Any questions?";
