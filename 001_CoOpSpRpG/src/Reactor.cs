@@ -239,7 +239,7 @@ namespace CoOpSpRpG
                             if (localCap == this)  // hope that the walker was first because we don't store a reference to the final walker!
                             {
                                 // find what is available.
-                                localGoal = Math.Min(localGoal, localWalker.capacity - localWalker.currentPower);
+                                localGoal = Math.Min(localGoal, Math.Min(localWalker.capacity - localWalker.currentPower, distribute));
 
                                 // check if greater than amount required.
                                 if (localGoal > this.currentPower)
