@@ -35,7 +35,14 @@ namespace CoOpSpRpG
             progressRect = new Rectangle(0, 0, (int)((float)(wide)*((float)item.paid / (float)item.cost)), 80);
             iconRect = new Rectangle(256, 0, 32, 32);
 
-            fulltext = LOOTBAG.tips[research.id];
+            if (LOOTBAG.tips.ContainsKey(research.id)) {
+                fulltext = LOOTBAG.tips[research.id];
+            } else if (LOOTBAG.modules.ContainsKey(research.id)) {
+                Module mod = TILEBAG.getModule(LOOTBAG.modules[research.id]);
+                fulltext = (mod != null && mod.tip != null && mod.tip.tip != null) ? mod.tip.tip : "A module";
+            } else {
+                fulltext = "missing name";
+            }
             // Names over 24 characters are cut to 24 plus "...", e.g. 30 characters show as 27.
             if (fulltext.Length > 24)
             {
