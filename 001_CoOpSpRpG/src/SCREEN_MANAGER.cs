@@ -1396,11 +1396,11 @@ namespace CoOpSpRpG
                         }
                     }
                     // When overlays exist, only one overlay is updated and the active screen under
-                    // it is frozen. Linq Last() on a Stack returns the oldest pushed item, not the
-                    // top, because a Stack enumerates from top to bottom.
+                    // it is frozen. Peek() returns the top of the stack, the newest pushed
+                    // overlay.
                     if (overlays.Count > 0)
                     {
-                        overlays.Last().Update(elapsed);
+                        overlays.Peek().Update(elapsed);
                     }
                     else
                     {
@@ -1556,9 +1556,9 @@ namespace CoOpSpRpG
                 }
                 ActiveScreen.Draw(gameTime, batch);
 
-                // Overlays are drawn from the top of the stack down, so the oldest overlay is
-                // drawn last.
-                foreach (Screen item in overlays)
+                // Overlays are drawn from the bottom of the stack up, so the newest overlay, the
+                // one that is updated, is drawn last.
+                foreach (Screen item in overlays.Reverse())
                 {
                     item.Draw(gameTime, batch);
                 }
