@@ -183,6 +183,8 @@ namespace CoOpSpRpG
                 }
             }
             MicroCosm m = new MicroCosm(ship);
+            ship.cosm = m;
+            ship.artOrigin = m.centerOfMass;
             // Applies the downloaded profile id to the ship.
             ship.setID(prof.id);
             return ship;
