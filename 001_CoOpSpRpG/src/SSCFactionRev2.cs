@@ -1734,7 +1734,7 @@ namespace CoOpSpRpG
 
                             world.spawnActor(actor);
                         }
-                        if (val.ToLower() == "SSC_missile_tower")
+                        if (val.ToLower() == "ssc_missile_tower")
                         {
                             WorldActor actor = new WorldActor();
                             actor.type = ActorType.station;
