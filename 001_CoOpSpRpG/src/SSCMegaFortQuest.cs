@@ -156,9 +156,9 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// A grid of (0,0) is taken as unset and replaced with the faction's missileBossSystem,
-        /// while position is kept. The arrow is then re-added. If the new value is still (0,0),
-        /// this repeats every tick.
+        /// A grid of (0,0) is taken as unset and replaced with the faction's gateSystem, and
+        /// position with its systemGateSpot. The stages and arrow are then rebuilt. If the new
+        /// value is still (0,0), this repeats every tick.
         /// </summary>
         public override bool test( float elapsed)
         {
@@ -172,7 +172,9 @@ namespace CoOpSpRpG
                         ssc = (f as SSCFactionRev2);
                     }
                 }
-                grid = ssc.missileBossSystem;
+                grid = ssc.gateSystem;
+                position = ssc.systemGateSpot;
+                buildStages(currentStage.stage);
                 allStages[0].arrowGrid = grid;
                 allStages[2].arrowGrid = grid;
                 PLAYER.addGreenArrow(name, grid, position, this);
