@@ -88,8 +88,8 @@ namespace CoOpSpRpG
       this.location = location;
       this.grid = grid;
       hasDestination = true;
-      distanceLabel.isVisible = true;
-      distanceName.isVisible = true;
+      if (distanceLabel != null) distanceLabel.isVisible = true;
+      if (distanceName != null) distanceName.isVisible = true;
     }
 
     /// <summary>
