@@ -36,9 +36,8 @@ namespace CoOpSpRpG
                 right = new Rectangle((int)((float)(leftArt.Width + midArt.Width) * CONFIG.uiScale), 0, (int)((float)(rightArt.Width) * CONFIG.uiScale), (int)((float)(rightArt.Height) * CONFIG.uiScale));
                 midSource = new Rectangle(0, 0, midArt.Width, midArt.Height);
 
-                // Part widths are already scaled, so this multiplies by uiScale a second time,
-                // e.g. 100 px of parts at scale 2 gives 400.
-                region = new Rectangle(0, 0, (int)((float)(left.Width + mid.Width + right.Width) * CONFIG.uiScale), (int)((float)(leftArt.Height) * CONFIG.uiScale));
+                // Part widths are already scaled, so they are summed as they are.
+                region = new Rectangle(0, 0, left.Width + mid.Width + right.Width, (int)((float)(leftArt.Height) * CONFIG.uiScale));
 
                 _position = new Vector2(0, 0);
             } else {
@@ -95,7 +94,7 @@ namespace CoOpSpRpG
                     midSource.Width = value;
                     // The right cap starts after the scaled left cap and scaled middle.
                     right.X = (int)_position.X + (int)((float)(leftArt.Width) * CONFIG.uiScale) + _width;
-                    region.Width = (int)(left.Width + mid.Width + (float)(right.Width) * CONFIG.uiScale);
+                    region.Width = left.Width + mid.Width + right.Width;
                 } else {
                     _width = value;
                     mid.Width = value;
@@ -121,9 +120,9 @@ namespace CoOpSpRpG
                     left.Y = (int)value.Y;
                     mid.X = (int)value.X + (int)((float)(leftArt.Width) * CONFIG.uiScale);
                     mid.Y = (int)value.Y;
-                    // Here only the width is scaled, not the left art width, so the right cap can
-                    // differ from where the width setter puts it.
-                    right.X = (int)value.X + (int)(leftArt.Width + (float)(_width) * CONFIG.uiScale);
+                    // The right cap starts after the scaled left cap and the already scaled width,
+                    // matching the width setter.
+                    right.X = (int)value.X + (int)((float)(leftArt.Width) * CONFIG.uiScale) + _width;
                     right.Y = (int)value.Y;
 
                     region.X = left.X;
