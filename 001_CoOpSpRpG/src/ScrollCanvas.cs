@@ -110,13 +110,13 @@ namespace CoOpSpRpG
             switch (sortType)
             {
                 case SortType.horizontal:
-                    sliderWidth = region.Width;
+                    this.sliderWidth = region.Width;
                     sliderHeight = sliderWidth;
 
                     handleWidth = 40;
                     handleHeight = sliderHeight;
 
-                    sliderRegion = new Rectangle(region.X, region.Y + region.Height - sliderWidth, sliderWidth, sliderHeight);
+                    sliderRegion = new Rectangle(region.X, region.Y + region.Height - sliderWidth, this.sliderWidth, sliderHeight);
 
                     break;
                 case SortType.vertical:
@@ -284,20 +284,27 @@ namespace CoOpSpRpG
                 {
                     if (sortType == SortType.vertical)
                     {
-                        // Only the vertical layout is recomputed here; hidden elements keep their
-                        // slot position but add no height.
+                        // The vertical and horizontal layouts are recomputed here; hidden elements
+                        // keep their slot position but add no size.
                         g.reposition(posX + g.offsetX, posY + g.offsetY + headPosition - (int)sliderValue, false);
                         if (g.isVisible)
                             headPosition += g.height + g.offsetY;
+                    }
+                    else if (sortType == SortType.horizontal)
+                    {
+                        g.reposition(posX + g.offsetX + headPosition - (int)sliderValue, posY + g.offsetY, false);
+                        if (g.isVisible)
+                            headPosition += g.width + g.offsetX;
                     }
 
                     // maxValue is rewritten on each element pass, so the value left after the loop
                     // comes from the full accumulated height. Content shorter than the canvas
                     // gives a range of zero.
-                    if (headPosition < region.Height) //No need for scrolling, it cannot go further down
+                    int scrollExtent = sortType == SortType.horizontal ? region.Width : region.Height;
+                    if (headPosition < scrollExtent) //No need for scrolling, it cannot go further down
                         maxValue = 0f;
                     else
-                        maxValue = headPosition - region.Height;
+                        maxValue = headPosition - scrollExtent;
                 }
                 g.alphaMultiplier = alphaMultiplier;
                 g.update(elapsed, mousePos, mouseState);
@@ -362,6 +369,7 @@ namespace CoOpSpRpG
             // slider value changes.
             maxValue = headPosition - region.Height;
             sliderValue = maxValue * sliderPercent;
+            forceScrollRefresh = true;
         }
 
         public void repositionEnd(bool autoscale)
