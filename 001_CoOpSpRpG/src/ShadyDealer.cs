@@ -109,8 +109,8 @@ namespace CoOpSpRpG
                     // Assasinate.
                     String newTarg = AGENTBAG.defaultBadguyNames[RANDOM.Next(AGENTBAG.defaultBadguyNames.Length)];
                     // Redraws until the name is one this dealer has not already assigned, so each
-                    // target name is used once.
-                    while (targetNames.Contains(newTarg))
+                    // target name is used once while unused names remain.
+                    while (targetNames.Contains(newTarg) && AGENTBAG.defaultBadguyNames.Any(n => !targetNames.Contains(n)))
                     {
                         newTarg = AGENTBAG.defaultBadguyNames[RANDOM.Next(AGENTBAG.defaultBadguyNames.Length)];
                     }
