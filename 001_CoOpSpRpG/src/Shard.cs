@@ -32,8 +32,7 @@ namespace CoOpSpRpG
             bot = new Texture2D(SCREEN_MANAGER.Device, width, height);
             top.SetData<Color>(topArt);
             bot.SetData<Color>(botArt);            
-            // checkMass must run before findCenter, which adds to the mass it leaves and relies on
-            // it being at least 1.
+            // checkMass runs before findCenter, which recounts the mass it divides by.
             checkMass(topArt, botArt);
             findCenter(topArt,botArt);
         }
@@ -87,6 +86,7 @@ namespace CoOpSpRpG
                 insignificant = true;
             }
             artOrigin = new Vector2();
+            mass = 0;
             float x = 0;
             float y = 0;
             for (int i = 0; i < topArt.Length; i++)
@@ -105,6 +105,11 @@ namespace CoOpSpRpG
                     x += (i % top.Width);
                     y += (i / top.Width);
                 }
+            }
+            if (mass == 0)
+            {
+                mass = 1;
+                insignificant = true;
             }
             // mass is never zero here, so the divide is defined. A pixel solid on both layers
             // weighs twice. Example: width 10 and index 13 give x 3, y 1.
