@@ -120,19 +120,22 @@ namespace CoOpSpRpG
 
             index = (int) Math.Round(totalTime / stepDuration);
 
-            // The check is strictly greater than, so index can equal stepCount for one update.
-            // That points one cell past the last frame.
-            if (index > stepCount)
+            // The check includes equality, so index never stays at stepCount.
+            // That would point one cell past the last frame.
+            if (index >= stepCount)
             {
                 if (loop)
                 {
                     // Looping subtracts one whole cycle so that the remainder carries into the
                     // next pass.
                     totalTime -= stepDuration * stepCount;
+                    index = (int) Math.Round(totalTime / stepDuration) % stepCount;
                 }
                 else
                 {
-                    totalTime = stepDuration * stepCount;
+                    // A time that only rounds up to stepCount is kept, so backward play
+                    // (negative elapsed) still leaves the end.
+                    totalTime = Math.Min(totalTime, stepDuration * stepCount);
                     index = stepCount - 1;
                     finished = true;
                 }
