@@ -26,6 +26,7 @@ namespace CoOpSpRpG
         public ShieldEmitter(ModTile[] list) : base(list) 
         {
             this.type = ModuleType.shield_emitter;
+            this.rand = new Random();
         }
 
         public ShieldEmitter() 
