@@ -648,12 +648,12 @@ namespace CoOpSpRpG
                         if (tiles[i].airBlocking)
                         {
                             cells++;
+                            xSum += (float)(i % den);
+                            ySum += (float)(i / den);
                         }
                     }
                     cells++;
                     xSum += (float)(i % den);
-                    xSum += (float)(i % den);
-                    ySum += (float)(i / den);
                     ySum += (float)(i / den);
                 }
             }
@@ -1545,6 +1545,10 @@ namespace CoOpSpRpG
             {
                 return;
             }
+            if (gridX < 0 || gridY < 0 || gridX >= designWidth || gridY >= designHeight)
+            {
+                return;
+            }
 
             //pusheth
             saveUndoStep();
@@ -2021,6 +2025,10 @@ namespace CoOpSpRpG
             Point currentPoint = new Point(gridX, gridY);
             //bail out early if we already tried this point
             if (current2 == currentPoint)
+            {
+                return;
+            }
+            if (gridX < 0 || gridY < 0 || gridX >= designWidth || gridY >= designHeight)
             {
                 return;
             }
