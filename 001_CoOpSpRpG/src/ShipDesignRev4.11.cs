@@ -583,9 +583,8 @@ namespace CoOpSpRpG
                         shield.type = tempShield.type;
                         shield.tileSheet = tempShield.tileSheet;
                         shield.cost = tempShield.cost;
-                        // Unlike every other case, location comes from the archetype and not from
-                        // the location parameter.
-                        shield.location = tempShield.location;
+                        // As in the other cases, location comes from the location parameter.
+                        shield.location = location;
                         // Every non-null tile of the shield gets U set to 5. Null entries in the
                         // tile array are skipped.
                         foreach (ModTile mtile in shield.tiles)
