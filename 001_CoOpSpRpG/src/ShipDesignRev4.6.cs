@@ -22,8 +22,8 @@ namespace CoOpSpRpG
                 var ownersOfAffectedModules = new HashSet<Module>();
 
                 // Neighbor links are cut only for a connected module. The stat update below still
-                // runs for a module that was already disconnected and would subtract its stats a
-                // second time.
+                // runs for a module that is not connected, whose stats connectModule added all
+                // the same.
                 if (connectedModules.Contains(mod))
                 {
                     connectedModules.Remove(mod);
@@ -360,11 +360,10 @@ namespace CoOpSpRpG
                     // sums below, or the average would drift.
                     if (tiles[i] != null && tiles[i].airBlocking) addTiles++;
                     addTiles++;
-                    // Each coordinate is added twice, so the sums stay in step with the doubled
-                    // count for ordinary tiles. Example: three plain tiles give addTiles 3 but
-                    // sums of twice the coordinates, so pos comes out at twice the true centroid.
-                    avgX += i % designWidthF; avgX += i % designWidthF;
-                    avgY += i / designWidthF; avgY += i / designWidthF;
+                    // Each coordinate is added once, and once more for air-blocking tiles, so the
+                    // sums stay in step with the count.
+                    avgX += i % designWidthF; if (tiles[i] != null && tiles[i].airBlocking) avgX += i % designWidthF;
+                    avgY += i / designWidthF; if (tiles[i] != null && tiles[i].airBlocking) avgY += i / designWidthF;
                 }
             }
             // If no tile passes the filter, addTiles stays 0 and the float division gives NaN,
