@@ -2443,6 +2443,9 @@ namespace CoOpSpRpG {
             int renderCornerX = (int)Math.Floor(((cameraPos.X + screenCenter.X - (useWidth / 2)) / tileWidth));
             int renderCornerY = (int)Math.Floor(((cameraPos.Y + screenCenter.Y - (screenRatio / 2)) / tileHeight));
 
+            if (PROCESS_REGISTER.currentCosm == null) {
+                return;
+            }
             int width = Math.Min(PROCESS_REGISTER.currentCosm.width - renderCornerX, drawWidth);
             int height = Math.Min(PROCESS_REGISTER.currentCosm.height - renderCornerY, drawHeight);
 
