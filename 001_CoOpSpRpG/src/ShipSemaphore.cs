@@ -138,6 +138,10 @@ namespace CoOpSpRpG
 
         public void igniteRemovedClient(UInt32 update)
         {
+            if (isNet)
+            {
+                fireRemovedToServer.Enqueue(update);
+            }
             fireRemovedToMicroCosm.Enqueue(update);
         }
 
