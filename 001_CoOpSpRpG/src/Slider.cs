@@ -278,7 +278,7 @@ namespace CoOpSpRpG
                 }
                 else
                 {
-                    spriteBatch.Draw(this.blankTexture, new Rectangle(sliderRegion.X + handleRegion.X - handleWidth / 4, sliderRegion.Y, (sliderRegion.X + sliderWidth) - (sliderRegion.X + handleRegion.X) + handleWidth / 4, sliderHeight), fillColor);
+                    spriteBatch.Draw(this.blankTexture, new Rectangle(handleRegion.X - handleWidth / 4, sliderRegion.Y, (sliderRegion.X + sliderWidth) - handleRegion.X + handleWidth / 4, sliderHeight), fillColor);
                 }
                 // The value is drawn right of the track, which ends 40 px short of the region,
                 // with the handle's colour and alpha.
