@@ -102,8 +102,19 @@ namespace CoOpSpRpG
             foreach (PixelUpdate p in second.updates)
                 result.slowEfficientAdd(p);
 
+            foreach (SpriteUpdate s in new SpriteUpdate[] { first, second })
+            {
+                if (s.topChanges != null)
+                    foreach (KeyValuePair<uint, Color> kv in s.topChanges)
+                        result.add((int)kv.Key, true, kv.Value);
+                if (s.botChanges != null)
+                    foreach (KeyValuePair<uint, Color> kv in s.botChanges)
+                        result.add((int)kv.Key, false, kv.Value);
+            }
+
             result.id = first.id;
             result.sort();
+            result.isEmpty = result.updates.Count == 0;
             result.users = 1;
 
             return result;
