@@ -384,13 +384,13 @@ namespace CoOpSpRpG
                     if (t.airBlocking)
                     {
                         vec.X = i % w;
-                        vec.Y = i / w;
+                        vec.Y = i / width;
                         moment += Vector2.Distance(centerOfMass, vec);
                     }
                 if (topTiles[i].A > 0)
                 {
                     vec.X = i % w;
-                    vec.Y = i / w;
+                    vec.Y = i / width;
                     moment += Vector2.Distance(centerOfMass, vec);
                 }
             }
@@ -551,7 +551,7 @@ namespace CoOpSpRpG
 
         internal void addTalentedIntegrity()
         {
-            if (PLAYER.talents.unibody)
+            if (PLAYER.talents != null && PLAYER.talents.unibody)
                 Integrity += PLAYER.talents.integrityAdded;
         }
 
