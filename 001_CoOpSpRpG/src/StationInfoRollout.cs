@@ -137,7 +137,7 @@ namespace CoOpSpRpG {
                     batch.Draw(SCREEN_MANAGER.MenuArt[244], position + masterySpot * CONFIG.uiScale, null, uiAlpha, 0, Vector2.Zero, CONFIG.uiScale, SpriteEffects.None, 0);
 
                 batch.Draw(SCREEN_MANAGER.MenuArt[118], position + massSpot * CONFIG.uiScale, null, uiAlpha, 0f, Vector2.Zero, CONFIG.uiScale, SpriteEffects.None, 0);
-                batch.Draw(SCREEN_MANAGER.MenuArt[119], position + researchBarSpot * CONFIG.uiScale, null, uiAlpha, 0f, Vector2.Zero, CONFIG.uiScale, SpriteEffects.None, 0);
+                batch.Draw(SCREEN_MANAGER.MenuArt[119], position + researchBarSpot * CONFIG.uiScale, researchSource, uiAlpha, 0f, Vector2.Zero, CONFIG.uiScale, SpriteEffects.None, 0);
 
                 // Glowing state draws the mastery count in the brighter credit color.
                 if (masteryGlow)
