@@ -105,6 +105,7 @@ namespace CoOpSpRpG
             // This runs when the accept2 node is reached, so adoption does not wait for the window
             // to close.
             ResponseImmediateAction accepting = new ResponseImmediateAction(() => { adopted = true;
+                                                                                    canJoin = true;
                                                                                     SCREEN_MANAGER.alerts.Enqueue("Crew unlocked: Vaal"); });
 
             hello.text = "Hey, you the guy who ran a solo attack on Budd's complex?"; 

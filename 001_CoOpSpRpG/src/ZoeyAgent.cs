@@ -81,9 +81,9 @@ namespace CoOpSpRpG
             DialogueTree final = new DialogueTree();
             DialogueTree nevermind = new DialogueTree();
 
-            // Sets adopted at once when the final node is shown. canJoin is only set from adopted
-            // on the next load.
+            // Sets adopted and canJoin at once when the final node is shown.
             ResponseImmediateAction accepting = new ResponseImmediateAction(() => { adopted = true;
+                                                                                    canJoin = true;
                                                                                     SCREEN_MANAGER.alerts.Enqueue("Crew unlocked: Zoey"); });
 
             hello.text = "Howdy! I'm looking for work if you could make use of a mechanic.";
