@@ -2457,7 +2457,7 @@ namespace CoOpSpRpG
 
                                 foreach (WaywardExtensions.TerrainItemTeplate terrainItemTeplate in terrainSource.items[i])
                                 {
-                                    terrain.Add(new SpaceTerrain(thisSource.diffNames[i], localDif, localBum, localSpe, localEmi, localCollision, terrainItemTeplate.position, terrainItemTeplate.rotation, localRadius, localDiggable, localChunks, i));
+                                    terrain.Add(new SpaceTerrain(thisSource.diffNames[terrainSource.textureIndex[i]], localDif, localBum, localSpe, localEmi, localCollision, terrainItemTeplate.position, terrainItemTeplate.rotation, localRadius, localDiggable, localChunks, i));
                                 }
                             }
                             pointsOfInterest = terrainSource.interestPoints;
