@@ -632,6 +632,8 @@ namespace CoOpSpRpG
                     }
                 case SortType.none:
                     {
+                        cposx = posX + offsetX;
+                        cposy = posY + offsetY;
                         break;
                     }
             }
@@ -670,6 +672,8 @@ namespace CoOpSpRpG
                     }
                 case SortType.none:
                     {
+                        cposx = posX + offsetX;
+                        cposy = posY + offsetY;
                         break;
                     }
             }
@@ -706,6 +710,8 @@ namespace CoOpSpRpG
                     }
                 case SortType.none:
                     {
+                        cposx = posX + offsetX;
+                        cposy = posY + offsetY;
                         break;
                     }
             }
@@ -742,6 +748,8 @@ namespace CoOpSpRpG
                     }
                 case SortType.none:
                     {
+                        cposx = posX + offsetX;
+                        cposy = posY + offsetY;
                         break;
                     }
             }
