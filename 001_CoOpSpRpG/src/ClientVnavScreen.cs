@@ -741,7 +741,7 @@ namespace CoOpSpRpG
                 {
                     if (station.bBox.Intersects(viewableArea))
                     {
-                        if (station.id == PLAYER.currentGame.homeBaseId)
+                        if (PLAYER.currentGame != null && station.id == PLAYER.currentGame.homeBaseId)
                         {
                             batch.Draw(SCREEN_MANAGER.GameArt[32], station.position, null, Color.White, 0, UNavigation.iconHomeffset, constantScale, SpriteEffects.None, 0.3f);
                         }
