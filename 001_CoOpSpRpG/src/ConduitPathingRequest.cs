@@ -243,25 +243,25 @@ namespace CoOpSpRpG
             if (allowSpecialStart)
             {
                 int nearempties = 0; // Where new empty tiles can be born.
-                // Neighbour indices can wrap across row edges or fall outside the design array;
-                // nothing here guards the lookups.
+                // Neighbours past a row edge or outside the design array are skipped.
                 int aboveIndex = TILE_HELPERS.offsetIndex(startIndex, 0, -1, parentScreen.designWidth);
                 int belowIndex = TILE_HELPERS.offsetIndex(startIndex, 0,  1, parentScreen.designWidth);
                 int leftIndex =  TILE_HELPERS.offsetIndex(startIndex, -1, 0, parentScreen.designWidth);
                 int rightIndex = TILE_HELPERS.offsetIndex(startIndex,  1, 0, parentScreen.designWidth);
-                if (TILEBAG.isEmptyTileColor(ref parentScreen.design[aboveIndex]))
+                int column = startIndex % parentScreen.designWidth;
+                if (aboveIndex >= 0 && TILEBAG.isEmptyTileColor(ref parentScreen.design[aboveIndex]))
                 {
                     nearempties++;
                 }
-                if (TILEBAG.isEmptyTileColor(ref parentScreen.design[belowIndex]))
+                if (belowIndex < parentScreen.design.Length && TILEBAG.isEmptyTileColor(ref parentScreen.design[belowIndex]))
                 {
                     nearempties++;
                 }
-                if (TILEBAG.isEmptyTileColor(ref parentScreen.design[rightIndex]))
+                if (column < parentScreen.designWidth - 1 && TILEBAG.isEmptyTileColor(ref parentScreen.design[rightIndex]))
                 {
                     nearempties++;
                 }
-                if (TILEBAG.isEmptyTileColor(ref parentScreen.design[leftIndex]))
+                if (column > 0 && TILEBAG.isEmptyTileColor(ref parentScreen.design[leftIndex]))
                 {
                     nearempties++;
                 }
@@ -278,19 +278,20 @@ namespace CoOpSpRpG
                 int belowIndex = TILE_HELPERS.offsetIndex(startIndex, 0,  1, parentScreen.designWidth);
                 int leftIndex =  TILE_HELPERS.offsetIndex(startIndex, -1, 0, parentScreen.designWidth);
                 int rightIndex = TILE_HELPERS.offsetIndex(startIndex,  1, 0, parentScreen.designWidth);
-                if (startTile.connectUp && TILEBAG.isEmptyTileColor(ref parentScreen.design[aboveIndex]))
+                int column = startIndex % parentScreen.designWidth;
+                if (startTile.connectUp && aboveIndex >= 0 && TILEBAG.isEmptyTileColor(ref parentScreen.design[aboveIndex]))
                 {
                     empties++;
                 }
-                if (startTile.connectDown && TILEBAG.isEmptyTileColor(ref parentScreen.design[belowIndex]))
+                if (startTile.connectDown && belowIndex < parentScreen.design.Length && TILEBAG.isEmptyTileColor(ref parentScreen.design[belowIndex]))
                 {
                     empties++;
                 }
-                if (startTile.connectRight && TILEBAG.isEmptyTileColor(ref parentScreen.design[rightIndex]))
+                if (startTile.connectRight && column < parentScreen.designWidth - 1 && TILEBAG.isEmptyTileColor(ref parentScreen.design[rightIndex]))
                 {
                     empties++;
                 }
-                if (startTile.connectLeft && TILEBAG.isEmptyTileColor(ref parentScreen.design[leftIndex]))
+                if (startTile.connectLeft && column > 0 && TILEBAG.isEmptyTileColor(ref parentScreen.design[leftIndex]))
                 {
                     empties++;
                 }
@@ -396,11 +397,12 @@ namespace CoOpSpRpG
                         int belowIndex = TILE_HELPERS.offsetIndex(startIndex, 0,   1, parentScreen.designWidth);
                         int leftIndex  = TILE_HELPERS.offsetIndex(startIndex, -1,  0, parentScreen.designWidth);
                         int rightIndex = TILE_HELPERS.offsetIndex(startIndex,  1,  0, parentScreen.designWidth);
+                        int column = startIndex % parentScreen.designWidth;
                         int endingIndex = -1;
                         TILE_HELPERS.getTileIndex(end, parentScreen.designWidth, out endingIndex);
 
                         if (startTile.connectUp && 
-                            TILEBAG.isEmptyTileColor(ref parentScreen.design[aboveIndex]))
+                            aboveIndex >= 0 && TILEBAG.isEmptyTileColor(ref parentScreen.design[aboveIndex]))
                         {
                             bestAdjacentIndex = aboveIndex;
                             adjacents.Add(aboveIndex);
@@ -410,7 +412,7 @@ namespace CoOpSpRpG
                             connectable++;
                         }
                         if (startTile.connectDown && 
-                            TILEBAG.isEmptyTileColor(ref parentScreen.design[belowIndex]))
+                            belowIndex < parentScreen.design.Length && TILEBAG.isEmptyTileColor(ref parentScreen.design[belowIndex]))
                         {
                             bestAdjacentIndex = belowIndex;
                             adjacents.Add(belowIndex);
@@ -420,7 +422,7 @@ namespace CoOpSpRpG
                             connectable++;
                         }
                         if (startTile.connectRight && 
-                            TILEBAG.isEmptyTileColor(ref parentScreen.design[rightIndex]))
+                            column < parentScreen.designWidth - 1 && TILEBAG.isEmptyTileColor(ref parentScreen.design[rightIndex]))
                         {
                             bestAdjacentIndex = rightIndex;
                             adjacents.Add(rightIndex);
@@ -430,7 +432,7 @@ namespace CoOpSpRpG
                             connectable++;
                         }
                         if (startTile.connectLeft && 
-                            TILEBAG.isEmptyTileColor(ref parentScreen.design[leftIndex]))
+                            column > 0 && TILEBAG.isEmptyTileColor(ref parentScreen.design[leftIndex]))
                         {
                             bestAdjacentIndex = leftIndex;
                             adjacents.Add(leftIndex);
