@@ -588,12 +588,14 @@ namespace CoOpSpRpG
                 // clamped to the range 220 to 120000.
                 cameraPos.Z = cameraPos.Z + (0.8f * (cameraPos.Z * elapsed));
                 cameraPos.Z = MathHelper.Clamp(cameraPos.Z, minScale, maxScale);
+                scrollSpot = cameraPos.Z;
             }
 
             if (CONFIG.keyBindings[22].isPressed(pressedKeys, m))
             {
                 cameraPos.Z = cameraPos.Z - (0.8f * (cameraPos.Z * elapsed));
                 cameraPos.Z = MathHelper.Clamp(cameraPos.Z, minScale, maxScale);
+                scrollSpot = cameraPos.Z;
             }
             #endregion
             

@@ -316,10 +316,12 @@ namespace CoOpSpRpG {
                     // any distance.
                     cameraPos.Z += 0.8f * cameraPos.Z * elapsed;
                     cameraPos.Z = MathHelper.Clamp(cameraPos.Z, minScale, maxScale);
+                    scrollSpot = cameraPos.Z;
                 }
                 if (CONFIG.keyBindings[22].isPressed(pressed, mouseState)) {
                     cameraPos.Z -= 0.8f * cameraPos.Z * elapsed;
                     cameraPos.Z = MathHelper.Clamp(cameraPos.Z, minScale, maxScale);
+                    scrollSpot = cameraPos.Z;
                 }
 
                 #region more stuff
