@@ -182,8 +182,9 @@ namespace CoOpSpRpG
             // carry over.
             messages = new string[messageCount];
 
-            // This lockout for faction 5 docked at a Station is overwritten by the
-            // hackingAvailable test below, so only hackingAvailable decides the outcome.
+            // This lockout for faction 5 docked at a Station holds whatever hackingAvailable
+            // says; the test below can only add a lockout.
+            lockedOut = false;
             if (PLAYER.currentShip.faction == 5 && PLAYER.currentShip.dockedAt != null
                 && PLAYER.currentShip.dockedAt.GetType() == typeof(Station))
             {
@@ -192,7 +193,6 @@ namespace CoOpSpRpG
 
             if (PLAYER.currentShip.hackingAvailable > 0)
             {
-                lockedOut = false;
                 // hackingAvailable acts as the success probability. For example, 0.7 means a 30%
                 // chance this attempt is already set to fail.
                 willFail = !RANDOM.chance(PLAYER.currentShip.hackingAvailable);
