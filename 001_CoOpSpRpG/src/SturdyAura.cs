@@ -65,8 +65,8 @@ namespace CoOpSpRpG
 
         public SturdyAura(System.IO.BinaryReader r)
         {
-            // A loaded aura gets a different item type from one built by the quality constructor.
-            type = InventoryItemType.absorbspeed_orb;
+            // A loaded aura keeps the item type of one built by the quality constructor.
+            type = InventoryItemType.kali_aura;
             isUtility = true;
             iconArtSource = new Rectangle(1536, 64, 64, 64);
 
