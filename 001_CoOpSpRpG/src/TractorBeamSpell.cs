@@ -105,8 +105,9 @@ namespace CoOpSpRpG
                 Vector2 actualOrigin = source.position + sourceOffset;
 
                 float distance = Vector2.Distance(target, actualOrigin);
-                // Beyond maxRange the beam drops and toggleState is cleared locally, so the next
-                // key release toggles back to true and sends a fresh activation request.
+                // Beyond maxRange the beam drops, the module is asked to stop and toggleState is
+                // cleared, so the next key release toggles back to true and sends a fresh
+                // activation request.
                 if (distance <= maxRange)
                 {
                     if (CONFIG.rendering)
@@ -171,6 +172,18 @@ namespace CoOpSpRpG
                 }
                 else//deactive
                 {
+                    if (toggleState)
+                    {
+                        MemoryStream ms = new MemoryStream();
+                        using (BinaryWriter writer = new BinaryWriter(ms))
+                        {
+                            writer.Write((byte)10);
+                            writer.Write(false);
+                            writer.Write(target.X);
+                            writer.Write(target.Y);
+                        }
+                        sendToInterior(ms.ToArray(), source, session);
+                    }
                     toggleState = false;
                     DeactiveExterior();
                 }
