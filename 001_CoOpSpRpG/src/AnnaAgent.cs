@@ -55,9 +55,8 @@ namespace CoOpSpRpG
 		/// </summary>
 		public override bool finishConvo(float elapsed)
 		{
-			// This dereferences dialogue before the null check in the return, so it assumes a
-			// dialogue always exists while this agent's conversation is being finished.
-			if (SCREEN_MANAGER.dialogue.removeMe)
+			// With no dialogue left, there is no opcode to apply.
+			if (SCREEN_MANAGER.dialogue != null && SCREEN_MANAGER.dialogue.removeMe)
 			{
 				switch (SCREEN_MANAGER.dialogue.opcode)
 				{

@@ -374,7 +374,7 @@ namespace CoOpSpRpG
 
         public override bool finishConvo(float elapsed)
         {
-            if (SCREEN_MANAGER.dialogue.removeMe)
+            if (SCREEN_MANAGER.dialogue != null && SCREEN_MANAGER.dialogue.removeMe)
             {
                 PLAYER.currentSession.unpause();
 
@@ -424,8 +424,7 @@ namespace CoOpSpRpG
                 }
             }
 
-            // The first operand never saves the code above, which has already dereferenced
-            // dialogue.
+            // True when no dialogue exists or it has been flagged for removal.
             return ((SCREEN_MANAGER.dialogue == null) || ((SCREEN_MANAGER.dialogue != null) && (SCREEN_MANAGER.dialogue.removeMe)));
         }
 

@@ -101,7 +101,7 @@ namespace CoOpSpRpG
         /// </summary>
         public override bool finishConvo(float elapsed)
         {
-            if (SCREEN_MANAGER.dialogue.removeMe)
+            if (SCREEN_MANAGER.dialogue != null && SCREEN_MANAGER.dialogue.removeMe)
             {
                 PLAYER.currentSession.unpause();
                 if (SCREEN_MANAGER.dialogue.opcode == CE.dialogueOptions.ACCEPT_MISSION)

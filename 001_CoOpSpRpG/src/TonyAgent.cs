@@ -59,7 +59,7 @@ namespace CoOpSpRpG
         {
             // Closing the intro dialogue in any way adopts him. The !adopted guard means the two
             // quests are added only once.
-            if (SCREEN_MANAGER.dialogue.removeMe && !adopted)
+            if (SCREEN_MANAGER.dialogue != null && SCREEN_MANAGER.dialogue.removeMe && !adopted)
             {
                 adopted = true;
                 canJoin = true;

@@ -51,7 +51,7 @@ namespace CoOpSpRpG
         {
             // Any finished first conversation adopts Xorb, and adoptAgent runs only once because
             // adopted is then set.
-            if (SCREEN_MANAGER.dialogue.removeMe && !adopted)
+            if (SCREEN_MANAGER.dialogue != null && SCREEN_MANAGER.dialogue.removeMe && !adopted)
             {
                 adopted = true;
                 canJoin = true;
