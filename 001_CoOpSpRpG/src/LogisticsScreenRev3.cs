@@ -1478,7 +1478,15 @@ namespace CoOpSpRpG
             latencyPos = new Vector2(SCREEN_MANAGER.Device.Viewport.Width - 300, 0);
             screenWidth = SCREEN_MANAGER.Device.Viewport.Width;
             screenHeight = SCREEN_MANAGER.Device.Viewport.Height;
+            Clickable[] oldButtons = buttons;
             positionThings();
+            if (oldButtons != null)
+            {
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    buttons[i].visible = oldButtons[i].visible;
+                }
+            }
             quitBackground = new Rectangle(screenWidth / 2 - 100, screenHeight / 2 - 34, 200, 60);
             quitBackground2 = new Rectangle(screenWidth / 2 - 98, screenHeight / 2 - 32, 196, 56);
             screenRect = new Rectangle(0, 0, screenWidth, screenHeight);
@@ -1901,7 +1909,7 @@ namespace CoOpSpRpG
                                     InventoryItem all = bay.storage.getFirstItem();
                                     // Each bay is drained by taking its first item until
                                     // getFirstItem returns null.
-                                    while (all != null)
+                                    while (all != null && PROCESS_REGISTER.currentCosm != null)
                                     {
 
                                         PROCESS_REGISTER.currentCosm.threadDumpCargo(all);
@@ -1916,7 +1924,7 @@ namespace CoOpSpRpG
                         foreach (Storage bay in selected.data.storage)
                         {
                             InventoryItem all = bay.getFirstItem();
-                            while (all != null)
+                            while (all != null && PROCESS_REGISTER.currentCosm != null)
                             {
 
                                 PROCESS_REGISTER.currentCosm.threadDumpCargo(all);
