@@ -924,7 +924,7 @@ namespace CoOpSpRpG
                     }
                 }
             }
-            foreach (var commandShipid in flotillas)
+            foreach (var commandShipid in flotillas.ToList())
             {
                 if (ships.ContainsKey(commandShipid))
                 {
