@@ -292,8 +292,8 @@ namespace CoOpSpRpG
                 return false;
             }
             // The asteroid's collision mask and size are passed as they are, so collisionData must
-            // hold Width*Height entries.
-            SpaceTerrain.ObstacleDataGenerationRequests.Add(asteroid.name, new ObstacleDataGenerationRequest(asteroid.name, asteroid.collisionData, asteroid.Width, asteroid.Height));
+            // hold Width*Height entries. The mask is generated at once, so nothing stays queued.
+            new ObstacleDataGenerationRequest(asteroid.name, asteroid.collisionData, asteroid.Width, asteroid.Height);
             return true;
         }
     }
