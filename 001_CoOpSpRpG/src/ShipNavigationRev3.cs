@@ -1698,7 +1698,7 @@ namespace CoOpSpRpG {
                                     float fClickY = newPosition.Y / tileHeight;
                                     int clickY = (int)fClickY;
 
-                                    if (clickX >= 0 && clickY >= 0 && clickX <= PROCESS_REGISTER.currentCosm.width && clickY <= PROCESS_REGISTER.currentCosm.height) {
+                                    if (fClickX >= 0 && fClickY >= 0 && clickX < PROCESS_REGISTER.currentCosm.width && clickY < PROCESS_REGISTER.currentCosm.height) {
                                         // Order target is the row-major tile index under the
                                         // click. The order is stored under the selected crew's id,
                                         // and the selection is then cleared.
@@ -1712,7 +1712,7 @@ namespace CoOpSpRpG {
                                     float fClickY = newPosition.Y / tileHeight;
                                     int clickY = (int)fClickY;
 
-                                    if (clickX >= 0 && clickY >= 0 && clickX <= PROCESS_REGISTER.currentCosm.width && clickY <= PROCESS_REGISTER.currentCosm.height) {
+                                    if (fClickX >= 0 && fClickY >= 0 && clickX < PROCESS_REGISTER.currentCosm.width && clickY < PROCESS_REGISTER.currentCosm.height) {
                                         int target = clickX + (clickY * PROCESS_REGISTER.currentCosm.width);
                                         // With nothing selected, the clicked tile index is queued
                                         // for the cosm to handle.
