@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Xna.Framework;
 using WaywardExtensions;
 using Xunit;
 
@@ -24,6 +27,29 @@ namespace CoOpSpRpG.Tests
             }
             Assert.Equal(4u, DEPOSITE_BAG.GetTemplate(DepositeType.mo_iron_pirates_small).defendersFaction);
             Assert.Equal(5u, DEPOSITE_BAG.GetTemplate(DepositeType.mo_gold_free_small).defendersFaction);
+        }
+
+        /// <summary>
+        /// Ore survives a save: a loaded deposit keeps generated ore slots (DepositeBasic), and a
+        /// loaded ore tracker keeps its grid timers, so saving again writes the same grids (OreTracker).
+        /// </summary>
+        [Fact]
+        public void OreTrackerSaveLoadSaveKeepsGridsAndDepositOreSlots()
+        {
+            DEPOSITE_BAG.Init();
+            Point grid = new Point(3, -2);
+            OreTracker saved = new OreTracker();
+            saved.oreTime[grid] = 120f;
+            saved.spawners[grid] = new List<DepositeBasic> { new DepositeBasic(DepositeType.iron_small, new Vector2(100, 200), grid) };
+            MemoryStream first = new MemoryStream();
+            saved.writeData(new BinaryWriter(first));
+
+            OreTracker loaded = new OreTracker();
+            loaded.loadData(first.ToArray());
+            Assert.NotEmpty(loaded.spawners[grid][0].oreSlots);
+            MemoryStream second = new MemoryStream();
+            loaded.writeData(new BinaryWriter(second));
+            Assert.Equal(first.ToArray(), second.ToArray());
         }
     }
 }

@@ -140,6 +140,27 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(saved, save(back));
         }
 
+        // An older fire extinguisher is saved with a stack size; reading must consume it,
+        // or the item saved after it in the same stream is misread.
+        [Fact]
+        public void ItemAfterAnOlderExtinguisherInTheSameStreamComesBackAsWritten()
+        {
+            MemoryStream mem = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(mem);
+            ITEMBAG.writeItem(new InventoryItem(InventoryItemType.fire_extinguisher), w);
+            ITEMBAG.writeItem(ore(7), w);
+            w.Flush();
+            mem.Position = 0;
+            BinaryReader r = new BinaryReader(mem);
+
+            Assert.Equal(InventoryItemType.fire_extinguisher_2, ITEMBAG.readItem(r).type);
+            InventoryItem second = ITEMBAG.readItem(r);
+            Assert.NotNull(second);
+            Assert.Equal(InventoryItemType.lead_ore, second.type);
+            Assert.Equal(7u, second.stackSize);
+            Assert.Equal(mem.Length, mem.Position);
+        }
+
         [Fact]
         public void ReadingSomethingThatIsNotAnItemGivesNullAndReadsOnlyItsTag()
         {

@@ -82,5 +82,23 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(new[] { new Color(35, 100, 69), Color.Transparent }, bot);
             Assert.True(SCREEN_MANAGER.profilesLoaded);
         }
+
+        [Fact]
+        public void ThePilotStaysSelectedThroughTheFirstUpdatesFixUpPassSoItsUnlocksAreKept()
+        {
+            // Guards CHARACTER_DATA.fixupMissing, run by the first update after a single-player load: it walked
+            // every pilot and left none selected, so the next unlock was written under an empty name and lost.
+            CHARACTER_DATA.init();
+            CHARACTER_DATA.deleteCharacter("Fixup Pilot");
+            CHARACTER_DATA.select("Fixup Pilot");
+            CHARACTER_DATA.loaded = true; // as the menu sets it once the pilot is loaded
+            CHARACTER_DATA.update(0.016f);
+
+            Assert.Equal("Fixup Pilot", CHARACTER_DATA.selected);
+            var module = new Color(12, 34, 56);
+            CHARACTER_DATA.unlockModule(module);
+            CHARACTER_DATA.select("Fixup Pilot");
+            Assert.True(CHARACTER_DATA.hasModule(module));
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework.Graphics;
@@ -49,6 +50,46 @@ namespace CoOpSpRpG.Tests
                 SCREEN_MANAGER.FF14 = old14;
                 SCREEN_MANAGER.FF16 = old16;
                 SCREEN_MANAGER.dialogue = oldDialogue;
+            }
+        }
+
+        [Fact]
+        public void APassengerLoadedFromASaveOpensItsPitch()
+        {
+            // Guards GenericPassenger(BinaryReader): a loaded passenger had no convoRandomizer, so
+            // the first talk threw a NullReferenceException instead of opening the dialogue.
+            Texture2D[] oldArt = SCREEN_MANAGER.GameArt;
+            SpriteFont old14 = SCREEN_MANAGER.FF14, old16 = SCREEN_MANAGER.FF16;
+            DialogueSelectRev2 oldDialogue = SCREEN_MANAGER.dialogue;
+            BattleSession oldSession = PLAYER.currentSession;
+            SCREEN_MANAGER.GameArt = new[] { null, new Texture2D(gfx.Device, 1, 1) };
+            SCREEN_MANAGER.FF14 = gfx.Content.Load<SpriteFont>("Forgotten14");
+            SCREEN_MANAGER.FF16 = gfx.Content.Load<SpriteFont>("Forgotten16");
+            // The pitch pauses the session the bar is in.
+            PLAYER.currentSession = new BattleSession();
+            // A saved passenger's record as writeData stores it, read back as a game load does.
+            MemoryStream save = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(save);
+            w.Write("Passenger");
+            w.Write("Ada");
+            w.Write(false);
+            save.Position = 0;
+            NPCAgent passenger = AGENTBAG.readAgent(new BinaryReader(save));
+            typeof(NPCAgent).GetField("loaded", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(passenger, true);
+            try
+            {
+                SCREEN_MANAGER.dialogue = null;
+                passenger.startConvo();
+                Assert.NotNull(SCREEN_MANAGER.dialogue);
+                Assert.True(PLAYER.currentSession.paused);
+            }
+            finally
+            {
+                SCREEN_MANAGER.GameArt = oldArt;
+                SCREEN_MANAGER.FF14 = old14;
+                SCREEN_MANAGER.FF16 = old16;
+                SCREEN_MANAGER.dialogue = oldDialogue;
+                PLAYER.currentSession = oldSession;
             }
         }
     }
