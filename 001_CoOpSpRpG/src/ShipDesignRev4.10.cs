@@ -495,6 +495,14 @@ namespace CoOpSpRpG
             return tileIndex >= 0 && tileIndex < design.Length;
         }
 
+        /// <summary>
+        /// The module on grid cell (x, y), or null for a cell off the design's edge.
+        /// </summary>
+        Module moduleAt(int x, int y)
+        {
+            return x >= 0 && x < designWidth && isInBounds(x + (y * designWidth)) ? TILEBAG.getModule(design[x + (y * designWidth)]) : null;
+        }
+
         bool hasConnectPartner(int i, ConnectDirection dir)
         {
             switch (dir)

@@ -668,7 +668,7 @@ namespace CoOpSpRpG
                                             // existing single-tile conduit there gets a link back
                                             // toward the previous tile. freshConduit is cleared so
                                             // the next step treats it as pre-existing.
-                                            Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                            Module current = this.moduleAt(gridX, gridY);
 											if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 											{
                                                 Color conduitpipe = this.smartPickConduit(current.tiles[0].connectLeft, current.tiles[0].connectRight, true, current.tiles[0].connectDown);
@@ -691,7 +691,7 @@ namespace CoOpSpRpG
 										}
 										else
 										{
-                                            Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                            Module current = this.moduleAt(gridX, gridY);
 											if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 											{
                                                 Color conduitpipe = this.smartPickConduit(current.tiles[0].connectLeft, current.tiles[0].connectRight, current.tiles[0].connectUp, true);
@@ -717,7 +717,7 @@ namespace CoOpSpRpG
 										}
 										else
 										{
-                                            Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                            Module current = this.moduleAt(gridX, gridY);
 											if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 											{
                                                 Color conduitpipe = this.smartPickConduit(true, current.tiles[0].connectRight, current.tiles[0].connectUp, current.tiles[0].connectDown);
@@ -740,7 +740,7 @@ namespace CoOpSpRpG
 										}
 										else
 										{
-                                            Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                            Module current = this.moduleAt(gridX, gridY);
 											if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 											{
                                                 Color conduitpipe = this.smartPickConduit(current.tiles[0].connectLeft, true, current.tiles[0].connectUp, current.tiles[0].connectDown);
@@ -779,7 +779,7 @@ namespace CoOpSpRpG
 											}
 											else
 											{
-                                                Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                                Module current = this.moduleAt(gridX, gridY);
 												if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 												{
                                                     Color conduitpipe = this.smartPickConduit(current.tiles[0].connectLeft, current.tiles[0].connectRight, true, current.tiles[0].connectDown);
@@ -804,7 +804,7 @@ namespace CoOpSpRpG
 											{
 												if (this.isInBounds(gridX + (gridY * this.designWidth)))
 												{
-                                                    Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                                    Module current = this.moduleAt(gridX, gridY);
 													if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 													{
                                                         Color conduitpipe = this.smartPickConduit(current.tiles[0].connectLeft, current.tiles[0].connectRight, current.tiles[0].connectUp, true);
@@ -831,7 +831,7 @@ namespace CoOpSpRpG
 											}
 											else
 											{
-                                                Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                                Module current = this.moduleAt(gridX, gridY);
 												if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 												{
                                                     Color conduitpipe = this.smartPickConduit(true, current.tiles[0].connectRight, current.tiles[0].connectUp, current.tiles[0].connectDown);
@@ -854,7 +854,7 @@ namespace CoOpSpRpG
 											}
 											else
 											{
-                                                Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                                Module current = this.moduleAt(gridX, gridY);
 												if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 												{
                                                     Color conduitpipe = this.smartPickConduit(current.tiles[0].connectLeft, true, current.tiles[0].connectUp, current.tiles[0].connectDown);
@@ -889,7 +889,7 @@ namespace CoOpSpRpG
 										{
 											if (this.isInBounds(gridX + (gridY * this.designWidth)))
 											{
-                                                Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                                Module current = this.moduleAt(gridX, gridY);
 												if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 												{
                                                     Color conduitpipe = this.smartPickConduit(current.tiles[0].connectLeft, current.tiles[0].connectRight, true, current.tiles[0].connectDown);
@@ -911,7 +911,7 @@ namespace CoOpSpRpG
 										{
 											if (this.isInBounds(gridX + (gridY * this.designWidth)))
 											{
-                                                Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                                Module current = this.moduleAt(gridX, gridY);
 												if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 												{
                                                     Color conduitpipe = this.smartPickConduit(current.tiles[0].connectLeft, current.tiles[0].connectRight, current.tiles[0].connectUp, true);
@@ -936,7 +936,7 @@ namespace CoOpSpRpG
 										{
 											if (this.isInBounds(gridX + (gridY * this.designWidth)))
 											{
-                                                Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                                Module current = this.moduleAt(gridX, gridY);
 												if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 												{
                                                     Color conduitpipe = this.smartPickConduit(true, current.tiles[0].connectRight, current.tiles[0].connectUp, current.tiles[0].connectDown);
@@ -958,7 +958,7 @@ namespace CoOpSpRpG
 										{
 											if (this.isInBounds(gridX + (gridY * this.designWidth)))
 											{
-                                                Module current = (gridX >= 0 && gridX < this.designWidth && this.isInBounds(gridX + (gridY * this.designWidth))) ? TILEBAG.getModule(this.design[gridX + (gridY * this.designWidth)]) : null;
+                                                Module current = this.moduleAt(gridX, gridY);
 												if (current != null && current.type == ModuleType.conduit && current.tiles.Count() == 1)
 												{
                                                     Color current_module_conduit_color = this.smartPickConduit(current.tiles[0].connectLeft, true, current.tiles[0].connectUp, current.tiles[0].connectDown);

@@ -60,7 +60,7 @@ namespace CoOpSpRpG
                         {
                             // design is row-major: index = x + y * designWidth. With width 40,
                             // cell (3,2) is index 83.
-                            Module module = (oneBehind2.X >= 0 && oneBehind2.X < designWidth && isInBounds(oneBehind2.X + (oneBehind2.Y * designWidth))) ? TILEBAG.getModule(design[(oneBehind2.X + (oneBehind2.Y * designWidth))]) : null;
+                            Module module = moduleAt(oneBehind2.X, oneBehind2.Y);
                             // Diagonal moves and jumps of more than one cell match none of these
                             // branches, so nothing is placed, but the trail still advances.
                             if (oneBehind2.X == current2.X) // vertical lock
@@ -88,7 +88,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -115,7 +115,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -145,7 +145,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -172,7 +172,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -190,7 +190,7 @@ namespace CoOpSpRpG
                         // 1: it reshapes that conduit while keeping its current connections.
                         if (!freshConduit2) // determined in step 2
                         {
-                            Module module = (oneBehind2.X >= 0 && oneBehind2.X < designWidth && isInBounds(oneBehind2.X + (oneBehind2.Y * designWidth))) ? TILEBAG.getModule(design[(oneBehind2.X + (oneBehind2.Y * designWidth))]) : null;
+                            Module module = moduleAt(oneBehind2.X, oneBehind2.Y);
                             if (oneBehind2.X == current2.X) // vertical lock
                             {
                                 if (oneBehind2.Y == (current2.Y - 1)) // oneBehind is 1 cell above current
@@ -210,7 +210,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -237,7 +237,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -267,7 +267,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -294,7 +294,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -326,7 +326,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -347,7 +347,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -371,7 +371,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -392,7 +392,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        Module module2 = (gridX >= 0 && gridX < designWidth && isInBounds(gridX + (gridY * designWidth))) ? TILEBAG.getModule(design[(gridX + (gridY * designWidth))]) : null;
+                                        Module module2 = moduleAt(gridX, gridY);
                                         if (module2 != null && module2.type == ModuleType.conduit && module2.tiles.Count() == 1)
                                         {
                                             Conduit cond = (Conduit)module2;
@@ -408,7 +408,7 @@ namespace CoOpSpRpG
                             // oneBehind2 is chosen with both neighbours already known.
                             // smartPickConduit takes (left, right, up, down): "right" means the
                             // previous cell is right of current, so current lies to its left.
-                            Module module = (oneBehind2.X >= 0 && oneBehind2.X < designWidth && isInBounds(oneBehind2.X + (oneBehind2.Y * designWidth))) ? TILEBAG.getModule(design[(oneBehind2.X + (oneBehind2.Y * designWidth))]) : null;
+                            Module module = moduleAt(oneBehind2.X, oneBehind2.Y);
                             if (module != null && module.type == ModuleType.conduit && module.tiles.Count() == 1) // oneBehind
                             {
                                 if (twoBehind2.X == oneBehind2.X) // vertical
