@@ -89,6 +89,11 @@ namespace CoOpSpRpG
                 }
             }
 
+            if (ship == null || sourceShip == null)
+            {
+                return false;
+            }
+
             // Finished drones are dropped first so the count below reflects only active ones.
             drones.RemoveAll(r => r.destroyed || r.returned);
 
@@ -103,6 +108,15 @@ namespace CoOpSpRpG
                 if (sourceShip.grid != ship.grid || Vector2.Distance(sourceShip.position, ship.position) > 5000)
                 {
                     completed = true;
+
+                    foreach (DroneControlAnim anim in drones)
+                    {
+                        anim.returnRequested = true;
+                    }
+
+                    PLAYER.currentGame.removeQuest(this);
+
+                    return true;
                 }
                 else
                 {
