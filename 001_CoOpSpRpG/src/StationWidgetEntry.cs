@@ -113,8 +113,8 @@ namespace CoOpSpRpG
             {
                 if (i.isVisible)
                 {
-                    i.reposition(posX + i.offsetX, posY + i.offsetY + headPosition, false);
-                    headPosition = headPosition + i.height + i.offsetY;
+                    i.reposition(posX + i.offsetX + headPosition, posY + i.offsetY, false);
+                    headPosition = headPosition + i.width + i.offsetX;
                 }
             }
         }
