@@ -467,6 +467,7 @@ namespace CoOpSpRpG
                         // The cast to byte is within range here because this branch runs only when
                         // m.hp is greater than amsCharges.
                         m.hp -= (byte)amsCharges;
+                        amsCharges = 0;
                         break;
                     }
                     else
