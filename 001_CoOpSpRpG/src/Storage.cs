@@ -418,7 +418,7 @@ namespace CoOpSpRpG
                         }
                     }
                 }
-                return true;
+                return found == count;
             }
 
         }
@@ -468,6 +468,7 @@ namespace CoOpSpRpG
                                 {
                                     inventory[i].stackSize -= (UInt32)toDelete;
                                     deleted += toDelete;
+                                    toDelete = 0;
                                 }
                             }
                         }
@@ -587,7 +588,7 @@ namespace CoOpSpRpG
                 if (slot < slotCount)
                 {
                     InventoryItem item = inventory[slot];
-                    if (item.stackSize > 1)
+                    if (item != null && item.stackSize > 1)
                     {
                         InventoryItem split = new InventoryItem(item.type);
                         split.stackSize = item.stackSize / 2;
