@@ -16,8 +16,9 @@ namespace CoOpSpRpG
     public class FlowField
     {
         Vector2 lastPos;
+        Vector2 buildPos;
         /// <summary>
-        /// flow1 and flow2 are a double buffer. flipper selects which one is written, and the same
+        /// flow1 and flow2 are a double buffer. flipper selects which one is written, and the other
         /// one is read through getVect.
         /// </summary>
         public Vector2[][] flow1;
@@ -62,7 +63,7 @@ namespace CoOpSpRpG
             if (!processing && cosm.crew.Count > 0)
             {
                 id = cosm.ship.id;
-                lastPos = pos;
+                buildPos = pos;
                 targets = new Vector2[1];
                 targets[0] = pos;
                 // The window's top-left tile is the tile under pos minus 128. For example, pos.X =
@@ -120,7 +121,7 @@ namespace CoOpSpRpG
             if (!processing && cosm.crew.Count > 0)
             {
                 id = cosm.ship.id;
-                lastPos = pos;
+                buildPos = pos;
                 // Living crew are counted first so that the targets array has the exact size. The
                 // l < a check guards against the count changing between the two loops.
                 var a = 0;
@@ -196,10 +197,10 @@ namespace CoOpSpRpG
                 if (targets != null && targets.Length > 0)
                     foreach (var target in targets)
                     {
-                        // This recomputes the same origin as the submit call from lastPos, so
+                        // This recomputes the same origin as the submit call from buildPos, so
                         // target tiles map into the same window.
-                        var startX = ( int )( lastPos.X / 16 ) - mapHalfWidth;
-                        var startY = ( int )( lastPos.Y / 16 ) - mapHalfWidth;
+                        var startX = ( int )( buildPos.X / 16 ) - mapHalfWidth;
+                        var startY = ( int )( buildPos.Y / 16 ) - mapHalfWidth;
 
                         var starterX = (int)( Math.Round( target.X ) / 16 ) - startX;
                         var starterY = (int)( Math.Round( target.Y ) / 16 ) - startY;
@@ -250,6 +251,7 @@ namespace CoOpSpRpG
                 }
                 // Swaps the buffer that getVect reads so the new field becomes visible. This
                 // happens only after the fill has finished writing.
+                lastPos = buildPos;
                 this.flipper = !this.flipper;
                 processing = false;
             }
@@ -389,7 +391,7 @@ namespace CoOpSpRpG
             }
         }
         /// <summary>
-        /// Writes into the buffer chosen by flipper. getVect reads from the same choice.
+        /// Writes into the buffer chosen by flipper. getVect reads from the other buffer.
         /// </summary>
         private void setVect( Vector2 vect, int x, int y )
         {
@@ -405,7 +407,7 @@ namespace CoOpSpRpG
         private Vector2 getVect(int x, int y )
         {
             Vector2 rv;
-            if (flipper)
+            if (!flipper)
             {
                 rv = flow1[x][y];
             }
@@ -473,8 +475,9 @@ namespace CoOpSpRpG
                         rv += getVect( endX, y ) * yr;
                     }
                 }
-                // If every vector summed here is zero, this normalises a zero vector.
-                rv = Vector2.Normalize( rv );
+                // If every vector summed here is zero, the zero vector is returned as is.
+                if (rv != Vector2.Zero)
+                    rv = Vector2.Normalize( rv );
             }
 
             return rv;
