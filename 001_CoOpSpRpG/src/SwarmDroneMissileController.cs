@@ -273,6 +273,7 @@ namespace CoOpSpRpG
                     // In the return branch, flyToSpot moves the local position while the missile
                     // is moved again below by the flock velocity.
                     flyToSpot(missile.topSpeed, destDir, 1f, elapsed);
+                    missile.position = position;
                     if (Vector2.Distance(home.position, position) < 30)
                     {
                         returned = true;
@@ -285,6 +286,7 @@ namespace CoOpSpRpG
                     break;
             }
 
+            ownId = Array.IndexOf(swarm, missile);
             CalculateAligment();
             CalculateCohesion();
             CalculateSeparation();
@@ -292,11 +294,13 @@ namespace CoOpSpRpG
             // most 30 units per second.
             missile.velocity = (CalculateAligment() + CalculateCohesion() + CalculateSeparation()) * dockRange;
             missile.position += missile.velocity * elapsed;
+            position = missile.position;
             missile.rotationAngle = rotation;
 
             // If position has not changed since the last frame, Normalize gives NaN for the trail
             // direction.
-            createTrail(position, Vector2.Normalize(position - previousPosition));
+            if (position != previousPosition)
+                createTrail(position, Vector2.Normalize(position - previousPosition));
             previousPosition = position;
 
             return false;
