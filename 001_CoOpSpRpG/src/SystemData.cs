@@ -22,7 +22,7 @@ namespace CoOpSpRpG
             if (count>0)
             {
                 // Each entry takes 8 bytes, so the count is bounded by remaining bytes divided by
-                // 8; a count of zero or below leaves both arrays null.
+                // 8; a count of zero or below gives both arrays empty.
                 if (r.BaseStream.CanSeek && count > (r.BaseStream.Length - r.BaseStream.Position) / 8)
                 {   throw new EndOfStreamException();   }
                 loaded= new float[count];
@@ -32,6 +32,11 @@ namespace CoOpSpRpG
                     loaded[i]= r.ReadSingle();
                     armed[i]= r.ReadSingle();
                 }
+            }
+            else
+            {
+                loaded= new float[0];
+                armed= new float[0];
             }
         }
 
