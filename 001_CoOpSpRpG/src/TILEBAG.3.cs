@@ -4232,9 +4232,9 @@ namespace CoOpSpRpG
 			reactor.heatCapacity = engineOutputRatio;
 			reactor.explosionOffset = 15;
 			reactor.maxTemp = tier1EngineOutputTechRatio;
-			// This rotated variant's cost of 2880 differs from the base's 80000. The shop cost
+			// This rotated variant's cost matches the base's 80000. The shop cost
 			// comes from the registered module, not the base tooltip.
-			reactor.cost = 2880;
+			reactor.cost = 80000;
 			reactor.techLevel = 4;
 			reactor.explosionCreated = ExplosionType.quarkSmall;
 			reactor.tileSheet = 2;
