@@ -1554,6 +1554,7 @@ namespace CoOpSpRpG
                         toReturn.scale = 0.04f;
                         break;
                     case TurretType.l_b_vortex:
+                    case TurretType.sh_b_wrath:
                         toReturn.collisionMap = 19;
                         toReturn.speed = 17 * 75f; toReturn.lifespan = 28f / 15f; toReturn.kinetic = false; toReturn.kineticEnergy = 0;
                         toReturn.hitSound = 12;
@@ -1624,6 +1625,8 @@ namespace CoOpSpRpG
                         }
                         break;
                     case TurretType.m_b_cryo:
+                    case TurretType.l_b_cryo:
+                    case TurretType.h_b_cryo:
                         toReturn.speed = 29f * 75f;
                         toReturn.collisionMap = 6;
                         toReturn.lifespan = 7f / 15f;

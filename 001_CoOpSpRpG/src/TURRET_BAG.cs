@@ -1646,7 +1646,7 @@ namespace CoOpSpRpG {
                 //wrath
                 case (TurretType.sh_b_wrath):
                     t.setArt(53);
-                    t.type = TurretType.l_b_vortex;
+                    t.type = TurretType.sh_b_wrath;
                     t.isBeam = false;
                     t.shotCost = 80f;
                     t.maxEnergy = t.shotCost * 80f;
@@ -1711,7 +1711,7 @@ namespace CoOpSpRpG {
                 //l_cryo
                 case (TurretType.l_b_cryo):
                     t.setArt(57);
-                    t.type = TurretType.m_b_cryo;
+                    t.type = TurretType.l_b_cryo;
                     t.isBeam = false;
                     t.shotCost = 12f;
                     t.maxEnergy = t.shotCost * 60f;
@@ -1729,7 +1729,7 @@ namespace CoOpSpRpG {
                 //h_cryo
                 case (TurretType.h_b_cryo):
                     t.setArt(58);
-                    t.type = TurretType.m_b_cryo;
+                    t.type = TurretType.h_b_cryo;
                     t.isBeam = false;
                     t.shotCost = 10f;
                     t.maxEnergy = t.shotCost * 150f;
