@@ -861,6 +861,10 @@ namespace CoOpSpRpG
             // reset depth
             depths = new Dictionary<string, int>();
 
+            // Clear node states left over from an earlier session
+            foreach (TalentDescriptor td in descriptors)
+                td.active = false;
+
             // Foreach loaded talent
             foreach (uint id in talentBuild)
             {
