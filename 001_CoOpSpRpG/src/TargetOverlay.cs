@@ -564,7 +564,9 @@ namespace CoOpSpRpG {
                     // still counts toward the divisor. Example: slots of 0.5, 0.5, 0.5 and null
                     // give 1.5 / 4 = 0.375, which is drawn as 37.5.
                     this.turretsYield = 0;
-                    bonusYield = PLAYER.currentShip.tempOreYield;
+                    if (PLAYER.currentShip != null) {
+                        bonusYield = PLAYER.currentShip.tempOreYield;
+                    }
                     if (PLAYER.currentShip != null && PLAYER.currentConsole.turrets != null) {
                         for (int i = 0; i < PLAYER.currentConsole.turrets.Count(); i++) {
                             if (PLAYER.currentConsole.turrets[i] != null) {
