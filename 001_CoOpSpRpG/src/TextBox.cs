@@ -88,7 +88,7 @@ namespace CoOpSpRpG
         }
         public void SetText(string input)
         {
-            wrapedText = ToolBox.WrapDynamicText(font, input, region.Width, innerBorder, lineDuration);
+            wrapedText = ToolBox.WrapDynamicText(font, input, region.Width, innerBorder, 1.0F / lineDuration);
             // Restarting the phase makes the new text fade in again from the start.
             animationPhase = 0;
         }
