@@ -66,8 +66,8 @@ namespace CoOpSpRpG
 
         }
         /// <summary>
-        /// This also lerps the text, but textOrigin and textTarget are never set here, so a move
-        /// drives the text toward the zero vector.
+        /// This also lerps the text between the label positions centred in the origin and target
+        /// regions.
         /// </summary>
         public override void moveRegion(float elapsed)
         {
@@ -78,6 +78,10 @@ namespace CoOpSpRpG
                 // phaseRegion can pass 1 on the last frame. The snap to targetRegion below
                 // corrects the overshoot.
                 region = ToolBox.lerpRectangle(originRegion, targetRegion, phaseRegion);
+                textOrigin = new Vector2((int)Math.Round(originRegion.X + (originRegion.Width / 2) - (textSize.X / 2)),
+                    (int)Math.Round(originRegion.Y + (originRegion.Height / 2) - (textSize.Y / 2) + 3));
+                textTarget = new Vector2((int)Math.Round(targetRegion.X + (targetRegion.Width / 2) - (textSize.X / 2)),
+                    (int)Math.Round(targetRegion.Y + (targetRegion.Height / 2) - (textSize.Y / 2) + 3));
                 textPosition = Vector2.Lerp(textOrigin, textTarget, phaseRegion);
                 textPosition.X = (int)textPosition.X;
                 textPosition.Y = (int)textPosition.Y;
