@@ -266,7 +266,7 @@ namespace CoOpSpRpG
                 {
                     TuningKit tempItem = ((TuningKit)item);
                     List<InventoryItemType> parts = TuningKit.getPartsRequirement(tempItem.category);
-                    if (hasParts(parts, source))
+                    if ((cosm.ship.tuning == null || cosm.ship.tuning[tempItem.category] < 20) && hasParts(parts, source))
                     {
                         Ship s = cosm.ship;
                         if (s.tuning == null)
