@@ -46,7 +46,7 @@ namespace CoOpSpRpG
                
                 midSource = new Rectangle(0, 0, SCREEN_MANAGER.MenuArt[45].Width, artDest.Height);
             }
-            else if (art.Width > art.Height)
+            else if (art.Width >= art.Height)
             {
                 // Wide art is fitted to the full width. For example, 544x272 gives a ratio of 2
                 // and a size of 272x136. artDestXStart stays 0.
