@@ -156,7 +156,7 @@ namespace CoOpSpRpG
                 // The background is a one-pixel row stretched to the picture height plus a
                 // 20-pixel margin.
                 source.Height = artDest.Height + 20;
-                height = source.Height;
+                this.height = source.Height;
             }
         }
 
