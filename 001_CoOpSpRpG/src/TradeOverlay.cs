@@ -715,14 +715,14 @@ namespace CoOpSpRpG
                                 {
                                     if (buybackSelected)
                                     {
-                                        // Buyback costs the item's refine value, the same amount
-                                        // paid when it was sold. In a session the currency check
+                                        // Buyback costs the item's refine value times its stack
+                                        // size. In a session the currency check
                                         // and charge are skipped.
-                                        if ((currencyAmount() >= holding.refineValue || sessref != null) && PLAYER.avatar.placeInSlot(holding, slots[box]))
+                                        if ((currencyAmount() >= holding.refineValue * holding.stackSize || sessref != null) && PLAYER.avatar.placeInSlot(holding, slots[box]))
                                         {
                                             if(sessref ==null)
                                             { 
-                                                spendCurrency(holding.refineValue);
+                                                spendCurrency(holding.refineValue * holding.stackSize);
                                                 SCREEN_MANAGER.GameSounds[1].play();
                                             }
                                             holding = null;
@@ -804,7 +804,7 @@ namespace CoOpSpRpG
                                         else if (specialBoughtItemTypes.Contains(holding.type))
                                         {
                                             trashStorage.forcePlaceInNextSlot(holding);
-                                            gainCurrency(holding.refineValue);
+                                            gainCurrency(holding.refineValue * holding.stackSize);
                                             holding = null;
                                             heldLastStorage = null;
                                             SCREEN_MANAGER.GameSounds[1].play();
@@ -1246,12 +1246,17 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// Always reports character credits, even when the currency is dungeon scrap.
+        /// Reports character credits, or gauntlet scrap when the currency is dungeon scrap.
         /// </summary>
         ulong currencyAmount()
         {
             switch (currency)
             {
+                case CurrencyType.dungeon_scrap:
+                    {
+                        BattleSessionG scrapSession = PLAYER.currentSession as BattleSessionG;
+                        return (scrapSession != null && scrapSession.gauntlet != null) ? scrapSession.gauntlet.scrap : 0;
+                    }
                 case CurrencyType.credits:
                 default:
                     return CHARACTER_DATA.credits;
@@ -1728,7 +1733,7 @@ namespace CoOpSpRpG
             }
             //DRAW TEXT
 
-            if (PLAYER.currentSession.GetType() == typeof(BattleSessionG))
+            if (PLAYER.currentSession != null && PLAYER.currentSession.GetType() == typeof(BattleSessionG))
             {
                 PlanetGauntlet pg = (PLAYER.currentSession as BattleSessionG).gauntlet;
                 batch.DrawString(SCREEN_MANAGER.FFLarge, "Scrap: " + pg.scrap.ToString(), creditsSpot, stackColor);
