@@ -107,13 +107,13 @@ namespace CoOpSpRpG
             // The terminal stages 9999, 10000 and 10001 are not in the list, so they walk back to
             // 61. Stage 0 is in the list, which stops the loop at zero before an unsigned stage
             // could wrap around.
-            while (!goodStages.Contains(stage))
+            uint savedStage = stage;
+            while (!goodStages.Contains(savedStage))
             {
-                // This modifies the live stage field as well as the value written. Saving
-                // mid-stage therefore also rewinds the running quest.
-                stage--;
+                // Only the value written is rewound. The live stage field keeps running.
+                savedStage--;
             }
-            w.Write(stage);
+            w.Write(savedStage);
         }
         /// <summary>
         /// Evaluate the tutorial quest
@@ -486,6 +486,8 @@ namespace CoOpSpRpG
                     tip.addStat("Reverse thrusters", "incomplete");
                     tip.addStat("Main engines", "incomplete");
                     stage++;
+                    objectives[0] = false;
+                    objectives[1] = true;
                     timer = 0;
                     leftTimer = 0;
                     rightTimer = 0;
