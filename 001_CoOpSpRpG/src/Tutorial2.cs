@@ -379,7 +379,8 @@ namespace CoOpSpRpG
                 repRoom.text = "Repair the cargo bay";
                 textAnims.Add(repRoom);
                 SCREEN_MANAGER.worldShipAnims.Add(repRoom);
-                killFire.duration = 1f;
+                if (killFire != null)
+                    killFire.duration = 1f;
                 textAnims.Remove(killFire);
 
                 // Jumps explicitly to the repair check. Setting nextStage to the stage itself
@@ -413,7 +414,8 @@ namespace CoOpSpRpG
                     }
                 }
 
-                repRoom.duration = 1f;
+                if (repRoom != null)
+                    repRoom.duration = 1f;
                 textAnims.Remove(repRoom);
 
                 stage.nextStage = null;
@@ -434,9 +436,11 @@ namespace CoOpSpRpG
             // player has to order a crew member there.
             if (PLAYER.currentShip.consoles[(byte)1].crew != null && PLAYER.currentShip.consoles[(byte)1].crew != PLAYER.avatar)
             {
-                selectCrew.duration = 1f;
+                if (selectCrew != null)
+                    selectCrew.duration = 1f;
                 textAnims.Remove(selectCrew);
-                orderCrew.duration = 1f;
+                if (orderCrew != null)
+                    orderCrew.duration = 1f;
                 textAnims.Remove(orderCrew);
 
                 useBridge = new InWorldText(SCREEN_MANAGER.FF20);
