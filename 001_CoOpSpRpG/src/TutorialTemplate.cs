@@ -105,7 +105,7 @@ namespace CoOpSpRpG
                         Vector2 size = font.MeasureString(words[k]);
                         // The first word of a line is always placed, even when it alone is wider
                         // than maxWidth, so the loop never stalls.
-                        if (wrapPos.X + size.X < maxWidth || k == 0)
+                        if (wrapPos.X + size.X < maxWidth || wrapPos.X == 0)
                         {
                             // Each word gets a trailing space in the text, but the pen does not
                             // advance by a space after the last word, so the next chunk starts
@@ -124,8 +124,11 @@ namespace CoOpSpRpG
                         {
                             wrapPos.X = 0;
                             wrapPos.Y += lineHeight;
-                            compiledText.Add(new CompiledText());
-                            current = compiledText.Last(); // get active chunk
+                            if (!String.IsNullOrEmpty(current.text))
+                            {
+                                compiledText.Add(new CompiledText());
+                                current = compiledText.Last(); // get active chunk
+                            }
                             current.color = stylizedText.color; // assign its color
                             current.offset = wrapPos; // assign its offset
                             current.text += words[k] + " ";
