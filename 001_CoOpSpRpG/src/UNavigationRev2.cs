@@ -339,7 +339,7 @@ namespace CoOpSpRpG
 
             // In a BattleSessionSC, show a possible-gate hint at this cell's gate spot unless an
             // unlocked gate already lies within 66 map units of it.
-            if(PLAYER.currentSession.GetType() == typeof(BattleSessionSC))
+            if(PLAYER.currentSession != null && PLAYER.currentSession.GetType() == typeof(BattleSessionSC))
             {
                 nearGateHint = true;
                 BattleSessionSC s = PLAYER.currentSession as BattleSessionSC;
@@ -487,12 +487,16 @@ namespace CoOpSpRpG
                 {
                     Point po = GridRegion.getRegionPoint(p);
                     if(g.location == po)
+                    {
                         insertKey(g, p);
+                        garbagep.Add(p);
+                    }
                 }
 
                 // garbagep lists the points to drop from waitingGrids after resolution.
                 foreach(Point p in garbagep)
                     waitingGrids.Remove(p);
+                garbagep.Clear();
             }
         }
 
@@ -921,6 +925,8 @@ namespace CoOpSpRpG
                         i.unload();
                         iconBatches.Remove(i);
                         maskedTiled.Remove(i);
+                        scaleFit.Remove(i);
+                        drawnSimple.Remove(i);
                         break;
                     }
                 }
