@@ -940,10 +940,11 @@ namespace CoOpSpRpG {
                         PLAYER.currentShip.scoopMode = !PLAYER.currentShip.scoopMode;
                     }
                     
-                    // This runs on every release over the travel button, separate from the check
-                    // earlier in the frame. It starts or ends the boost locally and sends no
-                    // server message.
-                    if (this.clickPos.Intersects(this.travel.region)) {
+                    // This runs on a release over the travel button only when the check earlier
+                    // in the frame was skipped, that is while chat has focus or while docked in a
+                    // battle session. It starts or ends the boost locally and sends no server message.
+                    if (this.clickPos.Intersects(this.travel.region)
+                        && !((SCREEN_MANAGER.widgetChat == null || !SCREEN_MANAGER.widgetChat.hasFocus) && ((PLAYER.currentShip.docked.Count == 0 && PLAYER.currentShip.dockedAt == null) || (PLAYER.currentSession.GetType() != typeof(BattleSessionSC))))) {
                         if (PLAYER.currentShip.boostStage == 0) {
                             PLAYER.currentShip.startBoost();
                         }
