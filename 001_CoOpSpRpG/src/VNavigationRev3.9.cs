@@ -42,9 +42,9 @@ namespace CoOpSpRpG
             quadBatch2.End();
 
             // This Begin opens one sprite batch that stays open through ore, stations, ships,
-            // neighbours, terrain, missiles and shields, until the End after the shield pass. All
-            // later parameter changes go into that single batch.
-            batch.Begin(SpriteSortMode.BackToFront, BlendState.Opaque, SamplerState.PointClamp, null, null, SCREEN_MANAGER.baseMat);
+            // neighbours, terrain, missiles and particles, until the End before the shield pass.
+            // Immediate mode sends each draw out with the parameter values set just before it.
+            batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, SamplerState.PointClamp, null, null, SCREEN_MANAGER.baseMat);
             // Set once here and shared by every later technique in this batch.
             SCREEN_MANAGER.baseMat.Parameters["DamageTexture"].SetValue(SCREEN_MANAGER.damageTexture);
 
@@ -87,8 +87,8 @@ namespace CoOpSpRpG
                     SCREEN_MANAGER.baseOrder.SetValue(o.id);
                     SCREEN_MANAGER.baseSize.SetValue(new Vector2((float)o.bot.Width, (float)o.bot.Height));
 
-                    // Ore is drawn at layer depth 0.0 while stations, ships and terrain use 1.0,
-                    // so with BackToFront sorting ore lands in front of them inside this batch.
+                    // Ore is drawn at layer depth 0.0 while stations, ships and terrain use 1.0;
+                    // in Immediate mode sprites are drawn in call order.
                     batch.Draw(o.top, o.position, null, Color.White, o.rotationAngle, o.artOrigin, 1.0f, SpriteEffects.None, 0.0f);
                 }
 
@@ -499,11 +499,12 @@ namespace CoOpSpRpG
             #endregion
 
             #region shield rendering
-            // Changing the target in the middle of an open sprite batch only works because of the
-            // sort mode: BackToFront keeps every draw until End. So all the sprites queued above,
-            // with their parameter values at that time, are only sent out by the End below.
+            // The lighting batch is ended before the target changes, and the shield pass opens
+            // its own batch on shieldsRT.
+            batch.End();
             SCREEN_MANAGER.Device.SetRenderTargets(shieldsRT);
             SCREEN_MANAGER.Device.Clear(Color.Black);
+            batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null, SCREEN_MANAGER.baseMat);
             SCREEN_MANAGER.baseMat.CurrentTechnique = SCREEN_MANAGER.baseMat.Techniques["Shield"];
             foreach (Ship s in PLAYER.currentSession.allShips.Values)
             {
