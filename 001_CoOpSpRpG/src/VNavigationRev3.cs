@@ -596,8 +596,11 @@ namespace CoOpSpRpG
 			// Group 0 marks the navigation console. Other groups use this screen without being the
 			// nav seat.
 			isNavConsole = PLAYER.currentConsole.group == 0;
-			cameraCurrentPos.X = PLAYER.currentShip.position.X;
-			cameraCurrentPos.Y = PLAYER.currentShip.position.Y;
+			if (PLAYER.currentShip != null)
+			{
+				cameraCurrentPos.X = PLAYER.currentShip.position.X;
+				cameraCurrentPos.Y = PLAYER.currentShip.position.Y;
+			}
 			// Both previous states are seeded with the current ones. A key or button already held
 			// on entry then does not register as a fresh press on the first update.
 			KeyboardState a = Keyboard.GetState();                       // grab the initial keyboard state for this frame
