@@ -296,7 +296,7 @@ namespace CoOpSpRpG
             // A null entry, for example when LoadQuests finds no match for the previously focused
             // quest, still becomes the focused entry but leaves the description and rows
             // untouched.
-            if (focusedEntry != null && entry.quest != null)
+            if (focusedEntry != null && entry.quest != null && progress != null && descriptionText != null)
             {
                 TriggerEvent description = entry.quest;
                 int rowCollection = 0;
