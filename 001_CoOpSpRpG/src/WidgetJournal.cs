@@ -610,7 +610,7 @@ namespace CoOpSpRpG
                         getDistance(q, journalEntry);
                         if (focusedEntry != null && focusedEntry.quest != null && focusedEntry.quest.name == journalEntry.quest.name)
                         {
-                            focused = focusedEntry;
+                            focused = journalEntry;
                         }
                     }
                 }
