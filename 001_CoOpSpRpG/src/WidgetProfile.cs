@@ -55,6 +55,12 @@ namespace CoOpSpRpG
             else
                 delProfileCanvas.reposition((screenWidth / 2) - (delProfileCanvas.width / 2) - delProfileCanvas.width, (screenHeight / 2) - (delProfileCanvas.height / 2), false);
 
+            GuiElement newProfileCanvas = baseCanvas.ElementAt(1);
+            if (newProfileCanvas.isVisible == true)
+                newProfileCanvas.reposition((screenWidth / 2) - (newProfileCanvas.width / 2), (screenHeight / 2) - (newProfileCanvas.height / 2), false);
+            else
+                newProfileCanvas.reposition((screenWidth / 2) - (newProfileCanvas.width / 2) - newProfileCanvas.width, (screenHeight / 2) - (newProfileCanvas.height / 2), false);
+
         }
 
         private void createElemenets()
