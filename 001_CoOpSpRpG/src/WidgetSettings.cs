@@ -373,8 +373,9 @@ namespace CoOpSpRpG
 
 			SOUND.setVolume( settings_sfxVolume.currentValue );
 			SOUND.setMusicVolume( settings_musicVolume.currentValue );
-			// The slider value is assigned last, so it decides the stored minCameraDist.
-			CONFIG.minCameraDist = settings_minCameraDist.currentValue;
+			// Without extra zoom, the slider value is assigned last, so it decides the stored minCameraDist.
+			if( !CONFIG.extraInteriorZoom )
+				CONFIG.minCameraDist = settings_minCameraDist.currentValue;
 
 			// Any interior choice other than High is stored as normal.
 			if( settings_Interior_Full.state ) CONFIG.interiorLight = InteriorQuality.high;
