@@ -55,9 +55,6 @@ namespace CoOpSpRpG
             int centerX = SCREEN_MANAGER.Device.Viewport.Width / 2;
             int centerY = SCREEN_MANAGER.Device.Viewport.Height / 2;
 
-            centerX = 960;
-            centerY = 600;
-
             //set up the main canvas
             baseCanvas.Add(new Canvas("base", SCREEN_MANAGER.white, centerX - windowWidth / 2, centerY - windowHeight / 2, 0, 0, windowWidth, windowHeight, SortType.vertical, CONFIG.transparentBlack));
             underlay = baseCanvas.Last();
