@@ -2560,9 +2560,9 @@ namespace CoOpSpRpG
 
 			foreach (Puppet p in inp)
 			{
-				// The first puppet's grid is used for every iteration, so only that one region is
-				// ensured. queryRegion returns at once for a region that already exists.
-				Point grid = inp.First().grid;
+				// Each puppet's region is ensured before the puppet is sent. queryRegion returns
+				// at once for a region that already exists.
+				Point grid = p.grid;
 				queryRegion(grid);
 
 				if (finalSavePuppets != null)
@@ -2855,6 +2855,7 @@ namespace CoOpSpRpG
 				// puppet.
 				if (act.data.storage == null)
 					act.data.buildStorage(act);
+				p.data = act.data;
 
 				if (finalSavePuppets != null)
 				{
