@@ -417,6 +417,8 @@ namespace CoOpSpRpG
                         catch { gauntlet = new PlanetGauntlet(); }
                     }
                 }
+                else if (gauntlet == null)
+                    gauntlet = new PlanetGauntlet();
                 // Every dungeon grid gets the gauntlet's world icon added. Running this again for
                 // the same gauntlet would add the icon twice.
                 foreach (Point player in gauntlet.dungeonGrids)
@@ -993,8 +995,8 @@ namespace CoOpSpRpG
                             {
                                 if (local.faction != CONFIG.deadShipFaction)
                                 {
-                                    grid = PLAYER.currentSession.grid;
-                                    location = PLAYER.currentSession.allShips[thisShip.dominantTeam.focus].position;
+                                    grid = local.grid;
+                                    location = local.position;
                                     destFound = true;
                                 }
                             }
