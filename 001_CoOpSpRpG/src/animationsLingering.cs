@@ -48,9 +48,9 @@ namespace CoOpSpRpG
                 // Every non-black bottom pixel adds 2 to the mass used for pacing.
                 if (toConstruct.botD[i] != Color.Black) mass += 2;
             }
-            // Integer division happens before the float cast: a mass of 1000 gives 2 pixels/s, and
-            // anything under 360 gives 0 so construction never progresses.
-            pixelPerSecond = (float)(mass / 360);
+            // Float division keeps the fractional rate: a mass of 1000 gives about 2.78 pixels/s,
+            // and masses under 360 still progress.
+            pixelPerSecond = (float)(mass / 360f);
             pos = toConstruct.position;
             rot = toConstruct.rotationAngle;
             visible = true;
@@ -68,7 +68,7 @@ namespace CoOpSpRpG
             {
                 if (toConstruct.botD[i] != Color.Black) mass += 2;
             }
-            pixelPerSecond = (float)(mass / 360);
+            pixelPerSecond = (float)(mass / 360f);
             pos = toConstruct.position;
             rot = toConstruct.rotationAngle;
             visible = true;
@@ -88,8 +88,7 @@ namespace CoOpSpRpG
             Ship spawnship = ship;
 
             // The source is looked up among ships first, then stations; if it matches neither,
-            // spawnship is left at its default and drones are placed around the ship under
-            // construction.
+            // spawnship falls back to the ship under construction and drones are placed around it.
             if (fromSource && !session.allShips.TryGetValue(source, out spawnship))
             {
                 foreach (Station station in session.stations)
@@ -100,12 +99,13 @@ namespace CoOpSpRpG
                         break;
                     }
                 }
+                if (spawnship == null) spawnship = ship;
             }
 
             if (finished)
             {
-                // Docking only when built from a separate source; an occupied dock leaves spot
-                // null and the next line throws.
+                // Docking only when built from a separate source; if no dock spot is free the
+                // ship is left undocked.
                 if (fromSource && spawnship != ship && ship.docking.Count > 0)
                 {
                     DockSpot spot = null;
@@ -117,7 +117,7 @@ namespace CoOpSpRpG
                             break;
                         }
                     }
-                    spawnship.connectShips(ship, spot.pivotTile, ship.docking.First().pivotTile);
+                    if (spot != null) spawnship.connectShips(ship, spot.pivotTile, ship.docking.First().pivotTile);
                 }
                 ship.constructionAnim = null;
                 return;
