@@ -30,17 +30,30 @@ namespace CoOpSpRpG
 
         /// <summary>
         /// Loading sets the same fixed fields as the rolling constructors but reads only the
-        /// category byte, so refineValue stays at 250 even for kits that rolled 5000 or 10000 when
-        /// created.
+        /// category byte, so refineValue is recovered from the bracket that category belongs to.
         /// </summary>
         public GauntletTuningKit(System.IO.BinaryReader r)
         {
             this.skillID = 12;
             this.refineValue = 250;
             this.category = r.ReadByte();
+            this.setRefineValueFromCategory();
             this.type = InventoryItemType.gauntlet_tuning_kit;
             this.iconArtSource = new Rectangle(1984, 128, 64, 64);
             this.setTip();
+        }
+
+        private void setRefineValueFromCategory()
+        {
+            switch (this.category)
+            {
+                case 1: case 8: case 9: case 10: case 16: case 17: case 20: case 21: case 25: case 30:
+                    this.refineValue = 5000;
+                    break;
+                case 11: case 12: case 13: case 14: case 15: case 19: case 22: case 23: case 26: case 27: case 31:
+                    this.refineValue = 10000;
+                    break;
+            }
         }
 
         /// <summary>
