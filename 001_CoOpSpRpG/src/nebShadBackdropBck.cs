@@ -264,15 +264,18 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.Device.SetRenderTarget(baseRT);
             SCREEN_MANAGER.Device.Clear(Color.Black);
 
-            batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullCounterClockwise);
-            
+            batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullCounterClockwise, SCREEN_MANAGER.nebulaEffect);
+            batch.Draw(SCREEN_MANAGER.SceneArt[0], new Rectangle(0, 0, baseRT.Width, baseRT.Height), Color.White);
             batch.End();
+
+            SCREEN_MANAGER.Device.SetRenderTarget(null);
 
             // Intensity rises by 0.01 on every draw and is never reset.
             intensity += 0.01f;
             SCREEN_MANAGER.HDRsprite.Parameters["intensity"].SetValue(intensity);
 
             batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullCounterClockwise, SCREEN_MANAGER.HDRsprite);
+            batch.Draw(baseRT, Vector2.Zero, Color.White);
             batch.End();
         }
     }
