@@ -160,7 +160,7 @@ namespace CoOpSpRpG
             int count = r.ReadInt32();
             if (count > 0)
             {
-                affixes = new List<TurretAffix>(affixes);
+                affixes = new List<TurretAffix>(count);
                 for (int i = 0; i < count; i++)
                     affixes.Add((TurretAffix)r.ReadUInt16());
             }
