@@ -40,15 +40,15 @@ namespace WaywardExtensions
 		}
 
 		/// <summary>
-		/// Each slot swaps with any index in the whole list, so not every order is equally likely;
-		/// a uniform shuffle would draw only from i upward.
+		/// Each slot swaps with an index drawn from i upward in the list, so every order is equally likely;
+		/// this is a uniform shuffle.
 		/// </summary>
 		public static void shuffle<T>(ref List<T> list, System.Random random)
 		{
 			for (int i = 0; i < list.Count; i++)
 			{
 				T temp = list[i];
-				int randomIndex = random.Next(list.Count);
+				int randomIndex = random.Next(i, list.Count);
 				list[i] = list[randomIndex];
 				list[randomIndex] = temp;
 			}
@@ -59,7 +59,7 @@ namespace WaywardExtensions
 			for (int i = 0; i < list.Length; i++)
 			{
 				T temp = list[i];
-				int randomIndex = random.Next(list.Length);
+				int randomIndex = random.Next(i, list.Length);
 				list[i] = list[randomIndex];
 				list[randomIndex] = temp;
 			}
