@@ -475,9 +475,9 @@ namespace WaywardExtensions
 			var maxVal = Math.Max(color.R, Math.Max(color.G, color.B));
 			var minVal = Math.Min(color.R, Math.Min(color.G, color.B));
 			// Colour channels are bytes, so a zero range means all three are equal. Grey returns
-			// zero hue, saturation and value, even for white.
+			// zero hue and saturation, with value taken from the channel level.
 			if (maxVal - minVal == 0) // It's grey
-				return Vector3.Zero;
+				return new Vector3(0f, 0f, maxVal / 255f);
 			var H = 0f;
 			// Don't divide by zero
 			if (maxVal == color.R)
@@ -486,6 +486,8 @@ namespace WaywardExtensions
 				H = 85 + 43 * (color.B - color.R) / (maxVal - minVal);
 			else
 				H = 171 + 43 * (color.R - color.G) / (maxVal - minVal);
+			if (H < 0)
+				H += 255;
 			// Saturation is 1 - min/max, and value is the largest channel scaled to 0..1.
 			return new Vector3(H / 255f, (float)(maxVal == 0 ? 0 : (1 - (1 * (minVal / (double)maxVal)))), maxVal/255f);
 		}
@@ -576,9 +578,9 @@ namespace WaywardExtensions
 					// if the line width + our next word is smaller than our max line width
 				else if (lineWidth + size.X < maxLineWidth)
 				{
-					if (wasNewLine) //if wasNewLine is true, we don't want to append a space, so we just append the word and reset the wasNewLine param.
+					if (wasNewLine) //if wasNewLine is true, we don't want to append a space before the word, so we just append the word with its trailing space and reset the wasNewLine param.
 					{
-						sb.Append(word);
+						sb.Append(word + " ");
 						lineWidth += size.X + spaceWidth;
 						wasNewLine = false;
 					}
@@ -995,14 +997,16 @@ namespace WaywardExtensions
 		public static float AngleBetween(Vector2 value1, Vector2 value2)
 		{
 			// Acos gives an unsigned angle in 0..π. A zero-length vector makes the division NaN.
-			return (float)Math.Acos((Vector2.Dot(value1, value2) / (value1.Length() * value2.Length())));
+			return (float)Math.Acos(MathHelper.Clamp(Vector2.Dot(value1, value2) / (value1.Length() * value2.Length()), -1f, 1f));
 		}
 
 		public static Vector2 RotateTowards(Vector2 direction, Vector2 targetDirection, float radStep)
 		{
-			// AngleBetween is unsigned, so the rotation always turns positively about Z, whichever
-			// side the target is on.
+			// AngleBetween is unsigned, so the sign of the cross product picks which way to turn
+			// about Z.
 			radStep = Math.Min(ToolBox.AngleBetween(direction,targetDirection),radStep);
+			if (direction.X * targetDirection.Y - direction.Y * targetDirection.X < 0)
+				radStep = -radStep;
 			Matrix rotationMatrix = Matrix.CreateFromAxisAngle(new Vector3(0,0,1),radStep);
 			return Vector2.Transform(direction, rotationMatrix);
 		}
