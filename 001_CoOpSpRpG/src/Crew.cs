@@ -1347,7 +1347,7 @@ namespace CoOpSpRpG
                 if (slot < invsize)
                 {
                     InventoryItem item1 = inventory[slot];
-                    if (item1.stackSize > 1)
+                    if (item1 != null && item1.stackSize > 1)
                     {
                         InventoryItem item2 = new InventoryItem(item1.type);
                         item2.stackSize = item1.stackSize / 2;
