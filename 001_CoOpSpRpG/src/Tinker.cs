@@ -74,7 +74,7 @@ namespace CoOpSpRpG
                     {
                         byte category = ((TuningKit)source.heldItem).category;
                         List<InventoryItemType> parts = TuningKit.getPartsRequirement(category);
-                        if (hasParts(parts, source))
+                        if ((cosm.ship.tuning == null || cosm.ship.tuning[category] < 20) && hasParts(parts, source))
                         {
                             Ship s = cosm.ship;
                             if (s.tuning == null)
@@ -86,8 +86,8 @@ namespace CoOpSpRpG
                                     s.tuning[i] = 0;
                                 }
                             }
-                            // TuningKit levels stop at 20. Once a category is at 20, the parts are
-                            // still consumed by hasParts but the level does not rise.
+                            // TuningKit levels stop at 20. Once a category is at 20, no parts are
+                            // consumed and the level does not rise.
                             if (s.tuning[category] < 20)
                             {
                                 s.tuning[category]++;
@@ -138,7 +138,7 @@ namespace CoOpSpRpG
                 try
                 {
                     List<InventoryItemType> parts = TuningKit.getPartsRequirement(((TuningKit)source.heldItem).category);
-                    if (hasParts(parts, source))
+                    if ((cosm.ship.tuning == null || cosm.ship.tuning[((TuningKit)source.heldItem).category] < 20) && hasParts(parts, source))
                     {
                         session.itemActivation(target, null);
                     }
@@ -167,7 +167,7 @@ namespace CoOpSpRpG
                 {
                     TuningKit tempItem = ((TuningKit)source.heldItem);
                     List<InventoryItemType> parts = TuningKit.getPartsRequirement(tempItem.category);
-                    if (hasParts(parts, source))
+                    if ((cosm.ship.tuning == null || cosm.ship.tuning[tempItem.category] < 20) && hasParts(parts, source))
                     {
                         Ship s = cosm.ship;
                         if (s.tuning == null)
@@ -179,7 +179,7 @@ namespace CoOpSpRpG
                             }
                         }
                         // The kit is removed only if the level actually rose. At the cap of 20,
-                        // the parts are spent but the kit remains.
+                        // no parts are spent and the kit remains.
                         if (s.tuning[tempItem.category] < 20)
                         {
                             s.tuning[tempItem.category]++;
@@ -349,7 +349,7 @@ namespace CoOpSpRpG
                 {
                     TuningKit tempItem = ((TuningKit)item);
                     List<InventoryItemType> parts = TuningKit.getPartsRequirement(tempItem.category);
-                    if (hasParts(parts, source))
+                    if ((cosm.ship.tuning == null || cosm.ship.tuning[tempItem.category] < 20) && hasParts(parts, source))
                     {
                         Ship s = cosm.ship;
                         if (s.tuning == null)
