@@ -132,7 +132,7 @@ namespace CoOpSpRpG
                             artDestXStart = maxArtDim / 2 - artDest.Width / 2;
                         }
                     }
-                    else if (art.Width > art.Height)
+                    else if (art.Width >= art.Height)
                     {
                         // Wide images fill the full width and keep their ratio: 528x264 gives r =
                         // 2 and 264x132.
