@@ -1044,8 +1044,10 @@ namespace CoOpSpRpG
                             {
                                 InventoryItem ii = trashStorage.seeItem(shopSlots[box]);
                                 //place in the next open slot
-                                if (ii != null && ii.refineValue <= currencyAmount())
+                                if (ii != null && ii.refineValue * ii.stackSize <= currencyAmount())
                                 {
+                                    // The price is taken before placing, which can split the stack.
+                                    ulong price = ii.refineValue * ii.stackSize;
                                     // Buyback by right-click removes the item from buyback storage
                                     // only after it fits in the inventory, so a full inventory
                                     // leaves it there.
@@ -1054,7 +1056,7 @@ namespace CoOpSpRpG
                                         trashStorage.getItem(shopSlots[box]);
                                         if (sessref == null)
                                         {
-                                            spendCurrency(ii.refineValue);
+                                            spendCurrency(price);
                                             SCREEN_MANAGER.GameSounds[1].play();
                                         }
                                     }
