@@ -1754,7 +1754,7 @@ namespace CoOpSpRpG
             try
             {
                 batch.DrawString(SCREEN_MANAGER.Font1, SCREEN_MANAGER.debug1, Vector2.Zero, CONFIG.textColor, 0, Vector2.Zero, 1f, SpriteEffects.None, 0.5f);
-                if (PLAYER.currentSession.GetType() == typeof(BattleSessionSC))
+                if (PLAYER.currentSession != null && PLAYER.currentSession.GetType() == typeof(BattleSessionSC))
                 {
                     BattleSessionSC currSession = PLAYER.currentSession as BattleSessionSC;
                     batch.DrawString(SCREEN_MANAGER.FFMed, "Capacity: " + SCREEN_MANAGER.formatCreditString(currSession.capacity), new Vector2(500, 20), CONFIG.textColor, 0, Vector2.Zero, 1f, SpriteEffects.None, 0.5f);
