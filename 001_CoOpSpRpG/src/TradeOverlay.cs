@@ -866,11 +866,11 @@ namespace CoOpSpRpG
                                         {
                                             // Buying back into a cargo bay checks currency even in
                                             // a session, unlike the inventory drop above.
-                                            if (currencyAmount() >= holding.refineValue && shipStores[storeTab].placeInSlot(holding, shipStores[storeTab].slots[box]))
+                                            if (currencyAmount() >= holding.refineValue * holding.stackSize && shipStores[storeTab].placeInSlot(holding, shipStores[storeTab].slots[box]))
                                             {
                                                 if (sessref == null)
                                                 { 
-                                                    spendCurrency(holding.refineValue);
+                                                    spendCurrency(holding.refineValue * holding.stackSize);
                                                     SCREEN_MANAGER.GameSounds[1].play();
                                                 }
                                                 holding = null;
