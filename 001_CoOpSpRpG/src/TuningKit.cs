@@ -96,9 +96,11 @@ namespace CoOpSpRpG
         {
             skillID = 12;
             refineValue = 2500;
-            // The saved form is one byte with no version tag. refineValue is reset to 2500, so a
-            // rolled 5000 or 10000 value is not kept.
+            // The saved form is one byte with no version tag. A rolled 5000 or 10000 refineValue is
+            // restored from the category, whose parts tier matches the bracket it was rolled in.
             category = r.ReadByte();
+            if (getPartsRequirement(category) == uncommonParts) refineValue = 5000;
+            else if (getPartsRequirement(category) == rareParts) refineValue = 10000;
             type = InventoryItemType.tuning_kit;
             iconArtSource = new Rectangle(1984, 128, 64, 64);
             setTip();
