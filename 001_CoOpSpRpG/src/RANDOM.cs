@@ -105,15 +105,15 @@ namespace CoOpSpRpG
           return 0;
       }
       /// <summary>
-      /// Each element is swapped with any position, not only the remaining ones. This does not give
-      /// every ordering equal probability, and an empty list is left unchanged.
+      /// Each element is swapped with a position from its own onward, so every ordering is equally
+      /// likely, and an empty list is left unchanged.
       /// </summary>
       public static void shuffle<T>(ref List<T> list)
       {
         for (int index = 0; index < list.Count; ++index)
         {
           T obj = list[index];
-          int index1 = random.Value.Next(list.Count);
+          int index1 = random.Value.Next(index, list.Count);
           list[index] = list[index1];
           list[index1] = obj;
         }
@@ -124,7 +124,7 @@ namespace CoOpSpRpG
           for (int index = 0; index < list.Length; ++index)
           {
               T obj = list[index];
-              int index1 = random.Value.Next(list.Length);
+              int index1 = random.Value.Next(index, list.Length);
               list[index] = list[index1];
               list[index1] = obj;
           }
