@@ -37,5 +37,22 @@ namespace CoOpSpRpG.Tests
             Assert.IsType<ArtifactIntroQuest>(loaded.activeQuests[1]);
             Assert.NotNull(loaded.agentTracker);
         }
+
+        [Fact]
+        public void SavingDuringTheTutorialsFinalDialogueLeavesTheRunningStage()
+        {
+            CHARACTER_DATA.init();
+            var game = new GameFile();
+            var tutorial = new Tutorial1(5);
+            tutorial.stage = 9999;
+            game.activeQuests = new List<TriggerEvent> { tutorial };
+            game.agentTracker = new AgentTracker();
+
+            var loaded = new GameFile(game.writeData());
+
+            // The save resumes at the scrap stage; the running quest goes on with its dialogue.
+            Assert.Equal(61u, loaded.activeQuests[0].stage);
+            Assert.Equal(9999u, tutorial.stage);
+        }
     }
 }

@@ -140,6 +140,18 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(saved, save(back));
         }
 
+        [Fact]
+        public void ATurretDropComesBackAsTheTurretItWasWithItsAffixes()
+        {
+            TurretDrop drop = new TurretDrop(TURRET_BAG.makeTurret(TurretType.sh_b_wrath));
+            drop.turret.affixes = new List<TurretAffix> { TurretAffix.accurate, TurretAffix.loaded };
+
+            TurretDrop back = (TurretDrop)load(save(drop));
+
+            Assert.Equal(TurretType.sh_b_wrath, back.turret.type);
+            Assert.Equal(drop.turret.affixes, back.turret.affixes);
+        }
+
         // An older fire extinguisher is saved with a stack size; reading must consume it,
         // or the item saved after it in the same stream is misread.
         [Fact]
@@ -234,6 +246,18 @@ namespace CoOpSpRpG.Tests
             Assert.Null(s.seeItem(0));
             Assert.Equal(2u, s.seeItem(2).stackSize);
             Assert.Equal(2, s.deleteByType(InventoryItemType.lead_ore, 5));
+        }
+
+        [Fact]
+        public void RemovingLessThanTheFirstStackLeavesLaterStacksAlone()
+        {
+            Storage s = new Storage(2, 2, 1);
+            s.placeInSlot(ore(8), 0);
+            s.placeInSlot(ore(4), 1);
+
+            Assert.Equal(3, s.deleteByType(InventoryItemType.lead_ore, 3));
+            Assert.Equal(5u, s.seeItem(0).stackSize);
+            Assert.Equal(4u, s.seeItem(1).stackSize);
         }
 
         [Fact]
