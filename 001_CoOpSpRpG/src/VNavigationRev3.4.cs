@@ -27,6 +27,9 @@ namespace CoOpSpRpG {
             Keys[] pressed = state.GetPressedKeys();
             mouse = new Vector2((float)mouseState.X, (float)mouseState.Y);
             updateMouseAction(mouseState, oldMouse);
+            // Set where the movement keys and the travel button are read, so the panel's own travel
+            // click below acts only when that check did not run this frame.
+            bool travelChecked = false;
                         
             if (PROCESS_REGISTER.currentCosm.routes > 0) {
                 widget_routes.Update(elapsed, clickPos, mouseClickState, PROCESS_REGISTER.currentCosm.routes);
@@ -173,6 +176,7 @@ namespace CoOpSpRpG {
                     }
                     //get movementKeys
                     if ((PLAYER.currentShip.docked.Count == 0 && PLAYER.currentShip.dockedAt == null) || (PLAYER.currentSession.GetType() != typeof(BattleSessionSC))) {
+                        travelChecked = true;
                         if (CONFIG.keyBindings[0].isPressed(pressed, mouseState) && !pause)  {
                             PLAYER.currentShip.tryGo = true;
                         }
@@ -943,8 +947,7 @@ namespace CoOpSpRpG {
                     // This runs on a release over the travel button only when the check earlier
                     // in the frame was skipped, that is while chat has focus or while docked in a
                     // battle session. It starts or ends the boost locally and sends no server message.
-                    if (this.clickPos.Intersects(this.travel.region)
-                        && !((SCREEN_MANAGER.widgetChat == null || !SCREEN_MANAGER.widgetChat.hasFocus) && ((PLAYER.currentShip.docked.Count == 0 && PLAYER.currentShip.dockedAt == null) || (PLAYER.currentSession.GetType() != typeof(BattleSessionSC))))) {
+                    if (this.clickPos.Intersects(this.travel.region) && !travelChecked) {
                         if (PLAYER.currentShip.boostStage == 0) {
                             PLAYER.currentShip.startBoost();
                         }
