@@ -186,8 +186,8 @@ namespace CoOpSpRpG
                             sourceShip.AddChatMessage(AiChatter.RepairCompleteMessage());
                         }
 
-                        // Removed from the active list here, so true is returned only on this
-                        // path.
+                        // Removed from the active list here, as when the customer leaves above,
+                        // and true is returned.
                         PLAYER.currentGame.removeQuest(this);
 
                         return true;
