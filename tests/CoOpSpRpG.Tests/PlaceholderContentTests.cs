@@ -37,7 +37,7 @@ namespace CoOpSpRpG.Tests
     public class GraphicsCollection : ICollectionFixture<GraphicsFixture> { }
 
     /// <summary>
-    /// The placeholders that the build writes from 001_CoOpSpRpG/placeholders.txt load through
+    /// The placeholders that the build writes from CoOpSpRpG/placeholders.txt load through
     /// MonoGame the way the game loads them.
     /// </summary>
     [Collection("Graphics")]
