@@ -542,7 +542,7 @@ namespace CoOpSpRpG
             Matrix view = Matrix.CreateLookAt(new Vector3(middle.X, middle.Y, zpos), middle, Vector3.Up);
             globalView = view;
             float AR = ((float)(designWidth * damageRTupscale)) / ((float)(designHeight * damageRTupscale));
-            Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, (float)AR, 1.0f, 40000f);
+            Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, AR, 1.0f, 40000f);
             globalProjection = projection;
 
             PARTICLE.setSigCamera(view, projection);
