@@ -731,8 +731,8 @@ namespace CoOpSpRpG
                         currentModuleBrush.UpdatePlaceability(this, mouseDesignX, mouseDesignY);
                         if (this.mirrorOn && this.mirrorModuleBrush != null)
                         {
-                            Module temp = TILEBAG.getModule(TILEBAG.getT1ArmorTileColor());
-                            int alx = findAltPlaceX(temp, temp, mouseDesignX, mouseDesignY, this.reflectionPoint);
+                            Module singleTileModule = TILEBAG.getModule(TILEBAG.getT1ArmorTileColor());
+                            int alx = findAltPlaceX(singleTileModule, singleTileModule, mouseDesignX, mouseDesignY, this.reflectionPoint);
                             // The mirrored brush is anchored at its right edge: the reflected X
                             // minus (width − 1). That way it covers the mirror image of the
                             // original brush's footprint. The tier-1 armour module is passed only

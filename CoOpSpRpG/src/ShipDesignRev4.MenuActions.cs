@@ -722,7 +722,7 @@ namespace CoOpSpRpG
                 {
                     if (r != 4)
                     {
-                        ModuleBrush tmp = new ModuleBrush(designWidth);
+                        ModuleBrush brush = new ModuleBrush(designWidth);
                         // Integer division puts odd sizes on their true center. For even sizes the
                         // center moves back one, so r=2 uses (0,0), and max 2 then covers all four
                         // tiles of the 2x2 block.
@@ -739,13 +739,13 @@ namespace CoOpSpRpG
                                 if (Math.Abs(center_x - x) + Math.Abs(center_y - y) <= max)
                                 {
                                     TILE_HELPERS.getTileIndex(x, y, designWidth, out index);
-                                    tmp.ColorCache.Add(index, brushColor);
-                                    tmp.PlacementCache.Add(index, false);
+                                    brush.ColorCache.Add(index, brushColor);
+                                    brush.PlacementCache.Add(index, false);
                                 }
                             }
                         }
-                        tmp.RecalcExtents();
-                        tileBrushes.Add(tmp);
+                        brush.RecalcExtents();
+                        tileBrushes.Add(brush);
                     }
                 }
                 // The 4x4 donut keeps every tile whose x or y lies in 1..2, dropping only the four
