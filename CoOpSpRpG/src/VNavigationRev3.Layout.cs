@@ -185,7 +185,7 @@ namespace CoOpSpRpG
                 SCREEN_MANAGER.spriteBasicViewport.SetValue(viewport);
                 // The Y scale is negative to flip from screen coordinates, where Y points down, to
                 // clip space. X is divided by the aspect ratio so sprites keep their shape.
-                SCREEN_MANAGER.spriteBasicViewportscale.SetValue(new Vector2(0.5f / (float)SCREEN_MANAGER.Device.Viewport.AspectRatio, -0.5f));
+                SCREEN_MANAGER.spriteBasicViewportscale.SetValue(new Vector2(0.5f / SCREEN_MANAGER.Device.Viewport.AspectRatio, -0.5f));
 
 
 
@@ -293,7 +293,7 @@ namespace CoOpSpRpG
                     // dividing by zero, and effects with no visible timer show 0.
                     if(se.visibleTimer && se.duration >0)
                     {
-                        statusPhase.Add(1f - ((float)se.timer / (float)se.duration));
+                        statusPhase.Add(1f - (se.timer / se.duration));
                     }
                     else
                     {
@@ -314,7 +314,7 @@ namespace CoOpSpRpG
                     status.Add(icon);
                     if (se.visibleTimer && se.duration > 0)
                     {
-                        statusPhase.Add(1f - ((float)se.timer / (float)se.duration));
+                        statusPhase.Add(1f - (se.timer / se.duration));
                     }
                     else
                     {

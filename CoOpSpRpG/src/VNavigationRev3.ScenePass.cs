@@ -548,7 +548,7 @@ namespace CoOpSpRpG
                         // keeps clouds fully bright out to 75% of within and fades them to 0 at
                         // its edge. Example: at distance 1105 of 1300, rad is 0.85, giving 0.6.
                         float rad = (float)Math.Sqrt(distSq) / within;
-                        rad = (float)Math.Min((1.0f - rad) * 4.0f, 1.0f);
+                        rad = Math.Min((1.0f - rad) * 4.0f, 1.0f);
                         // In debug mode, clouds beyond within get a negative factor, so their
                         // colour is scaled below zero.
                         quadBatch2.DrawPoint(SCREEN_MANAGER.CloudAssets[0], clouds[i].position3D, clouds[i].color * rad, clouds[i].rotation, clouds[i].radius * 4);

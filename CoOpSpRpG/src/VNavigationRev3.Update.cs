@@ -557,7 +557,7 @@ namespace CoOpSpRpG {
                 }
             } else {
                 if(scrollSpot != cameraPos.Z) {
-                    float targetMove = (scrollRate * (float)elapsed);
+                    float targetMove = (scrollRate * elapsed);
                     // Steps zoom toward scrollSpot at scrollRate, and snaps to it when the next
                     // step would overshoot.
                     if(Math.Abs(scrollSpot - cameraPos.Z) > Math.Abs(targetMove)) {
