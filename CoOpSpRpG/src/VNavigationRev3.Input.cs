@@ -668,17 +668,17 @@ namespace CoOpSpRpG {
                 }
             }
             if (opt == null) {                   
-                Station temp2 = null;
+                Station station = null;
                 for (int i = 0; i < PLAYER.currentSession.stations.Count; i++) {
-                    temp2 = PLAYER.currentSession.stations[i];
-                    if (temp2 != null && temp2.grid == PLAYER.currentShip.grid && temp2 != PLAYER.currentShip) {
-                        if (mouseHit.Intersects(temp2.bBox)) {
-                            opt = temp2;
+                    station = PLAYER.currentSession.stations[i];
+                    if (station != null && station.grid == PLAYER.currentShip.grid && station != PLAYER.currentShip) {
+                        if (mouseHit.Intersects(station.bBox)) {
+                            opt = station;
                             break;
                         }
-                        if (Vector2.DistanceSquared(temp2.position, mousePos) < distOpt) {
-                            distOpt = Vector2.DistanceSquared(temp2.position, mousePos);
-                            secondOpt = temp2;
+                        if (Vector2.DistanceSquared(station.position, mousePos) < distOpt) {
+                            distOpt = Vector2.DistanceSquared(station.position, mousePos);
+                            secondOpt = station;
                         }
                     }
                 }
