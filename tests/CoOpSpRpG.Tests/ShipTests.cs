@@ -18,9 +18,9 @@ namespace CoOpSpRpG.Tests
     {
         static bool loaded;
 
-        // Catalogue colours of Tilebag.4: the tiny gun mount (3 x 6, fires straight ahead), the
-        // small turret mount (10 x 10, turns on track), turret track, the gun group 1 selector and
-        // the control console (4 x 2 frame).
+        // Catalogue colours of TILEBAG.HandLaidModules: the tiny gun mount (3 x 6, fires straight
+        // ahead), the small turret mount (10 x 10, turns on track), turret track, the gun group 1
+        // selector and the control console (4 x 2 frame).
         static readonly Color gunMount = new Color(2, 127, 70);
         static readonly Color turretMount = new Color(1, 127, 70);
         static readonly Color track = new Color(127, 127, 70);
