@@ -97,8 +97,8 @@ namespace CoOpSpRpG
 			structure.tip = toolTip;
 
 
-			// fakeCol was reset at line 61, so this is a new base layout and takes rotation 0
-			// again.
+			// fakeCol was reset at the top of this tier2c block, so this is a new base layout and
+			// takes rotation 0 again.
 			addModule(col, fakeCol, structure, 0);
 
 			//tier2d
@@ -184,7 +184,7 @@ namespace CoOpSpRpG
 			structure.toolTip = "Provides " + structure.integrityAdded.ToString() + " structural integrity.";
 			structure.cost = 6 * mod.Length;
 			// The sheet is written as the literal 2 here. That is the same value as sheet, which
-			// is set once at line 18.
+			// is set once at the top of the method.
 			structure.tileSheet = 2;
 			addModule(col, fakeCol, structure, 1);
 
@@ -4808,8 +4808,8 @@ namespace CoOpSpRpG
 			particleEmitter.hullMasked = true;
 			particleEmitter.offset = new Vector2(0, 0);
 			structure.particleEmitters[0] = particleEmitter;
-			// A fixed 250 integrity, where the formula at line 30 would give (25+1)*1 = 26 for one
-			// tile.
+			// A fixed 250 integrity, where the (25 + tiles) * tiles formula of the other structures
+			// would give (25+1)*1 = 26 for one tile.
 			structure.integrityAdded = 250;
 			structure.toolTip = "This is a special structure tile.  In addition to providing the same amount of structure as a normal structure tile, this tile will place a particle emitter on the exterior of your ship.";
 			structure.cost = 6;
