@@ -795,8 +795,8 @@ namespace CoOpSpRpG
                     if (node != null && node.passable)
                     {
                         c.position = c.pendingPosition;
-                        c.bbox.X = (int)c.position.X - ((int)(c.size / 2));
-                        c.bbox.Y = (int)c.position.Y - ((int)(c.size / 2));
+                        c.bbox.X = (int)c.position.X - (c.size / 2);
+                        c.bbox.Y = (int)c.position.Y - (c.size / 2);
                         gotPoint = true;
                     }
                 }
@@ -814,8 +814,8 @@ namespace CoOpSpRpG
                             if (smartNodes[i] != null && smartNodes[i].passable)
                             {
                                 c.position = walkingLocation(i);
-                                c.bbox.X = (int)c.position.X - ((int)(c.size / 2));
-                                c.bbox.Y = (int)c.position.Y - ((int)(c.size / 2));
+                                c.bbox.X = (int)c.position.X - (c.size / 2);
+                                c.bbox.Y = (int)c.position.Y - (c.size / 2);
                                 gotPoint = true;
                                 break;
                             }

@@ -1350,7 +1350,7 @@ namespace CoOpSpRpG
                     if (crystalRotation >= crystals.Count)
                         crystalRotation = 0;
                     crystals[crystalRotation].tick(this);
-                    tickrate = (float)CONFIG.tickRate / crystals.Count;
+                    tickrate = CONFIG.tickRate / crystals.Count;
                     crystalTimer -= tickrate;
                     crystalRotation++;
                 }

@@ -1868,7 +1868,7 @@ namespace CoOpSpRpG
 			turretMountTiny.track[q].X = 2;
 			turretMountTiny.track[q].Y = -3;
 			turretMountTiny.track[q].Sequence = 0;
-			turretMountTiny.track[q].U = (float)(-MathHelper.Pi);
+			turretMountTiny.track[q].U = -MathHelper.Pi;
 			// Each track entry covers an angle span from U to V. Every V equals the next entry's
 			// U, so the 16 spans join up to cover -π to π with no gaps. X and Y are pixel offsets
 			// of the track piece from the mount.
@@ -1993,7 +1993,7 @@ namespace CoOpSpRpG
 			turretMountTiny.track[q].Sequence = 15;
 			turretMountTiny.track[q].U = (float)(2.7488937726);
 			// The last entry ends at π and q is not advanced after it.
-			turretMountTiny.track[q].V = (float)(MathHelper.Pi);
+			turretMountTiny.track[q].V = MathHelper.Pi;
 
 			addModule(col, turretMountTiny);
 
@@ -2032,7 +2032,7 @@ namespace CoOpSpRpG
 			turretMountSmall.track[q].X = 4;
 			turretMountSmall.track[q].Y = -4;
 			turretMountSmall.track[q].Sequence = 0;
-			turretMountSmall.track[q].U = (float)(-MathHelper.Pi);
+			turretMountSmall.track[q].U = -MathHelper.Pi;
 			turretMountSmall.track[q].V = (float)(-2.7488937726);
 			q++;
 
@@ -2153,7 +2153,7 @@ namespace CoOpSpRpG
 			turretMountSmall.track[q].Y = -4;
 			turretMountSmall.track[q].Sequence = 15;
 			turretMountSmall.track[q].U = (float)(2.7488937726);
-			turretMountSmall.track[q].V = (float)(MathHelper.Pi);
+			turretMountSmall.track[q].V = MathHelper.Pi;
 
 			addModule(col, turretMountSmall);
 
@@ -2191,7 +2191,7 @@ namespace CoOpSpRpG
 			turretMountMedium.track[q].X = 4;
 			turretMountMedium.track[q].Y = -5;
 			turretMountMedium.track[q].Sequence = 0;
-			turretMountMedium.track[q].U = (float)(-MathHelper.Pi);
+			turretMountMedium.track[q].U = -MathHelper.Pi;
 			turretMountMedium.track[q].V = (float)(-2.7488937726);
 			q++;
 
@@ -2312,7 +2312,7 @@ namespace CoOpSpRpG
 			turretMountMedium.track[q].Y = -5;
 			turretMountMedium.track[q].Sequence = 15;
 			turretMountMedium.track[q].U = (float)(2.7488937726);
-			turretMountMedium.track[q].V = (float)(MathHelper.Pi);
+			turretMountMedium.track[q].V = MathHelper.Pi;
 
 			addModule(col, turretMountMedium);
 			deprecate(col);
@@ -2471,7 +2471,7 @@ namespace CoOpSpRpG
 			turretMountLarge.track[q].Y = -7;
 			turretMountLarge.track[q].Sequence = 15;
 			turretMountLarge.track[q].U = (float)(2.7488937726);
-			turretMountLarge.track[q].V = (float)(MathHelper.Pi);
+			turretMountLarge.track[q].V = MathHelper.Pi;
 
 			addModule(col, turretMountLarge);
 			deprecate(col);
@@ -2508,7 +2508,7 @@ namespace CoOpSpRpG
 			turretMountHeavy.track[q].X = 8;
 			turretMountHeavy.track[q].Y = -8;
 			turretMountHeavy.track[q].Sequence = 0;
-			turretMountHeavy.track[q].U = (float)(-MathHelper.Pi);
+			turretMountHeavy.track[q].U = -MathHelper.Pi;
 			turretMountHeavy.track[q].V = (float)(-2.7488937726);
 			q++;
 
@@ -2629,7 +2629,7 @@ namespace CoOpSpRpG
 			turretMountHeavy.track[q].Y = -8;
 			turretMountHeavy.track[q].Sequence = 15;
 			turretMountHeavy.track[q].U = (float)(2.7488937726);
-			turretMountHeavy.track[q].V = (float)(MathHelper.Pi);
+			turretMountHeavy.track[q].V = MathHelper.Pi;
 
 			addModule(col, turretMountHeavy);
 			deprecate(col);
