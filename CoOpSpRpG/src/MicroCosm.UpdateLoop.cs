@@ -366,10 +366,9 @@ namespace CoOpSpRpG
                 int ind = 0;
                 foreach (TacticalSystem sys in systems)
                 {
-                    TacticalSystem tSys = sys as TacticalSystem;
                     if (data.systemsData[ind] != null)
                     {
-                        tSys.readData(data.systemsData[ind]);
+                        sys.readData(data.systemsData[ind]);
                     }
                     ind++;
                 }
