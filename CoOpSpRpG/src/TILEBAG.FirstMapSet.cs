@@ -977,9 +977,6 @@ namespace CoOpSpRpG
             addModule(cellData, celld2, mag303, 7);
             deprecate(cellData);
 
-            // trailerPositions is not read by any of the blocks below. Each station in this set
-            // uses its own literal exit vector.
-            Vector2 trailerPositions = new Vector2(-24, -50);
             cellData.G = 200;
             celld2 = cellData;
             tileData = buildMod(celld2, modsData);
