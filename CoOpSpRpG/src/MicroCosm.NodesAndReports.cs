@@ -207,21 +207,21 @@ namespace CoOpSpRpG
                         int yp = (int)(msg.location / width + yy - bp.originY);
                         if (yp >= 0 && yp < height)
                         {
-                            uint doorTile = (uint)(yp * width + xp);
+                            uint tileIndex = (uint)(yp * width + xp);
                             // The subtraction is clamped so that A stops at 0 instead of wrapping
                             // below zero.
-                            if (tiles[doorTile].A >= bp.map[mapIndex])
-                                tiles[doorTile].A -= bp.map[mapIndex];
+                            if (tiles[tileIndex].A >= bp.map[mapIndex])
+                                tiles[tileIndex].A -= bp.map[mapIndex];
                             else
-                                tiles[doorTile].A = 0;
+                                tiles[tileIndex].A = 0;
                             // Run after A is reduced so the health check sees the post-damage
                             // value.
-                            tiles[doorTile].checkHealth();
+                            tiles[tileIndex].checkHealth();
                             // The top layer takes the same damage with the same floor at 0.
-                            if (top[doorTile].A >= bp.map[mapIndex])
-                                top[doorTile].A -= bp.map[mapIndex];
+                            if (top[tileIndex].A >= bp.map[mapIndex])
+                                top[tileIndex].A -= bp.map[mapIndex];
                             else
-                                top[doorTile].A = 0;
+                                top[tileIndex].A = 0;
                         }
                     }
 
