@@ -193,7 +193,7 @@ namespace CoOpSpRpG.Tests
 
             Ship ship = PLAYER.currentShip;
             if (hub != null && PLAYER.currentSession != null)
-                station = PLAYER.currentSession.stations.FirstOrDefault(s => s.id == hub.id) as Station ?? station;
+                station = PLAYER.currentSession.stations.FirstOrDefault(s => s.id == hub.id) ?? station;
             switch (step)
             {
                 case 0:
@@ -222,7 +222,7 @@ namespace CoOpSpRpG.Tests
                     // is in the sector, to a spot 1000 out from its airlock (toward a spot 6000
                     // out to its side first while the ship is behind it). The ship's own airlock
                     // leads: design 67's floor lies far from its middle.
-                    station = PLAYER.currentSession.stations.FirstOrDefault(s => s.id == hub.id) as Station;
+                    station = PLAYER.currentSession.stations.FirstOrDefault(s => s.id == hub.id);
                     Vector2 at = ship.docking[0].position;
                     Vector2 target = local(hub.grid, hub.position);
                     bool last = false;
