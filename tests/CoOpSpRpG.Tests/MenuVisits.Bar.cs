@@ -52,7 +52,7 @@ namespace CoOpSpRpG.Tests
             ScreenAccess tavern = cosm.modules.OfType<ScreenAccess>().Single(m => m.screen == "bar");
             int tile = tavern.tiles[0].X;
             foreach (string s in B7_SecondTutorialVisit.walkTo(cosm.walkingLocation(tile % cosm.width + tile / cosm.width * (cosm.width - 1)))) yield return s;
-            foreach (string s in B7_SecondTutorialVisit.tap(CONFIG.keyBindings[4].bind)) yield return s;
+            foreach (string s in B7_SecondTutorialVisit.tap(CONFIG.keyBindings[(int)BIND_WORDS.ACTION].bind)) yield return s;
             foreach (string s in B7_SecondTutorialVisit.until(() => barOpen, "bar")) yield return s;
             // The station's agents are One and the robot barkeep; One's talk button starts his
             // conversation.

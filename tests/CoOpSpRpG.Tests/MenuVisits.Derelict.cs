@@ -74,10 +74,10 @@ namespace CoOpSpRpG.Tests
             {
                 Vector2 d = target - PLAYER.avatar.position;
                 var down = new List<Keys>();
-                if (d.X > 3) down.Add(key(2));
-                if (d.X < -3) down.Add(key(1));
-                if (d.Y > 3) down.Add(key(3));
-                if (d.Y < -3) down.Add(key(0));
+                if (d.X > 3) down.Add(key((int)BIND_WORDS.MOV_RIGHT));
+                if (d.X < -3) down.Add(key((int)BIND_WORDS.MOV_LEFT));
+                if (d.Y > 3) down.Add(key((int)BIND_WORDS.MOV_DOWN));
+                if (d.Y < -3) down.Add(key((int)BIND_WORDS.FORWARD_SHIP));
                 hold(down.ToArray());
                 yield return "walk to " + target;
             }
@@ -96,7 +96,7 @@ namespace CoOpSpRpG.Tests
         protected IEnumerable<string> use(Module module)
         {
             foreach (string s in walkTo(standAt(module))) yield return s;
-            foreach (string s in tap(key(4))) yield return s;
+            foreach (string s in tap(key((int)BIND_WORDS.ACTION))) yield return s;
         }
 
         /// <summary>Walks onto the pilot console's user node and takes it with the interact key.</summary>
@@ -111,7 +111,7 @@ namespace CoOpSpRpG.Tests
         /// <summary>Leaves the console (its F key) for the ship's interior.</summary>
         protected IEnumerable<string> leaveConsole()
         {
-            foreach (string s in tap(key(29))) yield return s;
+            foreach (string s in tap(key((int)BIND_WORDS.CONSOLE))) yield return s;
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3, "off the console")) yield return s;
         }
 
@@ -142,7 +142,7 @@ namespace CoOpSpRpG.Tests
             int origin = spot.airlock.tiles[0].X, width = PROCESS_REGISTER.currentCosm.width;
             // Along the airlock's middle row to its outer edge, where its portal takes the walker.
             foreach (string s in walkTo(new Vector2(origin % width * 16 + 6, (origin / width + 2) * 16))) yield return s;
-            hold(key(1));
+            hold(key((int)BIND_WORDS.MOV_LEFT));
             // Aboard once the other interior has placed the avatar at its airlock's entry: until
             // then its position is still the one it had in the ship it left.
             foreach (string s in until(() => PLAYER.currentShip == to && PLAYER.avatar.currentCosm == to.cosm, "through the airlock")) yield return s;
@@ -163,14 +163,14 @@ namespace CoOpSpRpG.Tests
                 bool aligned = Math.Abs(wrap(heading(to) - ship.rotationAngle)) < 0.1f;
                 if ((to.Length() > 8000 && aligned && ship.boostStage == 0) || (to.Length() < 6000 && ship.boostStage > 1))
                 {
-                    foreach (string s in tap(key(15))) yield return s;
+                    foreach (string s in tap(key((int)BIND_WORDS.TRAVEL_DRIVE_MODE))) yield return s;
                     continue;
                 }
                 var down = turnKeys(heading(to)).ToList();
                 if (aligned && to.Length() - speed * speed / 8 > within * 0.8f)
-                    down.Add(key(0));
+                    down.Add(key((int)BIND_WORDS.FORWARD_SHIP));
                 else if (!aligned || to.Length() < within)
-                    down.Add(key(3));
+                    down.Add(key((int)BIND_WORDS.MOV_DOWN));
                 hold(down.ToArray());
                 yield return "cruise";
             }
@@ -186,7 +186,7 @@ namespace CoOpSpRpG.Tests
         {
             Ship ship = PLAYER.currentShip;
             if (!ship.dockingActive)
-                foreach (string s in tap(key(16))) yield return s;
+                foreach (string s in tap(key((int)BIND_WORDS.DOCKING_MODE))) yield return s;
             DockSpot mine = ship.docking.First();
             DockSpot theirs = other.docking.First(d => d.docked == null);
             while (ship.dockAvailable[1] == null)
@@ -206,15 +206,15 @@ namespace CoOpSpRpG.Tests
                 // stopped with the airlock behind it, beyond the game's dock assist (60), it never docked.
                 if (Math.Abs(wrap(facing - ship.rotationAngle)) < 0.3f)
                 {
-                    if (ahead > 1) down.Add(key(0));
-                    if (ahead < -1) down.Add(key(3));
-                    if (right > 2.5f) down.Add(key(46));
-                    if (right < -2.5f) down.Add(key(45));
+                    if (ahead > 1) down.Add(key((int)BIND_WORDS.FORWARD_SHIP));
+                    if (ahead < -1) down.Add(key((int)BIND_WORDS.MOV_DOWN));
+                    if (right > 2.5f) down.Add(key((int)BIND_WORDS.STRAFE_RIGHT));
+                    if (right < -2.5f) down.Add(key((int)BIND_WORDS.STRAFE_LEFT));
                 }
                 hold(down.ToArray());
                 yield return "dock";
             }
-            hold(key(18));
+            hold(key((int)BIND_WORDS.DOCK));
             foreach (string s in until(() => ship.dockedAt != null || ship.docked.Count > 0, "docking")) yield return s;
             hold();
         }
@@ -277,7 +277,7 @@ namespace CoOpSpRpG.Tests
             Assert.False(ship is Station);
             foreach (string s in takeConsole()) yield return s;
             if (ship.dockedAt != null || ship.docked.Count > 0)
-                foreach (string s in tap(key(17))) yield return s;
+                foreach (string s in tap(key((int)BIND_WORDS.UNDOCK))) yield return s;
             foreach (string s in until(() => ship.dockedAt == null && ship.docked.Count == 0, "undocked")) yield return s;
         }
 
@@ -360,7 +360,7 @@ namespace CoOpSpRpG.Tests
             foreach (string s in tractorToDock(home, shuttle)) yield return s;
             foreach (string s in boardThrough(home, shuttle)) yield return s;
             foreach (string s in takeConsole()) yield return s;
-            foreach (string s in tap(key(17))) yield return s;
+            foreach (string s in tap(key((int)BIND_WORDS.UNDOCK))) yield return s;
             foreach (string s in until(() => shuttle.dockedAt == null && shuttle.docked.Count == 0, "undocked")) yield return s;
             // The quest picks the station nearest its "start_asteroid" point once the ship is out.
             FirstFlightQuest quest = PLAYER.currentGame.activeQuests.OfType<FirstFlightQuest>().Single();

@@ -73,7 +73,7 @@ namespace CoOpSpRpG.Tests
             foreach (string s in answer()) yield return s;
             // Stage 13: full thrust until the ship breaks down, its reactors and then its engine.
             foreach (string s in until(() => tutorial.stage == 13, "thrust tip")) yield return s;
-            hold(CONFIG.keyBindings[0].bind);
+            hold(CONFIG.keyBindings[(int)BIND_WORDS.FORWARD_SHIP].bind);
             foreach (string s in until(() => !first.cosm.reactors.Any(r => r.functioning) && first.forwardAccel == 0, "thrust")) yield return s;
             hold();
             foreach (string s in until(() => dialogueOpen, "ship broken")) yield return s;
@@ -81,9 +81,9 @@ namespace CoOpSpRpG.Tests
             // Stage 29: "you might as well jump out a window": off the console, the clone walks out
             // into space and dies there; the next one wakes on the home base.
             foreach (string s in until(() => tutorial.stage == 29, "remorse tip")) yield return s;
-            foreach (string s in tap(CONFIG.keyBindings[29].bind)) yield return s;
+            foreach (string s in tap(CONFIG.keyBindings[(int)BIND_WORDS.CONSOLE].bind)) yield return s;
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3, "off the console")) yield return s;
-            hold(CONFIG.keyBindings[1].bind);
+            hold(CONFIG.keyBindings[(int)BIND_WORDS.MOV_LEFT].bind);
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen.Name == "EVA", "walk out")) yield return s;
             hold();
             foreach (string s in until(() => dialogueOpen, "respawn on the home base")) yield return s;
@@ -117,7 +117,7 @@ namespace CoOpSpRpG.Tests
             foreach (string s in until(() => dialogueOpen, "aboard the shuttle")) yield return s;
             foreach (string s in answer()) yield return s;
             foreach (string s in until(() => tutorial.stage == 47, "undock tip")) yield return s;
-            foreach (string s in tap(CONFIG.keyBindings[17].bind)) yield return s;
+            foreach (string s in tap(CONFIG.keyBindings[(int)BIND_WORDS.UNDOCK].bind)) yield return s;
             // Stages 50 and 53: to the wreck, docked at it, and aboard.
             foreach (string s in until(() => tutorial.stage == 50, "undocked")) yield return s;
             Ship wreck = PLAYER.currentSession.allShips.Values.Single(x => x.unlockIndex == 48);
@@ -125,7 +125,7 @@ namespace CoOpSpRpG.Tests
             foreach (string s in answer()) yield return s;
             foreach (string s in until(() => tutorial.stage == 53, "dock tip")) yield return s;
             foreach (string s in dock(wreck)) yield return s;
-            foreach (string s in tap(CONFIG.keyBindings[29].bind)) yield return s;
+            foreach (string s in tap(CONFIG.keyBindings[(int)BIND_WORDS.CONSOLE].bind)) yield return s;
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3, "off the shuttle's console")) yield return s;
             foreach (string s in boardThrough(shuttle, wreck)) yield return s;
             foreach (string s in until(() => dialogueOpen, "aboard the wreck")) yield return s;
@@ -134,11 +134,11 @@ namespace CoOpSpRpG.Tests
             // aboard the base.
             foreach (string s in until(() => tutorial.stage == 56, "bring it back tip")) yield return s;
             foreach (string s in takeConsole()) yield return s;
-            foreach (string s in tap(CONFIG.keyBindings[17].bind)) yield return s;
+            foreach (string s in tap(CONFIG.keyBindings[(int)BIND_WORDS.UNDOCK].bind)) yield return s;
             foreach (string s in until(() => wreck.dockedAt == null && wreck.docked.Count == 0, "undocked from the shuttle")) yield return s;
             foreach (string s in cruise(home.position, 250, () => Vector2.Distance(wreck.position, home.position) < 250 && wreck.velocity.Length() < 5)) yield return s;
             foreach (string s in dock(home)) yield return s;
-            foreach (string s in tap(CONFIG.keyBindings[29].bind)) yield return s;
+            foreach (string s in tap(CONFIG.keyBindings[(int)BIND_WORDS.CONSOLE].bind)) yield return s;
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen is ShipNavigationRev3, "off the wreck's console")) yield return s;
             foreach (string s in boardThrough(wreck, home)) yield return s;
             foreach (string s in until(() => dialogueOpen, "back with the wreck")) yield return s;
@@ -222,10 +222,10 @@ namespace CoOpSpRpG.Tests
             {
                 Vector2 d = target - PLAYER.avatar.position;
                 var down = new List<Keys>();
-                if (d.X > 3) down.Add(CONFIG.keyBindings[2].bind);
-                if (d.X < -3) down.Add(CONFIG.keyBindings[1].bind);
-                if (d.Y > 3) down.Add(CONFIG.keyBindings[3].bind);
-                if (d.Y < -3) down.Add(CONFIG.keyBindings[0].bind);
+                if (d.X > 3) down.Add(CONFIG.keyBindings[(int)BIND_WORDS.MOV_RIGHT].bind);
+                if (d.X < -3) down.Add(CONFIG.keyBindings[(int)BIND_WORDS.MOV_LEFT].bind);
+                if (d.Y > 3) down.Add(CONFIG.keyBindings[(int)BIND_WORDS.MOV_DOWN].bind);
+                if (d.Y < -3) down.Add(CONFIG.keyBindings[(int)BIND_WORDS.FORWARD_SHIP].bind);
                 hold(down.ToArray());
                 yield return "walk to " + target;
             }
@@ -240,7 +240,7 @@ namespace CoOpSpRpG.Tests
             // The node whose first corner is the console's tile.
             int tile = logistics.tiles[0].X;
             foreach (string s in walkTo(cosm.walkingLocation(tile % cosm.width + tile / cosm.width * (cosm.width - 1)))) yield return s;
-            foreach (string s in tap(CONFIG.keyBindings[4].bind)) yield return s;
+            foreach (string s in tap(CONFIG.keyBindings[(int)BIND_WORDS.ACTION].bind)) yield return s;
             foreach (string s in until(() => SCREEN_MANAGER.ActiveScreen.Name == "logistics", "logistics")) yield return s;
         }
 
@@ -260,7 +260,7 @@ namespace CoOpSpRpG.Tests
             int origin = spot.airlock.tiles[0].X, width = PROCESS_REGISTER.currentCosm.width;
             // Along the airlock's middle row to its outer edge, where its portal takes the walker.
             foreach (string s in walkTo(new Vector2((origin % width + 5) * 16, (origin / width + 2) * 16))) yield return s;
-            hold(CONFIG.keyBindings[1].bind);
+            hold(CONFIG.keyBindings[(int)BIND_WORDS.MOV_LEFT].bind);
             foreach (string s in until(() => PLAYER.currentShip == to, "through the airlock")) yield return s;
             hold();
         }
@@ -293,9 +293,9 @@ namespace CoOpSpRpG.Tests
             // The angle the ship still turns through once the key is let go.
             float coast = ship.rotationVelocity * Math.Abs(ship.rotationVelocity) / (2 * Math.Max(ship.turnRate, 0.01f));
             if (error - coast > 0.01f)
-                return new[] { CONFIG.keyBindings[2].bind };
+                return new[] { CONFIG.keyBindings[(int)BIND_WORDS.MOV_RIGHT].bind };
             if (error - coast < -0.01f)
-                return new[] { CONFIG.keyBindings[1].bind };
+                return new[] { CONFIG.keyBindings[(int)BIND_WORDS.MOV_LEFT].bind };
             return new Keys[0];
         }
 
@@ -312,7 +312,7 @@ namespace CoOpSpRpG.Tests
                 float speed = ship.velocity.Length();
                 var down = turnKeys(heading(to)).ToList();
                 if (Math.Abs(wrap(heading(to) - ship.rotationAngle)) < 0.2f && to.Length() - speed * speed / 8 > within * 0.8f)
-                    down.Add(CONFIG.keyBindings[0].bind);
+                    down.Add(CONFIG.keyBindings[(int)BIND_WORDS.FORWARD_SHIP].bind);
                 hold(down.ToArray());
                 yield return "cruise";
             }
@@ -328,7 +328,7 @@ namespace CoOpSpRpG.Tests
         {
             Ship ship = PLAYER.currentShip;
             if (!ship.dockingActive)
-                foreach (string s in tap(CONFIG.keyBindings[16].bind)) yield return s;
+                foreach (string s in tap(CONFIG.keyBindings[(int)BIND_WORDS.DOCKING_MODE].bind)) yield return s;
             DockSpot mine = ship.docking.First();
             DockSpot theirs = other.docking.First(d => d.docked == null);
             while (ship.dockAvailable[1] == null)
@@ -342,17 +342,17 @@ namespace CoOpSpRpG.Tests
                 var down = turnKeys(facing).ToList();
                 float ahead = Vector2.Dot(change, forward(ship.rotationAngle)), right = Vector2.Dot(change, forward(ship.rotationAngle + MathHelper.PiOver2));
                 if (ahead > 1)
-                    down.Add(CONFIG.keyBindings[0].bind);
+                    down.Add(CONFIG.keyBindings[(int)BIND_WORDS.FORWARD_SHIP].bind);
                 if (ahead < -1)
-                    down.Add(CONFIG.keyBindings[3].bind);
+                    down.Add(CONFIG.keyBindings[(int)BIND_WORDS.MOV_DOWN].bind);
                 if (right > 2.5f)
-                    down.Add(CONFIG.keyBindings[46].bind);
+                    down.Add(CONFIG.keyBindings[(int)BIND_WORDS.STRAFE_RIGHT].bind);
                 if (right < -2.5f)
-                    down.Add(CONFIG.keyBindings[45].bind);
+                    down.Add(CONFIG.keyBindings[(int)BIND_WORDS.STRAFE_LEFT].bind);
                 hold(down.ToArray());
                 yield return "dock";
             }
-            hold(CONFIG.keyBindings[18].bind);
+            hold(CONFIG.keyBindings[(int)BIND_WORDS.DOCK].bind);
             foreach (string s in until(() => ship.dockedAt != null || ship.docked.Count > 0, "docking")) yield return s;
             hold();
         }

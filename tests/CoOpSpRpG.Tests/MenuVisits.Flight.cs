@@ -54,26 +54,26 @@ namespace CoOpSpRpG.Tests
                     return false;
                 case 1:
                     // Down below the selector beside the console, across to the console, up to its desk.
-                    if (walk(3, pilot.Y > console.Y + 16))
+                    if (walk((int)BIND_WORDS.MOV_DOWN, pilot.Y > console.Y + 16))
                         step++;
                     return false;
                 case 2:
                     // Right or left to the console, whichever side the pilot starts on.
-                    bool fromLeft = walk(2, pilot.X >= console.X), fromRight = walk(1, pilot.X <= console.X + 6);
+                    bool fromLeft = walk((int)BIND_WORDS.MOV_RIGHT, pilot.X >= console.X), fromRight = walk((int)BIND_WORDS.MOV_LEFT, pilot.X <= console.X + 6);
                     if (fromLeft && fromRight)
                         step++;
                     return false;
                 case 3:
-                    if (walk(0, pilot.Y <= console.Y))
+                    if (walk((int)BIND_WORDS.FORWARD_SHIP, pilot.Y <= console.Y))
                         step++;
                     return false;
                 case 4:
                     // The interact key acts as it is let go.
-                    keys.Add(CONFIG.keyBindings[4].bind);
+                    keys.Add(CONFIG.keyBindings[(int)BIND_WORDS.ACTION].bind);
                     step++;
                     return false;
                 case 5:
-                    keys.Remove(CONFIG.keyBindings[4].bind);
+                    keys.Remove(CONFIG.keyBindings[(int)BIND_WORDS.ACTION].bind);
                     step++;
                     return false;
                 default:
@@ -117,13 +117,13 @@ namespace CoOpSpRpG.Tests
                     if (!(SCREEN_MANAGER.ActiveScreen is VNavigationRev3) || PLAYER.currentConsole == null || PLAYER.currentConsole.group != 0)
                         return false;
                     start = PLAYER.currentShip.position;
-                    ConsoleWalk.keys.Add(CONFIG.keyBindings[0].bind);
+                    ConsoleWalk.keys.Add(CONFIG.keyBindings[(int)BIND_WORDS.FORWARD_SHIP].bind);
                     step++;
                     return false;
                 case 3:
                     if (++held < 60)
                         return false;
-                    ConsoleWalk.keys.Remove(CONFIG.keyBindings[0].bind);
+                    ConsoleWalk.keys.Remove(CONFIG.keyBindings[(int)BIND_WORDS.FORWARD_SHIP].bind);
                     // The engine's thrust is divided by the interior's mass.
                     Xunit.Assert.True(float.IsFinite(PLAYER.currentShip.forwardAccel), "forward acceleration " + PLAYER.currentShip.forwardAccel);
                     step++;

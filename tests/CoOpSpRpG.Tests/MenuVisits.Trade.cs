@@ -99,8 +99,8 @@ namespace CoOpSpRpG.Tests
             float spin = ship.rotationVelocity;
             float braking = ship.turnRate > 0 ? spin * spin / (2 * ship.turnRate) : 0;
             bool coast = Math.Sign(spin) == Math.Sign(err) && Math.Abs(err) <= braking + tolerance / 2;
-            hold(2, !coast && err > tolerance / 2);
-            hold(1, !coast && err < -tolerance / 2);
+            hold((int)BIND_WORDS.MOV_RIGHT, !coast && err > tolerance / 2);
+            hold((int)BIND_WORDS.MOV_LEFT, !coast && err < -tolerance / 2);
             return Math.Abs(err) < tolerance && Math.Abs(spin) < 0.05f;
         }
 
@@ -115,10 +115,10 @@ namespace CoOpSpRpG.Tests
         static bool walkTo(Vector2 spot)
         {
             Vector2 error = spot - PLAYER.avatar.position;
-            hold(2, error.X > 3);
-            hold(1, error.X < -3);
-            hold(3, error.Y > 3);
-            hold(0, error.Y < -3);
+            hold((int)BIND_WORDS.MOV_RIGHT, error.X > 3);
+            hold((int)BIND_WORDS.MOV_LEFT, error.X < -3);
+            hold((int)BIND_WORDS.MOV_DOWN, error.Y > 3);
+            hold((int)BIND_WORDS.FORWARD_SHIP, error.Y < -3);
             return error.Length() <= 4.5f;
         }
 
@@ -241,10 +241,10 @@ namespace CoOpSpRpG.Tests
                     bool aligned = turnTo(toward, 0.05f);
                     if ((distance > 4000 && aligned && ship.boostStage == 0) || (last && distance < 1500 && ship.boostStage > 1))
                     {
-                        tap(CONFIG.keyBindings[15].bind);
+                        tap(CONFIG.keyBindings[(int)BIND_WORDS.TRAVEL_DRIVE_MODE].bind);
                         return false;
                     }
-                    hold(0, distance > 1500 && Math.Abs(wrap(toward - ship.rotationAngle)) < 0.3f);
+                    hold((int)BIND_WORDS.FORWARD_SHIP, distance > 1500 && Math.Abs(wrap(toward - ship.rotationAngle)) < 0.3f);
                     if (last && distance < 1500 && ship.boostStage == 0)
                     {
                         releaseAll();
@@ -263,7 +263,7 @@ namespace CoOpSpRpG.Tests
                     // A ship that passes the airlock or turns off lines up again.
                     if (!ship.dockingActive)
                     {
-                        tap(CONFIG.keyBindings[16].bind);
+                        tap(CONFIG.keyBindings[(int)BIND_WORDS.DOCKING_MODE].bind);
                         return false;
                     }
                     DockSpot mine = ship.docking[0];
@@ -308,18 +308,18 @@ namespace CoOpSpRpG.Tests
                     Vector2 change = wanted - ship.velocity;
                     Vector2 forward = heading(ship.rotationAngle);
                     float thrust = Vector2.Dot(change, forward), right = Vector2.Dot(change, new Vector2(-forward.Y, forward.X));
-                    hold(0, thrust > 1);
+                    hold((int)BIND_WORDS.FORWARD_SHIP, thrust > 1);
                     // The reverse key brakes to a stop: only while moving on too fast.
-                    hold(3, thrust < -1 && Vector2.Dot(ship.velocity, forward) > 1);
-                    hold(46, right > 2.5f);
-                    hold(45, right < -2.5f);
+                    hold((int)BIND_WORDS.MOV_DOWN, thrust < -1 && Vector2.Dot(ship.velocity, forward) > 1);
+                    hold((int)BIND_WORDS.STRAFE_RIGHT, right > 2.5f);
+                    hold((int)BIND_WORDS.STRAFE_LEFT, right < -2.5f);
                     // The dock key docks while the two airlocks are in reach.
                     if (ship.dockAvailable[1] != null)
                     {
                         // The dock key, with no other key down: turning or thrust while docked
                         // stresses the airlocks.
                         releaseAll();
-                        hold(18, true);
+                        hold((int)BIND_WORDS.DOCK, true);
                         docking = frame;
                         step = 5;
                     }
@@ -330,7 +330,7 @@ namespace CoOpSpRpG.Tests
                     {
                         releaseAll();
                         // Leaves the console for the ship's interior (the console's F key).
-                        tap(CONFIG.keyBindings[29].bind);
+                        tap(CONFIG.keyBindings[(int)BIND_WORDS.CONSOLE].bind);
                         step = 6;
                     }
                     else if (frame > docking + 60)
@@ -363,7 +363,7 @@ namespace CoOpSpRpG.Tests
                     {
                         through = true;
                         releaseAll();
-                        hold(1, true);
+                        hold((int)BIND_WORDS.MOV_LEFT, true);
                     }
                     return false;
                 }
@@ -375,7 +375,7 @@ namespace CoOpSpRpG.Tests
                     if (walkTo(standAt(depot)))
                     {
                         releaseAll();
-                        tap(CONFIG.keyBindings[4].bind);
+                        tap(CONFIG.keyBindings[(int)BIND_WORDS.ACTION].bind);
                         step++;
                     }
                     return false;
@@ -441,7 +441,7 @@ namespace CoOpSpRpG.Tests
                     if (walkTo(standAt(shop)))
                     {
                         releaseAll();
-                        tap(CONFIG.keyBindings[4].bind);
+                        tap(CONFIG.keyBindings[(int)BIND_WORDS.ACTION].bind);
                         step++;
                     }
                     return false;

@@ -134,7 +134,7 @@ namespace CoOpSpRpG.Tests
                 case 6:
                     if (!(SCREEN_MANAGER.ActiveScreen is VNavigationRev3))
                         return false;
-                    ConsoleWalk.keys.Add(CONFIG.keyBindings[0].bind);
+                    ConsoleWalk.keys.Add(CONFIG.keyBindings[(int)BIND_WORDS.FORWARD_SHIP].bind);
                     step++;
                     return false;
                 case 7:
@@ -148,7 +148,7 @@ namespace CoOpSpRpG.Tests
                     // On, away from the attackers, until the tutorial has ended (finishQuest).
                     if (tutorial != null)
                         return false;
-                    ConsoleWalk.keys.Remove(CONFIG.keyBindings[0].bind);
+                    ConsoleWalk.keys.Remove(CONFIG.keyBindings[(int)BIND_WORDS.FORWARD_SHIP].bind);
                     step++;
                     return false;
                 default:
