@@ -161,7 +161,7 @@ namespace CoOpSpRpG.Tests
                 Vector2 to = target() - ship.position;
                 float speed = ship.velocity.Length();
                 bool aligned = Math.Abs(wrap(heading(to) - ship.rotationAngle)) < 0.1f;
-                if ((to.Length() > 8000 && aligned && ship.boostStage == 0) || (to.Length() < 6000 && ship.boostStage > 1))
+                if ((to.Length() > 8000 && aligned && ship.boostStage == TravelDriveStage.inactive) || (to.Length() < 6000 && ship.boostStage > TravelDriveStage.charging))
                 {
                     foreach (string s in tap(key((int)BIND_WORDS.TRAVEL_DRIVE_MODE))) yield return s;
                     continue;

@@ -239,13 +239,13 @@ namespace CoOpSpRpG.Tests
                     float distance = toTarget.Length();
                     float toward = (float)Math.Atan2(toTarget.X, -toTarget.Y);
                     bool aligned = turnTo(toward, 0.05f);
-                    if ((distance > 4000 && aligned && ship.boostStage == 0) || (last && distance < 1500 && ship.boostStage > 1))
+                    if ((distance > 4000 && aligned && ship.boostStage == TravelDriveStage.inactive) || (last && distance < 1500 && ship.boostStage > TravelDriveStage.charging))
                     {
                         tap(CONFIG.keyBindings[(int)BIND_WORDS.TRAVEL_DRIVE_MODE].bind);
                         return false;
                     }
                     hold((int)BIND_WORDS.FORWARD_SHIP, distance > 1500 && Math.Abs(wrap(toward - ship.rotationAngle)) < 0.3f);
-                    if (last && distance < 1500 && ship.boostStage == 0)
+                    if (last && distance < 1500 && ship.boostStage == TravelDriveStage.inactive)
                     {
                         releaseAll();
                         step++;
