@@ -29,8 +29,7 @@ namespace CoOpSpRpG
         public void findTranslation()
         {
             rotationAngle = MathHelper.WrapAngle(ship.rotationAngle + localRotation);
-            Matrix rotateMatrix = Matrix.CreateRotationZ(ship.rotationAngle);
-            position = Vector2.Transform(offset + ship.stupidTurrets - ship.artOrigin, rotateMatrix) + ship.position;
+            position = Vector2.Transform(offset + ship.stupidTurrets - ship.artOrigin, Matrix.CreateRotationZ(ship.rotationAngle)) + ship.position;
         }
     }
 }
