@@ -145,8 +145,7 @@ namespace CoOpSpRpG
             node.Items = new List<object>();
             foreach (T item in items)
             {
-                RectangleTreeNode child = childContaining(node, positionDelegate(item));
-                RectangleTreeNode target = child ?? node;
+                RectangleTreeNode target = childContaining(node, positionDelegate(item)) ?? node;
                 target.Items.Add(item);
                 nodeOf[item] = target;
             }
