@@ -212,7 +212,7 @@ namespace CoOpSpRpG
                     else
                         phase -= elapsed / duration;
 
-                    phase = (float)MathHelper.Clamp(phase, 0, 1);
+                    phase = MathHelper.Clamp(phase, 0, 1);
 
                     baseColor.A = (byte)MathHelper.Lerp(lowAlpha, highAlpha, phase);
                     fontColor.A = (byte)MathHelper.Lerp(lowAlphaFont, highAlphaFont, phase);
@@ -224,7 +224,7 @@ namespace CoOpSpRpG
                     else
                         phase -= elapsed / duration;
 
-                    phase = (float)MathHelper.Clamp(phase, 0, 1);
+                    phase = MathHelper.Clamp(phase, 0, 1);
 
                     overlayColor.A = (byte)MathHelper.Lerp(lowAlpha, highAlpha, phase);
                     fontColor.A = (byte)MathHelper.Lerp(lowAlphaFont, highAlphaFont, phase);
@@ -450,11 +450,11 @@ namespace CoOpSpRpG
             baseColor.A = (byte)temp;
 
             if (mouseOver)
-                phase += (float)(elapsed * 4);
+                phase += elapsed * 4;
             else
                 phase -= (float)(elapsed * 3.2);
 
-            phase = (float)MathHelper.Clamp(phase, 0, 1);
+            phase = MathHelper.Clamp(phase, 0, 1);
 
             moColor.A = (byte)(phase * 255);
 
@@ -470,7 +470,7 @@ namespace CoOpSpRpG
 
             // A triangle wave over the pulse: alpha is 80 at timer 0, 0 at halfway (1 second), and
             // back to 80 at 2 seconds.
-            float c = (float)Math.Abs(1f - (timer * 2 / pulseDuration));
+            float c = Math.Abs(1f - (timer * 2 / pulseDuration));
             highlightColor.A = (byte)((float)80*c);
 
             moveRegion(elapsed);

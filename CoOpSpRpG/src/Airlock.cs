@@ -436,8 +436,8 @@ namespace CoOpSpRpG
                         ourPortalAnim.collideRegion = new Rectangle(
                             (int)( ourPortalAnim.drawLoc.X - ourPortalAnim.drawOrigin.X - 8),
                             (int)(ourPortalAnim.drawLoc.Y - ourPortalAnim.drawOrigin.Y - 8),
-                            (int)ourPortalAnim.artSource.Width+16,
-                            (int)ourPortalAnim.artSource.Height+16);
+                            ourPortalAnim.artSource.Width+16,
+                            ourPortalAnim.artSource.Height+16);
                         // Valid tiles are the airlock tiles moved one module width toward the
                         // docking side.
                         ourPortalAnim.validTiles = new uint[tiles.Length];
@@ -452,8 +452,8 @@ namespace CoOpSpRpG
                         ourPortalAnim.collideRegion = new Rectangle(
                              (int)(ourPortalAnim.drawLoc.X - ourPortalAnim.drawOrigin.X -8),
                             (int)(ourPortalAnim.drawLoc.Y - ourPortalAnim.drawOrigin.Y-8),
-                             (int)ourPortalAnim.artSource.Width + 16,
-                            (int)ourPortalAnim.artSource.Height+16);
+                             ourPortalAnim.artSource.Width + 16,
+                            ourPortalAnim.artSource.Height+16);
                         ourPortalAnim.validTiles = new uint[tiles.Length];
                         for (int i = 0; i < tiles.Length; i++)
                         {
@@ -471,8 +471,8 @@ namespace CoOpSpRpG
                         ourPortalAnim.collideRegion = new Rectangle(
                             (int)(ourPortalAnim.drawLoc.X - ourPortalAnim.drawOrigin.X-8),
                             (int)(ourPortalAnim.drawLoc.Y - ourPortalAnim.drawOrigin.Y-8),
-                            (int)ourPortalAnim.artSource.Height+16,
-                            (int)ourPortalAnim.artSource.Width+16);
+                            ourPortalAnim.artSource.Height+16,
+                            ourPortalAnim.artSource.Width+16);
                         ourPortalAnim.validTiles = new uint[tiles.Length];
                         for (int i = 0; i < tiles.Length; i++)
                         {
@@ -487,8 +487,8 @@ namespace CoOpSpRpG
                         ourPortalAnim.collideRegion = new Rectangle(
                             (int)(ourPortalAnim.drawLoc.X - ourPortalAnim.drawOrigin.X -8),
                             (int)(ourPortalAnim.drawLoc.Y - ourPortalAnim.drawOrigin.Y-8),
-                            (int)ourPortalAnim.artSource.Height+16,
-                            (int)ourPortalAnim.artSource.Width+16);
+                            ourPortalAnim.artSource.Height+16,
+                            ourPortalAnim.artSource.Width+16);
                         ourPortalAnim.validTiles = new uint[tiles.Length];
                         for (int i = 0; i < tiles.Length; i++)
                         {

@@ -273,7 +273,7 @@ namespace CoOpSpRpG
                                         using (BinaryWriter writer = new BinaryWriter(memStr))
                                         {
                                             writer.Write((byte)1);
-                                            writer.Write((bool)true);
+                                            writer.Write(true);
                                         }
                                         sendToExterior(memStr.ToArray(), mod.cosm);
                                     }
@@ -284,7 +284,7 @@ namespace CoOpSpRpG
                                         using (BinaryWriter writer = new BinaryWriter(memStr))
                                         {
                                             writer.Write((byte)1);
-                                            writer.Write((bool)false);
+                                            writer.Write(false);
                                         }
                                         sendToExterior(memStr.ToArray(), mod.cosm);
                                     }
@@ -295,7 +295,7 @@ namespace CoOpSpRpG
                                     using (BinaryWriter writer = new BinaryWriter(memStr))
                                     {
                                         writer.Write((byte)1);
-                                        writer.Write((bool)false);
+                                        writer.Write(false);
                                     }
                                     sendToExterior(memStr.ToArray(), mod.cosm);
                                 }
@@ -321,7 +321,7 @@ namespace CoOpSpRpG
                     using (BinaryWriter writer = new BinaryWriter(memStr))
                     {
                         writer.Write((byte)1);
-                        writer.Write((bool)false);
+                        writer.Write(false);
                     }
                     sendToExterior(memStr.ToArray(), mod.cosm);
                 }
@@ -342,7 +342,7 @@ namespace CoOpSpRpG
             {
                 writer.Write((byte)3);
                 // Written as an int while the exterior reads a float from these four bytes.
-                writer.Write((int)1);
+                writer.Write(1);
             }
             sendToExterior(memStr.ToArray(), mod.cosm);
         }

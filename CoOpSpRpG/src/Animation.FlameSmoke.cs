@@ -121,7 +121,7 @@ namespace CoOpSpRpG
                 float multiplyC;
                 if (timer > duration1)
                     multiplyC = 1f;
-                else multiplyC = (float)(timer / duration1);
+                else multiplyC = timer / duration1;
                 // Colour falls linearly to 0. With init 200 and timer 0.15 of 0.3, multiplyC is
                 // 0.5 and newC is 100.
                 byte newC = (byte)(initC - (initC * multiplyC));
@@ -151,7 +151,7 @@ namespace CoOpSpRpG
                 float multiplyA;
                 if (timer > duration2)
                     multiplyA = 1f;
-                else multiplyA = (float)(timer / duration2);
+                else multiplyA = timer / duration2;
                 color.A = (byte)(35f - (35f * multiplyA));
                 if (timer >= duration2)
                 {

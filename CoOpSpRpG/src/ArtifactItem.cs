@@ -143,7 +143,7 @@ namespace CoOpSpRpG
             {
                 int delta = 2;
                 if (affixDelta.ContainsKey(affix))
-                    delta = (int)affixDelta[affix];
+                    delta = affixDelta[affix];
                 if (delta > 4)
                 {
                     // The chance argument is a 0-1 probability, so quality 6 gives rare affixes a

@@ -218,11 +218,11 @@ namespace CoOpSpRpG
 			// The preview brightens to white in 0.5 s of hover and dims back in about 0.83 s.
 			// Phase stays clamped to 0..1 for the Lerp.
 			if (mouseOver && isPreviewing)
-				phase += (float)elapsed * 2;
+				phase += elapsed * 2;
 			else
-				phase -= (float)elapsed * 1.2f;
+				phase -= elapsed * 1.2f;
 
-			phase = (float)MathHelper.Clamp(phase, 0, 1);
+			phase = MathHelper.Clamp(phase, 0, 1);
 
 			previewColor = Color.Lerp(previewBaseColor, Color.White, phase);
 

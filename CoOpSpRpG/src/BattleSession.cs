@@ -414,8 +414,8 @@ namespace CoOpSpRpG
             {
                 for (int j = 0; j < gridsize; j++)
                 {
-                    float noise = (float)NOISE.GetNoise(j * threshold, i * threshold, 10);
-                    noise += (float)NOISE.GetNoise(j * dif, i * dif, 200);
+                    float noise = NOISE.GetNoise(j * threshold, i * threshold, 10);
+                    noise += NOISE.GetNoise(j * dif, i * dif, 200);
                     // The combined noise above 1.5 always places a cloud at depth 650. The two
                     // lower bands (above 1.4 and above 1.3) place thinner ones, at 500 and 250,
                     // each passing a 1-in-3 roll.

@@ -148,7 +148,7 @@ namespace CoOpSpRpG
             PlayerMass = PLAYER.currentShip.checkMass();
             // Heavier ships wait longer before the first reward dialogue. For example, a mass of
             // 12000 gives 2 + 12000/6000 = 4 seconds.
-            spawnTimer = 2.0f + (float)((float)PlayerMass / (float) 6000);           
+            spawnTimer = 2.0f + ((float)PlayerMass / (float) 6000);           
                         
         }
 

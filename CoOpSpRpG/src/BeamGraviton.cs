@@ -76,7 +76,7 @@ namespace CoOpSpRpG {
 
                     // Interval 1 / (rate * 3p/(1+2p)). At intensity 1 and p=1 this is 0.5 s, and
                     // at p=0.5 it is about 0.67 s.
-                    spawnTimerCharge = 1f / (spawnRate * (((float)phase/ ((1 + (float) phase * 2)))*3));
+                    spawnTimerCharge = 1f / (spawnRate * ((phase/ ((1 + phase * 2)))*3));
                     timer += elapsed;
                     if (timer > spawnTimerCharge)
                     {

@@ -88,7 +88,7 @@ namespace CoOpSpRpG {
                     // Charge factor 3p/(1+2p) eases toward 1: p=0.5 gives 0.75, p=1 gives 1. At
                     // p=0, which includes wrapped phases, the interval is infinite and no
                     // particles spawn.
-                    spawnTimerCharge = 1f / (spawnRate * (((float)phase / ((1+ (float)phase * 2))) * 3));
+                    spawnTimerCharge = 1f / (spawnRate * ((phase / ((1+ phase * 2))) * 3));
                     timer += elapsed;
                     if (timer > spawnTimerCharge)
                     {

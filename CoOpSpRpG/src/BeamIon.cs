@@ -78,7 +78,7 @@ namespace CoOpSpRpG {
                     spawnTimerCharge = 1f / (spawnRate * (float)Math.Pow(phase, 1.5));
                     // At phase 1 this matches the firing interval. Smaller phases give longer
                     // intervals.
-                    spawnTimerCharge = 1f / (spawnRate * (((float)phase/ ((1 + (float) phase * 2)))*3));
+                    spawnTimerCharge = 1f / (spawnRate * ((phase/ ((1 + phase * 2)))*3));
                     timer += elapsed;
                     if (timer > spawnTimerCharge)
                     {

@@ -839,7 +839,7 @@ namespace CoOpSpRpG
                             }
                         }
                         artScalerIn.Height = (int)Vector2.Distance(source, end);
-                        artScalerOut.Height = (int)artScalerIn.Height;
+                        artScalerOut.Height = artScalerIn.Height;
                         inTimer += elapsed * inRate;
                         outTimer += elapsed * outRate;
                         if (inTimer >= 1)
@@ -1109,7 +1109,7 @@ namespace CoOpSpRpG
                             }
                         }
                         artScalerIn.Height = (int)Vector2.Distance(source, end);
-                        artScalerOut.Height = (int)artScalerIn.Height;
+                        artScalerOut.Height = artScalerIn.Height;
                         inTimer += elapsed * inRate;
                         outTimer += elapsed * outRate;
                         if (inTimer >= 1)

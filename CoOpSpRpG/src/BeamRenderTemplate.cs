@@ -106,7 +106,7 @@ namespace CoOpSpRpG {
 
                     // Eased charge factor 3p/(1+2p), with 0 at p=0 (infinite interval, no spawns)
                     // and 1 at p=1.
-                    spawnTimerCharge = 1f / (spawnRate * (((float)phase/ ((1 + (float) phase * 2)))*3));
+                    spawnTimerCharge = 1f / (spawnRate * ((phase/ ((1 + phase * 2)))*3));
                     timer += elapsed;
                     if (timer > spawnTimerCharge)
                     {

@@ -429,7 +429,7 @@ namespace CoOpSpRpG
                 // example, 40 + 10 gives a 50-unit reach.
                 float distMod = shockrange + session.allMissiles[j].radius;
                 if (session.allMissiles[j].sourceFaction != bullet.sourceFaction && 
-                   Vector2.DistanceSquared(bullet.position, session.allMissiles[j].position) < (float)(distMod * distMod))
+                   Vector2.DistanceSquared(bullet.position, session.allMissiles[j].position) < (distMod * distMod))
                 {
                     // The arithmetic is done in int so the result can go negative. The missile
                     // detonates at 0 or below; otherwise the result is written back as a byte.

@@ -402,31 +402,31 @@ namespace CoOpSpRpG
 
                 diffuseRT = new RenderTarget2D(
                     SCREEN_MANAGER.Device, screenWidth, screenHeight, false,
-                    sformat, DepthFormat.None, (int)pp.MultiSampleCount,
+                    sformat, DepthFormat.None, pp.MultiSampleCount,
                     RenderTargetUsage.PreserveContents);
                 normalRT = new RenderTarget2D(
                     SCREEN_MANAGER.Device, screenWidth, screenHeight, false,
-                    SurfaceFormat.Color, DepthFormat.None, (int)pp.MultiSampleCount,
+                    SurfaceFormat.Color, DepthFormat.None, pp.MultiSampleCount,
                     RenderTargetUsage.DiscardContents);
                 emissionRT = new RenderTarget2D(
                     SCREEN_MANAGER.Device, screenWidth, screenHeight, false,
-                    sformat, DepthFormat.None, (int)pp.MultiSampleCount,
+                    sformat, DepthFormat.None, pp.MultiSampleCount,
                     RenderTargetUsage.DiscardContents);
                 depthRT = new RenderTarget2D(
                     SCREEN_MANAGER.Device, screenWidth, screenHeight, false,
-                    SurfaceFormat.Vector4, DepthFormat.None, (int)pp.MultiSampleCount,
+                    SurfaceFormat.Vector4, DepthFormat.None, pp.MultiSampleCount,
                     RenderTargetUsage.DiscardContents);
                 lightRT = new RenderTarget2D(
                     SCREEN_MANAGER.Device, screenWidth, screenHeight, false,
-                    sformat, DepthFormat.None, (int)pp.MultiSampleCount,
+                    sformat, DepthFormat.None, pp.MultiSampleCount,
                     RenderTargetUsage.DiscardContents);
                 shieldsRT = new RenderTarget2D(
                     SCREEN_MANAGER.Device, screenWidth, screenHeight, false,
-                    sformat, DepthFormat.None, (int)pp.MultiSampleCount,
+                    sformat, DepthFormat.None, pp.MultiSampleCount,
                     RenderTargetUsage.DiscardContents);
                 arcsRT = new RenderTarget2D(
                     SCREEN_MANAGER.Device, screenWidth, screenHeight, false,
-                    SurfaceFormat.Color, DepthFormat.None, (int)pp.MultiSampleCount,
+                    SurfaceFormat.Color, DepthFormat.None, pp.MultiSampleCount,
                     RenderTargetUsage.DiscardContents);
             }
         }

@@ -6094,7 +6094,7 @@ namespace CoOpSpRpG
             //handle similar velocities
             if (Math.Abs(a) < .001f)
             {
-                return (float)Math.Max(-targetRelativePosition.LengthSquared() / (2f * Vector2.Dot(targetRelativeVelocity, targetRelativePosition)), 0);
+                return Math.Max(-targetRelativePosition.LengthSquared() / (2f * Vector2.Dot(targetRelativeVelocity, targetRelativePosition)), 0);
             }
             float b = 2f * Vector2.Dot(targetRelativeVelocity, targetRelativePosition);
             float c = targetRelativePosition.LengthSquared();
@@ -6113,13 +6113,13 @@ namespace CoOpSpRpG
                 {
                     if (float2 > 0)
                     {
-                        return (float)Math.Min(float1, float2);
+                        return Math.Min(float1, float2);
                     }
                     return float1;
                 }
                 else
                 {
-                    return (float)Math.Max(float2, 0);
+                    return Math.Max(float2, 0);
                 } //return 0, i.e. shoot now, if float is solution is negative (past) or complex.
             }
             else if (determinant < 0)
@@ -6130,7 +6130,7 @@ namespace CoOpSpRpG
             {//determinant = 0; one intercept path, pretty much never happens
                 // A zero determinant gives one tangent solution at -b/2a, clamped so a past time
                 // becomes 0.
-                return (float)Math.Max(-b / (2f * a), 0);
+                return Math.Max(-b / (2f * a), 0);
             }
         }
     }

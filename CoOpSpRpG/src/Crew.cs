@@ -4340,7 +4340,7 @@ namespace CoOpSpRpG
                 o = (float)heldArmor.oxygen / heldArmor.oxygenStorage;
                 if (heldArmor.fuelStorage > 0)
                 {
-                    o2 = (float)heldArmor.fuel / heldArmor.fuelStorage;
+                    o2 = heldArmor.fuel / heldArmor.fuelStorage;
                 }
             }
             SCREEN_MANAGER.spriteBasic.Parameters["barValues"].SetValue(new Vector3((float)health / 255, o2, o));

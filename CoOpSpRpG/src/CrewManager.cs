@@ -373,19 +373,19 @@ namespace CoOpSpRpG
                                 // Each tile burning above 3 costs up to 16 health, clamped so the
                                 // byte cannot underflow; standing among four such tiles costs up
                                 // to 64.
-                                victim.health -= (byte)Math.Min((byte)16, victim.health);
+                                victim.health -= Math.Min((byte)16, victim.health);
                             }
                             if (currentCosm.tiles[botLeftIndex].burning > 3)
                             {
-                                victim.health -= (byte)Math.Min((byte)16, victim.health);
+                                victim.health -= Math.Min((byte)16, victim.health);
                             }
                             if (currentCosm.tiles[botRightIndex].burning > 3)
                             {
-                                victim.health -= (byte)Math.Min((byte)16, victim.health);
+                                victim.health -= Math.Min((byte)16, victim.health);
                             }
                             if (currentCosm.tiles[botRightmostIndex].burning > 3)
                             {
-                                victim.health -= (byte)Math.Min((byte)16, victim.health);
+                                victim.health -= Math.Min((byte)16, victim.health);
                             }
                             if (victim.health == 0)
                             {

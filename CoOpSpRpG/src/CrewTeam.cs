@@ -74,7 +74,7 @@ namespace CoOpSpRpG
 
             //200804 - don't want to send repetitive info if avoidable
             IEnumerable<ulong> distinctFactions = threats.Distinct();
-            w.Write((int)(distinctFactions.Count()));
+            w.Write(distinctFactions.Count());
             foreach (ulong g in distinctFactions)
             {
                 w.Write(g);

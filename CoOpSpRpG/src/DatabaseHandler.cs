@@ -185,7 +185,7 @@ namespace CoOpSpRpG
                 {
                     if (myReader.Read())
                     {
-                        using (MemoryStream ms = (MemoryStream)CHARACTER_DATA.GetStream(myReader))
+                        using (MemoryStream ms = CHARACTER_DATA.GetStream(myReader))
                         using (BinaryReader reader = new BinaryReader(ms))
                         {
                             // The owner comes from the lookup key, not from the blob.
@@ -233,7 +233,7 @@ namespace CoOpSpRpG
                 {
                     if (myReader.Read())
                     {
-                        using (MemoryStream ms = (MemoryStream)CHARACTER_DATA.GetStream(myReader))
+                        using (MemoryStream ms = CHARACTER_DATA.GetStream(myReader))
                         using (BinaryReader reader = new BinaryReader(ms))
                         {
                             return new Storage(reader);
@@ -451,7 +451,7 @@ namespace CoOpSpRpG
             {
                 if (myReader.Read())
                 {
-                    using (MemoryStream ms = (MemoryStream)CHARACTER_DATA.GetStream(myReader))
+                    using (MemoryStream ms = CHARACTER_DATA.GetStream(myReader))
                     using (BinaryReader reader = new BinaryReader(ms))
                     {
                         int count = reader.ReadInt32();
@@ -565,7 +565,7 @@ namespace CoOpSpRpG
                 {
                     if (myReader.Read())
                     {
-                        using (MemoryStream ms = (MemoryStream)CHARACTER_DATA.GetStream(myReader))
+                        using (MemoryStream ms = CHARACTER_DATA.GetStream(myReader))
                         using (BinaryReader reader = new BinaryReader(ms))
                         {
                             Crew ret = new Crew(reader);

@@ -1924,46 +1924,46 @@ namespace CoOpSpRpG
                                 down.addLoot(new CrewArmor(RANDOM.Next(10, 17)));
                                 down.addLoot(new CrewArmor(RANDOM.Next(10, 17)));
                                 InventoryItem ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 down.addLoot(ii);
 
                                 ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 down.addLoot(ii);
 
                                 ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 down.addLoot(ii);
 
                                 ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 down.addLoot(ii);
                             }
 
                             if (over != null)
                             {
                                 InventoryItem ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 over.addLoot(ii);
 
                                 ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 over.addLoot(ii);
 
                                 ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 over.addLoot(ii);
 
                                 ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 over.addLoot(ii);
 
                                 ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 over.addLoot(ii);
 
                                 ii = new InventoryItem(InventoryItemType.gold_ore);
-                                ii.stackSize = (uint)ITEMBAG.getStackSize(InventoryItemType.gold_ore);
+                                ii.stackSize = ITEMBAG.getStackSize(InventoryItemType.gold_ore);
                                 over.addLoot(ii);
                             }
                         }

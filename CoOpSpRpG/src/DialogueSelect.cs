@@ -296,7 +296,7 @@ namespace CoOpSpRpG
                             options.Add(new Rectangle(position, size2));
                             optionOpacity.Add(0);
                             optionSize.Add(2);
-                            position.Y += (int)optionDoubleRec.Height;
+                            position.Y += optionDoubleRec.Height;
                             position.Y += optYpad;
                             optFonts.Add(SCREEN_MANAGER.FF16);
                         }

@@ -237,11 +237,11 @@ namespace CoOpSpRpG
                 {
                     // intensityCol is used as the tint, darkening the sprite to a low red; it is
                     // drawn at half scale.
-                    batch.Draw(art, position, green, intensityCol, parent.rotationAngle + (float)rotationOffset, origin, 0.5f, 0, 1f);
+                    batch.Draw(art, position, green, intensityCol, parent.rotationAngle + rotationOffset, origin, 0.5f, 0, 1f);
                 }
                 else
                 {
-                    batch.Draw(art, position, red, intensityCol, parent.rotationAngle + (float)rotationOffset, origin, 0.5f, 0, 1f);
+                    batch.Draw(art, position, red, intensityCol, parent.rotationAngle + rotationOffset, origin, 0.5f, 0, 1f);
                 }
             }
         }

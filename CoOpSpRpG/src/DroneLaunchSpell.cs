@@ -676,7 +676,7 @@ namespace CoOpSpRpG
                     }
                     else
                     {
-                        newBar.Width = (int)(SCREEN_MANAGER.MenuArt[107].Width);
+                        newBar.Width = SCREEN_MANAGER.MenuArt[107].Width;
                         batch.Draw(SCREEN_MANAGER.MenuArt[107], barLoc, newBar, Color.Red, 0, Vector2.Zero, CONFIG.uiScale, SpriteEffects.None, 0);
                     }
                 }

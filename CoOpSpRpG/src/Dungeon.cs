@@ -188,8 +188,8 @@ namespace CoOpSpRpG
             // The format tag checked by the reading constructor. Change it only together with that
             // check and readData1.
             w.Write((UInt32)55);
-            w.Write((Int32)location.X);
-            w.Write((Int32)location.Y);
+            w.Write(location.X);
+            w.Write(location.Y);
             w.Write(id);
 
             w.Write((UInt32)eventType);

@@ -167,7 +167,7 @@ namespace CoOpSpRpG
                 // Unsubscribes before changing the station so that later stations cannot restart
                 // the quest.
                 EVENTS.dungeonGeneration -= stationGeneration;
-                Station s = (Station)generated;
+                Station s = generated;
                 if (s.data != null)//we got loot bitches
                 {
                     // Three copies of the chip are added. The loop below then strips any 300100

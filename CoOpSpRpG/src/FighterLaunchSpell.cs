@@ -613,7 +613,7 @@ namespace CoOpSpRpG
                                             // Message 50 tells the interior this slot is deployed,
                                             // which resets its build and arming progress to zero.
                                             writer.Write((byte)50);
-                                            writer.Write((int)i);
+                                            writer.Write(i);
 
                                             sendToInterior(ms.ToArray(), source, session);
                                         }
@@ -675,7 +675,7 @@ namespace CoOpSpRpG
                                             BinaryWriter writer = new BinaryWriter(ms);
 
                                             writer.Write((byte)50);
-                                            writer.Write((int)i);
+                                            writer.Write(i);
 
                                             sendToInterior(ms.ToArray(), source, session);
                                         }
@@ -738,7 +738,7 @@ namespace CoOpSpRpG
                                             BinaryWriter writer = new BinaryWriter(ms);
 
                                             writer.Write((byte)50);
-                                            writer.Write((int)i);
+                                            writer.Write(i);
 
                                             sendToInterior(ms.ToArray(), source, session);
                                         }
@@ -810,7 +810,7 @@ namespace CoOpSpRpG
 
             if (toInterior.TryDequeue(out byte[] b))
             {
-                switch ((byte)b[0])
+                switch (b[0])
                 {
                     // The first time an order arrives, the launch points are copied from the
                     // module so exterior launches can use them.
@@ -934,7 +934,7 @@ namespace CoOpSpRpG
                                 MemoryStream ms = new MemoryStream();
                                 BinaryWriter writer = new BinaryWriter(ms);
                                 writer.Write((byte)40);
-                                writer.Write((int)i);
+                                writer.Write(i);
                                 sendToExterior(ms.ToArray(), mod.cosm);
                             }
                         }
@@ -977,7 +977,7 @@ namespace CoOpSpRpG
                                 MemoryStream ms = new MemoryStream();
                                 BinaryWriter writer = new BinaryWriter(ms);
                                 writer.Write((byte)40);
-                                writer.Write((int)i);
+                                writer.Write(i);
                                 sendToExterior(ms.ToArray(), mod.cosm);
                             }
                         }
@@ -1005,7 +1005,7 @@ namespace CoOpSpRpG
                             MemoryStream ms = new MemoryStream();
                             BinaryWriter writer = new BinaryWriter(ms);
                             writer.Write((byte)40);
-                            writer.Write((int)i);
+                            writer.Write(i);
                             sendToExterior(ms.ToArray(), mod.cosm);
                         }
                     }
@@ -1026,11 +1026,11 @@ namespace CoOpSpRpG
             {
                 if (mod.construction[i] < 1)
                 {
-                    writer.Write((float)mod.construction[i]);
+                    writer.Write(mod.construction[i]);
                 }
                 else
                 {
-                    writer.Write((float)mod.armament[i]);
+                    writer.Write(mod.armament[i]);
                 }
             }
             sendToExterior(ms.ToArray(), mod.cosm);

@@ -1225,7 +1225,7 @@ namespace CoOpSpRpG
                                 // The profit counts the full capacity in stacks. For example, a
                                 // margin of 3 times 5 slots with a stack size of 20 is 300. Over
                                 // 10 plus 20 of distance, that gives a quality of 10.
-                                float quality = (float)price / (toPick + toSell);
+                                float quality = price / (toPick + toSell);
                                 if (quality > 0f)
                                 {
                                     foreach (TradeJob j2 in jobs.Values)
@@ -1400,7 +1400,7 @@ namespace CoOpSpRpG
                                 // Quality is profit per unit of travel, where travel is ship to
                                 // source plus source to buyer. For example, a profit of 600 over
                                 // distances of 20 and 40 gives a quality of 10.
-                                float quality = (float)price / (toPick + toSell);
+                                float quality = price / (toPick + toSell);
                                 if (quality > 0f)
                                 {
                                     // Each existing job that uses the same source or the same

@@ -62,7 +62,7 @@ namespace CoOpSpRpG
             {
                 // The light grows to a radius of 600 over 2.1 seconds. Its intensity stays at 1.8
                 // until quickPhase reaches 2/3, then fades linearly to zero.
-                LIGHTBAG.bid(position, color, new Vector2(1.8f * (float)(Math.Min((1f - quickPhase) * 3, 1f)), quickPhase * 600));
+                LIGHTBAG.bid(position, color, new Vector2(1.8f * Math.Min((1f - quickPhase) * 3, 1f), quickPhase * 600));
             }
 
 

@@ -1449,7 +1449,7 @@ namespace CoOpSpRpG {
                                 safeSpawns.Add(position + i + spawnSpot);
                                 var rockAmount = 6 + RANDOM.Next(6);
                                 var pos = new List<Vector2>();
-                                var spacer = (float)Math.Min(800, dist / rockAmount);
+                                var spacer = Math.Min(800, dist / rockAmount);
                                 while (pos.Count < rockAmount) {
                                         var p = RANDOM.getCircleSurfacePoint2(dist);
                                         bool fits = true;

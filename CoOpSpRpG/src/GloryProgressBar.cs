@@ -151,7 +151,7 @@ namespace CoOpSpRpG
                 // from the previous frame's value, not from the length currently drawn.
                 var cVal = ToolBox.easeInEaseOut(originValue, currentValue, lengthPhase);
                 currentVisualLength =
-                 (int)((cVal / maxValue) * ((float)length));
+                 (int)((cVal / maxValue) * length);
             }
             // The fill brightens and dims over the animation, shaped by sinHill between 0.5 and
             // 0.95 of the base color.

@@ -163,7 +163,7 @@ namespace CoOpSpRpG
             
             // Math.Min caps the restored charge at the new storage in case the saved energy
             // exceeded the saved storage.
-            energy = (float)Math.Min(storage * energyn, storage);
+            energy = Math.Min(storage * energyn, storage);
             setIcon();
             makeTip();
         }
@@ -383,7 +383,7 @@ namespace CoOpSpRpG
             w.Write(SeedType);
             // SeedType and SeedStats are what let a loaded gun rebuild identical stats; the stat
             // fields after them are rewritten on load.
-            w.Write((Int32)SeedStats);
+            w.Write(SeedStats);
 
             w.Write(Quality);
 
@@ -425,11 +425,11 @@ namespace CoOpSpRpG
 
             w.Write(reqReload);
 
-            w.Write((Int32)penetration);
+            w.Write(penetration);
 
             w.Write(range);
 
-            w.Write((Int32)fireAnimationIndex);
+            w.Write(fireAnimationIndex);
         }
 
         [Obsolete("For generating weapons use different constructor", true)]
@@ -1163,7 +1163,7 @@ namespace CoOpSpRpG
             // Quality 20 gives 200 storage, two shots at cost 100, refilling at 20 per second.
             storage = 100f + quality * 5.0f;
             cost = 100;
-            recharge = (float)(10 + quality * 0.5f);
+            recharge = 10 + quality * 0.5f;
 
             minAngle = 0;
             maxAngle = 1;
@@ -1563,7 +1563,7 @@ namespace CoOpSpRpG
             this.damage = baseDamage - damageRange + damageRange;
             this.cost = 100 - quality;
             this.recharge = 20 + 2.4f * (50 / (50 - quality));
-            float globalCostMult = 2.1f + (float)(3 * (0.4f * (3f + quality / 4)));
+            float globalCostMult = 2.1f + (3 * (0.4f * (3f + quality / 4)));
 
             float globalDamageMult = globalCostMult;
 
@@ -1585,7 +1585,7 @@ namespace CoOpSpRpG
             fireRate = 1 / globalCostMult;
 
             float clipMult = (1 + quality / 10 + 3);
-            this.storage = cost + (globalCostMult) * clipMult * cost + (float)(0.7f * (quality / 4) * cost);
+            this.storage = cost + (globalCostMult) * clipMult * cost + (0.7f * (quality / 4) * cost);
             this.velocity = 2300 + 600*(quality/10);
             this.duration = 1.5f + 1.2f;
             this.minAngle = (float)(0.004 / (quality * quality) + 0.006 / quality);

@@ -303,7 +303,7 @@ namespace CoOpSpRpG
                 timer += elapsed;
                 // Runs from 0 to 1 over hackingDuration and drives both the progress bar and the
                 // shader intensity.
-                hackingPhase = (float)timer / (float)hackingDuration;
+                hackingPhase = timer / hackingDuration;
                 if (timer >= hackingDuration)
                 {
                     hackingInProgress = false;

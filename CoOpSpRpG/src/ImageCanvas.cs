@@ -87,11 +87,11 @@ namespace CoOpSpRpG
             // The preview tint fades to white in half a second while hovered in preview mode and
             // back in about 0.83 seconds.
             if (mouseOver && isPreviewing)
-                phase += (float)elapsed * 2;
+                phase += elapsed * 2;
             else
-                phase -= (float)elapsed * 1.2f;
+                phase -= elapsed * 1.2f;
             // The clamp keeps Color.Lerp within the range between the base tint and white.
-            phase = (float)MathHelper.Clamp(phase, 0, 1);
+            phase = MathHelper.Clamp(phase, 0, 1);
 
             previewColor = Color.Lerp(previewBaseColor, Color.White, phase);
 

@@ -119,9 +119,9 @@ namespace CoOpSpRpG
     {
       ToolBox.AnimateAlpha(ref baseColor, lowAlpha, highAlpha, mouseOver, elapsed, 400);
 
-      if (mouseOver && isPreviewing) phase += (float)elapsed * 2f;
-      else phase -= (float)elapsed * 1.2f;
-      phase = (float)MathHelper.Clamp(phase, 0, 1);
+      if (mouseOver && isPreviewing) phase += elapsed * 2f;
+      else phase -= elapsed * 1.2f;
+      phase = MathHelper.Clamp(phase, 0, 1);
 
       previewColor = Color.Lerp(previewBaseColor, Color.White, phase);
 
@@ -130,7 +130,7 @@ namespace CoOpSpRpG
         headElapsed += elapsed;
         // The blink follows sin(5t), giving a period of about 1.26 s, with alpha swinging between
         // 0 and 240.
-        headColor.A = (byte)((Math.Sin((double)(headElapsed * 5.0)) * 0.5 + 0.5) * 240.0);
+        headColor.A = (byte)((Math.Sin(headElapsed * 5.0) * 0.5 + 0.5) * 240.0);
       }
       else
       {

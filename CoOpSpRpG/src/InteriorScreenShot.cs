@@ -439,7 +439,7 @@ namespace CoOpSpRpG
             stationInfo.update();
 
             //camera updates
-            float zFar = (float)(1 / (float)Math.Tan(45.0 / 180d * Math.PI / 2)) * (screenHeight / 2);
+            float zFar = (1 / (float)Math.Tan(45.0 / 180d * Math.PI / 2)) * (screenHeight / 2);
             Vector3 at = new Vector3(cameraPos.X + screenCenter.X, cameraPos.Y + screenCenter.Y, 0);
             Matrix matView = Matrix.CreateLookAt(new Vector3(at.X, at.Y, zFar), at, Vector3.Up);
             float screenRatio = (float)screenWidth / (float)screenHeight;
@@ -450,7 +450,7 @@ namespace CoOpSpRpG
                 40000);//far clip;
 
             //stat cam
-            float zFarMinimap = (float)(1 / (float)Math.Tan(45.0 / 180d * Math.PI / 2)) * 129 * (32/mapZoomLevel);
+            float zFarMinimap = (1 / (float)Math.Tan(45.0 / 180d * Math.PI / 2)) * 129 * (32/mapZoomLevel);
             int viewXY = 258/mapZoomLevel;
             Matrix matViewMinimap;
             Matrix projMinimap;
@@ -758,7 +758,7 @@ namespace CoOpSpRpG
             // The camera distance makes a 45° vertical field of view span exactly the target
             // height: distance = (h / 2) / tan(22.5°). Example: a 40-tile ship at upscale 2 gives
             // h = 80, so the distance is 40 / 0.4142 ≈ 96.6.
-            float zFar = (float)(1 / (float)Math.Tan(45.0 / 180d * Math.PI / 2)) * (currentCosm.height * damageRTupscale / 2);
+            float zFar = (1 / (float)Math.Tan(45.0 / 180d * Math.PI / 2)) * (currentCosm.height * damageRTupscale / 2);
             Vector3 at = new Vector3((currentCosm.width * damageRTupscale / 2), (currentCosm.height * damageRTupscale / 2), 0);
             Matrix matView = Matrix.CreateLookAt(new Vector3(at.X, at.Y, zFar), at, Vector3.Up);
             float screenRatio = (float)(currentCosm.width * damageRTupscale) / (float)(currentCosm.height * damageRTupscale);

@@ -275,7 +275,7 @@ namespace CoOpSpRpG
                 // branch of writeItem.
                 if (item == null)
                 {
-                    item = new InventoryItem((InventoryItemType)t);
+                    item = new InventoryItem(t);
                     item.stackSize = r.ReadUInt32();
                 }
             }
@@ -594,7 +594,7 @@ namespace CoOpSpRpG
             var prodT = InventoryItemType.snacks;
             defaultIcons[prodT] = new Rectangle(1920, 0, 64, 64);
             // Snacks: 2 * 4 = 8, plus 10, gives 18. Its stack is 4 * 4 = 16.
-            defaultValues[prodT] = (uint)((float)minRVal * reqPtime);
+            defaultValues[prodT] = (uint)(minRVal * reqPtime);
             defaultValues[prodT] += (uint)minRtime;
             stackSizes[prodT] = (uint)inEff * 4;
 

@@ -163,9 +163,9 @@ namespace CoOpSpRpG
         alphaAmount = 15;
       }
       else if (mouseOver)
-        alphaPhase += (float)elapsed * 2f;
+        alphaPhase += elapsed * 2f;
       else
-        alphaPhase -= (float)elapsed * 2f;
+        alphaPhase -= elapsed * 2f;
 
       alphaPhase = MathHelper.Clamp(alphaPhase, 0, 1);
 

@@ -185,7 +185,7 @@ namespace CoOpSpRpG
             w.Write(this.mouseBind);
             w.Write((Int32)this.bind);
             w.Write((Int32)this.modifier);
-            w.Write((Int32)this.mouseKey);
+            w.Write(this.mouseKey);
         }
 
         /// <summary>

@@ -168,12 +168,12 @@ namespace CoOpSpRpG
                         continue;
                     if (first)
                     {
-                        if ((float)priority[i] + (float)priority[j] + Vector3.Distance(positions[i], positions[j]) < distance)
+                        if (priority[i] + priority[j] + Vector3.Distance(positions[i], positions[j]) < distance)
                             pos = j;
                     }
                     else
                     {
-                        distance = (float)priority[i] + (float)priority[j] + Vector3.Distance(positions[i], positions[j]);
+                        distance = priority[i] + priority[j] + Vector3.Distance(positions[i], positions[j]);
                         first = true;
                         pos = j;
                     }

@@ -436,7 +436,7 @@ namespace CoOpSpRpG
                 case SortType.horizontal:
                     if (isDragged)
                     {
-                        handleRegion = new Rectangle((int)MathHelper.Clamp(mousePos.X, sliderRegion.X, sliderRegion.X + sliderWidth - handleWidth), sliderRegion.Y, handleWidth, handleHeight);
+                        handleRegion = new Rectangle(MathHelper.Clamp(mousePos.X, sliderRegion.X, sliderRegion.X + sliderWidth - handleWidth), sliderRegion.Y, handleWidth, handleHeight);
                         // Maps the handle's offset in the track onto the scroll range: with a 500
                         // range, a 500 wide track and a 40 wide handle, each handle pixel is about
                         // 1.09 scroll units.
@@ -463,7 +463,7 @@ namespace CoOpSpRpG
 
                     if (isDragged)
                     {
-                        handleRegion = new Rectangle(sliderRegion.X, (int)MathHelper.Clamp(mousePos.Y, sliderRegion.Y, sliderRegion.Y + sliderRegion.Height - handleHeight), handleWidth, handleHeight);
+                        handleRegion = new Rectangle(sliderRegion.X, MathHelper.Clamp(mousePos.Y, sliderRegion.Y, sliderRegion.Y + sliderRegion.Height - handleHeight), handleWidth, handleHeight);
                         sliderValue = ((handleRegion.Y - sliderRegion.Y) * ((maxValue - minValue) / ((sliderRegion.Height) - handleRegion.Height)));
                         sliderValue += minValue;
                     }

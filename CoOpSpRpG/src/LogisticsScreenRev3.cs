@@ -1458,7 +1458,7 @@ namespace CoOpSpRpG
                         // The cosm is initialised after the ship is added to the session and
                         // before the animation that refers to it is created.
                         s2.cosm.init();
-                        s2.constructionAnim = new ShipConstructionAnimation(s2, (int)(8), PLAYER.currentSession, PLAYER.currentShip.id);
+                        s2.constructionAnim = new ShipConstructionAnimation(s2, 8, PLAYER.currentSession, PLAYER.currentShip.id);
                     }
                 }
             }
