@@ -28,33 +28,33 @@ public static class DAMAGE
 	/// </summary>
 	public static int compute(ref Microsoft.Xna.Framework.Color[] topD, ref Microsoft.Xna.Framework.Color[] botD, int index, int damageAmount, float armorHardness, float shieldHardness, float totalHardness, SpriteUpdate update, bool unibody, bool fortified, DamageImpactedMaterialType materialImpacted, float bulletShieldMUlti, float bulletArmorMulti, bool integrity, float explosivePercent)
 	{
-		int num = 0;
-		int num2;
+		int explosive = 0;
+		int damage;
 		if (unibody)
 		{
 			// Unibody hulls take 70%, so 100 damage at hardness 1 becomes 70.
-			num2 = (int)(damageAmount * 0.7 * totalHardness);
+			damage = (int)(damageAmount * 0.7 * totalHardness);
 		}
 		else
 		{
-			num2 = (int)(damageAmount * totalHardness);
+			damage = (int)(damageAmount * totalHardness);
 		}
 		switch (materialImpacted)
 		{
 		case DamageImpactedMaterialType.armor1:
-			num2 = (int)((float)num2 * bulletArmorMulti / 2f * armorHardness);
+			damage = (int)((float)damage * bulletArmorMulti / 2f * armorHardness);
 			break;
 		case DamageImpactedMaterialType.armor2:
-			num2 = (int)((float)num2 * bulletArmorMulti / 3f * armorHardness);
+			damage = (int)((float)damage * bulletArmorMulti / 3f * armorHardness);
 			break;
 		}
-		Microsoft.Xna.Framework.Color color = topD[index];
-		Microsoft.Xna.Framework.Color color2 = botD[index];
+		Microsoft.Xna.Framework.Color topColor = topD[index];
+		Microsoft.Xna.Framework.Color botColor = botD[index];
 		// The colour (10,116,255) marks a shield tile. Shield hits skip the armour reductions and
 		// the explosive split.
-		if (color2.R == 10 && color2.G == 116 && color2.B == byte.MaxValue)
+		if (botColor.R == 10 && botColor.G == 116 && botColor.B == byte.MaxValue)
 		{
-			num2 = (int)(bulletShieldMUlti * (float)num2 / 2f * shieldHardness);
+			damage = (int)(bulletShieldMUlti * (float)damage / 2f * shieldHardness);
 		}
 		else
 		{
@@ -63,100 +63,100 @@ public static class DAMAGE
 				// Shield-only damage does nothing to non-shield tiles.
 				return 0;
 			}
-			if (color2.R == 51 && color2.B == 51 && color2.G == 51)
+			if (botColor.R == 51 && botColor.B == 51 && botColor.G == 51)
 			{
 				if (unibody)
 				{
-					if (num2 > 16)
+					if (damage > 16)
 					{
 						// Each armour type subtracts a flat amount but never drops below its
 						// floor. For example, normal armour with 50 damage gives max(8,10) = 10,
 						// and 12 damage gives max(8,−28) = 8. Hits already at or under the floor
 						// are left alone.
-						num2 = Math.Max(16, num2 - 10);
+						damage = Math.Max(16, damage - 10);
 					}
 				}
 				else if (fortified)
 				{
-					if (num2 > 2)
+					if (damage > 2)
 					{
-						num2 = Math.Max(2, num2 - 80);
+						damage = Math.Max(2, damage - 80);
 					}
 				}
-				else if (num2 > 8)
+				else if (damage > 8)
 				{
-					num2 = Math.Max(8, num2 - 40);
+					damage = Math.Max(8, damage - 40);
 				}
 			}
-			if (color2.R == 52 && color2.B == 52 && color2.G == 52)
+			if (botColor.R == 52 && botColor.B == 52 && botColor.G == 52)
 			{
 				if (unibody)
 				{
-					if (num2 > 8)
+					if (damage > 8)
 					{
-						num2 = Math.Max(8, num2 - 16);
+						damage = Math.Max(8, damage - 16);
 					}
 				}
 				else if (fortified)
 				{
-					if (num2 > 1)
+					if (damage > 1)
 					{
-						num2 = Math.Max(1, num2 - 130);
+						damage = Math.Max(1, damage - 130);
 					}
 				}
-				else if (num2 > 4)
+				else if (damage > 4)
 				{
-					num2 = Math.Max(4, num2 - 65);
+					damage = Math.Max(4, damage - 65);
 				}
 			}
 			if (integrity)
 			{
-				int num3 = (int)((float)num2 * explosivePercent);
-				num2 -= num3;
-				num = num3;
+				int explosivePart = (int)((float)damage * explosivePercent);
+				damage -= explosivePart;
+				explosive = explosivePart;
 			}
 			else
 			{
 				// Without integrity only 60% of explosivePercent is split off. For 100 damage at
 				// 0.5, 30 goes to the return value and 70 stays.
-				int num4 = (int)(num2 * explosivePercent * 0.6);
-				num2 -= num4;
-				num = num4;
+				int explosivePart = (int)(damage * explosivePercent * 0.6);
+				damage -= explosivePart;
+				explosive = explosivePart;
 			}
 		}
 		// Alpha is a byte, so any hit of 255 or more always overflows into botD.
-		if (color.A >= num2)
+		if (topColor.A >= damage)
 		{
 			byte value;
-			byte b = (value = (byte)num2);
-			color.A -= value;
+			byte b = (value = (byte)damage);
+			topColor.A -= value;
 			update.add(index, true, true, b);
-			topD[index] = color;
-			return num;
+			topD[index] = topColor;
+			return explosive;
 		}
 		// The amount topD absorbed is taken off before botD, so damage is never counted twice.
-		if (color.A > 0)
+		if (topColor.A > 0)
 		{
-			num2 -= color.A;
-			update.add(index, true, true, color.A);
-			color.A = 0;
-			topD[index] = color;
+			damage -= topColor.A;
+			update.add(index, true, true, topColor.A);
+			topColor.A = 0;
+			topD[index] = topColor;
 		}
-		if (color2.A >= num2)
+		if (botColor.A >= damage)
 		{
 			byte value2;
-			byte b2 = (value2 = (byte)num2);
-			color2.A -= value2;
+			byte b2 = (value2 = (byte)damage);
+			botColor.A -= value2;
 			update.add(index, false, true, b2);
-			botD[index] = color2;
+			botD[index] = botColor;
 		}
 		else
 		{
-			update.add(index, false, true, color2.A);
-			color2.A = 0;
-			botD[index] = color2;
+			update.add(index, false, true, botColor.A);
+			botColor.A = 0;
+			botD[index] = botColor;
 		}
-		return num;
+		return explosive;
 	}
 
 	/// <summary>
@@ -165,30 +165,30 @@ public static class DAMAGE
 	/// </summary>
 	public static int compute(ref Microsoft.Xna.Framework.Color[] topD, ref Microsoft.Xna.Framework.Color[] botD, int index, int damageAmount, float armorHardness, float shieldHardness, float totalHardness, bool unibody, bool fortified, DamageImpactedMaterialType materialImpacted, bool integrity, float explosivePercent)
 	{
-		int num = 0;
-		int num2;
+		int explosive = 0;
+		int damage;
 		if (unibody)
 		{
-			num2 = (int)(damageAmount * 0.7 * totalHardness);
+			damage = (int)(damageAmount * 0.7 * totalHardness);
 		}
 		else
 		{
-			num2 = (int)(damageAmount * totalHardness);
+			damage = (int)(damageAmount * totalHardness);
 		}
 		switch (materialImpacted)
 		{
 		case DamageImpactedMaterialType.armor1:
-			num2 = (int)((float)num2 / 2f * armorHardness);
+			damage = (int)((float)damage / 2f * armorHardness);
 			break;
 		case DamageImpactedMaterialType.armor2:
-			num2 = (int)((float)num2 / 3f * armorHardness);
+			damage = (int)((float)damage / 3f * armorHardness);
 			break;
 		}
-		Microsoft.Xna.Framework.Color color = topD[index];
-		Microsoft.Xna.Framework.Color color2 = botD[index];
-		if (color2.R == 10 && color2.G == 116 && color2.B == byte.MaxValue)
+		Microsoft.Xna.Framework.Color topColor = topD[index];
+		Microsoft.Xna.Framework.Color botColor = botD[index];
+		if (botColor.R == 10 && botColor.G == 116 && botColor.B == byte.MaxValue)
 		{
-			num2 = (int)((float)num2 / 2f * shieldHardness);
+			damage = (int)((float)damage / 2f * shieldHardness);
 		}
 		else
 		{
@@ -196,84 +196,84 @@ public static class DAMAGE
 			{
 				return 0;
 			}
-			if (color2.R == 51 && color2.B == 51 && color2.G == 51)
+			if (botColor.R == 51 && botColor.B == 51 && botColor.G == 51)
 			{
 				if (unibody)
 				{
-					if (num2 > 16)
+					if (damage > 16)
 					{
-						num2 = Math.Max(16, num2 - 10);
+						damage = Math.Max(16, damage - 10);
 					}
 				}
 				else if (fortified)
 				{
-					if (num2 > 2)
+					if (damage > 2)
 					{
-						num2 = Math.Max(2, num2 - 80);
+						damage = Math.Max(2, damage - 80);
 					}
 				}
-				else if (num2 > 8)
+				else if (damage > 8)
 				{
-					num2 = Math.Max(8, num2 - 40);
+					damage = Math.Max(8, damage - 40);
 				}
 			}
-			if (color2.R == 52 && color2.B == 52 && color2.G == 52)
+			if (botColor.R == 52 && botColor.B == 52 && botColor.G == 52)
 			{
 				if (unibody)
 				{
-					if (num2 > 8)
+					if (damage > 8)
 					{
-						num2 = Math.Max(8, num2 - 16);
+						damage = Math.Max(8, damage - 16);
 					}
 				}
 				else if (fortified)
 				{
-					if (num2 > 1)
+					if (damage > 1)
 					{
-						num2 = Math.Max(1, num2 - 130);
+						damage = Math.Max(1, damage - 130);
 					}
 				}
-				else if (num2 > 4)
+				else if (damage > 4)
 				{
-					num2 = Math.Max(4, num2 - 65);
+					damage = Math.Max(4, damage - 65);
 				}
 			}
 			if (integrity)
 			{
-				int num3 = (int)((float)num2 * explosivePercent);
-				num2 -= num3;
-				num = num3;
+				int explosivePart = (int)((float)damage * explosivePercent);
+				damage -= explosivePart;
+				explosive = explosivePart;
 			}
 			else
 			{
-				int num4 = (int)(num2 * explosivePercent * 0.6);
-				num2 -= num4;
-				num = num4;
+				int explosivePart = (int)(damage * explosivePercent * 0.6);
+				damage -= explosivePart;
+				explosive = explosivePart;
 			}
 		}
-		if (color.A >= num2)
+		if (topColor.A >= damage)
 		{
-			color.A -= (byte)num2;
-			topD[index] = color;
-			return num;
+			topColor.A -= (byte)damage;
+			topD[index] = topColor;
+			return explosive;
 		}
-		if (color.A > 0)
+		if (topColor.A > 0)
 		{
-			num2 -= color.A;
-			color.A = 0;
-			topD[index] = color;
+			damage -= topColor.A;
+			topColor.A = 0;
+			topD[index] = topColor;
 		}
-		if (color2.A >= num2)
+		if (botColor.A >= damage)
 		{
-			color2.A -= (byte)num2;
-			botD[index] = color2;
+			botColor.A -= (byte)damage;
+			botD[index] = botColor;
 		}
 		else
 		{
-			color2.A = 0;
-			botD[index] = color2;
+			botColor.A = 0;
+			botD[index] = botColor;
 		}
-		return num;
+		return explosive;
 	}
 
 	/// <summary>
@@ -282,89 +282,89 @@ public static class DAMAGE
 	/// </summary>
 	public static InventoryItem miningCompute(ref Microsoft.Xna.Framework.Color[] topD, ref Microsoft.Xna.Framework.Color[] botD, int index, int damageAmount, float armorHardness, float totalHardness, float yeildBonus, float handling, SpriteUpdate update)
 	{
-		int num = (int)((float)damageAmount * totalHardness);
-		Microsoft.Xna.Framework.Color color = topD[index];
-		Microsoft.Xna.Framework.Color color2 = botD[index];
-		if (color2.R == 51 && color2.B == 51 && color2.G == 51)
+		int damage = (int)((float)damageAmount * totalHardness);
+		Microsoft.Xna.Framework.Color topColor = topD[index];
+		Microsoft.Xna.Framework.Color botColor = botD[index];
+		if (botColor.R == 51 && botColor.B == 51 && botColor.G == 51)
 		{
-			num = (int)((float)num / 2f * armorHardness);
-			if (num > 8)
+			damage = (int)((float)damage / 2f * armorHardness);
+			if (damage > 8)
 			{
-				num = Math.Max(8, num - 40);
+				damage = Math.Max(8, damage - 40);
 			}
 		}
-		if (color2.R == 52 && color2.B == 52 && color2.G == 52)
+		if (botColor.R == 52 && botColor.B == 52 && botColor.G == 52)
 		{
-			num = (int)((float)num / 3f * armorHardness);
-			if (num > 4)
+			damage = (int)((float)damage / 3f * armorHardness);
+			if (damage > 4)
 			{
-				num = Math.Max(4, num - 65);
+				damage = Math.Max(4, damage - 65);
 			}
 		}
-		if (color.A >= num)
+		if (topColor.A >= damage)
 		{
 			byte value;
-			byte b = (value = (byte)num);
-			color.A -= value;
+			byte b = (value = (byte)damage);
+			topColor.A -= value;
 			update.add(index, true, true, b);
-			topD[index] = color;
+			topD[index] = topColor;
 		}
 		else
 		{
-			if (color.A > 0)
+			if (topColor.A > 0)
 			{
-				num -= color.A;
-				update.add(index, true, true, color.A);
-				color.A = 0;
-				topD[index] = color;
+				damage -= topColor.A;
+				update.add(index, true, true, topColor.A);
+				topColor.A = 0;
+				topD[index] = topColor;
 			}
 			// Here the test is strict. An exact hit that lands on 0 takes the else branch, so
 			// breaking the tile can give loot.
-			if (color2.A > num)
+			if (botColor.A > damage)
 			{
 				byte value2;
-				byte b2 = (value2 = (byte)num);
-				color2.A -= value2;
+				byte b2 = (value2 = (byte)damage);
+				botColor.A -= value2;
 				update.add(index, false, true, b2);
-				botD[index] = color2;
+				botD[index] = botColor;
 			}
-			else if (color2.A != 0)
+			else if (botColor.A != 0)
 			{
-				update.add(index, false, true, color2.A);
+				update.add(index, false, true, botColor.A);
 				// Lookups use the ore colour with full alpha, because the stored alpha is now 0.
-				Microsoft.Xna.Framework.Color key = color2;
-				color2.A = 0;
-				botD[index] = color2;
+				Microsoft.Xna.Framework.Color key = botColor;
+				botColor.A = 0;
+				botD[index] = botColor;
 				key.A = byte.MaxValue;
 				// (45,27,16) is the dug-out tile colour. Skipping it stops an emptied tile from
 				// yielding again.
-				if (color2.R != 45 || color2.G != 27 || color2.B != 16)
+				if (botColor.R != 45 || botColor.G != 27 || botColor.B != 16)
 				{
-					Module module = TILEBAG.getModule(color2);
+					Module module = TILEBAG.getModule(botColor);
 					if (module != null && module.GetType() == typeof(Diggable) && ORE_BAG.oreYeild.ContainsKey(key))
 					{
-						color2 = new Microsoft.Xna.Framework.Color(45, 27, 16, 0);
-						botD[index] = color2;
+						botColor = new Microsoft.Xna.Framework.Color(45, 27, 16, 0);
+						botD[index] = botColor;
 						InventoryItemType lootType = (module as Diggable).lootType;
 						// Yield is capped at 1. The fractional part is rolled as a chance of an
 						// extra item, so 0.7 gives 1 item 70% of the time.
-						float num2 = Microsoft.Xna.Framework.MathHelper.Min(ORE_BAG.oreYeild[key] + yeildBonus, 1f);
+						float yieldAmount = Microsoft.Xna.Framework.MathHelper.Min(ORE_BAG.oreYeild[key] + yeildBonus, 1f);
 						_ = ORE_BAG.oreThreshold[key];
-						if (num2 <= 0f)
+						if (yieldAmount <= 0f)
 						{
 							return null;
 						}
 						InventoryItem inventoryItem = null;
-						int num3 = (int)Math.Floor(num2);
-						num2 -= (float)num3;
-						if (RANDOM.chance(num2))
+						int itemCount = (int)Math.Floor(yieldAmount);
+						yieldAmount -= (float)itemCount;
+						if (RANDOM.chance(yieldAmount))
 						{
-							num3++;
+							itemCount++;
 						}
-						if (num3 > 0)
+						if (itemCount > 0)
 						{
 							inventoryItem = new InventoryItem(lootType);
-							inventoryItem.stackSize = (uint)num3;
+							inventoryItem.stackSize = (uint)itemCount;
 						}
 						return inventoryItem;
 					}
@@ -380,57 +380,57 @@ public static class DAMAGE
 	/// </summary>
 	public static void miningCompute(ref Microsoft.Xna.Framework.Color[] topD, ref Microsoft.Xna.Framework.Color[] botD, int index, int damageAmount, float armorHardness, float totalHardness)
 	{
-		int num = (int)((float)damageAmount * totalHardness);
-		Microsoft.Xna.Framework.Color color = topD[index];
-		Microsoft.Xna.Framework.Color color2 = botD[index];
-		if (color2.R == 51 && color2.B == 51 && color2.G == 51)
+		int damage = (int)((float)damageAmount * totalHardness);
+		Microsoft.Xna.Framework.Color topColor = topD[index];
+		Microsoft.Xna.Framework.Color botColor = botD[index];
+		if (botColor.R == 51 && botColor.B == 51 && botColor.G == 51)
 		{
-			num = (int)((float)num / 2f * armorHardness);
-			if (num > 8)
+			damage = (int)((float)damage / 2f * armorHardness);
+			if (damage > 8)
 			{
-				num = Math.Max(8, num - 40);
+				damage = Math.Max(8, damage - 40);
 			}
 		}
-		if (color2.R == 52 && color2.B == 52 && color2.G == 52)
+		if (botColor.R == 52 && botColor.B == 52 && botColor.G == 52)
 		{
-			num = (int)((float)num / 3f * armorHardness);
-			if (num > 4)
+			damage = (int)((float)damage / 3f * armorHardness);
+			if (damage > 4)
 			{
-				num = Math.Max(4, num - 65);
+				damage = Math.Max(4, damage - 65);
 			}
 		}
-		if (color.A >= num)
+		if (topColor.A >= damage)
 		{
-			byte value = (byte)num;
-			color.A -= value;
-			topD[index] = color;
+			byte value = (byte)damage;
+			topColor.A -= value;
+			topD[index] = topColor;
 			return;
 		}
-		if (color.A > 0)
+		if (topColor.A > 0)
 		{
-			num -= color.A;
-			color.A = 0;
-			topD[index] = color;
+			damage -= topColor.A;
+			topColor.A = 0;
+			topD[index] = topColor;
 		}
-		if (color2.A > num)
+		if (botColor.A > damage)
 		{
-			byte value2 = (byte)num;
-			color2.A -= value2;
-			botD[index] = color2;
+			byte value2 = (byte)damage;
+			botColor.A -= value2;
+			botD[index] = botColor;
 		}
-		else if (color2.A != 0)
+		else if (botColor.A != 0)
 		{
-			Microsoft.Xna.Framework.Color key = color2;
-			color2.A = 0;
-			botD[index] = color2;
+			Microsoft.Xna.Framework.Color key = botColor;
+			botColor.A = 0;
+			botD[index] = botColor;
 			key.A = byte.MaxValue;
-			if (color2.R != 45 || color2.G != 27 || color2.B != 16)
+			if (botColor.R != 45 || botColor.G != 27 || botColor.B != 16)
 			{
-				Module module = TILEBAG.getModule(color2);
+				Module module = TILEBAG.getModule(botColor);
 				if (module != null && module.GetType() == typeof(Diggable))
 				{
-					color2 = new Microsoft.Xna.Framework.Color(45, 27, 16, 0);
-					botD[index] = color2;
+					botColor = new Microsoft.Xna.Framework.Color(45, 27, 16, 0);
+					botD[index] = botColor;
 				}
 			}
 		}
