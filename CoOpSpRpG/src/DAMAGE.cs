@@ -127,10 +127,9 @@ public static class DAMAGE
 		// Alpha is a byte, so any hit of 255 or more always overflows into botD.
 		if (topColor.A >= damage)
 		{
-			byte value;
-			byte b = (value = (byte)damage);
-			topColor.A -= value;
-			update.add(index, true, true, b);
+			byte taken = (byte)damage;
+			topColor.A -= taken;
+			update.add(index, true, true, taken);
 			topD[index] = topColor;
 			return explosive;
 		}
@@ -144,10 +143,9 @@ public static class DAMAGE
 		}
 		if (botColor.A >= damage)
 		{
-			byte value2;
-			byte b2 = (value2 = (byte)damage);
-			botColor.A -= value2;
-			update.add(index, false, true, b2);
+			byte taken = (byte)damage;
+			botColor.A -= taken;
+			update.add(index, false, true, taken);
 			botD[index] = botColor;
 		}
 		else
@@ -303,10 +301,9 @@ public static class DAMAGE
 		}
 		if (topColor.A >= damage)
 		{
-			byte value;
-			byte b = (value = (byte)damage);
-			topColor.A -= value;
-			update.add(index, true, true, b);
+			byte taken = (byte)damage;
+			topColor.A -= taken;
+			update.add(index, true, true, taken);
 			topD[index] = topColor;
 		}
 		else
@@ -322,10 +319,9 @@ public static class DAMAGE
 			// breaking the tile can give loot.
 			if (botColor.A > damage)
 			{
-				byte value2;
-				byte b2 = (value2 = (byte)damage);
-				botColor.A -= value2;
-				update.add(index, false, true, b2);
+				byte taken = (byte)damage;
+				botColor.A -= taken;
+				update.add(index, false, true, taken);
 				botD[index] = botColor;
 			}
 			else if (botColor.A != 0)
@@ -401,8 +397,7 @@ public static class DAMAGE
 		}
 		if (topColor.A >= damage)
 		{
-			byte value = (byte)damage;
-			topColor.A -= value;
+			topColor.A -= (byte)damage;
 			topD[index] = topColor;
 			return;
 		}
@@ -414,8 +409,7 @@ public static class DAMAGE
 		}
 		if (botColor.A > damage)
 		{
-			byte value2 = (byte)damage;
-			botColor.A -= value2;
+			botColor.A -= (byte)damage;
 			botD[index] = botColor;
 		}
 		else if (botColor.A != 0)
