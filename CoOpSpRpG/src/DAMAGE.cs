@@ -42,10 +42,10 @@ public static class DAMAGE
 		switch (materialImpacted)
 		{
 		case DamageImpactedMaterialType.armor1:
-			damage = (int)((float)damage * bulletArmorMulti / 2f * armorHardness);
+			damage = (int)((float)damage * bulletArmorMulti / armorDivide * armorHardness);
 			break;
 		case DamageImpactedMaterialType.armor2:
-			damage = (int)((float)damage * bulletArmorMulti / 3f * armorHardness);
+			damage = (int)((float)damage * bulletArmorMulti / armor2Divide * armorHardness);
 			break;
 		}
 		Microsoft.Xna.Framework.Color topColor = topD[index];
@@ -54,7 +54,7 @@ public static class DAMAGE
 		// the explosive split.
 		if (botColor.R == 10 && botColor.G == 116 && botColor.B == byte.MaxValue)
 		{
-			damage = (int)(bulletShieldMUlti * (float)damage / 2f * shieldHardness);
+			damage = (int)(bulletShieldMUlti * (float)damage / shieldDivide * shieldHardness);
 		}
 		else
 		{
@@ -83,9 +83,9 @@ public static class DAMAGE
 						damage = Math.Max(2, damage - 80);
 					}
 				}
-				else if (damage > 8)
+				else if (damage > armorMin)
 				{
-					damage = Math.Max(8, damage - 40);
+					damage = Math.Max(armorMin, damage - armorSubtract);
 				}
 			}
 			if (botColor.R == 52 && botColor.B == 52 && botColor.G == 52)
@@ -104,9 +104,9 @@ public static class DAMAGE
 						damage = Math.Max(1, damage - 130);
 					}
 				}
-				else if (damage > 4)
+				else if (damage > armor2Min)
 				{
-					damage = Math.Max(4, damage - 65);
+					damage = Math.Max(armor2Min, damage - armor2Subtract);
 				}
 			}
 			if (integrity)
@@ -176,17 +176,17 @@ public static class DAMAGE
 		switch (materialImpacted)
 		{
 		case DamageImpactedMaterialType.armor1:
-			damage = (int)((float)damage / 2f * armorHardness);
+			damage = (int)((float)damage / armorDivide * armorHardness);
 			break;
 		case DamageImpactedMaterialType.armor2:
-			damage = (int)((float)damage / 3f * armorHardness);
+			damage = (int)((float)damage / armor2Divide * armorHardness);
 			break;
 		}
 		Microsoft.Xna.Framework.Color topColor = topD[index];
 		Microsoft.Xna.Framework.Color botColor = botD[index];
 		if (botColor.R == 10 && botColor.G == 116 && botColor.B == byte.MaxValue)
 		{
-			damage = (int)((float)damage / 2f * shieldHardness);
+			damage = (int)((float)damage / shieldDivide * shieldHardness);
 		}
 		else
 		{
@@ -210,9 +210,9 @@ public static class DAMAGE
 						damage = Math.Max(2, damage - 80);
 					}
 				}
-				else if (damage > 8)
+				else if (damage > armorMin)
 				{
-					damage = Math.Max(8, damage - 40);
+					damage = Math.Max(armorMin, damage - armorSubtract);
 				}
 			}
 			if (botColor.R == 52 && botColor.B == 52 && botColor.G == 52)
@@ -231,9 +231,9 @@ public static class DAMAGE
 						damage = Math.Max(1, damage - 130);
 					}
 				}
-				else if (damage > 4)
+				else if (damage > armor2Min)
 				{
-					damage = Math.Max(4, damage - 65);
+					damage = Math.Max(armor2Min, damage - armor2Subtract);
 				}
 			}
 			if (integrity)
@@ -285,18 +285,18 @@ public static class DAMAGE
 		Microsoft.Xna.Framework.Color botColor = botD[index];
 		if (botColor.R == 51 && botColor.B == 51 && botColor.G == 51)
 		{
-			damage = (int)((float)damage / 2f * armorHardness);
-			if (damage > 8)
+			damage = (int)((float)damage / armorDivide * armorHardness);
+			if (damage > armorMin)
 			{
-				damage = Math.Max(8, damage - 40);
+				damage = Math.Max(armorMin, damage - armorSubtract);
 			}
 		}
 		if (botColor.R == 52 && botColor.B == 52 && botColor.G == 52)
 		{
-			damage = (int)((float)damage / 3f * armorHardness);
-			if (damage > 4)
+			damage = (int)((float)damage / armor2Divide * armorHardness);
+			if (damage > armor2Min)
 			{
-				damage = Math.Max(4, damage - 65);
+				damage = Math.Max(armor2Min, damage - armor2Subtract);
 			}
 		}
 		if (topColor.A >= damage)
@@ -381,18 +381,18 @@ public static class DAMAGE
 		Microsoft.Xna.Framework.Color botColor = botD[index];
 		if (botColor.R == 51 && botColor.B == 51 && botColor.G == 51)
 		{
-			damage = (int)((float)damage / 2f * armorHardness);
-			if (damage > 8)
+			damage = (int)((float)damage / armorDivide * armorHardness);
+			if (damage > armorMin)
 			{
-				damage = Math.Max(8, damage - 40);
+				damage = Math.Max(armorMin, damage - armorSubtract);
 			}
 		}
 		if (botColor.R == 52 && botColor.B == 52 && botColor.G == 52)
 		{
-			damage = (int)((float)damage / 3f * armorHardness);
-			if (damage > 4)
+			damage = (int)((float)damage / armor2Divide * armorHardness);
+			if (damage > armor2Min)
 			{
-				damage = Math.Max(4, damage - 65);
+				damage = Math.Max(armor2Min, damage - armor2Subtract);
 			}
 		}
 		if (topColor.A >= damage)
