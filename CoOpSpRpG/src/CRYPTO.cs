@@ -166,40 +166,40 @@ public static class CRYPTO
 	{
 		// Four bytes per colour. A trailing remainder of 1 to 3 bytes is dropped, so 10 bytes give
 		// 2 colours.
-		Microsoft.Xna.Framework.Color[] array = new Microsoft.Xna.Framework.Color[bytes.Length / 4];
-		int num = 0;
-		for (int i = 0; i < array.Length; i++)
+		Microsoft.Xna.Framework.Color[] colors = new Microsoft.Xna.Framework.Color[bytes.Length / 4];
+		int byteIndex = 0;
+		for (int i = 0; i < colors.Length; i++)
 		{
-			array[i].R = bytes[num];
-			num++;
-			array[i].G = bytes[num];
-			num++;
-			array[i].B = bytes[num];
-			num++;
-			array[i].A = bytes[num];
-			num++;
+			colors[i].R = bytes[byteIndex];
+			byteIndex++;
+			colors[i].G = bytes[byteIndex];
+			byteIndex++;
+			colors[i].B = bytes[byteIndex];
+			byteIndex++;
+			colors[i].A = bytes[byteIndex];
+			byteIndex++;
 		}
-		return array;
+		return colors;
 	}
 
 	public static byte[] colorsToBytes(Microsoft.Xna.Framework.Color[] colors)
 	{
 		// The inverse of bytesToColor, in the order R, G, B, A. For example, 3 colours give 12
 		// bytes.
-		byte[] array = new byte[colors.Length * 4];
-		int num = 0;
+		byte[] bytes = new byte[colors.Length * 4];
+		int byteIndex = 0;
 		foreach (Microsoft.Xna.Framework.Color color in colors)
 		{
-			array[num] = color.R;
-			num++;
-			array[num] = color.G;
-			num++;
-			array[num] = color.B;
-			num++;
-			array[num] = color.A;
-			num++;
+			bytes[byteIndex] = color.R;
+			byteIndex++;
+			bytes[byteIndex] = color.G;
+			byteIndex++;
+			bytes[byteIndex] = color.B;
+			byteIndex++;
+			bytes[byteIndex] = color.A;
+			byteIndex++;
 		}
-		return array;
+		return bytes;
 	}
 }
 }

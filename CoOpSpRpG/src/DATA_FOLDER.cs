@@ -51,20 +51,20 @@ public static class DATA_FOLDER
 			// Any Steam API failure is swallowed, leaving folders empty, so the lookups fall back
 			// to the local paths only.
 			uint numSubscribedItems = SteamUGC.GetNumSubscribedItems();
-			PublishedFileId_t[] array = new PublishedFileId_t[numSubscribedItems];
-			uint subscribedItems = SteamUGC.GetSubscribedItems(array, numSubscribedItems);
+			PublishedFileId_t[] itemIds = new PublishedFileId_t[numSubscribedItems];
+			uint subscribedItems = SteamUGC.GetSubscribedItems(itemIds, numSubscribedItems);
 			if (subscribedItems <= 0)
 			{
 				return;
 			}
-			for (uint num = 0u; num < subscribedItems; num++)
+			for (uint itemIndex = 0u; itemIndex < subscribedItems; itemIndex++)
 			{
 				ulong punSizeOnDisk;
 				uint punTimeStamp;
 				string pchFolder;
 				// 260 is the buffer size passed for the folder path. Items that are not installed
 				// are skipped.
-				if (SteamUGC.GetItemInstallInfo(array[num], out punSizeOnDisk, out pchFolder, 260u, out punTimeStamp))
+				if (SteamUGC.GetItemInstallInfo(itemIds[itemIndex], out punSizeOnDisk, out pchFolder, 260u, out punTimeStamp))
 				{
 					folders.Add(pchFolder);
 				}
@@ -82,20 +82,20 @@ public static class DATA_FOLDER
 		string[] files = Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(), "Extensions"), "*.dll");
 		foreach (string folder in folders)
 		{
-			string[] files2 = Directory.GetFiles(folder, "*.dll");
-			int num = 0;
-			string[] array = new string[files.Length + files2.Length];
-			for (int i = 0; i < array.Length; i++)
+			string[] folderFiles = Directory.GetFiles(folder, "*.dll");
+			int folderIndex = 0;
+			string[] merged = new string[files.Length + folderFiles.Length];
+			for (int i = 0; i < merged.Length; i++)
 			{
 				if (i < files.Length)
 				{
-					array[i] = files[i];
+					merged[i] = files[i];
 					continue;
 				}
-				array[i] = files2[num];
-				num++;
+				merged[i] = folderFiles[folderIndex];
+				folderIndex++;
 			}
-			files = array;
+			files = merged;
 		}
 		return files;
 	}
@@ -107,20 +107,20 @@ public static class DATA_FOLDER
 		string[] files = Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(), "Data"), searchParam);
 		foreach (string folder in folders)
 		{
-			string[] files2 = Directory.GetFiles(folder, searchParam);
-			int num = 0;
-			string[] array = new string[files.Length + files2.Length];
-			for (int i = 0; i < array.Length; i++)
+			string[] folderFiles = Directory.GetFiles(folder, searchParam);
+			int folderIndex = 0;
+			string[] merged = new string[files.Length + folderFiles.Length];
+			for (int i = 0; i < merged.Length; i++)
 			{
 				if (i < files.Length)
 				{
-					array[i] = files[i];
+					merged[i] = files[i];
 					continue;
 				}
-				array[i] = files2[num];
-				num++;
+				merged[i] = folderFiles[folderIndex];
+				folderIndex++;
 			}
-			files = array;
+			files = merged;
 		}
 		return files;
 	}

@@ -36,9 +36,9 @@ namespace CoOpSpRpG
         {
             using (BinaryReader br = new BinaryReader(fs))
             {
-                int num = br.ReadInt32();
-                actors = new List<WorldActor>(num);
-                for (int i = 0; i < num; i++)
+                int actorCount = br.ReadInt32();
+                actors = new List<WorldActor>(actorCount);
+                for (int i = 0; i < actorCount; i++)
                 {
                     actors.Add(new WorldActor(br));
                 }
@@ -238,37 +238,37 @@ namespace CoOpSpRpG
                 // Debug mode lets read errors throw instead of returning false.
                 if (CONFIG.debugFlotillas)
                 {
-                    int num;
+                    int actorCount;
                     using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
                     {
                         using (BinaryReader br = new BinaryReader(fs))
                         {
-                            num = br.ReadInt32();
-                            actors = new List<WorldActor>(num);
-                            for (int i = 0; i < num; i++)
+                            actorCount = br.ReadInt32();
+                            actors = new List<WorldActor>(actorCount);
+                            for (int i = 0; i < actorCount; i++)
                             {
                                 actors.Add(new WorldActor(br));
                             }
                         }
                     }
-                    return num > 0;
+                    return actorCount > 0;
                 }
                 try
                 {
-                    int num;
+                    int actorCount;
                     using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
                     {
                         using (BinaryReader br = new BinaryReader(fs))
                         {
-                            num = br.ReadInt32();
-                            actors = new List<WorldActor>(num);
-                            for (int i = 0; i < num; i++)
+                            actorCount = br.ReadInt32();
+                            actors = new List<WorldActor>(actorCount);
+                            for (int i = 0; i < actorCount; i++)
                             {
                                 actors.Add(new WorldActor(br));
                             }
                         }
                     }
-                    return num > 0;
+                    return actorCount > 0;
                 }
                 catch
                 {

@@ -250,10 +250,10 @@ namespace CoOpSpRpG
                     {
                         using (BinaryReader r = new BinaryReader(fs))
                         {
-                            int num = r.ReadInt32();
-                            designs = new string[num];
-                            costs = new ulong[num];
-                            for (int i = 0; i < num; i++)
+                            int designCount = r.ReadInt32();
+                            designs = new string[designCount];
+                            costs = new ulong[designCount];
+                            for (int i = 0; i < designCount; i++)
                             {
                                 designs[i] = r.ReadString();
                                 costs[i] = r.ReadUInt64();
@@ -339,10 +339,10 @@ namespace CoOpSpRpG
                     {
                         using (BinaryReader r = new BinaryReader(fs))
                         {
-                            int num = r.ReadInt32();
-                            designs = new string[num];
-                            costs = new ulong[num];
-                            for (int i = 0; i < num; i++)
+                            int designCount = r.ReadInt32();
+                            designs = new string[designCount];
+                            costs = new ulong[designCount];
+                            for (int i = 0; i < designCount; i++)
                             {
                                 designs[i] = r.ReadString();
                                 costs[i] = r.ReadUInt64();
@@ -586,14 +586,14 @@ namespace CoOpSpRpG
                 }
             }
             D = getDesign(0);
-            int num = 0;
+            int suffix = 0;
             // Picks the first free suffix: if alternateDefault0 and alternateDefault1 exist, this
             // gives alternateDefault2.
-            string newName = "alternateDefault" + num.ToString();
+            string newName = "alternateDefault" + suffix.ToString();
             while (designs.Contains(newName))
             {
-                num++;
-                newName = "alternateDefault" + num.ToString();
+                suffix++;
+                newName = "alternateDefault" + suffix.ToString();
             }
             saveDesign(newName, D);
             saveDesign(0, designData);
@@ -615,12 +615,12 @@ namespace CoOpSpRpG
                         return;
                     }
                 }
-                int num = 0;
-                string newName = "unlockedVariant" + num.ToString();
+                int suffix = 0;
+                string newName = "unlockedVariant" + suffix.ToString();
                 while (designs.Contains(newName))
                 {
-                    num++;
-                    newName = "unlockedVariant" + num.ToString();
+                    suffix++;
+                    newName = "unlockedVariant" + suffix.ToString();
                 }
                 saveDesign(newName, designData);
             }
