@@ -120,13 +120,13 @@ namespace CoOpSpRpG {
         {
             batch.Draw(SCREEN_MANAGER.GameArt[138], new Vector2(position.X, position.Y), sourceMuzzle, muzzleColor, 0, origin, (2 * width * 0.014f), SpriteEffects.None, 1);
             // Must be computed before the loop below sets toSpawn to 0.
-            var num = ((int)(toSpawn * 20 * intensity * blendingMultiplier));
+            var burstCount = ((int)(toSpawn * 20 * intensity * blendingMultiplier));
             while (toSpawn > 0)
             {
                 chargeSystem.addParticle(position, particleColor, 1, 5, 0f, (60 * intensity * 1), 0.175f);
                 toSpawn--;
             }
-            for (; num > 0; num--)
+            for (; burstCount > 0; burstCount--)
             {
                 var Vel = (RANDOM.getCirclePoint3(intensity * 30f));
                 // Starting at position - Vel/2 centres the spray on the impact point.

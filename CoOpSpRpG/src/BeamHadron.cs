@@ -132,13 +132,13 @@ namespace CoOpSpRpG {
             // The burst count is taken before the loop below drains toSpawn. Moving this line
             // after the loop would always give 0. Example: toSpawn 2, intensity 1, multiplier 0.5
             // gives 20.
-            var num = ((int)(toSpawn * 20 * intensity * blendingMultiplier));
+            var burstCount = ((int)(toSpawn * 20 * intensity * blendingMultiplier));
             while (toSpawn > 0)
             {
                 chargeSystem.addParticle(position, particleColor, 1, 5, 0f, (60 * intensity * 1), 0.175f);
                 toSpawn--;
             }
-            for (; num > 0; num--)
+            for (; burstCount > 0; burstCount--)
             {
                 var Vel = (RANDOM.getCirclePoint3(intensity * 30f));
                 // Each particle starts half its velocity behind the hit point, so the spray is

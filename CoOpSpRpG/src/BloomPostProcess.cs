@@ -880,18 +880,18 @@ namespace CoOpSpRpG
             int center = radius / 2 + 1;
             double[] scale = new double[center];
             double sum = 0;
-            int regt = (radius / 2);
+            int halfWidth = (radius / 2);
             double norm;
             double exp = 0;
 
             // The 1/(2*pi*sigma^2) factor cancels in the normalization below; only the
             // exponential's shape matters.
             norm = 1 / (2 * Math.PI * Math.Pow(weight, 2));
-            for (int i = -regt; i <= regt; i++)
+            for (int i = -halfWidth; i <= halfWidth; i++)
             {
                 exp = (double)(i * i) / (2 * (weight * weight));
-                numbers[i + regt] = norm * Math.Exp(-(exp));
-                sum += numbers[i + regt];
+                numbers[i + halfWidth] = norm * Math.Exp(-(exp));
+                sum += numbers[i + halfWidth];
             }
             for (int i = 0; i <= radius / 2; i++ )
             {

@@ -526,14 +526,14 @@ namespace CoOpSpRpG
             // Existing data is replaced rather than merged. A count of zero leaves the collection
             // empty.
             flotillas.Clear();
-            int num = r.ReadInt32();
-            for (int i = 0; i < num; i++)
+            int count = r.ReadInt32();
+            for (int i = 0; i < count; i++)
             {
                 flotillas.Add(r.ReadUInt64());
             }
             specialFlotillas.Clear();
-            num = r.ReadInt32();
-            for (int i = 0; i < num; i++)
+            count = r.ReadInt32();
+            for (int i = 0; i < count; i++)
             {
                 ulong uni = r.ReadUInt64();
                 int numPoints = r.ReadInt32();

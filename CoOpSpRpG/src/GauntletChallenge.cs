@@ -1578,13 +1578,13 @@ namespace CoOpSpRpG {
                                                         // inventory.
                                                         foreach (var v in gauntlet.playerShip.cosm.cargoBays) {
                                                                 if (v.storage != null && taken > 0) {
-                                                                        var num = v.storage.countItemByType(InventoryItemType.grey_goo);
-                                                                        if (num >= taken) {
+                                                                        var gooHeld = v.storage.countItemByType(InventoryItemType.grey_goo);
+                                                                        if (gooHeld >= taken) {
                                                                                 v.storage.consumeItemByType(InventoryItemType.grey_goo, taken);
                                                                                 taken = 0;
-                                                                        } else if (num > 0) {
-                                                                                taken -= num;
-                                                                                v.storage.consumeItemByType(InventoryItemType.grey_goo, num);
+                                                                        } else if (gooHeld > 0) {
+                                                                                taken -= gooHeld;
+                                                                                v.storage.consumeItemByType(InventoryItemType.grey_goo, gooHeld);
                                                                         }
                                                                 }
                                                         }
@@ -1635,8 +1635,8 @@ namespace CoOpSpRpG {
                         option1.addOption("Oh...well thanks.", option2);
                         option2.action = () => {
                                 if (PLAYER.currentShip != null) {
-                                        int num = RANDOM.Next(3) + 1;
-                                        for (int i = 0; i < num; i++) {
+                                        int corpseCount = RANDOM.Next(3) + 1;
+                                        for (int i = 0; i < corpseCount; i++) {
                                                 PLAYER.currentShip.newCorpses.Enqueue(new Crew());
                                         }
                                 }
@@ -1653,10 +1653,10 @@ namespace CoOpSpRpG {
                         tree.addOption("Fight", option1);
                         option1.action = () => {
                                 if (gauntlet.playerShip != null && gauntlet.playerShip.cosm != null) {
-                                        int num = RANDOM.Next(3) + 1;
+                                        int intruderCount = RANDOM.Next(3) + 1;
                                         var team = new CrewTeam();
                                         team.threats.Add(PLAYER.avatar.faction);
-                                        for (int i = 0; i < num; i++) {
+                                        for (int i = 0; i < intruderCount; i++) {
                                                 var crew = new Crew();
                                                 crew.outfit(1);
                                                 crew.faction = 3UL;

@@ -1738,14 +1738,14 @@ namespace CoOpSpRpG
             {
                 chance -= RANDOM.NextDouble() * 0.30;
             }
-            int num = 15 + RANDOM.Next(10);
-            // Dividing by num + 1 leaves one gap in the ring, e.g. 20 rocks spaced 2π/21 apart.
-            float distanceBetween = (float)(Math.PI * 2) / (num + 1);
+            int rockCount = 15 + RANDOM.Next(10);
+            // Dividing by rockCount + 1 leaves one gap in the ring, e.g. 20 rocks spaced 2π/21 apart.
+            float distanceBetween = (float)(Math.PI * 2) / (rockCount + 1);
             float radians = 0;
             float dist = BattleSessionG.challengeMaxRadius / 4;
             dist -= (float)((BattleSessionG.challengeMaxRadius / 12) * RANDOM.NextDouble());
             float rando = (float)(RANDOM.NextDouble() * 500);
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < rockCount; i++)
             {
                 float xDif = (float)(dist * Math.Sin(radians));
                 float yDif = (float)(dist * -Math.Cos(radians));
@@ -1771,13 +1771,13 @@ namespace CoOpSpRpG
             {
                 chance -= RANDOM.NextDouble() * 0.30;
             }
-            int num = 40 + RANDOM.Next(20);
-            float distanceBetween = (float)(Math.PI * 2) / (num + 1);
+            int rockCount = 40 + RANDOM.Next(20);
+            float distanceBetween = (float)(Math.PI * 2) / (rockCount + 1);
             float radians = 0;
             float dist = BattleSessionG.challengeMaxRadius / 2;
             dist += (float)((BattleSessionG.challengeMaxRadius / 12) * RANDOM.NextDouble());
             float rando = (float)(RANDOM.NextDouble() * 1000);
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < rockCount; i++)
             {
                 float xDif = (float)(dist * Math.Sin(radians));
                 float yDif = (float)(dist * -Math.Cos(radians));
@@ -1796,12 +1796,12 @@ namespace CoOpSpRpG
         void addCircleSpawns()
         {
             safeSpawns.Add(position);
-            int num = 5;
+            int spotCount = 5;
             // Five spots 800 units from the centre, spaced like the rock rings with one gap, plus
             // the centre itself.
-            float distanceBetween = (float)(Math.PI * 2) / (num + 1);
+            float distanceBetween = (float)(Math.PI * 2) / (spotCount + 1);
             float radians = 0;
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < spotCount; i++)
             {
                 float xDif = (float)(800 * Math.Sin(radians));
                 float yDif = (float)(800 * -Math.Cos(radians));
@@ -1858,10 +1858,10 @@ namespace CoOpSpRpG
             safeSpawns.Add(safe);
 
             List<Vector2> poses = new List<Vector2>();
-            int num = 3 + RANDOM.Next(8);
+            int rockCount = 3 + RANDOM.Next(8);
             int tries = 0;
             // Stops after 100 rejected tries, so fewer rocks than asked for may be placed.
-            while (poses.Count < num && tries < 100)
+            while (poses.Count < rockCount && tries < 100)
             {
                 Vector2 spot = RANDOM.squareVector(BattleSessionG.challengeMaxRadius) + position;
                 bool acceptable = true;

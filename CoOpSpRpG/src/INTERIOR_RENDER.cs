@@ -203,30 +203,30 @@ namespace CoOpSpRpG
         /// </summary>
         static float[][] createGauss1DKernel(int radius, double weight)
         {
-            double[] array = new double[radius];
-            int num = radius / 2 + 1;
-            double[] array2 = new double[num];
-            double num2 = 0.0;
+            double[] numbers = new double[radius];
+            int center = radius / 2 + 1;
+            double[] scale = new double[center];
+            double sum = 0.0;
             // This is the half width. For radius 5 it is 2, and taps run from -2 to 2.
-            int num3 = radius / 2;
-            double num4 = 0.0;
+            int halfWidth = radius / 2;
+            double exp = 0.0;
             // The 1/(2πσ²) factor cancels out when the taps are divided by their sum below. The
             // normalisation is what sets the final weights.
-            double num5 = 1.0 / (6.283185307179586 * Math.Pow(weight, 2.0));
-            for (int i = -num3; i <= num3; i++)
+            double norm = 1.0 / (6.283185307179586 * Math.Pow(weight, 2.0));
+            for (int i = -halfWidth; i <= halfWidth; i++)
             {
-                num4 = (double)(i * i) / (2.0 * (weight * weight));
-                array[i + num3] = num5 * Math.Exp(-num4);
-                num2 += array[i + num3];
+                exp = (double)(i * i) / (2.0 * (weight * weight));
+                numbers[i + halfWidth] = norm * Math.Exp(-exp);
+                sum += numbers[i + halfWidth];
             }
             // Keeps only the centre and the right half, because the kernel is symmetric. These are
             // divided by the sum over all taps, so the centre weight plus twice each side weight
             // adds up to 1.
             for (int i = 0; i <= radius / 2; i++)
             {
-                array2[i] = array[i + num - 1] * (1.0 / num2);
+                scale[i] = numbers[i + center - 1] * (1.0 / sum);
             }
-            return CalculateLinearGaussV2(array2);
+            return CalculateLinearGaussV2(scale);
         }
         /// <summary>
         /// Merges neighbouring taps into pairs so that one filtered fetch can replace two. Take
