@@ -90,10 +90,10 @@ namespace CoOpSpRpG
                     }
                     else
                     {
-                        byte something = (byte)(45 + RANDOM.Next(200));
-                        if (tile.A > something)
+                        byte damage = (byte)(45 + RANDOM.Next(200));
+                        if (tile.A > damage)
                         {
-                            newTiles.add(tile.X, false, true, something);
+                            newTiles.add(tile.X, false, true, damage);
                         }
                         else
                         {

@@ -587,7 +587,7 @@ namespace CoOpSpRpG
             BACKDROP.draw(out backdrop, diffuseRT, depthRT, lightRT, shieldsRT, batch, PLAYER.currentSession.lightColor, PLAYER.currentSession.ambLightColor, PLAYER.currentSession.lightIntensity, lightDirection, ref bgOffset);
             
             grid = PLAYER.currentSession.grid;
-            foreach (Animation thing in PLAYER.currentSession.animations) { thing.bid(); } // do animations
+            foreach (Animation anim in PLAYER.currentSession.animations) { anim.bid(); } // do animations
 
             // debug light thingy. currently unused (LOL)
             if (testGlow) { LIGHTBAG.bid(new Vector3(mousePos, 25), new Color(255, 106, 25), new Vector2(2, 200)); }

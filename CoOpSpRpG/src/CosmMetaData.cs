@@ -639,9 +639,9 @@ namespace CoOpSpRpG
 			{
 				int sLs = r.ReadInt32();
 				goo = new double[sLs];
-				for (int fff = 0; fff < sLs; fff++)
+				for (int i = 0; i < sLs; i++)
 				{
-					goo[fff] = r.ReadDouble();
+					goo[i] = r.ReadDouble();
 				}
 			}
 
@@ -1673,9 +1673,9 @@ namespace CoOpSpRpG
 			{
 				w.Write(true);
 				w.Write(goo.Length);
-				for (int fff = 0; fff < goo.Length; fff++)
+				for (int i = 0; i < goo.Length; i++)
 				{
-					w.Write(goo[fff]);
+					w.Write(goo[i]);
 				}
 			}
 			else

@@ -40,9 +40,9 @@ namespace CoOpSpRpG
                     radius = 11;
                     impulse = 3000f;
                     delay = .04f;
-                    SplodeSpeck s89 = new SplodeSpeck(pos, 0, vel, g, 88001);
-                    s89.scaleVal = .2f;
-                    PLAYER.currentSession.animations.Add(s89);
+                    SplodeSpeck speck = new SplodeSpeck(pos, 0, vel, g, 88001);
+                    speck.scaleVal = .2f;
+                    PLAYER.currentSession.animations.Add(speck);
                     break;
                 case ExplosionType.large_artillary:
                     radius = 38;

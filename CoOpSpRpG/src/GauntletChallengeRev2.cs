@@ -2116,8 +2116,8 @@ namespace CoOpSpRpG
             {
                 if (PLAYER.currentShip != null)
                 {
-                    int n2 = RANDOM.Next(3) + 1;
-                    for (int i = 0; i < n2; i++)
+                    int corpseCount = RANDOM.Next(3) + 1;
+                    for (int i = 0; i < corpseCount; i++)
                     {
                         PLAYER.currentShip.newCorpses.Enqueue(new Crew());
                     }

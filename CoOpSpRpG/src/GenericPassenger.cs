@@ -243,7 +243,7 @@ namespace CoOpSpRpG
                 
                 float dist = Vector2.Distance(new Vector2(n.grid.X, n.grid.Y), new Vector2(PLAYER.currentSession.grid.X, PLAYER.currentSession.grid.Y));
                 
-                int blah = 0;
+                int retries = 0;
 
                 // Wants a node 2 to 14 sectors away that is not the player's own ship; after 100
                 // retries the last pick is kept even if it breaks these bounds.
@@ -252,8 +252,8 @@ namespace CoOpSpRpG
                     n = PLAYER.currentWorld.economy.nodes[RANDOM.Next(PLAYER.currentWorld.economy.nodes.Count)];
                     dist = Vector2.Distance(new Vector2(n.grid.X, n.grid.Y), new Vector2(PLAYER.currentSession.grid.X, PLAYER.currentSession.grid.Y));
 
-                    blah++;
-                    if (blah > 100) break;
+                    retries++;
+                    if (retries > 100) break;
                 }
 
                 // Trips under 5 sectors always pay credits, overriding a chosen blueprint.
