@@ -42,32 +42,32 @@ public static class CRYPTO
 			}
 			if (emitD != null)
 			{
-				foreach (Microsoft.Xna.Framework.Color color2 in emitD)
+				foreach (Microsoft.Xna.Framework.Color color in emitD)
 				{
-					binaryWriter.Write(color2.R);
-					binaryWriter.Write(color2.G);
-					binaryWriter.Write(color2.B);
-					binaryWriter.Write(color2.A);
+					binaryWriter.Write(color.R);
+					binaryWriter.Write(color.G);
+					binaryWriter.Write(color.B);
+					binaryWriter.Write(color.A);
 				}
 			}
 			if (specD != null)
 			{
-				foreach (Microsoft.Xna.Framework.Color color3 in specD)
+				foreach (Microsoft.Xna.Framework.Color color in specD)
 				{
-					binaryWriter.Write(color3.R);
-					binaryWriter.Write(color3.G);
-					binaryWriter.Write(color3.B);
-					binaryWriter.Write(color3.A);
+					binaryWriter.Write(color.R);
+					binaryWriter.Write(color.G);
+					binaryWriter.Write(color.B);
+					binaryWriter.Write(color.A);
 				}
 			}
 			if (bumpD != null)
 			{
-				foreach (Microsoft.Xna.Framework.Color color4 in bumpD)
+				foreach (Microsoft.Xna.Framework.Color color in bumpD)
 				{
-					binaryWriter.Write(color4.R);
-					binaryWriter.Write(color4.G);
-					binaryWriter.Write(color4.B);
-					binaryWriter.Write(color4.A);
+					binaryWriter.Write(color.R);
+					binaryWriter.Write(color.G);
+					binaryWriter.Write(color.B);
+					binaryWriter.Write(color.A);
 				}
 			}
 			// The hash is taken inside the using block because disposing the writer also closes
@@ -91,40 +91,40 @@ public static class CRYPTO
 				binaryWriter.Write(color.G);
 				binaryWriter.Write(color.B);
 			}
-			foreach (Microsoft.Xna.Framework.Color color2 in botD)
+			foreach (Microsoft.Xna.Framework.Color color in botD)
 			{
-				binaryWriter.Write(color2.R);
-				binaryWriter.Write(color2.G);
-				binaryWriter.Write(color2.B);
+				binaryWriter.Write(color.R);
+				binaryWriter.Write(color.G);
+				binaryWriter.Write(color.B);
 			}
 			if (emitD != null)
 			{
-				foreach (Microsoft.Xna.Framework.Color color3 in emitD)
+				foreach (Microsoft.Xna.Framework.Color color in emitD)
 				{
-					binaryWriter.Write(color3.R);
-					binaryWriter.Write(color3.G);
-					binaryWriter.Write(color3.B);
-					binaryWriter.Write(color3.A);
+					binaryWriter.Write(color.R);
+					binaryWriter.Write(color.G);
+					binaryWriter.Write(color.B);
+					binaryWriter.Write(color.A);
 				}
 			}
 			if (specD != null)
 			{
-				foreach (Microsoft.Xna.Framework.Color color4 in specD)
+				foreach (Microsoft.Xna.Framework.Color color in specD)
 				{
-					binaryWriter.Write(color4.R);
-					binaryWriter.Write(color4.G);
-					binaryWriter.Write(color4.B);
-					binaryWriter.Write(color4.A);
+					binaryWriter.Write(color.R);
+					binaryWriter.Write(color.G);
+					binaryWriter.Write(color.B);
+					binaryWriter.Write(color.A);
 				}
 			}
 			if (bumpD != null)
 			{
-				foreach (Microsoft.Xna.Framework.Color color5 in bumpD)
+				foreach (Microsoft.Xna.Framework.Color color in bumpD)
 				{
-					binaryWriter.Write(color5.R);
-					binaryWriter.Write(color5.G);
-					binaryWriter.Write(color5.B);
-					binaryWriter.Write(color5.A);
+					binaryWriter.Write(color.R);
+					binaryWriter.Write(color.G);
+					binaryWriter.Write(color.B);
+					binaryWriter.Write(color.A);
 				}
 			}
 			return streamToMD5(memoryStream);
