@@ -136,7 +136,7 @@ namespace CoOpSpRpG
 
             // Every bar decays at 5 units per second and stops at zero, so a pulse from one
             // character fades out over the next few.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < channelsCount; i++)
             {
                 currentValues[i] -= elapsed*5;
                 if (currentValues[i] < 0) currentValues[i] = 0;
@@ -146,7 +146,7 @@ namespace CoOpSpRpG
         private void SetChannel(char character)
         {
             float[] val = WaveformAlpha.GetChannels(character);
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < channelsCount; i++)
             {
                 // Takes the maximum rather than overwriting, so a new character never cuts short a
                 // bar that is still higher.
@@ -180,7 +180,7 @@ namespace CoOpSpRpG
             spriteBatch.Draw(SCREEN_MANAGER.white, source, new Color(0,0,0,60));
             spriteBatch.Draw(SCREEN_MANAGER.white, source2, new Color(0, 0, 0,60));
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < channelsCount; i++)
             {
                 // Bars grow upward from a fixed baseline; each unit of value adds 2.2 pixels, and
                 // the extra 1 pixel keeps an idle bar visible.

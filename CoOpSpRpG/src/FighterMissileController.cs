@@ -250,7 +250,7 @@ namespace CoOpSpRpG
                     missile.destination = home.position;
                     // Docking happens inside 40 units (compared squared, 1600). It sets returned
                     // and ends the fighter.
-                    if (Vector2.DistanceSquared(home.position, position) < 40 * 40)
+                    if (Vector2.DistanceSquared(home.position, position) < dockRange * dockRange)
                     {
                         returned = true;
                         return true;
