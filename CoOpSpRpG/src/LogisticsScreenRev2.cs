@@ -350,19 +350,19 @@ namespace CoOpSpRpG
                 // a second one.
                 if (PLAYER.currentGame != null && selectedCost > CHARACTER_DATA.capacity)
                 {
-                    bool flag = true;
+                    bool addRepairQuest = true;
                     if (PLAYER.currentGame.activeQuests != null && PLAYER.currentGame.activeQuests.Count > 0)
                     {
                         foreach (var trig in PLAYER.currentGame.activeQuests)
                         {
                             if (trig.name == "stationrepair")
                             {
-                                flag = false;
+                                addRepairQuest = false;
                                 (trig as StationRepairQuest).energyTarget = selectedCost;
                             }
                         }
                     }
-                    if (flag)
+                    if (addRepairQuest)
                     {
                         if (PLAYER.currentGame.activeQuests == null)
                         {
