@@ -135,7 +135,7 @@ namespace CoOpSpRpG
                     // Turns the heading by deltaTheta spread evenly over the flight time.
                     rotationRate = deltaTheta / lifeSpan;
 
-                    float o = (float)(MathHelper.WrapAngle(deltaTheta) * 2f) / (float)linePoints.Length;
+                    float o = (MathHelper.WrapAngle(deltaTheta) * 2f) / (float)linePoints.Length;
 
                     float displacementStart = SCREEN_MANAGER.VectorToAngle(bullet.position - Center);
                     displacementStart = MathHelper.WrapAngle(displacementStart);

@@ -36,13 +36,13 @@ namespace CoOpSpRpG
 					foreach (ModTile tile in module.tiles)
 					{
 						if (tile.X < tMinX)
-							tMinX = (int)tile.X;
+							tMinX = tile.X;
 						if (tile.X > tMaxX)
-							tMaxX = (int)tile.X;
+							tMaxX = tile.X;
 						if (tile.Y < tMinY)
-							tMinY = (int)tile.Y;
+							tMinY = tile.Y;
 						if (tile.Y > tMaxY)
-							tMaxY = (int)tile.Y;
+							tMaxY = tile.Y;
 					}
 
 					// Tile positions are top-left corners, so 16 pixels are added for the far

@@ -127,8 +127,8 @@ namespace CoOpSpRpG
                 // Two extra tiles per axis cover the partial tile at each edge once the offset
                 // shifts the grid up to one period left or up. The int cast truncates the period,
                 // so a period below 1 divides by zero.
-                w = screenWidth / (int)(CONFIG.dotScale1) + 2;
-                h = screenHeight / (int)(CONFIG.dotScale1) + 2;
+                w = screenWidth / CONFIG.dotScale1 + 2;
+                h = screenHeight / CONFIG.dotScale1 + 2;
                 for (int x = 0; x < w; x++)
                 {
                     for (int y = 0; y < h; y++)
@@ -140,8 +140,8 @@ namespace CoOpSpRpG
                     }
                 }
 
-                w = screenWidth / (int)(CONFIG.dotScale3) + 2;
-                h = screenHeight / (int)(CONFIG.dotScale3) + 2;
+                w = screenWidth / CONFIG.dotScale3 + 2;
+                h = screenHeight / CONFIG.dotScale3 + 2;
                 for (int x = 0; x < w; x++)
                 {
                     for (int y = 0; y < h; y++)
@@ -153,8 +153,8 @@ namespace CoOpSpRpG
                     }
                 }
 
-                w = screenWidth / (int)(CONFIG.dotScale2) + 2;
-                h = screenHeight / (int)(CONFIG.dotScale2) + 2;
+                w = screenWidth / CONFIG.dotScale2 + 2;
+                h = screenHeight / CONFIG.dotScale2 + 2;
                 for (int x = 0; x < w; x++)
                 {
                     for (int y = 0; y < h; y++)
@@ -166,8 +166,8 @@ namespace CoOpSpRpG
                     }
                 }
 
-                w = screenWidth / (int)(CONFIG.dotScale3) + 2;
-                h = screenHeight / (int)(CONFIG.dotScale3) + 2;
+                w = screenWidth / CONFIG.dotScale3 + 2;
+                h = screenHeight / CONFIG.dotScale3 + 2;
                 for (int x = 0; x < w; x++)
                 {
                     for (int y = 0; y < h; y++)
@@ -178,8 +178,8 @@ namespace CoOpSpRpG
                         batch.Draw(SCREEN_MANAGER.GameArt[42], drawLocation, null, Color.White, 0, Vector2.Zero, CONFIG.dotScaleMult, 0, 0);
                     }
                 }
-                w = screenWidth / (int)(CONFIG.dotScale3) + 2;
-                h = screenHeight / (int)(CONFIG.dotScale3) + 2;
+                w = screenWidth / CONFIG.dotScale3 + 2;
+                h = screenHeight / CONFIG.dotScale3 + 2;
                 for (int x = 0; x < w; x++)
                 {
                     for (int y = 0; y < h; y++)

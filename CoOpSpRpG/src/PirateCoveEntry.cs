@@ -349,7 +349,7 @@ namespace CoOpSpRpG
 
             // Anna is registered in stage 0 before
             // this method is called.
-            this.dialogue = new DialogueSelectRev2((NPCAgent)PLAYER.currentGame.agentTracker.getAgent("Anna"), startingDialog);
+            this.dialogue = new DialogueSelectRev2(PLAYER.currentGame.agentTracker.getAgent("Anna"), startingDialog);
             SCREEN_MANAGER.dialogue = this.dialogue;
         }
         private void welcomeDialogue()
@@ -424,7 +424,7 @@ namespace CoOpSpRpG
             finalDialog.addOption("Eh, good enough. Where's the bar? <Jettison cargo>",endingDialog);
             // Assigning SCREEN_MANAGER.dialogue is what displays the conversation, and the same
             // object is kept so stage 1 can poll removeMe.
-            this.dialogue = new DialogueSelectRev2((NPCAgent)PLAYER.currentGame.agentTracker.getAgent("Anna"), startingDialog);
+            this.dialogue = new DialogueSelectRev2(PLAYER.currentGame.agentTracker.getAgent("Anna"), startingDialog);
             SCREEN_MANAGER.dialogue = this.dialogue;
         }
     }

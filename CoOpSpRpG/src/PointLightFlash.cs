@@ -49,7 +49,7 @@ namespace CoOpSpRpG
                 step1 -= 1;
                 
                 // Only X is scaled; Y keeps the value given to init.
-                intenseOut.X = intense.X * (float)Math.Abs(step1);
+                intenseOut.X = intense.X * Math.Abs(step1);
             }
             else
             {

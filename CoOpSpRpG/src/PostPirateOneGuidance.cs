@@ -59,7 +59,7 @@ namespace CoOpSpRpG
             // The arrow is keyed by name, and test() re-adds it with the same key and a "port_pc"
             // target every tick.
             PLAYER.addGreenArrow(this.name,
-                (Point)fpf.homeGrid, (Vector2)fpf.homeSpot, this);
+                fpf.homeGrid, fpf.homeSpot, this);
         }
         public override bool test(float elapsed)
         {
@@ -179,7 +179,7 @@ namespace CoOpSpRpG
             payDalog5.text = "Hah, and I suppose you're going to provide it. Go ask them about it, I dare you. Should be good for a laugh.";
             payDalog5.addOption("Maybe I will.", endingDialog);
             // Spoken by agent "One".
-            dialogue = new DialogueSelectRev2((NPCAgent)PLAYER.currentGame.agentTracker.getAgent("One"), startingDialog);
+            dialogue = new DialogueSelectRev2(PLAYER.currentGame.agentTracker.getAgent("One"), startingDialog);
             SCREEN_MANAGER.dialogue = this.dialogue;
         }
     }

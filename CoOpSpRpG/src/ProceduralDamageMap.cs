@@ -235,7 +235,7 @@ namespace CoOpSpRpG
                 for (int x = -siz; x <= siz; x++)
                 {
                     exponent = (x * x + y * y) / (2 * (weight * weight));
-                    matrix[y + siz][x + siz] = (normalizer) * (Math.Exp((double)-exponent));
+                    matrix[y + siz][x + siz] = (normalizer) * (Math.Exp(-exponent));
                     sum += matrix[y + siz][x + siz];
                 }
             }

@@ -126,7 +126,7 @@ namespace CoOpSpRpG
                             // Pan uses only the X difference, scaled so it stays inside (-1,1) at
                             // distances under 4096.
                             float pan = (epos.X - ear.X) / 4096f;
-                            variations[ind].Play(volume / (float)(logVol), 0, pan);
+                            variations[ind].Play(volume / logVol, 0, pan);
                         }
                     }
                     else if (variations.Count == 1)
@@ -140,7 +140,7 @@ namespace CoOpSpRpG
                         else if (dist < 4096f)
                         {
                             float pan = (epos.X - ear.X) / 4096f;
-                            variations.First().Play(volume / (float)(logVol), 0, pan);
+                            variations.First().Play(volume / logVol, 0, pan);
                         }
                     }
                 }

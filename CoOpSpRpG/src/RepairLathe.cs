@@ -528,7 +528,7 @@ namespace CoOpSpRpG
             }
             else
             {
-                repairAmount = (uint)(255 - (uint)m.tiles[index].A);
+                repairAmount = 255 - (uint)m.tiles[index].A;
             }
             double gooRequired = repairAmount * d.gooRate;
             bool enoughGoo = true;
@@ -576,7 +576,7 @@ namespace CoOpSpRpG
             }
             else
             {
-                repairAmount = (uint)(255 - (uint)cosm.tiles[index].A);
+                repairAmount = 255 - (uint)cosm.tiles[index].A;
             }
             double gooRequired = repairAmount * d.gooRate;
             bool enoughGoo = true;

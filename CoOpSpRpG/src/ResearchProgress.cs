@@ -51,7 +51,7 @@ namespace CoOpSpRpG
                 researchType = LOOTBAG.researchType[id];
             else
                 researchType = ResearchType.station;
-            costpersec = (float)cost / (float)time;
+            costpersec = (float)cost / time;
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace CoOpSpRpG
                 researchType = LOOTBAG.researchType[id];
             else
                 researchType = ResearchType.station;
-            costpersec = (float)cost / (float)time;
+            costpersec = (float)cost / time;
         }
 
         /// <summary>

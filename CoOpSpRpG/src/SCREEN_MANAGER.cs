@@ -1609,7 +1609,7 @@ namespace CoOpSpRpG
                                 textColor.A = alpha;
                                 widthOfBox = MathHelper.Lerp(0, widthOfBox, notificationStageTimer);
                                 int xOrigin = (int)((Device.Viewport.Width - widthOfBox) / 2.0f);
-                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, (int)MenuArt[256].Height);
+                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, MenuArt[256].Height);
 
                                 batch.Draw(MenuArt[256], rect, c);
                                 batch.DrawString(FF46, currentNotification, textPoint, textColor);
@@ -1621,7 +1621,7 @@ namespace CoOpSpRpG
                                 Color c = Color.White;
                                 c.A = alpha;
                                 int xOrigin = (int)((Device.Viewport.Width - widthOfBox) / 2.0f);
-                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, (int)MenuArt[256].Height);
+                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, MenuArt[256].Height);
 
                                 batch.Draw(MenuArt[256], rect, Color.White);
                                 batch.DrawString(FF46, currentNotification, textPoint, CONFIG.textColor);
@@ -1635,7 +1635,7 @@ namespace CoOpSpRpG
                                 Color c = Color.White;
                                 c.A = alpha;
                                 int xOrigin = (int)((Device.Viewport.Width - widthOfBox) / 2.0f);
-                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, (int)MenuArt[256].Height);
+                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, MenuArt[256].Height);
 
                                 batch.Draw(MenuArt[256], rect, Color.White);
                                 batch.DrawString(FF46, currentNotification, textPoint, CONFIG.textColor);
@@ -1646,7 +1646,7 @@ namespace CoOpSpRpG
                         case (3):
                             {
                                 int xOrigin = (int)((Device.Viewport.Width - widthOfBox) / 2.0f);
-                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, (int)MenuArt[256].Height);
+                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, MenuArt[256].Height);
 
                                 batch.Draw(MenuArt[256], rect, Color.White);
                                 batch.DrawString(FF46, currentNotification, textPoint, CONFIG.textColor);
@@ -1660,7 +1660,7 @@ namespace CoOpSpRpG
                                 c.A = alpha;
                                 textColor.A = alpha;
                                 int xOrigin = (int)((Device.Viewport.Width - widthOfBox) / 2.0f);
-                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, (int)MenuArt[256].Height);
+                                Rectangle rect = new Rectangle(xOrigin, 150, (int)widthOfBox, MenuArt[256].Height);
 
                                 batch.Draw(MenuArt[256], rect, c);
                                 batch.DrawString(FF46, currentNotification, textPoint, textColor);

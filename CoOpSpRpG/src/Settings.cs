@@ -160,7 +160,7 @@ namespace CoOpSpRpG {
         }
 
         void Window_TextInput(object sender, TextInputEventArgs e) {
-            keyboardCharacterEntered((char)e.Character);
+            keyboardCharacterEntered(e.Character);
         }
 
         public override void Update(float elapsed) {

@@ -113,8 +113,8 @@ namespace CoOpSpRpG
             }
             // mass is never zero here, so the divide is defined. A pixel solid on both layers
             // weighs twice. Example: width 10 and index 13 give x 3, y 1.
-            artOrigin.X = (float)x / (float)mass;
-            artOrigin.Y = (float)y / (float)mass;
+            artOrigin.X = x / (float)mass;
+            artOrigin.Y = y / (float)mass;
             if (mass < sigsize)
             {
                 insignificant = true;

@@ -1341,8 +1341,8 @@ namespace CoOpSpRpG {
             if (cosm == null) 
                 crewCount = 0; 
             else { 
-                forwardAccel = (float)cosm.forwardAccel.data; 
-                turnRate = (float)cosm.clockWiseAccel.data; 
+                forwardAccel = cosm.forwardAccel.data; 
+                turnRate = cosm.clockWiseAccel.data; 
                 // maxTurnRate is 10 times the highest turn accel ever seen and only ratchets
                 // upward. turnLeft and turnRight clamp to it.
                 if (turnRate > maxTurnAccelSeen) { 
@@ -1350,15 +1350,15 @@ namespace CoOpSpRpG {
                     maxTurnRate = maxTurnAccelSeen * 10; 
                 } 
                 warpCapable = cosm.warpCapable; 
-                warpSpeed = (float)cosm.warpRate.data; 
-                straffAccel = (float)cosm.straffAccel.data; 
-                topSpeed = (float)cosm.topSpeed.data; 
+                warpSpeed = cosm.warpRate.data; 
+                straffAccel = cosm.straffAccel.data; 
+                topSpeed = cosm.topSpeed.data; 
                 // Takes the interior's mass (the pixel count it took from this ship) and clears
                 // massRefresh, so checkMassFast returns this value until something sets massRefresh again.
                 mass = cosm.mass; 
                 massRefresh = false; 
                 crewCount = (byte)cosm.crewCounter.data; 
-                signitureRadius = (float)cosm.signitureRadius.data; 
+                signitureRadius = cosm.signitureRadius.data; 
                 // Firing recently widens the signature by CONFIG.minViewDist until firedRecently
                 // runs out.
                 if (firedRecently > 0) 
@@ -1373,7 +1373,7 @@ namespace CoOpSpRpG {
                     // tempSpeed 1.2 becomes 96, then 48 in scoop mode.
                     forwardAccel = Math.Min(forwardAccel, 100); 
                 } 
-                scanRange = (float)cosm.scanRange.data; 
+                scanRange = cosm.scanRange.data; 
                 scanRange += tempScanStrength; 
                 // tempScanMinimum defaults to -20000, so the floor only binds when an effect
                 // raises it.
@@ -1392,10 +1392,10 @@ namespace CoOpSpRpG {
                     forwardAccel *= 0.5f;
                     topSpeed *= 0.5f;
                 }
-                integrity = (float)cosm.integrityReserve.data; 
-                shieldReserve = (float)cosm.shieldReserve.data; 
-                engineEnergy = (float)cosm.engineEnergy.data; 
-                thrusterEnergy = (float)cosm.thrusterEnergy.data; 
+                integrity = cosm.integrityReserve.data; 
+                shieldReserve = cosm.shieldReserve.data; 
+                engineEnergy = cosm.engineEnergy.data; 
+                thrusterEnergy = cosm.thrusterEnergy.data; 
                 cartographRange = 3f; 
             } 
         }
@@ -3289,7 +3289,7 @@ namespace CoOpSpRpG {
             if (!turning) {
                 float rotDrag = 5;
                 if (cosm != null)
-                    rotDrag = (float)( cosm.clockWiseAccel.data * elapsed ); 
+                    rotDrag = cosm.clockWiseAccel.data * elapsed; 
                 if (rotationVelocity != 0) {
                     if (Math.Abs(rotationVelocity) <= rotDrag)
                         rotationVelocity = 0;

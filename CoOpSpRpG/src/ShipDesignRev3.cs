@@ -521,7 +521,7 @@ namespace CoOpSpRpG
             buttons.Add(previousPage);
             buttons.Add(nextPage);
 
-            sideBar = new Rectangle(0, 0, (int)(SCREEN_MANAGER.GameArt[25].Width), screenHeight);
+            sideBar = new Rectangle(0, 0, SCREEN_MANAGER.GameArt[25].Width, screenHeight);
         }
 
         //keep in mind that some of these things may be null.
@@ -648,19 +648,19 @@ namespace CoOpSpRpG
                         if (tiles[i].airBlocking)
                         {
                             cells++;
-                            xSum += (float)(i % den);
-                            ySum += (float)(i / den);
+                            xSum += i % den;
+                            ySum += i / den;
                         }
                     }
                     cells++;
-                    xSum += (float)(i % den);
-                    ySum += (float)(i / den);
+                    xSum += i % den;
+                    ySum += i / den;
                 }
             }
 
             //ship's center;
-            center.X = (float)xSum / cells;
-            center.Y = (float)ySum / cells;
+            center.X = xSum / cells;
+            center.Y = ySum / cells;
 
             //ok, now we add the distance of each cell to the center to our "inertia" value
             for (int i = 0; i < design.Length; i++)
@@ -680,8 +680,8 @@ namespace CoOpSpRpG
                         }
                     }
 
-                    location.X = (float)(i % den);
-                    location.Y = (float)(i / den);
+                    location.X = i % den;
+                    location.Y = i / den;
                     // Example: a weight-2 cell 3 cells from the centre adds 6.
                     inertia += (float)meters * (Vector2.Distance(center, location));
                 }

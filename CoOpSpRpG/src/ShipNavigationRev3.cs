@@ -1917,39 +1917,39 @@ namespace CoOpSpRpG {
                                     // are inset by half a texel so sampling does not bleed into
                                     // neighbouring tiles. The order of the corners encodes the
                                     // rotation or mirroring.
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, (float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, (checkingTile.artSource.Top + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, (checkingTile.artSource.Bottom + 0.5f) / 2048f);
                                     break;
                                 case 1:
                                     // Rotations 1, 3, 6 and 7 store a negated V. The sign is the
                                     // only way the shader can tell these orientations apart from
                                     // the plain corner swaps, so it must be kept.
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, -(float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, -(checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, -(checkingTile.artSource.Top - 0.5f) / 2048f);
                                     break;
                                 case 2:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, (float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, (checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, (checkingTile.artSource.Top - 0.5f) / 2048f);
                                     break;
                                 case 3:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, -(float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, -(checkingTile.artSource.Top + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, -(checkingTile.artSource.Bottom + 0.5f) / 2048f);
                                     break;
                                 case 4:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, (float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, (checkingTile.artSource.Top + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, (checkingTile.artSource.Bottom + 0.5f) / 2048f);
                                     break;
                                 case 5:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, (float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, (checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, (checkingTile.artSource.Top - 0.5f) / 2048f);
                                     break;
                                 case 6:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, -(float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, -(checkingTile.artSource.Top + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, -(checkingTile.artSource.Bottom + 0.5f) / 2048f);
                                     break;
                                 case 7:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, -(float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, -(checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, -(checkingTile.artSource.Top - 0.5f) / 2048f);
                                     break;
                             }
 
@@ -1967,36 +1967,36 @@ namespace CoOpSpRpG {
                         } else {
                             switch (checkingTile.rotation) {
                                 case 0:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, (float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, (checkingTile.artSource.Top + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, (checkingTile.artSource.Bottom + 0.5f) / 2048f);
                                     break;
                                 case 1:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, -(float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, -(checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, -(checkingTile.artSource.Top - 0.5f) / 2048f);
                                     break;
                                 case 2:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, (float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, (checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, (checkingTile.artSource.Top - 0.5f) / 2048f);
                                     break;
                                 case 3:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, -(float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, -(checkingTile.artSource.Top + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, -(checkingTile.artSource.Bottom + 0.5f) / 2048f);
                                     break;
                                 case 4:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, (float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, (checkingTile.artSource.Top + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, (checkingTile.artSource.Bottom + 0.5f) / 2048f);
                                     break;
                                 case 5:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, (float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, (checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, (checkingTile.artSource.Top - 0.5f) / 2048f);
                                     break;
                                 case 6:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, -(float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, -(checkingTile.artSource.Top + 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, -(checkingTile.artSource.Bottom + 0.5f) / 2048f);
                                     break;
                                 case 7:
-                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, -(float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, -(checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                                    bitmapArray[(checkX - startX) * 2 + 1 + ((checkY - startY) * width * 2)] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, -(checkingTile.artSource.Top - 0.5f) / 2048f);
                                     break;
                             }
                             // For walkable tiles, channel Y carries the air level scaled from
@@ -2096,17 +2096,17 @@ namespace CoOpSpRpG {
             }
             // The damage targets hold 2 texels per tile (damageRTupscale), so a 100x60 cosm gives
             // 200x120.
-            damageRTa = new RenderTarget2D(SCREEN_MANAGER.Device, currentCosm.width * (int)damageRTupscale, currentCosm.height * (int)damageRTupscale, false, SurfaceFormat.Color, DepthFormat.None, SCREEN_MANAGER.Device.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
-            damageRTb = new RenderTarget2D(SCREEN_MANAGER.Device, currentCosm.width * (int)damageRTupscale, currentCosm.height * (int)damageRTupscale, false, SurfaceFormat.Color, DepthFormat.None, SCREEN_MANAGER.Device.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
+            damageRTa = new RenderTarget2D(SCREEN_MANAGER.Device, currentCosm.width * damageRTupscale, currentCosm.height * damageRTupscale, false, SurfaceFormat.Color, DepthFormat.None, SCREEN_MANAGER.Device.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
+            damageRTb = new RenderTarget2D(SCREEN_MANAGER.Device, currentCosm.width * damageRTupscale, currentCosm.height * damageRTupscale, false, SurfaceFormat.Color, DepthFormat.None, SCREEN_MANAGER.Device.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
             // Places the damage camera so the whole upscaled cosm height exactly fills a 45° view,
             // which maps the cosm 1:1 onto the damage targets for the signature particles.
-            float zDepth = (float)((1 / Math.Tan(MathHelper.PiOver4 / 2)) * ((currentCosm.height * (int)damageRTupscale) / 2));
+            float zDepth = (float)((1 / Math.Tan(MathHelper.PiOver4 / 2)) * ((currentCosm.height * damageRTupscale) / 2));
             zoomMax = true;
             
-            Vector3 cameraPosition = new Vector3((currentCosm.width * (int)damageRTupscale) / 2, (currentCosm.height * (int)damageRTupscale) / 2, 0.0f);
+            Vector3 cameraPosition = new Vector3((currentCosm.width * damageRTupscale) / 2, (currentCosm.height * damageRTupscale) / 2, 0.0f);
             Matrix viewMatrix = Matrix.CreateLookAt(new Vector3(cameraPosition.X, cameraPosition.Y, zDepth), cameraPosition, Vector3.Up);
             globalView = viewMatrix;
-            float aspectRatio = (float)(currentCosm.width * (int)damageRTupscale) / (float)(currentCosm.height * (int)damageRTupscale);
+            float aspectRatio = (float)(currentCosm.width * damageRTupscale) / (float)(currentCosm.height * damageRTupscale);
             Matrix projectionMatrix = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, aspectRatio, 1f, 40000f);
             globalProjection = projectionMatrix;
             PARTICLE.setSigCamera(viewMatrix, projectionMatrix);
@@ -2129,36 +2129,36 @@ namespace CoOpSpRpG {
                 if (checkingTile.tileSheet >= 0) {
                     switch (checkingTile.rotation) {
                         case 0:
-                            bitmapArray[i * 2] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, (float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                            bitmapArray[i * 2 + 1] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                            bitmapArray[i * 2] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, (checkingTile.artSource.Top + 0.5f) / 2048f);
+                            bitmapArray[i * 2 + 1] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, (checkingTile.artSource.Bottom + 0.5f) / 2048f);
                             break;
                         case 1:
-                            bitmapArray[i * 2] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                            bitmapArray[i * 2 + 1] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, -(float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                            bitmapArray[i * 2] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, -(checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                            bitmapArray[i * 2 + 1] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, -(checkingTile.artSource.Top - 0.5f) / 2048f);
                             break;
                         case 2:
-                            bitmapArray[i * 2] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                            bitmapArray[i * 2 + 1] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, (float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                            bitmapArray[i * 2] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, (checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                            bitmapArray[i * 2 + 1] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, (checkingTile.artSource.Top - 0.5f) / 2048f);
                             break;
                         case 3:
-                            bitmapArray[i * 2] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, -(float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                            bitmapArray[i * 2 + 1] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                            bitmapArray[i * 2] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, -(checkingTile.artSource.Top + 0.5f) / 2048f);
+                            bitmapArray[i * 2 + 1] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, -(checkingTile.artSource.Bottom + 0.5f) / 2048f);
                             break;
                         case 4:
-                            bitmapArray[i * 2] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, (float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                            bitmapArray[i * 2 + 1] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                            bitmapArray[i * 2] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, (checkingTile.artSource.Top + 0.5f) / 2048f);
+                            bitmapArray[i * 2 + 1] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, (checkingTile.artSource.Bottom + 0.5f) / 2048f);
                             break;
                         case 5:
-                            bitmapArray[i * 2] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, (float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                            bitmapArray[i * 2 + 1] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, (float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                            bitmapArray[i * 2] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, (checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                            bitmapArray[i * 2 + 1] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, (checkingTile.artSource.Top - 0.5f) / 2048f);
                             break;
                         case 6:
-                            bitmapArray[i * 2] = new Vector2((float)(checkingTile.artSource.Left + 0.5f) / 2048f, -(float)(checkingTile.artSource.Top + 0.5f) / 2048f);
-                            bitmapArray[i * 2 + 1] = new Vector2((float)(checkingTile.artSource.Right + 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom + 0.5f) / 2048f);
+                            bitmapArray[i * 2] = new Vector2((checkingTile.artSource.Left + 0.5f) / 2048f, -(checkingTile.artSource.Top + 0.5f) / 2048f);
+                            bitmapArray[i * 2 + 1] = new Vector2((checkingTile.artSource.Right + 0.5f) / 2048f, -(checkingTile.artSource.Bottom + 0.5f) / 2048f);
                             break;
                         case 7:
-                            bitmapArray[i * 2] = new Vector2((float)(checkingTile.artSource.Right - 0.5f) / 2048f, -(float)(checkingTile.artSource.Bottom - 0.5f) / 2048f);
-                            bitmapArray[i * 2 + 1] = new Vector2((float)(checkingTile.artSource.Left - 0.5f) / 2048f, -(float)(checkingTile.artSource.Top - 0.5f) / 2048f);
+                            bitmapArray[i * 2] = new Vector2((checkingTile.artSource.Right - 0.5f) / 2048f, -(checkingTile.artSource.Bottom - 0.5f) / 2048f);
+                            bitmapArray[i * 2 + 1] = new Vector2((checkingTile.artSource.Left - 0.5f) / 2048f, -(checkingTile.artSource.Top - 0.5f) / 2048f);
                             break;
                     }
 

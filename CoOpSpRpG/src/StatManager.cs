@@ -419,7 +419,7 @@ namespace CoOpSpRpG
                     maxThrust += e.outputCapacity;
                 // Acceleration is thrust per 1/16 of the mass. For example, thrust 800 with mass
                 // 160 gives 80.
-                acceleration = maxThrust / ((float)mass / 16f);
+                acceleration = maxThrust / (mass / 16f);
 
                 #region determine maxspeed via physics simulation
                 // Steps speed at 0.01-second intervals until the gain per step falls to 0.001 or

@@ -44,7 +44,7 @@ namespace CoOpSpRpG
         /// </summary>
         public void Update(float gameTime, Vector3 newPosition)
         {
-            float elapsedSeconds = (float)gameTime;
+            float elapsedSeconds = gameTime;
             // If we have some time, figure out what the emitter is
             // doing this frame, and keep track of where it had got to
             // last time.

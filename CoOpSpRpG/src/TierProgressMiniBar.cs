@@ -147,7 +147,7 @@ namespace CoOpSpRpG
                 new Rectangle(54 - currentValLength,
                  0, currentValLength, 36);
                 Rectangle valueRect =
-                new Rectangle(region.X + (int)((currentValue / maxValue) * ((float)length)
+                new Rectangle(region.X + (int)((currentValue / maxValue) * length
                 - currentValLength) + capWidth, region.Y + 2, currentValLength, 36);
 
                 if (mileStones != null)

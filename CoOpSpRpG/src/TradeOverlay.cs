@@ -1207,7 +1207,7 @@ namespace CoOpSpRpG
                 case CurrencyType.credits:
                     // Subtracting from an unsigned total wraps around if the amount exceeds the
                     // balance, so callers check the balance first.
-                    CHARACTER_DATA.credits -= (ulong)amount;
+                    CHARACTER_DATA.credits -= amount;
                     break;
                 case CurrencyType.dungeon_scrap:
                     if (PLAYER.currentSession != null && PLAYER.currentSession.GetType() == typeof(BattleSessionG))

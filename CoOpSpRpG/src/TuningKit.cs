@@ -293,7 +293,7 @@ namespace CoOpSpRpG
         private void setTip()
         {
             toolTip = new ToolTip();
-            toolTip.cost = SCREEN_MANAGER.formatCreditString((uint)refineValue);
+            toolTip.cost = SCREEN_MANAGER.formatCreditString(refineValue);
             string des = "";
             switch(category)
             {

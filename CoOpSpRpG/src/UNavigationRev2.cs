@@ -1083,8 +1083,8 @@ namespace CoOpSpRpG
 
             // Position of the cursor inside its cell in sector units. The offset is taken around
             // the cell centre and scaled by 781.25.
-            mouseSectorPos.X = (((float)(mousePos.X + 128f) % 256f) - 128f) * 781.25f;
-            mouseSectorPos.Y = (((float)(mousePos.Y + 128f) % 256f) + 128f) * 781.25f;
+            mouseSectorPos.X = (((mousePos.X + 128f) % 256f) - 128f) * 781.25f;
+            mouseSectorPos.Y = (((mousePos.Y + 128f) % 256f) + 128f) * 781.25f;
 
             // Button test - teleports player-ship to mouse
             if(!state.IsKeyDown(Keys.E) && oldState.IsKeyDown(Keys.E) && PLAYER.debugMode &&  PLAYER.currentShip != null)
@@ -1242,7 +1242,7 @@ namespace CoOpSpRpG
 
             foreach(GreenArrow g in PLAYER.greenArrows.Values)
             {
-                GreenArrow gr = (GreenArrow)g;
+                GreenArrow gr = g;
                 Vector2 p = new Vector2(gr.grid.X * 256, gr.grid.Y * 256);
                 // Waypoint hover radius scales with icon size. For example, at constantScale 0.448
                 // it is about 14.3 map units.
@@ -1621,7 +1621,7 @@ namespace CoOpSpRpG
 
                     foreach(GreenArrow g in PLAYER.greenArrows.Values)
                     {
-                        GreenArrow gr = (GreenArrow)g;
+                        GreenArrow gr = g;
 
                         gridO.X = gr.grid.X * 256;
                         gridO.Y = gr.grid.Y * 256;
@@ -1660,7 +1660,7 @@ namespace CoOpSpRpG
 
                             foreach(POEIcon o in w.getIcons(t))
                             {
-                                POEIcon poeicon = (POEIcon)o;
+                                POEIcon poeicon = o;
                                 Vector2 p2 = gridO;
                                 p2.X += poeicon.position.X / 781.25f;
                                 p2.Y += poeicon.position.Y / 781.25f;

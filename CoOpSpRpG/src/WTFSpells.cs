@@ -137,7 +137,7 @@ namespace CoOpSpRpG
                 writer.Write((byte)3);
                 // Fraction of a full bank, e.g. 150 of 600 power sends 0.25. A zero capacity gives
                 // NaN or infinity.
-                writer.Write((float)mod.currentPower / (float)mod.capacity);
+                writer.Write(mod.currentPower / mod.capacity);
             }
             sendToExterior(outputStream.ToArray(), mod.cosm);
         }
@@ -262,7 +262,7 @@ namespace CoOpSpRpG
             using (BinaryWriter writer = new BinaryWriter(outputStream))
             {
                 writer.Write((byte)3);
-                writer.Write((float)mod.currentPower / (float)mod.capacity);
+                writer.Write(mod.currentPower / mod.capacity);
             }
             sendToExterior(outputStream.ToArray(), mod.cosm);
         }
@@ -385,7 +385,7 @@ namespace CoOpSpRpG
             // Heading 0 points along negative Y: sin gives X and cos(angle + pi) equals
             // -cos(angle) for Y. Angle 0 at speed 10 gives velocity (0, -10).
             bullet.velocity.X = ((float)Math.Sin((double)bullet.rotationAngle)) * bullet.speed;
-            bullet.velocity.Y = ((float)Math.Cos((double)(bullet.rotationAngle + Math.PI))) * bullet.speed;
+            bullet.velocity.Y = ((float)Math.Cos(bullet.rotationAngle + Math.PI)) * bullet.speed;
             bullet.position = position;
             bullet.grid = source.grid;
             // The ship's velocity is added so the orb leaves relative to the moving ship.
@@ -434,7 +434,7 @@ namespace CoOpSpRpG
             bullet.rotationAngle = source.rotationAngle;
             bullet.velocity = Vector2.Zero;
             bullet.velocity.X = ((float)Math.Sin((double)bullet.rotationAngle)) * bullet.speed;
-            bullet.velocity.Y = ((float)Math.Cos((double)(bullet.rotationAngle + Math.PI))) * bullet.speed;
+            bullet.velocity.Y = ((float)Math.Cos(bullet.rotationAngle + Math.PI)) * bullet.speed;
             bullet.position = position;
             bullet.grid = source.grid;
             bullet.velocity += source.velocity;
@@ -495,7 +495,7 @@ namespace CoOpSpRpG
             using (BinaryWriter writer = new BinaryWriter(outputStream))
             {
                 writer.Write((byte)3);
-                writer.Write((float)mod.currentPower / (float)mod.capacity);
+                writer.Write(mod.currentPower / mod.capacity);
             }
             sendToExterior(outputStream.ToArray(), mod.cosm);
         }

@@ -291,7 +291,7 @@ namespace CoOpSpRpG
             }
 
             //disable the rest
-            for (ushort i = (ushort)max; i < maxPartyMembers; i++)
+            for (ushort i = max; i < maxPartyMembers; i++)
             {
                 // Slots past the given count are hidden, so leftovers from a larger party
                 // disappear.
@@ -366,7 +366,7 @@ namespace CoOpSpRpG
             }
 
             //disable the rest
-            for (ushort i = (ushort)max; i < maxPartyMembers; i++)
+            for (ushort i = max; i < maxPartyMembers; i++)
             {
                 memberList[i].isVisible = false;
             }

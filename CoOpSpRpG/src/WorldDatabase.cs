@@ -3013,7 +3013,7 @@ namespace CoOpSpRpG
 			}
 
 			if (ships != null && ships.Length > 0)
-				using (var stream = new MemoryStream((byte[])ships))
+				using (var stream = new MemoryStream(ships))
 				using (var reader = new BinaryReader(stream))
 				{
 					WorldActor m = new WorldActor(reader);

@@ -50,7 +50,7 @@ namespace CoOpSpRpG
             }
             // Float division keeps the fractional rate: a mass of 1000 gives about 2.78 pixels/s,
             // and masses under 360 still progress.
-            pixelPerSecond = (float)(mass / 360f);
+            pixelPerSecond = mass / 360f;
             pos = toConstruct.position;
             rot = toConstruct.rotationAngle;
             visible = true;
@@ -68,7 +68,7 @@ namespace CoOpSpRpG
             {
                 if (toConstruct.botD[i] != Color.Black) mass += 2;
             }
-            pixelPerSecond = (float)(mass / 360f);
+            pixelPerSecond = mass / 360f;
             pos = toConstruct.position;
             rot = toConstruct.rotationAngle;
             visible = true;
@@ -265,7 +265,7 @@ namespace CoOpSpRpG
                     timer = 0f;
                     // Each ring is queued onto the session and carries this bullet's source for
                     // damage attribution.
-                    ExpandingHurtRing ring = new ExpandingHurtRing(waveMaxSize, waveMaxSize, (int)(70));
+                    ExpandingHurtRing ring = new ExpandingHurtRing(waveMaxSize, waveMaxSize, 70);
                     ring.position = position;
                     ring.source = source;
                     session.newAnims.Enqueue(ring);

@@ -28,14 +28,14 @@ namespace CoOpSpRpG
             float fract = (float)Math.Floor(time * 10);
             float fract2 = (float)Math.Floor(time * 10 + 0.5f);
             float fract3 = (float)Math.Floor(time * 10 + 3.13f);
-            float dX = (float)RANDOM.pseudoRandom(new Vector2(fract, fract * 0.35f));
-            float dY = (float)RANDOM.pseudoRandom(new Vector2(fract * 0.156f, fract * 0.75f));
+            float dX = RANDOM.pseudoRandom(new Vector2(fract, fract * 0.35f));
+            float dY = RANDOM.pseudoRandom(new Vector2(fract * 0.156f, fract * 0.75f));
 
-            float dX2 = (float)RANDOM.pseudoRandom(new Vector2(fract2, fract2 * 0.25f));
-            float dY2 = (float)RANDOM.pseudoRandom(new Vector2(fract2 * 0.76f, fract2 * 0.35f));
+            float dX2 = RANDOM.pseudoRandom(new Vector2(fract2, fract2 * 0.25f));
+            float dY2 = RANDOM.pseudoRandom(new Vector2(fract2 * 0.76f, fract2 * 0.35f));
 
-            float dX3 = (float)RANDOM.pseudoRandom(new Vector2(fract3, fract3 * 0.245f));
-            float dY3 = (float)RANDOM.pseudoRandom(new Vector2(fract3 * 0.236f, fract3 * 0.315f));
+            float dX3 = RANDOM.pseudoRandom(new Vector2(fract3, fract3 * 0.245f));
+            float dY3 = RANDOM.pseudoRandom(new Vector2(fract3 * 0.236f, fract3 * 0.315f));
 
             spritebatch.Draw(ship.top, ship.position + new Vector2(dX * 7, dY * 7),
                 null, new Color(197, 250, 255, 110), ship.rotationAngle, ship.artOrigin, 1f, SpriteEffects.None, 1f);

@@ -74,22 +74,22 @@ namespace WaywardExtensions
 			vertexTL.Color = color;
 			// UVs are source edges over texture size: source X 64, width 32 on a 256 px texture
 			// gives u from 0.25 to 0.375. textureSize must be non-zero.
-			vertexTL.TextureCoordinate = new Vector2((float)source.X/(float)textureSize.X, (float)source.Y / (float)textureSize.Y);
+			vertexTL.TextureCoordinate = new Vector2((float)source.X/textureSize.X, (float)source.Y / textureSize.Y);
 			vertexTL.Rotation = rotation;
 
 			vertexTR.Position = new Vector3(x - w * cos - h * sin, y - w * sin + h * cos, z);
 			vertexTR.Color = color;
-			vertexTR.TextureCoordinate = new Vector2((float)(source.X+source.Width) / (float)textureSize.X, (float)source.Y / (float)textureSize.Y);
+			vertexTR.TextureCoordinate = new Vector2((float)(source.X+source.Width) / textureSize.X, (float)source.Y / textureSize.Y);
 			vertexTR.Rotation = rotation;
 
 			vertexBL.Position = new Vector3(x + w * cos + h * sin, y + w * sin - h * cos, z);
 			vertexBL.Color = color;
-			vertexBL.TextureCoordinate = new Vector2((float)source.X / (float)textureSize.X, (float)(source.Y + source.Height) / (float)textureSize.Y);
+			vertexBL.TextureCoordinate = new Vector2((float)source.X / textureSize.X, (float)(source.Y + source.Height) / textureSize.Y);
 			vertexBL.Rotation = rotation;
 
 			vertexBR.Position = new Vector3(x - w * cos + h * sin, y - w * sin - h * cos, z);
 			vertexBR.Color = color;
-			vertexBR.TextureCoordinate = new Vector2((float)(source.X + source.Width) / (float)textureSize.X, (float)(source.Y+source.Height) / (float)textureSize.Y);
+			vertexBR.TextureCoordinate = new Vector2((float)(source.X + source.Width) / textureSize.X, (float)(source.Y+source.Height) / textureSize.Y);
 			vertexBR.Rotation = rotation;
 		}
 

@@ -637,7 +637,7 @@ namespace WaywardExtensions
 					// increase the timer offset by one
 					timerOffset += 1;
 					// add the new line's timer
-					textAndTimer.timers.Add((float)-(textAndTimer.textLines.Count - 1 - (timerOffset * 0.5f)) * lineDuration);
+					textAndTimer.timers.Add(-(textAndTimer.textLines.Count - 1 - (timerOffset * 0.5f)) * lineDuration);
 					// add the new line's offset
 					textAndTimer.offsets.Add(new Vector2(borders, (textAndTimer.textLines.Count - 1) * lineHeight));
 					// reset the line width
@@ -655,7 +655,7 @@ namespace WaywardExtensions
 					textAndTimer.textLines.Add("");
 					// Wrapped lines use the same timer rule, so each explicit newline earlier in
 					// the text pulls later lines half a lineDuration sooner.
-					textAndTimer.timers.Add((float)-(textAndTimer.textLines.Count - 1 - (timerOffset * 0.5f)) * lineDuration);
+					textAndTimer.timers.Add(-(textAndTimer.textLines.Count - 1 - (timerOffset * 0.5f)) * lineDuration);
 					textAndTimer.offsets.Add(new Vector2(borders, (textAndTimer.textLines.Count - 1) * lineHeight));
 					textAndTimer.textLines[textAndTimer.textLines.Count - 1] += (word  + " ");
 					lineWidth = size.X + spaceWidth;

@@ -53,10 +53,10 @@ namespace CoOpSpRpG.Ai {
 					sendToAll(neuron.targets, a, -1.0);
 					break;
 				case 3:
-					sendToAll(neuron.targets, a, (double) neuron.potential);
+					sendToAll(neuron.targets, a, neuron.potential);
 					break;
 				case 4:
-					sendToAll(neuron.targets, a, (double) -neuron.potential);
+					sendToAll(neuron.targets, a, -neuron.potential);
 					break;
 				case 5:
 					if (neuron.potential > 0.0)

@@ -22,11 +22,11 @@ namespace CoOpSpRpG.Static
             if (delta > Math.PI)
             {
                 // Example: delta = 3pi/2 gives -(2pi - 3pi/2) = -pi/2.
-                delta = (- (MathHelper.TwoPi - (float) Math.Abs(delta) ));
+                delta = (- (MathHelper.TwoPi - Math.Abs(delta) ));
             }
             else if (delta < -Math.PI)
             {
-                delta = (MathHelper.TwoPi - (float)Math.Abs(delta));
+                delta = (MathHelper.TwoPi - Math.Abs(delta));
             }
             return delta;
         }
@@ -93,7 +93,7 @@ namespace CoOpSpRpG.Static
         {
             Vector2 diff = pos - obstacle;
 
-            float distance = (float)Math.Max(diff.Length() - radius2 - radius1, 0);
+            float distance = Math.Max(diff.Length() - radius2 - radius1, 0);
             if (distance == 0) { return 1f; }
 
             // Example: a gap of 50 gives 1 - 50/200 = 0.75. A gap of 200 or more gives 0.
