@@ -594,12 +594,12 @@ namespace CoOpSpRpG
                                     // Every crew member except the player avatar is removed from
                                     // the current cosm. TryRemove on the concurrent dictionary
                                     // lets this happen while iterating over Values.
-                                    foreach(Crew dude in PROCESS_REGISTER.currentCosm.crew.Values)
+                                    foreach(Crew crewMember in PROCESS_REGISTER.currentCosm.crew.Values)
                                     {
-                                        if (dude != PLAYER.avatar)
+                                        if (crewMember != PLAYER.avatar)
                                         {
                                             Crew entity;
-                                            PROCESS_REGISTER.currentCosm.crew.TryRemove(dude.id, out entity);
+                                            PROCESS_REGISTER.currentCosm.crew.TryRemove(crewMember.id, out entity);
                                         }
                                     }
                                     // The grid is copied after it is moved to (315,-183) so that

@@ -2232,12 +2232,12 @@ namespace CoOpSpRpG
                 {
                     range =  (count / 3) * 50;
                 }
-                int yay = range * 2;
+                int spawnSpan = range * 2;
                 for (int i = 0; i < count; i++)
                 {
                     Vector2 vecSpawn = whereSpawn;
-                    vecSpawn.X += (float)(RANDOM.NextDouble() * yay) - range;
-                    vecSpawn.Y += (float)(RANDOM.NextDouble() * yay) - range;
+                    vecSpawn.X += (float)(RANDOM.NextDouble() * spawnSpan) - range;
+                    vecSpawn.Y += (float)(RANDOM.NextDouble() * spawnSpan) - range;
                     ulong id = spawnShip(orangeZoneShips[RANDOM.Next(orangeZoneShips.Count)], PLAYER.currentSession.grid, vecSpawn, 1);
 
                     playerAttackers.Add(id);

@@ -382,38 +382,38 @@ namespace CoOpSpRpG {
                     mapIcons.Clear();
                 if (guiMapIcons != null)
                     guiMapIcons.Clear();
-                foreach (Module mm in currentCosm.modules) {
-                    ModuleAnimation anim = mm.getAnim(currentCosm.width);
+                foreach (Module module in currentCosm.modules) {
+                    ModuleAnimation anim = module.getAnim(currentCosm.width);
                     if (anim != null) {
                         anim.cosm = currentCosm;
                         animations.Add(anim);
                     }
-                    if (mm.tip != null) {
-                        switch (mm.type) {
+                    if (module.tip != null) {
+                        switch (module.type) {
                             case ModuleType.specialty_shop:
-                                mapIcons.Add(new MapIcon(0, mm.getCenter(currentCosm.width)));
-                                guiMapIcons.Add(new GuiMapIcon(mm.tip.tip, (mm.getCenter(currentCosm.width) / 16), icShopSource, new Vector2(32, 32), Color.White));
+                                mapIcons.Add(new MapIcon(0, module.getCenter(currentCosm.width)));
+                                guiMapIcons.Add(new GuiMapIcon(module.tip.tip, (module.getCenter(currentCosm.width) / 16), icShopSource, new Vector2(32, 32), Color.White));
                                 break;
                             case ModuleType.trade_depot:
-                                mapIcons.Add(new MapIcon(2, mm.getCenter(currentCosm.width)));
-                                guiMapIcons.Add(new GuiMapIcon(mm.tip.tip, (mm.getCenter(currentCosm.width) / 16), icGeneralSource, new Vector2(32, 32), Color.White));
+                                mapIcons.Add(new MapIcon(2, module.getCenter(currentCosm.width)));
+                                guiMapIcons.Add(new GuiMapIcon(module.tip.tip, (module.getCenter(currentCosm.width) / 16), icGeneralSource, new Vector2(32, 32), Color.White));
                                 break;
                             case ModuleType.magrail:
-                                mapIcons.Add(new MapIcon(4, mm.getCenter(currentCosm.width)));
-                                guiMapIcons.Add(new GuiMapIcon(mm.tip.tip, (mm.getCenter(currentCosm.width) / 16), icMagSource, new Vector2(32, 32), Color.White, mm, widgetStationMap.RequestAction));
+                                mapIcons.Add(new MapIcon(4, module.getCenter(currentCosm.width)));
+                                guiMapIcons.Add(new GuiMapIcon(module.tip.tip, (module.getCenter(currentCosm.width) / 16), icMagSource, new Vector2(32, 32), Color.White, module, widgetStationMap.RequestAction));
                                 break;
                             case ModuleType.cargo_bay:
-                                mapIcons.Add(new MapIcon(2, mm.getCenter(currentCosm.width)));
-                                guiMapIcons.Add(new GuiMapIcon(mm.tip.tip, (mm.getCenter(currentCosm.width) / 16), icGeneralSource, new Vector2(32, 32), Color.Red, mm, widgetStationMap.RequestAction));
+                                mapIcons.Add(new MapIcon(2, module.getCenter(currentCosm.width)));
+                                guiMapIcons.Add(new GuiMapIcon(module.tip.tip, (module.getCenter(currentCosm.width) / 16), icGeneralSource, new Vector2(32, 32), Color.Red, module, widgetStationMap.RequestAction));
                                 break;
                             case ModuleType.screen_access:
-                                if (mm.tip.tip != null) {
-                                    if (mm.tip.tip.Contains("bar") || mm.tip.tip.Contains("Tavern")) {
-                                        mapIcons.Add(new MapIcon(1, mm.getCenter(currentCosm.width)));
-                                        guiMapIcons.Add(new GuiMapIcon(mm.tip.tip, (mm.getCenter(currentCosm.width) / 16), icBarSource, new Vector2(32, 32), icBarColor));
-                                    } else if (mm.tip.tip.Contains("Cartography")) {
-                                        mapIcons.Add(new MapIcon(3, mm.getCenter(currentCosm.width)));
-                                        guiMapIcons.Add(new GuiMapIcon(mm.tip.tip, (mm.getCenter(currentCosm.width) / 16), icCartoSource, new Vector2(32, 32), Color.White));
+                                if (module.tip.tip != null) {
+                                    if (module.tip.tip.Contains("bar") || module.tip.tip.Contains("Tavern")) {
+                                        mapIcons.Add(new MapIcon(1, module.getCenter(currentCosm.width)));
+                                        guiMapIcons.Add(new GuiMapIcon(module.tip.tip, (module.getCenter(currentCosm.width) / 16), icBarSource, new Vector2(32, 32), icBarColor));
+                                    } else if (module.tip.tip.Contains("Cartography")) {
+                                        mapIcons.Add(new MapIcon(3, module.getCenter(currentCosm.width)));
+                                        guiMapIcons.Add(new GuiMapIcon(module.tip.tip, (module.getCenter(currentCosm.width) / 16), icCartoSource, new Vector2(32, 32), Color.White));
                                     }
                                 }
                                 break;
@@ -1104,8 +1104,8 @@ namespace CoOpSpRpG {
             }
             //update resource widget (TOP RIGHT)
             if (PLAYER.currentSession.GetType() == typeof(BattleSessionSC)) {
-                BattleSessionSC blah = PLAYER.currentSession as BattleSessionSC;
-                SCREEN_MANAGER.widgetResources.SetResources(SCREEN_MANAGER.formatCreditStringSeparate(blah.credits), SCREEN_MANAGER.formatCreditStringSeparate(blah.capacity));
+                BattleSessionSC scSession = PLAYER.currentSession as BattleSessionSC;
+                SCREEN_MANAGER.widgetResources.SetResources(SCREEN_MANAGER.formatCreditStringSeparate(scSession.credits), SCREEN_MANAGER.formatCreditStringSeparate(scSession.capacity));
             } else {
                 SCREEN_MANAGER.widgetResources.SetResources(SCREEN_MANAGER.formatCreditStringSeparate(CHARACTER_DATA.displayCredits), SCREEN_MANAGER.formatCreditStringSeparate(CHARACTER_DATA.capacity));
             }
@@ -1150,31 +1150,31 @@ namespace CoOpSpRpG {
                             // Only the first corner of the node that has triggers is examined.
                             // Within that corner, the last trigger with a non-empty tip wins.
                             if (node.topLeft != null && node.topLeft.triggers != null) {
-                                foreach (Activateable blah in node.topLeft.triggers) {
-                                    string helloPharmacist = blah.getTip();
-                                    if (helloPharmacist != null && helloPharmacist != "") {
-                                        work = blah;
+                                foreach (Activateable trigger in node.topLeft.triggers) {
+                                    string triggerTip = trigger.getTip();
+                                    if (triggerTip != null && triggerTip != "") {
+                                        work = trigger;
                                     }
                                 }
                             } else if (node.topRight != null && node.topRight.triggers != null) {
-                                foreach (Activateable blah in node.topRight.triggers) {
-                                    string helloPharmacist = blah.getTip();
-                                    if (helloPharmacist != null && helloPharmacist != "") {
-                                        work = blah;
+                                foreach (Activateable trigger in node.topRight.triggers) {
+                                    string triggerTip = trigger.getTip();
+                                    if (triggerTip != null && triggerTip != "") {
+                                        work = trigger;
                                     }
                                 }
                             } else if (node.botLeft != null && node.botLeft.triggers != null) {
-                                foreach (Activateable blah in node.botLeft.triggers) {
-                                    string helloPharmacist = blah.getTip();
-                                    if (helloPharmacist != null && helloPharmacist != "") {
-                                        work = blah;
+                                foreach (Activateable trigger in node.botLeft.triggers) {
+                                    string triggerTip = trigger.getTip();
+                                    if (triggerTip != null && triggerTip != "") {
+                                        work = trigger;
                                     }
                                 }
                             } else if (node.botRight != null && node.botRight.triggers != null) {
-                                foreach (Activateable blah in node.botRight.triggers) {
-                                    string helloPharmacist = blah.getTip();
-                                    if (helloPharmacist != null && helloPharmacist != "") {
-                                        work = blah;
+                                foreach (Activateable trigger in node.botRight.triggers) {
+                                    string triggerTip = trigger.getTip();
+                                    if (triggerTip != null && triggerTip != "") {
+                                        work = trigger;
                                     }
                                 }
                             }
@@ -1270,10 +1270,10 @@ namespace CoOpSpRpG {
                             for (int yTry = 0; yTry < 4; yTry++) {
                                 //get the ModTile there
                                 if (spotX > 0 && spotX < PROCESS_REGISTER.currentCosm.width && spotY > 0 && spotY < PROCESS_REGISTER.currentCosm.height) {
-                                    int idk = (spotX + (spotY * PROCESS_REGISTER.currentCosm.width));
-                                    ModTile blah = PROCESS_REGISTER.currentCosm.tiles[idk];
+                                    int tileIndex = (spotX + (spotY * PROCESS_REGISTER.currentCosm.width));
+                                    ModTile tile = PROCESS_REGISTER.currentCosm.tiles[tileIndex];
 
-                                    if (blah.blocking && blah.A > 50) {
+                                    if (tile.blocking && tile.A > 50) {
                                         Vector2 myPos = new Vector2(8, 8);
                                         myPos.X += spotX * tileWidth;
                                         myPos.Y += spotY * tileHeight;
@@ -1493,18 +1493,18 @@ namespace CoOpSpRpG {
                         if (keyboard.IsKeyDown(Keys.C)) {
                             Vector2 drop = new Vector2(mouse.X + cameraPos.X, mouse.Y + cameraPos.Y);
                             if (debugCrewDropper == null) {
-                                foreach (Crew bb in PROCESS_REGISTER.currentCosm.crew.Values) {
-                                    if (Vector2.Distance(bb.position, drop) < tileWidth) {
-                                        debugCrewDropper = bb;
+                                foreach (Crew crewMember in PROCESS_REGISTER.currentCosm.crew.Values) {
+                                    if (Vector2.Distance(crewMember.position, drop) < tileWidth) {
+                                        debugCrewDropper = crewMember;
                                         break;
                                     }
                                 }
                             }
                             if (debugCrewDropper == null) {
-                                Monster blah = new Monster(6);
-                                blah.position = drop;
-                                blah.spawned = true;
-                                PROCESS_REGISTER.currentCosm.monsters.Add(blah);
+                                Monster monster = new Monster(6);
+                                monster.position = drop;
+                                monster.spawned = true;
+                                PROCESS_REGISTER.currentCosm.monsters.Add(monster);
                             }
                         }
                         if (!keyboard.IsKeyDown(Keys.C) && oldState.IsKeyDown(Keys.C)) {
@@ -1816,11 +1816,11 @@ namespace CoOpSpRpG {
             chVertexArray[2].Position = pos3;
             chVertexArray[3].Position = pos4;
 
-            Color aaa = Color.Lerp(pointerColor, crossColor, crosshairPhase);
-            chVertexArray[0].Color = aaa;
-            chVertexArray[1].Color = aaa;
-            chVertexArray[2].Color = aaa;
-            chVertexArray[3].Color = aaa;
+            Color crosshairColor = Color.Lerp(pointerColor, crossColor, crosshairPhase);
+            chVertexArray[0].Color = crosshairColor;
+            chVertexArray[1].Color = crosshairColor;
+            chVertexArray[2].Color = crosshairColor;
+            chVertexArray[3].Color = crosshairColor;
 
             chVertexBuffer.SetData<VertexPositionColorTexture>(chVertexArray, 0, 4);
         }
@@ -2449,9 +2449,9 @@ namespace CoOpSpRpG {
             int width = Math.Min(PROCESS_REGISTER.currentCosm.width - renderCornerX, drawWidth);
             int height = Math.Min(PROCESS_REGISTER.currentCosm.height - renderCornerY, drawHeight);
 
-            int qq = PROCESS_REGISTER.currentCosm.width * PROCESS_REGISTER.currentCosm.height * 2;
+            int lutLength = PROCESS_REGISTER.currentCosm.width * PROCESS_REGISTER.currentCosm.height * 2;
             //confirm the data source exists and is loaded
-            if (bitmapArray.Length == qq && uvSheetmap != null && !uvSheetmap.IsDisposed) {
+            if (bitmapArray.Length == lutLength && uvSheetmap != null && !uvSheetmap.IsDisposed) {
                 updateUV3(renderCornerX, renderCornerY, drawWidth, drawHeight);
             } else {
                 return;

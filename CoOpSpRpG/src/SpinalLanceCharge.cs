@@ -52,9 +52,9 @@ namespace CoOpSpRpG
                             PARTICLE.systems[25].addParticle(vecPos, new Vector3(((float)RANDOM.NextDouble() - 0.5f) * 220.0f + directionVector.X * 30.0f * g,
                                 ((float)RANDOM.NextDouble() - 0.5f) * 220.0f + directionVector.Y * 30.0f * g, 0), vecColor, 2.5f, 1.5f);
 
-                            Vector3 stupidThing = RANDOM.getCirclePoint3((float)RANDOM.getRandomNumber(0, 45));
+                            Vector3 sparkVelocity = RANDOM.getCirclePoint3((float)RANDOM.getRandomNumber(0, 45));
 
-                            PARTICLE.systems[25].addParticle(vecPos, stupidThing, vecColor, 2.5f, 2);
+                            PARTICLE.systems[25].addParticle(vecPos, sparkVelocity, vecColor, 2.5f, 2);
                     }
                 }
 

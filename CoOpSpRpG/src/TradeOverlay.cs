@@ -209,14 +209,14 @@ namespace CoOpSpRpG
         void createHomeStorageInventory()
         {
             shopStorage = new Storage(64, 8, 8);
-            Dictionary<InventoryItemType, int> stuff = CHARACTER_DATA.getAllResources();
+            Dictionary<InventoryItemType, int> resources = CHARACTER_DATA.getAllResources();
             Dictionary<InventoryItem, int> supply = new Dictionary<InventoryItem, int>();
             Dictionary<InventoryItem, float> baseOffer = new Dictionary<InventoryItem, float>();
 
-            foreach (InventoryItemType type in stuff.Keys)
+            foreach (InventoryItemType type in resources.Keys)
             {
                 InventoryItem item = new InventoryItem(type);
-                supply[item] = stuff[type];
+                supply[item] = resources[type];
                 baseOffer[item] = 0;
             }
 
@@ -252,10 +252,10 @@ namespace CoOpSpRpG
         {
             this.node = node;
             shopStorage = new Storage(24, 6, 4);
-            Dictionary<InventoryItem, int> stuff = new Dictionary<InventoryItem, int>();
+            Dictionary<InventoryItem, int> inventory = new Dictionary<InventoryItem, int>();
             Dictionary<InventoryItem, float> baseOffer = new Dictionary<InventoryItem, float>();
 
-            node.listWares(stuff, baseOffer);
+            node.listWares(inventory, baseOffer);
 
             prices = new float[baseOffer.Count];
             priceStrings = new string[prices.Length];
@@ -275,10 +275,10 @@ namespace CoOpSpRpG
                 priceStrings[myCount] = SCREEN_MANAGER.formatCreditString(prices[myCount]);
 
 
-                if (stuff.ContainsKey(ii))
+                if (inventory.ContainsKey(ii))
                 {
 
-                    supply[myCount] = stuff[ii];
+                    supply[myCount] = inventory[ii];
                 }
                 else
                     supply[myCount] = (int)ii.stackSize;

@@ -537,10 +537,10 @@ namespace CoOpSpRpG
                 PLAYER.currentGame.team.killAll();
             if (PROCESS_REGISTER.currentCosm != null)
             {
-                Crew crap;
+                Crew removedAvatar;
                 // This reads PLAYER.avatar.id whenever a cosm is current, so an avatar must
                 // already exist in that case.
-                PROCESS_REGISTER.currentCosm.crew.TryRemove(PLAYER.avatar.id, out crap);
+                PROCESS_REGISTER.currentCosm.crew.TryRemove(PLAYER.avatar.id, out removedAvatar);
             }
             if (!spawn.found)
             {

@@ -441,7 +441,7 @@ namespace CoOpSpRpG.Ai.Combat
 
             // The list is rebuilt from scratch, so weapons lost since the last fill disappear.
             KillPoints.Clear();
-            Vector2 stupidPoint;
+            Vector2 artPoint;
             Vector3 newPoint;
 
             if (Target.launchers != null)
@@ -452,10 +452,10 @@ namespace CoOpSpRpG.Ai.Combat
                     {
                         // This converts the launcher offset into the same art-origin-relative
                         // space that CheckBotPixelIsHealthy and GetAimLoc expect.
-                        stupidPoint = Target.launchers[i].offset - (Target.artOrigin - Target.stupidTurrets);
-                        if (CheckBotPixelIsHealthy(stupidPoint))
+                        artPoint = Target.launchers[i].offset - (Target.artOrigin - Target.stupidTurrets);
+                        if (CheckBotPixelIsHealthy(artPoint))
                         {
-                            newPoint = new Vector3(stupidPoint, LauncherPriority);
+                            newPoint = new Vector3(artPoint, LauncherPriority);
                             // Contains uses exact Vector3 equality. Only entries with the same
                             // position and the same weight count as duplicates.
                             if ( !KillPoints.Contains(newPoint) )
@@ -471,8 +471,8 @@ namespace CoOpSpRpG.Ai.Combat
                 {
                     if (Target.turrets[i] != null && Target.turrets[i].visible )
                     {
-                        stupidPoint = Target.turrets[i].offset - (Target.artOrigin - Target.stupidTurrets);
-                        if (CheckBotPixelIsHealthy(stupidPoint))
+                        artPoint = Target.turrets[i].offset - (Target.artOrigin - Target.stupidTurrets);
+                        if (CheckBotPixelIsHealthy(artPoint))
                         {
                             // The sort prefers the lowest weight, so dividing by the cube root of
                             // the threat makes dangerous turrets win. For example, threat 8 gives
@@ -480,7 +480,7 @@ namespace CoOpSpRpG.Ai.Combat
                             // loses to an equally near turret.
                             dangerFactor = TurretPriority / (float)Math.Pow(UTILITIES.AI.GetTurretTypeThreat(Target.turrets[i].type), 1d/3d);
 
-                            newPoint = new Vector3(stupidPoint, dangerFactor);
+                            newPoint = new Vector3(artPoint, dangerFactor);
                             if (!KillPoints.Contains(newPoint))
                                 KillPoints.Add(newPoint);
                         }
@@ -498,7 +498,7 @@ namespace CoOpSpRpG.Ai.Combat
                 return;
 
             KillPoints.Clear();
-            Vector2 stupidPoint;
+            Vector2 artPoint;
             Vector3 newPoint;
 
             if (Target.engineAnims != null)
@@ -509,8 +509,8 @@ namespace CoOpSpRpG.Ai.Combat
                     {
                         // Engine and jet points subtract only artOrigin, unlike weapon points.
                         // They are not health-checked here.
-                        stupidPoint = Target.engineAnims[i].offset - Target.artOrigin;
-                        newPoint = new Vector3(stupidPoint, EnginePriority);
+                        artPoint = Target.engineAnims[i].offset - Target.artOrigin;
+                        newPoint = new Vector3(artPoint, EnginePriority);
                         if (!KillPoints.Contains(newPoint))
                             KillPoints.Add(newPoint);
                     }
@@ -523,8 +523,8 @@ namespace CoOpSpRpG.Ai.Combat
                     // Only animating jets are considered.
                     if (Target.allJets[i] != null && Target.allJets[i].animate)
                     {
-                        stupidPoint = Target.allJets[i].offset - Target.artOrigin;
-                        newPoint = new Vector3(stupidPoint, ThrusterPriority);
+                        artPoint = Target.allJets[i].offset - Target.artOrigin;
+                        newPoint = new Vector3(artPoint, ThrusterPriority);
                         if (!KillPoints.Contains(newPoint))
                             KillPoints.Add(newPoint);
                     }
