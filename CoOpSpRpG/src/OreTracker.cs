@@ -113,9 +113,9 @@ namespace CoOpSpRpG
             {
                 // Only grids with an ore timer are written. Spawners on grids without a timer are
                 // not saved.
-                var oreStuff = oreTime.Keys;
-                w.Write(oreStuff.Count);
-                foreach (var p in oreStuff)
+                var oreGrids = oreTime.Keys;
+                w.Write(oreGrids.Count);
+                foreach (var p in oreGrids)
                 {
                     w.Write(p.X);
                     w.Write(p.Y);
