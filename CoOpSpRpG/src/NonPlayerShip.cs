@@ -902,8 +902,7 @@ namespace CoOpSpRpG
                 {
                     // The destination is a random point within ±4000 of the grid origin, so ships
                     // spread around the center instead of stacking.
-                    Vector2 lovpos = new Vector2(((float)(RANDOM.NextDouble() * 8000.0 - 4000.0)), ((float)(RANDOM.NextDouble() * 8000.0 - 4000.0)));
-                    actor.dominantTeam.destination = lovpos;
+                    actor.dominantTeam.destination = new Vector2(((float)(RANDOM.NextDouble() * 8000.0 - 4000.0)), ((float)(RANDOM.NextDouble() * 8000.0 - 4000.0)));
                     actor.dominantTeam.destinationGrid = g;
                     setVelocity();
                     // setVelocity runs before the goal is set and reads only the destination
@@ -1296,8 +1295,7 @@ namespace CoOpSpRpG
                 if (actor.dominantTeam != null)
                 {
                     // A random point within ±80000 of the grid origin, most of a 200000-unit cell.
-                    Vector2 la = new Vector2(((float)(RANDOM.NextDouble() * 160000.0 - 80000.0)), ((float)(RANDOM.NextDouble() * 160000.0 - 80000.0)));
-                    actor.dominantTeam.destination = la;
+                    actor.dominantTeam.destination = new Vector2(((float)(RANDOM.NextDouble() * 160000.0 - 80000.0)), ((float)(RANDOM.NextDouble() * 160000.0 - 80000.0)));
                     actor.dominantTeam.destinationGrid = g;
                     setVelocity();
                     actor.dominantTeam.goalType = ConsoleGoalType.reach_destination;
@@ -1325,8 +1323,7 @@ namespace CoOpSpRpG
             {
                 if (actor.dominantTeam != null)
                 {
-                    Vector2 lovpos = new Vector2(((float)(RANDOM.NextDouble() * 8000.0 - 4000.0)), ((float)(RANDOM.NextDouble() * 8000.0 - 4000.0)));
-                    actor.dominantTeam.destination = lovpos;
+                    actor.dominantTeam.destination = new Vector2(((float)(RANDOM.NextDouble() * 8000.0 - 4000.0)), ((float)(RANDOM.NextDouble() * 8000.0 - 4000.0)));
                     actor.dominantTeam.destinationGrid = g;
                     setVelocity();
                     actor.dominantTeam.goalType = ConsoleGoalType.patrol;
@@ -1379,8 +1376,7 @@ namespace CoOpSpRpG
             {
                 if (actor.dominantTeam != null)
                 {
-                    Vector2 la = new Vector2(((float)(RANDOM.NextDouble() * 160000.0 - 80000.0)), ((float)(RANDOM.NextDouble() * 160000.0 - 80000.0)));
-                    actor.dominantTeam.destination = la;
+                    actor.dominantTeam.destination = new Vector2(((float)(RANDOM.NextDouble() * 160000.0 - 80000.0)), ((float)(RANDOM.NextDouble() * 160000.0 - 80000.0)));
                     actor.dominantTeam.destinationGrid = g;
                     setVelocity();
                     actor.dominantTeam.goalType = ConsoleGoalType.patrol;

@@ -35,8 +35,7 @@ namespace CoOpSpRpG
                 SCREEN_MANAGER.postProcessing.Settings = BACKDROP.defaultLight.bloomSettings;
             }
 
-            var g = BACKDROP.getLightShaftSettings(backColor);
-            SCREEN_MANAGER.postProcessing.ShaftSettings = g;
+            SCREEN_MANAGER.postProcessing.ShaftSettings = BACKDROP.getLightShaftSettings(backColor);
         }
 
 

@@ -811,9 +811,7 @@ namespace CoOpSpRpG.Static
             int top = index / rect.Width;
           
 
-            Vector2 p = new Vector2(left, top);
-
-            result = p;
+            result = new Vector2(left, top);
 
             return true;
         }
