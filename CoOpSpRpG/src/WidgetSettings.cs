@@ -259,9 +259,8 @@ namespace CoOpSpRpG
 			settingsElement.AddButton( "Close", SCREEN_MANAGER.white, 4, 4, 113, 40, this.actionCloseSettings, SCREEN_MANAGER.FF20, CONFIG.textColorRed );
 			// The Close button is the last element added to this row, so this cast depends on it
 			// being added after the other two buttons.
-			BasicButton ChatBut = (BasicButton)settingsElement.elementList.Last();
-			Color HoverGrey = new Color( 120, 0, 0, 120 );
-			ChatBut.baseColor = HoverGrey;
+			BasicButton closeButton = (BasicButton)settingsElement.elementList.Last();
+			closeButton.baseColor = new Color( 120, 0, 0, 120 );
 
 			// The dialog starts hidden. OpenSettings fades it in.
 			popupCanvas.Last().setVisibilityFadeSelf( false );
