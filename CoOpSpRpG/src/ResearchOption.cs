@@ -73,7 +73,7 @@ namespace CoOpSpRpG
         /// </summary>
         /// <param name="elapsed"></param>
         public bool update(float elapsed) {
-            progressRect.Width = (int)(300f * ((float)item.paid / (float)item.cost));
+            progressRect.Width = (int)(wide * ((float)item.paid / (float)item.cost));
             // The cast to ulong assumes paid never exceeds cost.
             remaining = SCREEN_MANAGER.formatCreditString((ulong)(item.cost - item.paid)) + " Credits";
             return item.complete;

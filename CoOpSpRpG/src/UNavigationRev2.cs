@@ -405,7 +405,7 @@ namespace CoOpSpRpG
 
             // The visible height in cells at maxZoom with a 45 degree field of view. For example,
             // 64000 * tan(pi/4) / 256 = 250, plus 2 cells of margin gives 252.
-            viewableArea.Height = (int)(64000.0 * Math.Tan(((Math.PI / 4.0))) / (double)256) + 2;
+            viewableArea.Height = (int)(maxZoom * Math.Tan(((Math.PI / 4.0))) / (double)256) + 2;
             viewableArea.Width = (int)(viewableArea.Height * aspectRatio) + 2;
             viewableArea.X = (int)(cameraPos.X / 256 - viewableArea.Width / 2);
             viewableArea.Y = (int)(cameraPos.Y / 256 - viewableArea.Height / 2);
@@ -822,7 +822,7 @@ namespace CoOpSpRpG
             // detail rectangle is requested again.
             if(mapFlip)
             {
-                viewableArea.Height = (int)(64000.0 * Math.Tan(((Math.PI / 4.0))) / (double)256) + 2;
+                viewableArea.Height = (int)(maxZoom * Math.Tan(((Math.PI / 4.0))) / (double)256) + 2;
                 viewableArea.Width = (int)(viewableArea.Height * aspectRatio) + 2;
                 viewableArea.X = (int)(cameraPos.X / 256 - viewableArea.Width / 2);
                 viewableArea.Y = (int)(cameraPos.Y / 256 - viewableArea.Height / 2);
