@@ -42,7 +42,7 @@ namespace CoOpSpRpG
         public static Vector3 getCirclePoint(float r)
         {
             float z, y, x;
-            double u = MathHelper.TwoPi * Convert.ToDouble(RANDOM.NextDouble());
+            double u = MathHelper.TwoPi * RANDOM.NextDouble();
             x = (float)(r * Math.Sin(u));
             y = (float)(r * -Math.Cos(u));
             z = 0;

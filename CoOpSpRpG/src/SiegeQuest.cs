@@ -187,7 +187,7 @@ namespace CoOpSpRpG
             {
                 // The UI stat is rewritten only when the count changes, so it stays blank until
                 // the first change.
-                tipStat.value = (killCounter.ToString() + " / " + enemies.Count.ToString()).ToString();
+                tipStat.value = killCounter.ToString() + " / " + enemies.Count.ToString();
             }
 
                 // wait

@@ -620,8 +620,8 @@ namespace CoOpSpRpG
             // Cast to long before negating, because negating the uint directly would not give a
             // negative number. This shows -100000.
             t.tip.addStat("Structural integrity", (-(long)integritySubtracted).ToString(), false);
-            t.tip.addStat("Armor damage nullification", ("+100%").ToString(), false);
-            t.tip.addStat("Minimum damage reduced from 8 to 2", ("").ToString(), false);
+            t.tip.addStat("Armor damage nullification", "+100%", false);
+            t.tip.addStat("Minimum damage reduced from 8 to 2", "", false);
             descriptors.Add(t);
 
             // Unibody
@@ -633,7 +633,7 @@ namespace CoOpSpRpG
             t.tip.description = "You like a ship with a rigid structure that can distribute the energy from large blasts. Your ships gain structural integrity and all incoming damage is reduced by a percentage, but your armor hardness is drastically reduced making it harder to completely absorb the damage from small attacks.";
             t.tip.addStat("Structural integrity", (integrityAdded).ToString(), false);
             t.tip.addStat("Global damage mitigation", (30).ToString() + "%", false);
-            t.tip.addStat("Minimum damage increased from 8 to 16", ("").ToString(), false);
+            t.tip.addStat("Minimum damage increased from 8 to 16", "", false);
             descriptors.Add(t);
 
             // Fanciful fluids
@@ -765,7 +765,7 @@ namespace CoOpSpRpG
             t.tip = new ToolTip();
             t.tip.tip = "Missile survivability";
             t.tip.description = "With the invention of affordable quantum computing, producing sentient software has become trivially easy. As such, with this mastery we can grant all missiles a soul, free will, and a healthy fear of death, drastically reducing the chance that they will be shot down by enemy point defense. Just make certain your ordinance never finds out what happens when they reach their target.";
-            t.tip.addStat("Collision radius reduction", ("50%").ToString(), false);
+            t.tip.addStat("Collision radius reduction", "50%", false);
             descriptors.Add(t);
 
             // Fuel savings
@@ -791,7 +791,7 @@ namespace CoOpSpRpG
             t.tip = new ToolTip();
             t.tip.tip = "Fast loading";
             t.tip.description = "Missile tubes reload faster.";
-            t.tip.addStat("Reload time reduced", ("50%").ToString(), false);
+            t.tip.addStat("Reload time reduced", "50%", false);
             descriptors.Add(t);
 
             // Don't eject
