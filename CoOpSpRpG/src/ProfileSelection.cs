@@ -88,15 +88,15 @@ namespace CoOpSpRpG
             prev.visible = false;
 			buttons.Add(prev);
             int y0 = 150;
-            int q1 = 0;
+            int profileIndex = 0;
             // Picker action ids start at 5, after the five button ids, so selectProfile receives
             // b.action - 5 as the profile index. Because the id is a byte, it only stays distinct
             // for up to 251 profiles.
-            byte q2 = 5;
+            byte actionId = 5;
             artPoses.Clear();
-            while (PROGRESS.ShipProfiles.Count() > q1)
+            while (PROGRESS.ShipProfiles.Count() > profileIndex)
             {
-                Button b = new Button(PROGRESS.ShipProfiles[q1].name, new Vector2(600, y0), q2);
+                Button b = new Button(PROGRESS.ShipProfiles[profileIndex].name, new Vector2(600, y0), actionId);
                 pickers.Add(b);
                 float xDist = 700;
                 // Places the art just right of the button text, at 630 plus the text width. If
@@ -113,10 +113,10 @@ namespace CoOpSpRpG
                 artPoses.Add(new Vector2(xDist, y0));
                 // Each row takes the height of its ship art plus 20 px of spacing. With art 64 and
                 // 80 px tall, the rows sit at y 150 and y 234, and y0 ends at 334.
-                y0 += PROGRESS.ShipProfiles[q1].top.Height;
+                y0 += PROGRESS.ShipProfiles[profileIndex].top.Height;
                 y0 += 20;
-                q1++;
-                q2++;
+                profileIndex++;
+                actionId++;
 
             }
             // The scroll range is the content bottom minus the viewport height, so it is negative
@@ -147,13 +147,13 @@ namespace CoOpSpRpG
         public override void resize()
         {
             int y0 = 150;
-            int q1 = 0;
-            while (PROGRESS.ShipProfiles.Count() > q1)
+            int profileIndex = 0;
+            while (PROGRESS.ShipProfiles.Count() > profileIndex)
             {
 
-                y0 += PROGRESS.ShipProfiles[q1].top.Height;
+                y0 += PROGRESS.ShipProfiles[profileIndex].top.Height;
                 y0 += 20;
-                q1++;
+                profileIndex++;
             }
             scroll = new VerticleScroll(SCREEN_MANAGER.Device.Viewport.Height - 200, new Vector2(550, 100), 0, y0 - SCREEN_MANAGER.Device.Viewport.Height);
             base.resize();
