@@ -110,14 +110,14 @@ namespace CoOpSpRpG
                     // Rotations above 3 end up here and return null.
                     break;
                 case 7:
-                    // Same art as case 6, but tilted by -0.785398185 rad, which is -π/4 or -45°.
+                    // Same art as case 6, but tilted by -π/4 rad, or -45°.
                     // Each rotation again has its own anchor.
                     switch (rotation)
                     {
                         case 0:
                             // The anchors can be negative, such as -106 here, which puts the art
                             // outside the module's top-left corner.
-                            return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 30, 11), bBox, new Microsoft.Xna.Framework.Vector2(-106f, 54f), -0.785398185f)
+                            return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 30, 11), bBox, new Microsoft.Xna.Framework.Vector2(-106f, 54f), -Microsoft.Xna.Framework.MathHelper.PiOver4)
                             {
                                 art = SCREEN_MANAGER.AnimSheets[7],
                                 maxStep = 6,
@@ -125,7 +125,7 @@ namespace CoOpSpRpG
                                 under = true
                             };
                         case 1:
-                            return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 30, 11), bBox, new Microsoft.Xna.Framework.Vector2(245f, 40f), -0.785398185f)
+                            return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 30, 11), bBox, new Microsoft.Xna.Framework.Vector2(245f, 40f), -Microsoft.Xna.Framework.MathHelper.PiOver4)
                             {
                                 art = SCREEN_MANAGER.AnimSheets[7],
                                 maxStep = 6,
@@ -133,7 +133,7 @@ namespace CoOpSpRpG
                                 under = true
                             };
                         case 2:
-                            return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 30, 11), bBox, new Microsoft.Xna.Framework.Vector2(-6f, 245f), -0.785398185f)
+                            return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 30, 11), bBox, new Microsoft.Xna.Framework.Vector2(-6f, 245f), -Microsoft.Xna.Framework.MathHelper.PiOver4)
                             {
                                 art = SCREEN_MANAGER.AnimSheets[7],
                                 maxStep = 6,
@@ -141,7 +141,7 @@ namespace CoOpSpRpG
                                 under = true
                             };
                         case 3:
-                            return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 30, 11), bBox, new Microsoft.Xna.Framework.Vector2(48f, 234f), -0.785398185f)
+                            return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 30, 11), bBox, new Microsoft.Xna.Framework.Vector2(48f, 234f), -Microsoft.Xna.Framework.MathHelper.PiOver4)
                             {
                                 art = SCREEN_MANAGER.AnimSheets[7],
                                 maxStep = 6,
@@ -188,8 +188,8 @@ namespace CoOpSpRpG
                         animWidth = 160
                     };
                 case 13:
-                    // Same as case 11, but turned by 1.57079637 rad, which is π/2 or 90°.
-                    return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 224, 160), bBox, new Microsoft.Xna.Framework.Vector2(bBox.Width / 2, bBox.Height / 2), 1.57079637f)
+                    // Same as case 11, but turned by π/2 rad, or 90°.
+                    return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 224, 160), bBox, new Microsoft.Xna.Framework.Vector2(bBox.Width / 2, bBox.Height / 2), Microsoft.Xna.Framework.MathHelper.PiOver2)
                     {
                         art = SCREEN_MANAGER.AnimSheets[17],
                         maxStep = SCREEN_MANAGER.AnimSheets[17].Height / 160,
@@ -201,7 +201,7 @@ namespace CoOpSpRpG
                 case 14:
                     // Same as case 12 turned 90°. The anchor shift here is 16 px rather than 48,
                     // to fit the turned art.
-                    return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 160, 256), bBox, new Microsoft.Xna.Framework.Vector2(bBox.Width / 2 - 16, bBox.Height / 2), 1.57079637f)
+                    return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 160, 256), bBox, new Microsoft.Xna.Framework.Vector2(bBox.Width / 2 - 16, bBox.Height / 2), Microsoft.Xna.Framework.MathHelper.PiOver2)
                     {
                         art = SCREEN_MANAGER.AnimSheets[18],
                         maxStep = 52,
@@ -239,7 +239,7 @@ namespace CoOpSpRpG
                     };
                 case 19:
                     // Case 18 turned 90°.
-                    return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 320, 160), bBox, new Microsoft.Xna.Framework.Vector2(bBox.Width / 10, bBox.Height / 2), 1.57079637f)
+                    return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 320, 160), bBox, new Microsoft.Xna.Framework.Vector2(bBox.Width / 10, bBox.Height / 2), Microsoft.Xna.Framework.MathHelper.PiOver2)
                     {
                         art = SCREEN_MANAGER.AnimSheets[35],
                         maxStep = 36,
@@ -267,7 +267,7 @@ namespace CoOpSpRpG
                     };
                 case 21:
                     // Case 20 turned 90°.
-                    return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 58, 58), bBox, new Microsoft.Xna.Framework.Vector2(bBox.Width / 2, bBox.Height / 2), 1.57079637f)
+                    return new GenericIdleModAnim(rotation, new Microsoft.Xna.Framework.Rectangle(0, 0, 58, 58), bBox, new Microsoft.Xna.Framework.Vector2(bBox.Width / 2, bBox.Height / 2), Microsoft.Xna.Framework.MathHelper.PiOver2)
                     {
                         art = SCREEN_MANAGER.AnimSheets[36],
                         maxStep = 59,

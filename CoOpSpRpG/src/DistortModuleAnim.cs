@@ -82,13 +82,13 @@ namespace CoOpSpRpG
                     this.rotAngle = 0f;
                     break;
                 case 1:
-                    this.rotAngle = 1.57079637f;
+                    this.rotAngle = MathHelper.PiOver2;
                     break;
                 case 2:
-                    this.rotAngle = 3.14159274f;
+                    this.rotAngle = MathHelper.Pi;
                     break;
                 case 3:
-                    this.rotAngle = -1.57079637f;
+                    this.rotAngle = -MathHelper.PiOver2;
                     break;
             }
             // The ghost sits 30 pixels from the module centre toward the rotation direction. Its

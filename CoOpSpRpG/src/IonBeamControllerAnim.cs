@@ -139,13 +139,13 @@ namespace CoOpSpRpG
                         batch.Draw(emit, homeOffset, artSource, Color.White, 0f, artOrigin, 1f, SpriteEffects.None, 0f);
                         return;
                     case 1:
-                        batch.Draw(emit, homeOffset, artSource, Color.White, 1.57079637f, artOrigin, 1f, SpriteEffects.None, 0f);
+                        batch.Draw(emit, homeOffset, artSource, Color.White, MathHelper.PiOver2, artOrigin, 1f, SpriteEffects.None, 0f);
                         return;
                     case 2:
-                        batch.Draw(emit, homeOffset, artSource, Color.White, 3.14159274f, artOrigin, 1f, SpriteEffects.None, 0f);
+                        batch.Draw(emit, homeOffset, artSource, Color.White, MathHelper.Pi, artOrigin, 1f, SpriteEffects.None, 0f);
                         return;
                     case 3:
-                        batch.Draw(emit, homeOffset, artSource, Color.White, -1.57079637f, artOrigin, 1f, SpriteEffects.None, 0f);
+                        batch.Draw(emit, homeOffset, artSource, Color.White, -MathHelper.PiOver2, artOrigin, 1f, SpriteEffects.None, 0f);
                         break;
                 }
             }

@@ -805,11 +805,11 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.arcShader.CurrentTechnique = SCREEN_MANAGER.arcShader.Techniques[1];
             SCREEN_MANAGER.Device.BlendState = BlendState.Additive;
             arcBatch.Begin(SCREEN_MANAGER.arcShader);
-            // 0.7853982 is π/4 and 2.3561945 is 3π/4, in radians.
-            arcBatch.Draw(SCREEN_MANAGER.GameArt[98], new Vector3(0, 0, 0), Color.Wheat, -.7853982f, 0.7853982f, 350, 350, 200, 1000);//big one
-            arcBatch.Draw(SCREEN_MANAGER.GameArt[98], new Vector3(0, 0, 0), Color.Wheat, 0, 0.7853982f, 350, 350, 200, 1000, 1);//big one
-            arcBatch.Draw(SCREEN_MANAGER.GameArt[98], new Vector3(0, 0, 0), Color.Wheat, 0.7853982f, 0.7853982f, 350, 700, 700, 1000, 1, 0);//big one
-            arcBatch.Draw(SCREEN_MANAGER.GameArt[98], new Vector3(0, 0, 0), Color.Wheat, 2.3561945f, 0.7853982f, 350, 1000, 800, 1000, 0, 0);//big one
+            // 2.3561945 is 3π/4, in radians.
+            arcBatch.Draw(SCREEN_MANAGER.GameArt[98], new Vector3(0, 0, 0), Color.Wheat, -MathHelper.PiOver4, MathHelper.PiOver4, 350, 350, 200, 1000);//big one
+            arcBatch.Draw(SCREEN_MANAGER.GameArt[98], new Vector3(0, 0, 0), Color.Wheat, 0, MathHelper.PiOver4, 350, 350, 200, 1000, 1);//big one
+            arcBatch.Draw(SCREEN_MANAGER.GameArt[98], new Vector3(0, 0, 0), Color.Wheat, MathHelper.PiOver4, MathHelper.PiOver4, 350, 700, 700, 1000, 1, 0);//big one
+            arcBatch.Draw(SCREEN_MANAGER.GameArt[98], new Vector3(0, 0, 0), Color.Wheat, 2.3561945f, MathHelper.PiOver4, 350, 1000, 800, 1000, 0, 0);//big one
             arcBatch.End();
             PARTICLE.drawSet(0);
 

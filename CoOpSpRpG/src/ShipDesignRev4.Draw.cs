@@ -23,7 +23,7 @@ namespace CoOpSpRpG
             //Substantial early out over many draws
             //If the whole grid would fit on the screen at this zoom level, just render everything
             //Otherwise render what would fit with a margin above and below to ensure no hard cutting off
-            float numTilesAtX = (float)(zpos * 2f / (2d / Math.Tan(0.785398163f / 2f))) * 2f;
+            float numTilesAtX = (float)(zpos * 2f / (2d / Math.Tan(MathHelper.PiOver4 / 2f))) * 2f;
             // The Y count is the X count scaled by the aspect ratio. Later code uses numTilesAtY
             // for the horizontal grid span, so these two names are deliberately crossed.
             float numTilesAtY = numTilesAtX * aspectRatio;

@@ -270,7 +270,7 @@ namespace CoOpSpRpG
 			// Calculate projection space
 			aspectRatio = SCREEN_MANAGER.Device.Viewport.Width / (float)SCREEN_MANAGER.Device.Viewport.Height;
 			// The field of view is pi/4 (45 degrees), with near and far planes at 1 and 40000.
-			return Matrix.CreatePerspectiveFieldOfView(0.7853982f, aspectRatio, 1.0f, 40000.0f);
+			return Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, aspectRatio, 1.0f, 40000.0f);
 		}
 
 		/// <summary>

@@ -1912,14 +1912,14 @@ namespace CoOpSpRpG
 			turretMountTiny.track[q].Y = 8;
 			turretMountTiny.track[q].Sequence = 5;
 			turretMountTiny.track[q].U = (float)(-1.1780972452);
-			turretMountTiny.track[q].V = (float)(-0.7853981634);
+			turretMountTiny.track[q].V = -MathHelper.PiOver4;
 			q++;
 
 			turretMountTiny.track[q] = new TurretTrackLocator();
 			turretMountTiny.track[q].X = 6;
 			turretMountTiny.track[q].Y = 9;
 			turretMountTiny.track[q].Sequence = 6;
-			turretMountTiny.track[q].U = (float)(-0.7853981634);
+			turretMountTiny.track[q].U = -MathHelper.PiOver4;
 			turretMountTiny.track[q].V = (float)(-0.3926990817);
 			q++;
 
@@ -1944,14 +1944,14 @@ namespace CoOpSpRpG
 			turretMountTiny.track[q].Y = 9;
 			turretMountTiny.track[q].Sequence = 9;
 			turretMountTiny.track[q].U = (float)(0.3926990817);
-			turretMountTiny.track[q].V = (float)(0.7853981634);
+			turretMountTiny.track[q].V = MathHelper.PiOver4;
 			q++;
 
 			turretMountTiny.track[q] = new TurretTrackLocator();
 			turretMountTiny.track[q].X = -4;
 			turretMountTiny.track[q].Y = 8;
 			turretMountTiny.track[q].Sequence = 10;
-			turretMountTiny.track[q].U = (float)(0.7853981634);
+			turretMountTiny.track[q].U = MathHelper.PiOver4;
 			turretMountTiny.track[q].V = (float)(1.1780972452);
 			q++;
 
@@ -2073,14 +2073,14 @@ namespace CoOpSpRpG
 			turretMountSmall.track[q].Y = 10;
 			turretMountSmall.track[q].Sequence = 5;
 			turretMountSmall.track[q].U = (float)(-1.1780972452);
-			turretMountSmall.track[q].V = (float)(-0.7853981634);
+			turretMountSmall.track[q].V = -MathHelper.PiOver4;
 			q++;
 
 			turretMountSmall.track[q] = new TurretTrackLocator();
 			turretMountSmall.track[q].X = 9;
 			turretMountSmall.track[q].Y = 11;
 			turretMountSmall.track[q].Sequence = 6;
-			turretMountSmall.track[q].U = (float)(-0.7853981634);
+			turretMountSmall.track[q].U = -MathHelper.PiOver4;
 			turretMountSmall.track[q].V = (float)(-0.3926990817);
 			q++;
 
@@ -2105,14 +2105,14 @@ namespace CoOpSpRpG
 			turretMountSmall.track[q].Y = 11;
 			turretMountSmall.track[q].Sequence = 9;
 			turretMountSmall.track[q].U = (float)(0.3926990817);
-			turretMountSmall.track[q].V = (float)(0.7853981634);
+			turretMountSmall.track[q].V = MathHelper.PiOver4;
 			q++;
 
 			turretMountSmall.track[q] = new TurretTrackLocator();
 			turretMountSmall.track[q].X = -3;
 			turretMountSmall.track[q].Y = 10;
 			turretMountSmall.track[q].Sequence = 10;
-			turretMountSmall.track[q].U = (float)(0.7853981634);
+			turretMountSmall.track[q].U = MathHelper.PiOver4;
 			turretMountSmall.track[q].V = (float)(1.1780972452);
 			q++;
 
@@ -2232,14 +2232,14 @@ namespace CoOpSpRpG
 			turretMountMedium.track[q].Y = 14;
 			turretMountMedium.track[q].Sequence = 5;
 			turretMountMedium.track[q].U = (float)(-1.1780972452);
-			turretMountMedium.track[q].V = (float)(-0.7853981634);
+			turretMountMedium.track[q].V = -MathHelper.PiOver4;
 			q++;
 
 			turretMountMedium.track[q] = new TurretTrackLocator();
 			turretMountMedium.track[q].X = 11;
 			turretMountMedium.track[q].Y = 15;
 			turretMountMedium.track[q].Sequence = 6;
-			turretMountMedium.track[q].U = (float)(-0.7853981634);
+			turretMountMedium.track[q].U = -MathHelper.PiOver4;
 			turretMountMedium.track[q].V = (float)(-0.3926990817);
 			q++;
 
@@ -2264,14 +2264,14 @@ namespace CoOpSpRpG
 			turretMountMedium.track[q].Y = 15;
 			turretMountMedium.track[q].Sequence = 9;
 			turretMountMedium.track[q].U = (float)(0.3926990817);
-			turretMountMedium.track[q].V = (float)(0.7853981634);
+			turretMountMedium.track[q].V = MathHelper.PiOver4;
 			q++;
 
 			turretMountMedium.track[q] = new TurretTrackLocator();
 			turretMountMedium.track[q].X = -5;
 			turretMountMedium.track[q].Y = 14;
 			turretMountMedium.track[q].Sequence = 10;
-			turretMountMedium.track[q].U = (float)(0.7853981634);
+			turretMountMedium.track[q].U = MathHelper.PiOver4;
 			turretMountMedium.track[q].V = (float)(1.1780972452);
 			q++;
 
@@ -2391,14 +2391,14 @@ namespace CoOpSpRpG
 			turretMountLarge.track[q].Y = 21;
 			turretMountLarge.track[q].Sequence = 5;
 			turretMountLarge.track[q].U = (float)(-1.1780972452);
-			turretMountLarge.track[q].V = (float)(-0.7853981634);
+			turretMountLarge.track[q].V = -MathHelper.PiOver4;
 			q++;
 
 			turretMountLarge.track[q] = new TurretTrackLocator();
 			turretMountLarge.track[q].X = 16;
 			turretMountLarge.track[q].Y = 22;
 			turretMountLarge.track[q].Sequence = 6;
-			turretMountLarge.track[q].U = (float)(-0.7853981634);
+			turretMountLarge.track[q].U = -MathHelper.PiOver4;
 			turretMountLarge.track[q].V = (float)(-0.3926990817);
 			q++;
 
@@ -2423,14 +2423,14 @@ namespace CoOpSpRpG
 			turretMountLarge.track[q].Y = 22;
 			turretMountLarge.track[q].Sequence = 9;
 			turretMountLarge.track[q].U = (float)(0.3926990817);
-			turretMountLarge.track[q].V = (float)(0.7853981634);
+			turretMountLarge.track[q].V = MathHelper.PiOver4;
 			q++;
 
 			turretMountLarge.track[q] = new TurretTrackLocator();
 			turretMountLarge.track[q].X = -8;
 			turretMountLarge.track[q].Y = 21;
 			turretMountLarge.track[q].Sequence = 10;
-			turretMountLarge.track[q].U = (float)(0.7853981634);
+			turretMountLarge.track[q].U = MathHelper.PiOver4;
 			turretMountLarge.track[q].V = (float)(1.1780972452);
 			q++;
 
@@ -2549,14 +2549,14 @@ namespace CoOpSpRpG
 			turretMountHeavy.track[q].Y = 28;
 			turretMountHeavy.track[q].Sequence = 5;
 			turretMountHeavy.track[q].U = (float)(-1.1780972452);
-			turretMountHeavy.track[q].V = (float)(-0.7853981634);
+			turretMountHeavy.track[q].V = -MathHelper.PiOver4;
 			q++;
 
 			turretMountHeavy.track[q] = new TurretTrackLocator();
 			turretMountHeavy.track[q].X = 18;
 			turretMountHeavy.track[q].Y = 32;
 			turretMountHeavy.track[q].Sequence = 6;
-			turretMountHeavy.track[q].U = (float)(-0.7853981634);
+			turretMountHeavy.track[q].U = -MathHelper.PiOver4;
 			turretMountHeavy.track[q].V = (float)(-0.3926990817);
 			q++;
 
@@ -2581,14 +2581,14 @@ namespace CoOpSpRpG
 			turretMountHeavy.track[q].Y = 32;
 			turretMountHeavy.track[q].Sequence = 9;
 			turretMountHeavy.track[q].U = (float)(0.3926990817);
-			turretMountHeavy.track[q].V = (float)(0.7853981634);
+			turretMountHeavy.track[q].V = MathHelper.PiOver4;
 			q++;
 
 			turretMountHeavy.track[q] = new TurretTrackLocator();
 			turretMountHeavy.track[q].X = -13;
 			turretMountHeavy.track[q].Y = 28;
 			turretMountHeavy.track[q].Sequence = 10;
-			turretMountHeavy.track[q].U = (float)(0.7853981634);
+			turretMountHeavy.track[q].U = MathHelper.PiOver4;
 			turretMountHeavy.track[q].V = (float)(1.1780972452);
 			q++;
 

@@ -221,7 +221,7 @@ namespace CoOpSpRpG {
                                 // example, a rate of 0.1 clamps to about 0.196 and moves the goal
                                 // about 0.785 rad per second. The current spin is added so the
                                 // goal leads the ship.
-                                turnAngle -= MathHelper.Clamp(PLAYER.currentShip.turnRate, 0.19634955f, 0.7853982f) * 4f * elapsed;
+                                turnAngle -= MathHelper.Clamp(PLAYER.currentShip.turnRate, 0.19634955f, MathHelper.PiOver4) * 4f * elapsed;
                                 turnAngle += PLAYER.currentShip.rotationVelocity * elapsed;
                             }
                             else {
@@ -243,7 +243,7 @@ namespace CoOpSpRpG {
                             else if (CONFIG.smartTurning) {
                                 autoTurnOpacity.A = 255;
                                 autoTurn = true;
-                                turnAngle += MathHelper.Clamp(PLAYER.currentShip.turnRate, 0.19634955f, 0.7853982f) * 4f * elapsed;
+                                turnAngle += MathHelper.Clamp(PLAYER.currentShip.turnRate, 0.19634955f, MathHelper.PiOver4) * 4f * elapsed;
                                 turnAngle += PLAYER.currentShip.rotationVelocity * elapsed;
                             }
                             else {

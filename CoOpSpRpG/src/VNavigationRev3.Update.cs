@@ -122,7 +122,7 @@ namespace CoOpSpRpG {
                         // Height comes from 2 * Z * tan(pi/4), which is 2 * Z. For example, Z =
                         // 5000 gives a height of 10000 world units, and the width is that height
                         // times aspectRatio.
-                        PLAYER.viewableArea.Height = (int)(2.0f * cameraPos.Z * Math.Tan(0.78539818525314331));
+                        PLAYER.viewableArea.Height = (int)(2.0f * cameraPos.Z * Math.Tan(MathHelper.PiOver4));
                         PLAYER.viewableArea.Width = (int)(PLAYER.viewableArea.Height * aspectRatio);
                         PLAYER.viewableArea.X = (int)(cameraPos.X - PLAYER.viewableArea.Width / 2);
                         PLAYER.viewableArea.Y = (int)(cameraPos.Y - PLAYER.viewableArea.Height / 2);
