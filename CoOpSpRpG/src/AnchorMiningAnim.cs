@@ -63,7 +63,7 @@ namespace CoOpSpRpG
 
         public override void drawUnderAdd(SpriteBatch batch)
         {
-            batch.Draw(SCREEN_MANAGER.AnimSheets[44], dest, (Rectangle?)sheet.source, Color.White);
+            batch.Draw(SCREEN_MANAGER.AnimSheets[44], dest, sheet.source, Color.White);
         }
     }
 }

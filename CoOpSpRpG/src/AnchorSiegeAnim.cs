@@ -27,12 +27,12 @@ namespace CoOpSpRpG
 
         public override void drawUnderAdd(SpriteBatch batch)
         {
-            batch.Draw(SCREEN_MANAGER.AnimSheets[46], new Vector2(bounding.X + 381, bounding.Y + 378), (Rectangle?)sheet.source, Color.White);
-            batch.Draw(SCREEN_MANAGER.AnimSheets[45], new Vector2(bounding.X + 90, bounding.Y + 369), (Rectangle?)sheet.source, Color.White);
+            batch.Draw(SCREEN_MANAGER.AnimSheets[46], new Vector2(bounding.X + 381, bounding.Y + 378), sheet.source, Color.White);
+            batch.Draw(SCREEN_MANAGER.AnimSheets[45], new Vector2(bounding.X + 90, bounding.Y + 369), sheet.source, Color.White);
             // A rotation of pi turns the frame half a turn about its top-left corner, so this copy
             // extends up and to the left of its position.
-            batch.Draw(SCREEN_MANAGER.AnimSheets[45], new Vector2(bounding.X + 486, bounding.Y + 207), (Rectangle?)sheet.source, Color.White, MathHelper.Pi, Vector2.Zero, 1f, SpriteEffects.None, 1f);
-            batch.Draw(SCREEN_MANAGER.AnimSheets[46], new Vector2(bounding.X + 195, bounding.Y + 198), (Rectangle?)sheet.source, Color.White, MathHelper.Pi, Vector2.Zero, 1f, SpriteEffects.None, 1f);
+            batch.Draw(SCREEN_MANAGER.AnimSheets[45], new Vector2(bounding.X + 486, bounding.Y + 207), sheet.source, Color.White, MathHelper.Pi, Vector2.Zero, 1f, SpriteEffects.None, 1f);
+            batch.Draw(SCREEN_MANAGER.AnimSheets[46], new Vector2(bounding.X + 195, bounding.Y + 198), sheet.source, Color.White, MathHelper.Pi, Vector2.Zero, 1f, SpriteEffects.None, 1f);
         }
     }
 }

@@ -47,12 +47,12 @@ namespace CoOpSpRpG
 
         public override void drawOver(SpriteBatch batch)
         {
-            batch.Draw(SCREEN_MANAGER.AnimSheets[42], dest, (Rectangle?)sheet.source, Color.White);
+            batch.Draw(SCREEN_MANAGER.AnimSheets[42], dest, sheet.source, Color.White);
         }
 
         public override void drawUnderAdd(SpriteBatch batch)
         {
-            batch.Draw(SCREEN_MANAGER.AnimSheets[43], dest, (Rectangle?)sheet.source, Color.White);
+            batch.Draw(SCREEN_MANAGER.AnimSheets[43], dest, sheet.source, Color.White);
         }
     }
 }

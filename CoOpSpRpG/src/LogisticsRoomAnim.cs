@@ -54,7 +54,7 @@ namespace CoOpSpRpG
 
         public override void drawUnderAdd(SpriteBatch batch)
         {
-            batch.Draw(SCREEN_MANAGER.AnimSheets[31], dest, (Rectangle?)sheet.source, Color.White);
+            batch.Draw(SCREEN_MANAGER.AnimSheets[31], dest, sheet.source, Color.White);
         }
     }
 }
