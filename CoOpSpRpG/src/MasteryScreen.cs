@@ -130,12 +130,12 @@ namespace CoOpSpRpG
             // Positions must be computed first: the element builders read screenWidth and
             // screenHeight.
             positionThings();
-            createElemenets();
+            createElements();
 
             return base.Init();
         }
 
-        private void createElemenets()
+        private void createElements()
         {
             baseCanvas = new List<GuiElement>();
             // Pinned to the body's bottom-right corner, 80x40 inset inside it.
@@ -173,7 +173,7 @@ namespace CoOpSpRpG
             positionThings();
             screenWidth = SCREEN_MANAGER.Device.Viewport.Width;
             screenHeight = SCREEN_MANAGER.Device.Viewport.Height;
-            // Same positions as in createElemenets; both must change together if the layout moves.
+            // Same positions as in createElements; both must change together if the layout moves.
             closeCanvas.reposition((screenWidth / 2) + (bodyWidth / 2) - 80, (screenHeight / 2) + (bodyHeight / 2) - 80, false);
 
             if (progressBar != null)

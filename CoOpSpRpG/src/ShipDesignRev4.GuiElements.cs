@@ -19,7 +19,7 @@ namespace CoOpSpRpG
         /// replaced with new lists here, so calling this again drops the elements built before and
         /// builds a fresh set.
         /// </summary>
-        private void createElemenets()
+        private void createElements()
         {
             #region ELEMENT SETUP
 

@@ -380,7 +380,7 @@ namespace CoOpSpRpG
             // must stay above it.
             cacheBotTexture();
             buildUV2();
-            createElemenets();
+            createElements();
             pageLabel.setText(pageText);
             ToolToInspect(null);
             inspectButton.state = true;

@@ -46,7 +46,7 @@ namespace CoOpSpRpG {
             return base.Init();
         }
 
-        void createElemenets() {
+        void createElements() {
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace CoOpSpRpG
         public WidgetProfile(CloseEvent closeMethod)
         {
             baseCanvas = new List<GuiElement>();
-            createElemenets();
+            createElements();
             SetProfiles();
             closeEvent = closeMethod;
         }
@@ -63,7 +63,7 @@ namespace CoOpSpRpG
 
         }
 
-        private void createElemenets()
+        private void createElements()
         {
             inputFieldList = new List<GuiElement>();
 

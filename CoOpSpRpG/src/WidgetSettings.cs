@@ -99,7 +99,7 @@ namespace CoOpSpRpG
 			inputFieldList = new List<GuiElement>();
 			popupCanvas = new List<GuiElement>();
 
-			createElemenets();
+			createElements();
 		}
 		public void Resize()
 		{
@@ -116,7 +116,7 @@ namespace CoOpSpRpG
 		}
 
 		#region Gui layer creation
-		private void createElemenets()
+		private void createElements()
 		{
 			// Settings dialog ---the big popup---
 
