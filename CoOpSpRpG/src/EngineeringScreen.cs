@@ -117,7 +117,7 @@ namespace CoOpSpRpG
         private RenderTarget2D lightRTb;
         private RenderTarget2D emissionRT;
 
-        private Color transparentGreen = new Color(0, 0, 255, 0);
+        private Color transparentBlue = new Color(0, 0, 255, 0);
         private Color transparentBlack = new Color(0, 0, 0, 0);
 
         private int damageRTupscale = 2;
@@ -488,7 +488,7 @@ namespace CoOpSpRpG
         public void blurRTalpha(RenderTarget2D target, float[][] weights, SpriteBatch batch)
         {
             SCREEN_MANAGER.Device.SetRenderTargets(occlusionRTb);
-            SCREEN_MANAGER.Device.Clear(transparentGreen);
+            SCREEN_MANAGER.Device.Clear(transparentBlue);
 
             batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.LinearClamp, null, null, null);
             batch.Draw(target, new Rectangle(0, 0, occlusionRTa.Width, occlusionRTa.Height), Color.White);

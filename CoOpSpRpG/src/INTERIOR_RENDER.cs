@@ -30,7 +30,7 @@ namespace CoOpSpRpG
         static Dictionary<Ship, InteriorRenderJob> inventory = new Dictionary<Ship, InteriorRenderJob>();
 
         static int damageRTupscale = 2;
-        static Color transparentGreen = new Color(0, 0, 255, 0);
+        static Color transparentBlue = new Color(0, 0, 255, 0);
         public static float[][] prepassKernel;
         public static float[][] prepassKernelB;
         public static float[][] occlusionKernel;

@@ -944,7 +944,7 @@ namespace CoOpSpRpG
             batch.End();
 
         }
-        Color transparentGreen = new Color(0, 0, 255, 0);
+        Color transparentBlue = new Color(0, 0, 255, 0);
         Color transparentBlack = new Color(0, 0, 0, 0);
         /// <summary>
         /// draw minimap render lut and overlay of crew locations
@@ -1000,7 +1000,7 @@ namespace CoOpSpRpG
         public void blurRTalpha(RenderTarget2D target, float[][] weights, SpriteBatch batch)
         {
             SCREEN_MANAGER.Device.SetRenderTargets(occlusionRTb);
-            SCREEN_MANAGER.Device.Clear(transparentGreen);
+            SCREEN_MANAGER.Device.Clear(transparentBlue);
 
             batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.LinearClamp, null, null, null);
             batch.Draw(target, new Rectangle(0, 0, occlusionRTa.Width, occlusionRTa.Height), Color.White);

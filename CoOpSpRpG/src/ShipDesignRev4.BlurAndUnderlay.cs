@@ -21,7 +21,7 @@ namespace CoOpSpRpG
             SCREEN_MANAGER.Device.SetRenderTargets(occlusionRTb);
             // The copy is alpha-blended, so whatever alpha the source leaves uncovered keeps this
             // clear colour rather than stale data.
-            SCREEN_MANAGER.Device.Clear(transparentGreen);
+            SCREEN_MANAGER.Device.Clear(transparentBlue);
             batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.LinearClamp, null, null, null);
             // The source is scaled to occlusionRTa's size, so the gaussViewport below matches the
             // surface being sampled.

@@ -71,7 +71,7 @@ namespace CoOpSpRpG
         private Vector2 dragStartWorldPos;
         private int damageRTupscale = 2;
 
-        private Color transparentGreen = new Color(0, 0, 255, 0);
+        private Color transparentBlue = new Color(0, 0, 255, 0);
         private Color transparentBlack = new Color(0, 0, 0, 0);
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace CoOpSpRpG {
         private float crosshairPhase;
         private IndexBuffer indexBuffer;
         //NEW map icon constants
-        Color transparentGreen = new Color(0, 0, 255, 0);
+        Color transparentBlue = new Color(0, 0, 255, 0);
         Color transparentBlack = new Color(0, 0, 0, 0);
         Rectangle mapIconPlayer = new Rectangle(0, 0, 36, 36);
         Rectangle mapIconCrew = new Rectangle(36, 0, 36, 36);
@@ -2374,7 +2374,7 @@ namespace CoOpSpRpG {
             // ping-pong between occlusionRTa and occlusionRTb. The result ends in occlusionRTb,
             // which drawUnderlay samples.
             SCREEN_MANAGER.Device.SetRenderTargets(occlusionRTb);
-            SCREEN_MANAGER.Device.Clear(transparentGreen);
+            SCREEN_MANAGER.Device.Clear(transparentBlue);
             batch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
             batch.Draw(target, new Rectangle(0, 0, occlusionRTa.Width, occlusionRTa.Height), Color.White);
             batch.End();
