@@ -1072,9 +1072,9 @@ namespace CoOpSpRpG
         public static void emitParticles(Ship ship)
         {
             Microsoft.Xna.Framework.Matrix hullRotation = Microsoft.Xna.Framework.Matrix.CreateRotationZ(ship.rotationAngle);
-            // The shift between the stupidTurrets point and the art origin, applied to every
+            // The shift between the art centre and the art origin, applied to every
             // emitter offset before rotating.
-            Microsoft.Xna.Framework.Vector2 offset = ship.stupidTurrets - ship.artOrigin;
+            Microsoft.Xna.Framework.Vector2 offset = ship.artCenter - ship.artOrigin;
             for (int index = 0; index < ship.particleEmitters.Length; index++)
             {
                 if (ship.particleEmitters[index].hullMasked)

@@ -85,7 +85,7 @@ namespace CoOpSpRpG
             {
                 Matrix rotMatrix = Matrix.CreateRotationZ(source.rotationAngle);
 
-                position = Vector2.Transform(spot + (source.stupidTurrets - source.artOrigin), rotMatrix) + source.position;
+                position = Vector2.Transform(spot + (source.artCenter - source.artOrigin), rotMatrix) + source.position;
                 Vector3 position3 = new Vector3(position, 0);
 
                 chargePhase = Math.Min(phase, 1.0f);

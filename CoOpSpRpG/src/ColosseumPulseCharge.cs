@@ -70,7 +70,7 @@ namespace CoOpSpRpG
 
                 // The emitter point is recomputed each frame from the ship's current rotation and
                 // position, so the charge follows the turret spot as the boss turns and moves.
-                position = Vector2.Transform(spot + (source.stupidTurrets - source.artOrigin), rotMatrix) + source.position;
+                position = Vector2.Transform(spot + (source.artCenter - source.artOrigin), rotMatrix) + source.position;
                 Vector3 position3 = new Vector3(position, 0);
                 timer += elapsed;
                 particleTimer += elapsed;
@@ -136,7 +136,7 @@ namespace CoOpSpRpG
         {
             Matrix rotMatrix = Matrix.CreateRotationZ(source.rotationAngle);
 
-            Vector2 position = Vector2.Transform(spot + (source.stupidTurrets - source.artOrigin), rotMatrix) + source.position;
+            Vector2 position = Vector2.Transform(spot + (source.artCenter - source.artOrigin), rotMatrix) + source.position;
             Bullet projectile = BULLETBAG.makeBullet(TurretType.x_x_warpLance);
             projectile.sourceFaction = source.faction;
             projectile.rotationAngle = source.rotationAngle;

@@ -31,7 +31,7 @@ namespace CoOpSpRpG
 
         public void findTranslation(Ship ship)
         {
-            position = Vector2.Transform(offset + ship.stupidTurrets - ship.artOrigin, Matrix.CreateRotationZ(ship.rotationAngle)) + ship.position;
+            position = Vector2.Transform(offset + ship.artCenter - ship.artOrigin, Matrix.CreateRotationZ(ship.rotationAngle)) + ship.position;
         }
     }
 }

@@ -150,7 +150,7 @@ namespace CoOpSpRpG
                                 var mat = Matrix.CreateRotationZ(startAngle2);
                                 // The module position is made relative to the ship art, rotated by
                                 // ship plus mount angle, then placed in the world.
-                                Vector2 spawnPoint = Vector2.Transform(originSpot + (source.stupidTurrets - source.artOrigin), mat) + source.position;
+                                Vector2 spawnPoint = Vector2.Transform(originSpot + (source.artCenter - source.artOrigin), mat) + source.position;
                                 // Each torpedo starts 6 units out along its own offset angle so
                                 // the four do not spawn on one point.
                                 spawnProjectile(source, spawnPoint + SCREEN_MANAGER.AngleToVector(angleOffsetNarrow) * 6, angleOffsetNarrow, session, startAngle2);

@@ -121,7 +121,7 @@ namespace CoOpSpRpG
             if (active && targetShip != null)
             {
                 var mat = Matrix.CreateRotationZ(source.rotationAngle);
-                Vector2 spawnPoint = Vector2.Transform(homeSpot + (source.stupidTurrets - source.artOrigin), mat);
+                Vector2 spawnPoint = Vector2.Transform(homeSpot + (source.artCenter - source.artOrigin), mat);
                 Vector2 spawnPos = source.position + spawnPoint;
                 if (Vector2.Distance(targetShip.position, spawnPos) <= GravWebSpell.maxRange)
                 {

@@ -86,7 +86,7 @@ namespace CoOpSpRpG {
                                 // The home offset plus the turret offset relative to the art
                                 // origin is rotated by the ship's heading and moved to the ship
                                 // position to get the world launch point.
-                                Vector2 actTarget = Vector2.Transform(relTarget + (source.stupidTurrets - source.artOrigin), m) + source.position;
+                                Vector2 actTarget = Vector2.Transform(relTarget + (source.artCenter - source.artOrigin), m) + source.position;
 
                                 // Added to the canister turret type to select the mine variant; 0
                                 // keeps the base canister.

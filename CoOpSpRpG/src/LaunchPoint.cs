@@ -29,7 +29,7 @@ namespace CoOpSpRpG
         public void findTranslation()
         {
             rotationAngle = MathHelper.WrapAngle(ship.rotationAngle + localRotation);
-            position = Vector2.Transform(offset + ship.stupidTurrets - ship.artOrigin, Matrix.CreateRotationZ(ship.rotationAngle)) + ship.position;
+            position = Vector2.Transform(offset + ship.artCenter - ship.artOrigin, Matrix.CreateRotationZ(ship.rotationAngle)) + ship.position;
         }
     }
 }

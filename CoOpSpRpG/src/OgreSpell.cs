@@ -94,9 +94,9 @@ namespace CoOpSpRpG
                     {
                         Vector2 local= new Vector2(r.ReadSingle(), r.ReadSingle());
                         Matrix rot= Matrix.CreateRotationZ(source.rotationAngle);
-                        // The spot is offset by stupidTurrets minus artOrigin, rotated by the ship
+                        // The spot is offset by artCenter minus artOrigin, rotated by the ship
                         // angle, then moved to the ship position to get a world point.
-                        Vector2 rPos= Vector2.Transform(local + source.stupidTurrets-source.artOrigin, rot) + source.position;
+                        Vector2 rPos= Vector2.Transform(local + source.artCenter-source.artOrigin, rot) + source.position;
 
                             Bullet fired= BULLETBAG.makeBullet(TurretType.x_x_ogre);
                             // r1 is in [-0.5, 0.5), so the heading varies by at most ±0.02 radians
@@ -132,7 +132,7 @@ namespace CoOpSpRpG
                     {
                         Vector2 local= new Vector2(r.ReadSingle(), r.ReadSingle());
                         Matrix rot= Matrix.CreateRotationZ(source.rotationAngle);
-                        Vector2 rPos= Vector2.Transform(local + source.stupidTurrets-source.artOrigin, rot) + source.position;
+                        Vector2 rPos= Vector2.Transform(local + source.artCenter-source.artOrigin, rot) + source.position;
 
                             Bullet fired= BULLETBAG.makeBullet(TurretType.x_x_ogre);
                             // Two in three scattered rounds get the dead-ship faction, the rest

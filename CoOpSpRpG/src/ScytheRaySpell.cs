@@ -93,7 +93,7 @@ namespace CoOpSpRpG
                     var mat = Matrix.CreateRotationZ(source.rotationAngle);
                     // Offset only, without ship position; position is added when each beam is
                     // placed.
-                    Vector2 spawnPoint = Vector2.Transform(homeSpot + (source.stupidTurrets - source.artOrigin), mat);
+                    Vector2 spawnPoint = Vector2.Transform(homeSpot + (source.artCenter - source.artOrigin), mat);
 
                     BulletBeam beam = BULLETBAG.makeBulletBeam(TurretType.l_e_lrgpulsebeam);
                     beam.rotationAngle = source.rotationAngle + currentAngleOffset;

@@ -71,7 +71,7 @@ namespace CoOpSpRpG {
         public const int maxChatBubbles = 5;
         public ChatBubble chatBubble;
 
-        public Vector2 stupidTurrets;
+        public Vector2 artCenter;
 
         public Vector2 targetPos;
         public Vector2 interpStep;
@@ -414,7 +414,7 @@ namespace CoOpSpRpG {
             dataChangedB = true;
             dataChangedT = true;
             dataChangedE = true;
-            stupidTurrets = new Vector2(width / 2, height / 2);
+            artCenter = new Vector2(width / 2, height / 2);
             publisher = new ShipSemaphore();
             playSounds = new Queue<string>();
             engineLoops = new List<string>();
@@ -477,7 +477,7 @@ namespace CoOpSpRpG {
             dataChangedT = true;
             dataChangedE = true;
             artOrigin = new Vector2(x / 2, y / 2);
-            stupidTurrets = new Vector2(x / 2, y / 2);
+            artCenter = new Vector2(x / 2, y / 2);
             position = new Vector2();
             velocity = new Vector2();
             publisher = new ShipSemaphore();
@@ -519,7 +519,7 @@ namespace CoOpSpRpG {
             bumpD = bumpArt;
             checkCost(botD);
             checkMass();
-            stupidTurrets = new Vector2(nwidth / 2, nheight / 2);
+            artCenter = new Vector2(nwidth / 2, nheight / 2);
             publisher = new ShipSemaphore();
             playSounds = new Queue<string>();
             engineLoops = new List<string>();
@@ -567,7 +567,7 @@ namespace CoOpSpRpG {
             dataChangedB = true;
             dataChangedT = true;
             dataChangedE = true;
-            stupidTurrets = new Vector2(nwidth / 2, nheight / 2);
+            artCenter = new Vector2(nwidth / 2, nheight / 2);
             publisher = new ShipSemaphore();
             playSounds = new Queue<string>();
             engineLoops = new List<string>();

@@ -117,7 +117,7 @@ namespace CoOpSpRpG
                                 Matrix tr = Matrix.CreateRotationZ(source.rotationAngle);
                                 // The module position is moved from ship art space into world
                                 // space using the ship's rotation and position.
-                                Vector2 tip = Vector2.Transform((target + source.stupidTurrets - source.artOrigin), tr) + source.position;
+                                Vector2 tip = Vector2.Transform((target + source.artCenter - source.artOrigin), tr) + source.position;
                                 Bullet b = BULLETBAG.makeBullet(TurretType.x_x_sinidal);
 
                                 b.sourceFaction = source.faction;

@@ -23,7 +23,7 @@ namespace CoOpSpRpG
                 Matrix rotate = Matrix.CreateRotationZ(source.rotationAngle);
                 // The muzzle is recomputed every frame so the effect follows the ship as it moves
                 // and turns.
-                position = Vector2.Transform(spot + (source.stupidTurrets - source.artOrigin), rotate) + source.position;
+                position = Vector2.Transform(spot + (source.artCenter - source.artOrigin), rotate) + source.position;
                 Vector3 vecPos = new Vector3(position, 0);
 
                 timer += elapsed;
@@ -99,7 +99,7 @@ namespace CoOpSpRpG
         void FireProjectile()
         {
             Matrix rotate = Matrix.CreateRotationZ(source.rotationAngle);
-            Vector2 pos = Vector2.Transform(spot + (source.stupidTurrets - source.artOrigin), rotate) + source.position;
+            Vector2 pos = Vector2.Transform(spot + (source.artCenter - source.artOrigin), rotate) + source.position;
 
             Bullet b = BULLETBAG.makeBullet(TurretType.x_x_warpLance);
             b.sourceFaction = source.faction;

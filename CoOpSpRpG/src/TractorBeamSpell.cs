@@ -101,7 +101,7 @@ namespace CoOpSpRpG
                 // homeSpot is the module's position in ship art space. It is shifted by the turret
                 // offset minus the art origin, rotated by the ship's angle, and then added to the
                 // ship's position to give the world-space beam origin.
-                Vector2 sourceOffset = Vector2.Transform(homeSpot + (source.stupidTurrets - source.artOrigin), rotMat);
+                Vector2 sourceOffset = Vector2.Transform(homeSpot + (source.artCenter - source.artOrigin), rotMat);
                 Vector2 actualOrigin = source.position + sourceOffset;
 
                 float distance = Vector2.Distance(target, actualOrigin);
@@ -457,7 +457,7 @@ namespace CoOpSpRpG
                             Vector2 ox = new Vector2(reader.ReadSingle(), reader.ReadSingle());
 
                             Matrix rotMat = Matrix.CreateRotationZ(source.rotationAngle);
-                            Vector2 sourceOffset = Vector2.Transform(ox + (source.stupidTurrets - source.artOrigin), rotMat);
+                            Vector2 sourceOffset = Vector2.Transform(ox + (source.artCenter - source.artOrigin), rotMat);
                             Vector2 actualOrigin = source.position + sourceOffset;
 
                             Bullet bullet = BULLETBAG.makeBullet(TurretType.x_x_fusionCanister);
@@ -683,7 +683,7 @@ namespace CoOpSpRpG
                             float ventPower = reader.ReadSingle();
 
                             Matrix rotMat = Matrix.CreateRotationZ(source.rotationAngle);
-                            Vector2 sourceOffset = Vector2.Transform(ox + (source.stupidTurrets - source.artOrigin), rotMat);
+                            Vector2 sourceOffset = Vector2.Transform(ox + (source.artCenter - source.artOrigin), rotMat);
                             Vector2 actualOrigin = source.position + sourceOffset;
 
                             //effect

@@ -243,7 +243,7 @@ namespace CoOpSpRpG
                             // Module-local position to world: shifted by the turret offset
                             // relative to the art origin, rotated by the ship's angle, then moved
                             // to the ship's position.
-                            Vector2 loc = Vector2.Transform(powerpos + (source.stupidTurrets - source.artOrigin), rot) + source.position;
+                            Vector2 loc = Vector2.Transform(powerpos + (source.artCenter - source.artOrigin), rot) + source.position;
                             SpinalLanceCharge charge = new SpinalLanceCharge(loc, powerpos, session, source);
                             charge.visible = true;
                             PLAYER.currentSession.animations.Add(charge);
@@ -363,7 +363,7 @@ namespace CoOpSpRpG
                         {
                             Matrix rot = Matrix.CreateRotationZ(source.rotationAngle);
                             
-                            Vector2 loc = Vector2.Transform(targetPos + (source.stupidTurrets - source.artOrigin), rot) + source.position;
+                            Vector2 loc = Vector2.Transform(targetPos + (source.artCenter - source.artOrigin), rot) + source.position;
                             spawnProjectile(source, loc, session);
                         }
                         break;

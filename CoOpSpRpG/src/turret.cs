@@ -542,7 +542,7 @@ namespace CoOpSpRpG
                 localRotation += MathHelper.TwoPi;
 
             Matrix rotateMatrix = Matrix.CreateRotationZ(ship.rotationAngle);
-            position = Vector2.Transform((this.offset + ship.stupidTurrets - ship.artOrigin), rotateMatrix) + ship.position;
+            position = Vector2.Transform((this.offset + ship.artCenter - ship.artOrigin), rotateMatrix) + ship.position;
         }
 
         /// <summary>

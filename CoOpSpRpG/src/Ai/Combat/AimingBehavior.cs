@@ -452,7 +452,7 @@ namespace CoOpSpRpG.Ai.Combat
                     {
                         // This converts the launcher offset into the same art-origin-relative
                         // space that CheckBotPixelIsHealthy and GetAimLoc expect.
-                        artPoint = Target.launchers[i].offset - (Target.artOrigin - Target.stupidTurrets);
+                        artPoint = Target.launchers[i].offset - (Target.artOrigin - Target.artCenter);
                         if (CheckBotPixelIsHealthy(artPoint))
                         {
                             newPoint = new Vector3(artPoint, LauncherPriority);
@@ -471,7 +471,7 @@ namespace CoOpSpRpG.Ai.Combat
                 {
                     if (Target.turrets[i] != null && Target.turrets[i].visible )
                     {
-                        artPoint = Target.turrets[i].offset - (Target.artOrigin - Target.stupidTurrets);
+                        artPoint = Target.turrets[i].offset - (Target.artOrigin - Target.artCenter);
                         if (CheckBotPixelIsHealthy(artPoint))
                         {
                             // The sort prefers the lowest weight, so dividing by the cube root of
