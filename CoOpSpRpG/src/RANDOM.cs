@@ -112,10 +112,10 @@ namespace CoOpSpRpG
       {
         for (int index = 0; index < list.Count; ++index)
         {
-          T obj = list[index];
-          int index1 = random.Value.Next(index, list.Count);
-          list[index] = list[index1];
-          list[index1] = obj;
+          T held = list[index];
+          int swapIndex = random.Value.Next(index, list.Count);
+          list[index] = list[swapIndex];
+          list[swapIndex] = held;
         }
       }
 
@@ -123,26 +123,26 @@ namespace CoOpSpRpG
       {
           for (int index = 0; index < list.Length; ++index)
           {
-              T obj = list[index];
-              int index1 = random.Value.Next(index, list.Length);
-              list[index] = list[index1];
-              list[index1] = obj;
+              T held = list[index];
+              int swapIndex = random.Value.Next(index, list.Length);
+              list[index] = list[swapIndex];
+              list[swapIndex] = held;
           }
       }
 
       public static Vector2 squareVector(float squareRadius)
       {
-        float num1 = squareRadius * 2f;
-        float num2 = (float) (random.Value.NextDouble() * (double) num1) - squareRadius;
-        float num3 = (float) (random.Value.NextDouble() * (double) num1) - squareRadius;
-        return new Vector2(num2, num3);
+        float side = squareRadius * 2f;
+        float x = (float) (random.Value.NextDouble() * (double) side) - squareRadius;
+        float y = (float) (random.Value.NextDouble() * (double) side) - squareRadius;
+        return new Vector2(x, y);
       }
       public static Vector2 squareVector(float squareRadius, float minRadius)
       {
-          float num1 = squareRadius * 2f;
-          float num2 = (float)(random.Value.NextDouble() * (double)num1) - squareRadius;
-          float num3 = (float)(random.Value.NextDouble() * (double)num1) - squareRadius;
-          Vector2 z = new Vector2(num2, num3);
+          float side = squareRadius * 2f;
+          float x = (float)(random.Value.NextDouble() * (double)side) - squareRadius;
+          float y = (float)(random.Value.NextDouble() * (double)side) - squareRadius;
+          Vector2 z = new Vector2(x, y);
           if (z.Length() < minRadius)
           {
               // Points inside minRadius are pushed out to a random length in [minRadius,
