@@ -83,51 +83,51 @@ namespace CoOpSpRpG
 			SCREEN_MANAGER.Device.SetRenderTarget (null);
 			// Buffer size is 17 * (30 + length), the full render target, since GetData needs an
 			// array matching the texture's pixel count; e.g. length 100 gives 2210 colors.
-			Color[] array = new Color[510 + (17 * length)];
-			renderTarget2D.GetData (array);
-			bool flag = false;
+			Color[] pixels = new Color[510 + (17 * length)];
+			renderTarget2D.GetData (pixels);
+			bool evenRow = false;
 			for (int i = 0; i < length; i++) {
-				if (flag) {
-					flag = false;
+				if (evenRow) {
+					evenRow = false;
 				} else {
-					flag = true;
+					evenRow = true;
 				}
 			}
-			Color color2 = new Color (133, 176, 180, 80);
-			flag = true;
-			bool flag2 = false;
+			Color stripeColor = new Color (133, 176, 180, 80);
+			evenRow = true;
+			bool stripeRow = false;
 			// Every fourth row from j = -2 gets stripes at columns 3-6 and 10-13; row offset j +
 			// 15 skips the 15-pixel top cap, so j starts at -2 to reach two rows into it.
 			for (int j = -2; j < length + 2; j++) {
-				if (flag) {
-					if (flag2) {
-						int index2 = 3 + 17 * (j + 15);
-						array [index2] = color2;
-						index2 = 4 + 17 * (j + 15);
-						array [index2] = color2;
-						index2 = 12 + 17 * (j + 15);
-						array [index2] = color2;
-						index2 = 13 + 17 * (j + 15);
-						array [index2] = color2;
-						index2 = 5 + 17 * (j + 15);
-						array [index2] = color2;
-						index2 = 6 + 17 * (j + 15);
-						array [index2] = color2;
-						index2 = 10 + 17 * (j + 15);
-						array [index2] = color2;
-						index2 = 11 + 17 * (j + 15);
-						array [index2] = color2;
-						flag2 = false;
+				if (evenRow) {
+					if (stripeRow) {
+						int pixel = 3 + 17 * (j + 15);
+						pixels [pixel] = stripeColor;
+						pixel = 4 + 17 * (j + 15);
+						pixels [pixel] = stripeColor;
+						pixel = 12 + 17 * (j + 15);
+						pixels [pixel] = stripeColor;
+						pixel = 13 + 17 * (j + 15);
+						pixels [pixel] = stripeColor;
+						pixel = 5 + 17 * (j + 15);
+						pixels [pixel] = stripeColor;
+						pixel = 6 + 17 * (j + 15);
+						pixels [pixel] = stripeColor;
+						pixel = 10 + 17 * (j + 15);
+						pixels [pixel] = stripeColor;
+						pixel = 11 + 17 * (j + 15);
+						pixels [pixel] = stripeColor;
+						stripeRow = false;
 					} else {
-						flag2 = true;
+						stripeRow = true;
 					}
-					flag = false;
+					evenRow = false;
 				} else {
-					flag = true;
+					evenRow = true;
 				}
 			}
 			barTexture = new Texture2D (SCREEN_MANAGER.Device, 17, 30 + length);
-			barTexture.SetData<Color> (array);
+			barTexture.SetData<Color> (pixels);
 		}
 
 		public void setY (int yval)
