@@ -44,16 +44,16 @@ namespace CoOpSpRpG
             {
                 if (currentPower > 0)
                 {
-                    // flag means this charger's power is spent or otherwise done; once set, no
+                    // done is set once this charger's power is spent or its work is finished; once set, no
                     // further mounts or searches are served this call.
-                    bool flag = false;
+                    bool done = false;
                     foreach (Powered attachedgun in attached)
                     {
                         if (attachedgun.type == ModuleType.powered_mount)
                         {
                             if (attachedgun.functioning)
                             {
-                                if (!flag)
+                                if (!done)
                                 {
                                     float attachedgunspareCapacity = (attachedgun.capacity - attachedgun.currentPower);
                                     if (currentPower > 0)
@@ -62,7 +62,7 @@ namespace CoOpSpRpG
                                         {
                                             attachedgun.currentPower += currentPower;
                                             currentPower = 0;
-                                            flag = true;
+                                            done = true;
                                         }
                                         else if (attachedgunspareCapacity > 0)
                                         {
@@ -72,7 +72,7 @@ namespace CoOpSpRpG
                                     }
                                     else
                                     {
-                                        flag = true;
+                                        done = true;
                                     }
                                 }
                             }
@@ -81,7 +81,7 @@ namespace CoOpSpRpG
                     }
                     // Search phase: each attached device roots a breadth-first walk, with parent
                     // links recording the route back to this charger.
-                    if (!flag)
+                    if (!done)
                     {
                         Queue<Powered> min = new Queue<Powered>();
                         List<Powered> toclear = new List<Powered>();
@@ -89,7 +89,7 @@ namespace CoOpSpRpG
                         {
                             if (device.functioning)
                             {
-                                if (!flag)
+                                if (!done)
                                 {
                                     // Parent links mark visited devices; toclear collects every
                                     // one set so they are reset after the walk, otherwise later
@@ -97,7 +97,7 @@ namespace CoOpSpRpG
                                     device.parent = this;
                                     min.Enqueue(device);
                                     toclear.Add(device);
-                                    while (min.Count > 0 && !flag)
+                                    while (min.Count > 0 && !done)
                                     {
                                         bool skip = false;
                                         Powered dev = min.Dequeue();
@@ -145,7 +145,7 @@ namespace CoOpSpRpG
                                                         // charging ends for this call.
                                                         if (thru > currentPower)
                                                         {
-                                                            flag = true;
+                                                            done = true;
                                                             thru = currentPower;
                                                             foreach (PoweredTurretMount mount in lastNotNullDevice.guns)
                                                             {
@@ -204,7 +204,7 @@ namespace CoOpSpRpG
                                         // Expansion goes only through devices with spare rate;
                                         // reactors are never entered and already-visited devices
                                         // (non-null parent) are not queued again.
-                                        if (!flag && !skip && dev.transferred < dev.rate)
+                                        if (!done && !skip && dev.transferred < dev.rate)
                                         {
                                             foreach (Powered attached in dev.attached)
                                             {
