@@ -30,9 +30,8 @@ namespace CoOpSpRpG
 
         public override bool update(Ship ship, BattleSession session, float elapsed)
         {
-            // This scales forwardAccel itself rather than a temp field, so it compounds every
-            // frame.
-            ship.forwardAccel *= mod;
+            // Through tempSpeed, which is reset each frame, so the scaling does not compound.
+            ship.tempSpeed *= mod;
             return maintain(elapsed, ship);
         }
     }

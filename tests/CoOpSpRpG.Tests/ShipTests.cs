@@ -183,6 +183,23 @@ namespace CoOpSpRpG.Tests
         }
 
         [Fact]
+        public void AnAccelerationBuffScalesTheShipsAccelerationOnceEveryFrame()
+        {
+            Ship ship = GunShip();
+            BattleSession session = new BattleSession();
+            ship.mandatoryUpdate(0.05f, session);
+            float plain = ship.forwardAccel;
+            Assert.True(plain > 0);
+
+            ship.newEffects.Enqueue(new AccelBuffStatus(10f, 1.5f));
+            for (int frame = 0; frame < 3; frame++)
+            {
+                ship.mandatoryUpdate(0.05f, session);
+                Assert.Equal(plain * 1.5f, ship.forwardAccel, 3);
+            }
+        }
+
+        [Fact]
         public void AMissileOfAGivenTypeFliesToItsTarget()
         {
             BattleSession session = new BattleSession();
