@@ -40,8 +40,7 @@ namespace CoOpSpRpG
             {
                 ToolTip t = new ToolTip();
                 t.cost = SCREEN_MANAGER.formatCreditString(refineValue);
-                // The lines built here go into partial, which is never attached to t, so the
-                // tooltip shows only the cost.
+                // The lines built here go into partial, which becomes the description.
                 string partial = "";
                 // A stat is listed only when it differs from 1, so a neutral multiplier stays out
                 // of the text.
@@ -111,6 +110,7 @@ namespace CoOpSpRpG
                 {
                     partial += "General damage taken multiplier " + tempHardness.ToString() + "\n";
                 }
+                t.setDescription(partial);
                 // The tooltip is built once and cached; later changes to the fields do not show
                 // until _toolTip is cleared.
                 _toolTip = t;

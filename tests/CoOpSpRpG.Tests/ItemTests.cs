@@ -195,6 +195,18 @@ namespace CoOpSpRpG.Tests
         }
 
         [Fact]
+        public void AnAurasTooltipDescribesTheMultipliersItChanges()
+        {
+            StatAura aura = new StatAura(0, 0);
+            foreach (System.Reflection.FieldInfo f in typeof(StatAura).GetFields())
+                if (f.Name.StartsWith("temp"))
+                    f.SetValue(aura, 1f);
+            aura.tempSpeed = 1.5f;
+
+            Assert.Equal("Forward acceleration multiplier " + 1.5f + "\n", aura.toolTip.description);
+        }
+
+        [Fact]
         public void StacksFillUpBeforeANewSlotIsUsed()
         {
             // Lead ore stacks to 8.
