@@ -1835,7 +1835,7 @@ namespace CoOpSpRpG
                                                         {
                                                             if (logStorage)
                                                             {
-                                                                crewCharacter.placeInSlot(check, slots[r]);
+                                                                openStorage.placeInSlot(check, openStorage.slots[r]);
                                                             }
                                                             else
                                                             {
