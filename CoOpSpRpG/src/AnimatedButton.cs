@@ -52,13 +52,13 @@ namespace CoOpSpRpG
             try
             {
                 box.width = (int)SCREEN_MANAGER.FFMed.MeasureString(_text).X;
-                box.position = _position;
                 glowBox.width = (int)SCREEN_MANAGER.FFMed.MeasureString(_text).X;
             }
             catch
             {
             }
 
+            box.position = _position;
             glowBox.position = _position;
             region = box.region;
             glowColor = new Color(255, 255, 255, 0);

@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -6,11 +9,19 @@ namespace CoOpSpRpG.Tests
 {
     /// <summary>
     /// Rebinding as the keys screen does it: the binding made from what is held is stored in
-    /// CONFIG.keyBindings, Apply saves the settings, and the next start loads them back.
+    /// CONFIG.keyBindings, Apply saves the settings, and the next start loads them back. The
+    /// screen's Exit and Apply buttons are clicked where they are drawn.
     /// </summary>
     [Collection("Graphics")]
     public class KeybindTests
     {
+        readonly GraphicsFixture gfx;
+
+        public KeybindTests(GraphicsFixture gfx)
+        {
+            this.gfx = gfx;
+        }
+
         [Fact]
         public void AChangedBindingSavedByTheSettingsLoadsBack()
         {
@@ -58,6 +69,27 @@ namespace CoOpSpRpG.Tests
                     if (kept[i] != null)
                         File.WriteAllBytes(files[i], kept[i]);
                 }
+            }
+        }
+
+        [Fact]
+        public void AButtonMadeBeforeItsFontLoadsIsClickedWhereItIsDrawn()
+        {
+            // The keys screen's buttons (AnimatedButton) in the menu art, with the medium font not
+            // loaded yet, so the text cannot be measured.
+            Texture2D[] oldArt = SCREEN_MANAGER.MenuArt;
+            SpriteFont oldFont = SCREEN_MANAGER.FFMed;
+            SCREEN_MANAGER.MenuArt = Enumerable.Range(0, 44).Select(i => new Texture2D(gfx.Device, 8, 8)).ToArray();
+            SCREEN_MANAGER.FFMed = null;
+            try
+            {
+                AnimatedButton exit = new AnimatedButton("Exit", new Vector2(100, 200));
+                Assert.Equal(new Point(100, 200), exit.region.Location);
+            }
+            finally
+            {
+                SCREEN_MANAGER.MenuArt = oldArt;
+                SCREEN_MANAGER.FFMed = oldFont;
             }
         }
     }
