@@ -148,14 +148,9 @@ namespace CoOpSpRpG
         public void publishServer(SpriteUpdate update)
         {
             update.compress();
-            // Server updates go to both the client and the microcosm, so the count starts at 2,
-            // and becomes 3 when networking adds the server queue.
+            // Server updates go to both the client and the microcosm, so the count is 2; they are
+            // not sent back to the server.
             update.users = 2;
-            if (isNet)
-            {
-                update.users = 3;
-                toServer.Enqueue(update);
-            }
             toClient.Enqueue(update);
             toMicroCosm.Enqueue(update);
         }

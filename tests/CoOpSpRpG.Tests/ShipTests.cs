@@ -262,5 +262,20 @@ namespace CoOpSpRpG.Tests
                 PROCESS_REGISTER.stop();
             }
         }
+
+        /// <summary>
+        /// A pixel update the server sent goes to the ship's client and microcosm queues, with
+        /// networking on too: never back to the server it came from.
+        /// </summary>
+        [Fact]
+        public void AnUpdateFromTheServerIsNotSentBackToIt()
+        {
+            ShipSemaphore publisher = new ShipSemaphore();
+            publisher.makeNet();
+            SpriteUpdate update = new SpriteUpdate();
+            publisher.publishServer(update);
+            Assert.True(publisher.toServer.IsEmpty);
+            Assert.Equal(2, update.users);
+        }
     }
 }
