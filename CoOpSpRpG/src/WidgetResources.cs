@@ -340,7 +340,7 @@ namespace CoOpSpRpG
         {
             if(PLAYER.currentSession.GetType() == typeof(BattleSessionSC))
             {
-                ((PLAYER.currentSession as BattleSessionSC)).deployPOS();
+                ((PLAYER.currentSession as BattleSessionSC)).goHome();
             }
            
         }
@@ -349,7 +349,7 @@ namespace CoOpSpRpG
         {
             if (PLAYER.currentSession.GetType() == typeof(BattleSessionSC))
             {
-                ((PLAYER.currentSession as BattleSessionSC)).goHome();
+                ((PLAYER.currentSession as BattleSessionSC)).deployPOS();
             }
         }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Lidgren.Network;
 using ServerStandIn;
@@ -239,6 +240,46 @@ namespace CoOpSpRpG.Tests
             finally
             {
                 client.Shutdown("test end");
+            }
+        }
+
+        // Runs the client's message reading until the server has a data message from it.
+        static NetIncomingMessage FromClient(NetPeer server, BattleSessionSC session)
+        {
+            NetIncomingMessage msg = null;
+            Until(() => (msg = server.ReadMessage()) != null && msg.MessageType == NetIncomingMessageType.Data, session, null);
+            return msg;
+        }
+
+        [Fact]
+        public void TheStationPanelsTeleportButtonSendsHomeAndItsDeployButtonDeploys()
+        {
+            NetPeer server = Host(CONFIG.serverPort);
+            BattleSessionSC session = Join();
+            BattleSession oldSession = PLAYER.currentSession;
+            try
+            {
+                // connected once the server has the client's name
+                Assert.Equal((byte)ClientMessageType.name_request, FromClient(server, session).ReadByte());
+                PLAYER.currentSession = session;
+                // The panel's button handlers (the teleport one is UseHearth, the deploy one UseDeploy)
+                // read only the session; the panel's art is not built here.
+                object panel = RuntimeHelpers.GetUninitializedObject(typeof(WidgetResources));
+                foreach (string[] button in new[] { new[] { "UseHearth", "home" }, new[] { "UseDeploy", "pos" } })
+                {
+                    typeof(WidgetResources).GetMethod(button[0], BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null });
+                    NetIncomingMessage command = FromClient(server, session);
+                    Assert.Equal((byte)ClientMessageType.chat_message, command.ReadByte());
+                    Assert.Equal((byte)MessageTarget.ServerCommand, command.ReadByte());
+                    command.ReadByte();
+                    Assert.Equal(button[1], command.ReadString());
+                }
+            }
+            finally
+            {
+                PLAYER.currentSession = oldSession;
+                Leave(session);
+                server.Shutdown("test end");
             }
         }
 
