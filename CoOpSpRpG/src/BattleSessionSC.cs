@@ -250,7 +250,7 @@ namespace CoOpSpRpG
                     break;
                 case "w":
                 case "whisper":
-                    int id = SCREEN_MANAGER.widgetParty.GetPlayerId(command[1], this);
+                    int id = command.Length > 1 ? SCREEN_MANAGER.widgetParty.GetPlayerId(command[1], this) : -1;
                     if (id >= 0)
                     {
                         string message = "";

@@ -283,6 +283,27 @@ namespace CoOpSpRpG.Tests
             }
         }
 
+        [Fact]
+        public void AWhisperWithoutANameIsAnsweredPlayerNotFound()
+        {
+            WidgetChat oldChat = SCREEN_MANAGER.widgetChat;
+            // The chat's message queues; its panel is not built here.
+            WidgetChat chat = (WidgetChat)RuntimeHelpers.GetUninitializedObject(typeof(WidgetChat));
+            chat.messageQueues = new Dictionary<MessageTarget, System.Collections.Concurrent.ConcurrentQueue<string>>();
+            chat.messageQueues.Add(MessageTarget.Local, new System.Collections.Concurrent.ConcurrentQueue<string>());
+            SCREEN_MANAGER.widgetChat = chat;
+            try
+            {
+                // "/w" typed alone, as the chat splits it
+                new BattleSessionSC().commandSubmitted("w".Split(' '), MessageTarget.Global);
+                Assert.Equal("Player not found", Assert.Single(chat.messageQueues[MessageTarget.Local]));
+            }
+            finally
+            {
+                SCREEN_MANAGER.widgetChat = oldChat;
+            }
+        }
+
         // Forwards datagrams between one client and a server, losing every fourth and holding every
         // fifth back until the next one has gone, so datagrams are lost and reordered.
         sealed class LossyRelay : IDisposable
