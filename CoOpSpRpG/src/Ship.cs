@@ -1326,7 +1326,7 @@ namespace CoOpSpRpG {
                 position += interpStep * elapsed;
             float dist = Math.Abs(rotationAngle - targetRot);
             float intStep = rotStep * elapsed;
-            if (dist >= intStep)
+            if (dist >= Math.Abs(intStep))
                 rotationAngle += intStep;
             else
                 rotationAngle = targetRot;

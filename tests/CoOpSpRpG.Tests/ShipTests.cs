@@ -277,5 +277,16 @@ namespace CoOpSpRpG.Tests
             Assert.True(publisher.toServer.IsEmpty);
             Assert.Equal(2, update.users);
         }
+
+        [Fact]
+        public void ANetworkPoseTurningBackStopsAtItsAngle()
+        {
+            Ship ship = GunShip();
+            ship.rotationAngle = 1f;
+            ship.netSetPosition(ship.position.X, ship.position.Y, 0.5f);
+            for (int frame = 0; frame < 10; frame++)
+                ship.interpolate(0.1f);
+            Assert.Equal(0.5f, ship.rotationAngle, 4);
+        }
     }
 }
