@@ -530,8 +530,7 @@ namespace CoOpSpRpG
             }
             engineEnergy.data = totalAccelX;
             forwardAccel.data = forwardPower / precalculatedWeight;
-            // The top speed is fed with the thruster torque, not the engine forward power.
-            topSpeed.data = calculateTopSpeed(torque, precalculatedWeight, MAGIC_COEFFICIENT);
+            topSpeed.data = calculateTopSpeed(forwardPower, precalculatedWeight, MAGIC_COEFFICIENT);
         }
         public void updateGunsLite()
         {

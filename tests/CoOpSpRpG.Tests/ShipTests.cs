@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
@@ -287,6 +288,20 @@ namespace CoOpSpRpG.Tests
             for (int frame = 0; frame < 10; frame++)
                 ship.interpolate(0.1f);
             Assert.Equal(0.5f, ship.rotationAngle, 4);
+        }
+
+        [Fact]
+        public void AnEnginesThrustRaisesTheTopSpeed()
+        {
+            // A small engine (164,184,255) on its own, holding power.
+            Color[] design = new Color[12 * 12];
+            Place(design, 12, new Color(164, 184, 255), 4, 1);
+            Ship ship = BuildShip(design, 12, 12, TurretType.t_e_blaster);
+            Engine engine = ship.cosm.engines.Single();
+            engine.currentPower = engine.capacity;
+            typeof(MicroCosm).GetMethod("updateEngines", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ship.cosm, new object[] { 0.2f });
+            Assert.True(engine.output > 0);
+            Assert.Equal(MicroCosm.calculateTopSpeed(engine.output, (float)ship.cosm.mass / 16), ship.cosm.topSpeed.data);
         }
     }
 }
