@@ -3,8 +3,10 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using CoOpSpRpG.Gameplay_Management;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using QuikGraph;
 using Xunit;
 
 namespace CoOpSpRpG.Tests
@@ -302,6 +304,27 @@ namespace CoOpSpRpG.Tests
             typeof(MicroCosm).GetMethod("updateEngines", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ship.cosm, new object[] { 0.2f });
             Assert.True(engine.output > 0);
             Assert.Equal(MicroCosm.calculateTopSpeed(engine.output, (float)ship.cosm.mass / 16), ship.cosm.topSpeed.data);
+        }
+
+        [Fact]
+        public void APathTakesTheCheaperRouteToANodeFoundLater()
+        {
+            // A lies on the straight line and is searched first, but N is nearer by way of B.
+            NavArea s = new NavArea(new Vector2(0, 0), 1), a = new NavArea(new Vector2(500, 0), 1),
+                b = new NavArea(new Vector2(300, -300), 1), n = new NavArea(new Vector2(500, -400), 1),
+                e = new NavArea(new Vector2(1000, 0), 1);
+            var graph = new AdjacencyGraph<NavArea, NavEdge>(false);
+            foreach (var (from, to) in new[] { (s, a), (s, b), (a, n), (b, n), (n, e) })
+            {
+                graph.AddVerticesAndEdge(new NavEdge(from, to));
+                graph.AddVerticesAndEdge(new NavEdge(to, from));
+            }
+            AStarPathfinding pathfinding = new AStarPathfinding(graph);
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            Assert.True((bool)typeof(AStarPathfinding).GetMethod("setStartAndEnd", flags).Invoke(pathfinding, new object[] { s, e }));
+            typeof(AStarPathfinding).GetMethod("advancePath", flags).Invoke(pathfinding, new object[] { 0 });
+            Assert.Equal(PathingRequestState.PathFound, pathfinding.RequestState);
+            Assert.Equal(new[] { e, n, b, s }, pathfinding.CurrentPath);
         }
     }
 }

@@ -245,14 +245,9 @@ namespace CoOpSpRpG.Gameplay_Management {
                     {
                         continue;
                     }
-                    // A node's parent and scores are set only the first time it is reached, so a
-                    // cheaper route found later does not replace them.
-                    if (!CameFrom.ContainsKey(neighbor))
-                    {
-                        CameFrom[neighbor] = current;
-                        gScoreMap[neighbor] = tentativeGScore;
-                        fScoreMap[neighbor] = gScoreMap[neighbor] + heuristicCostEstimate(neighbor, End);
-                    }
+                    CameFrom[neighbor] = current;
+                    gScoreMap[neighbor] = tentativeGScore;
+                    fScoreMap[neighbor] = gScoreMap[neighbor] + heuristicCostEstimate(neighbor, End);
                 }
             }
             // NoPathFound is set once the open set is empty, even when the step limit ran out on
