@@ -67,6 +67,7 @@ namespace CoOpSpRpG
             {
                 CHARACTER_DATA.unlockMod(i);
             }
+            CHARACTER_DATA.unlockMod(400616);
             //hull corridors.
             for (uint i = 400200; i <= 400223; i++)
             {

@@ -2886,7 +2886,7 @@ namespace CoOpSpRpG
             tier[id] = 2;
             researchType[id] = ResearchType.module;
 
-            id = 400608;
+            id = 400616;
             modulCol = new Color(144, 55, 22);
             modules[id] = modulCol;
             researchCosts[id] = 12000;
@@ -2895,8 +2895,6 @@ namespace CoOpSpRpG
             tier[id] = 2;
             researchType[id] = ResearchType.module;
 
-            // The same id is assigned a second time, so this block's values replace those written
-            // just above.
             id = 400608;
             modulCol = new Color(144, 59, 22);
             modules[id] = modulCol;

@@ -83,5 +83,16 @@ namespace CoOpSpRpG.Tests
             // Its check throws on a module colour that no module has.
             LOOTBAG.prepareLoot();
         }
+
+        [Fact]
+        public void EachCorridorColourHasAResearchEntryOfItsOwn()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            TURRET_BAG.setupTurrets();
+            TILEBAG.init();
+            LOOTBAG.prepareLoot();
+            Assert.Contains(new Color(144, 55, 22), LOOTBAG.modules.Values);
+            Assert.Contains(new Color(144, 59, 22), LOOTBAG.modules.Values);
+        }
     }
 }
