@@ -77,6 +77,13 @@ namespace CoOpSpRpG
                     }
                 }
             }
+            cloudsPos = new Vector2[clouds.Count];
+            cloudsType = new string[clouds.Count];
+            for (int i = 0; i < clouds.Count; i++)
+            {
+                cloudsPos[i] = new Vector2(clouds[i].X, clouds[i].Y);
+                cloudsType[i] = "cloud_e_" + (int)clouds[i].Z;
+            }
         }
     }
 }

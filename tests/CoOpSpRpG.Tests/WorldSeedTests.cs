@@ -28,5 +28,18 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(first, layout(123.5f));
             Assert.NotEqual(first, layout(-640.25f));
         }
+
+        [Fact]
+        public void ArenaCloudsAreKeptAsPointsAndSizedNames()
+        {
+            var arena = new WorldArena();
+            arena.AddCoulds();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var spots = (Vector2[])typeof(WorldArena).GetField("cloudsPos", flags).GetValue(arena);
+            var names = (string[])typeof(WorldArena).GetField("cloudsType", flags).GetValue(arena);
+            Assert.NotEmpty(spots);
+            Assert.Equal(spots.Length, names.Length);
+            Assert.All(names, n => Assert.InRange(int.Parse(n.Substring("cloud_e_".Length)), 400, 600));
+        }
     }
 }
