@@ -115,7 +115,7 @@ namespace CoOpSpRpG
             if (toRender.Count() > 0)
             {
                 InteriorRenderJob job = toRender.Dequeue();
-                map(job);
+                map(ref job);
                 currentJob = job;
                 building = true;
             }
@@ -124,7 +124,7 @@ namespace CoOpSpRpG
         /// Turns the ship's layout colours into one ModTile per pixel, using the same row-major
         /// order as botD.
         /// </summary>
-        static void map(InteriorRenderJob job)
+        static void map(ref InteriorRenderJob job)
         {
             int length = job.ship.botD.Length;
             Color[] colors = job.ship.botD;
@@ -190,6 +190,7 @@ namespace CoOpSpRpG
                     }
                 }
             }
+            job.tiles = tiles;
         }
         static void build()
         {

@@ -139,6 +139,20 @@ namespace CoOpSpRpG.Tests
         }
 
         [Fact]
+        public void AQueuedInteriorJobGetsOneTilePerPixelOfItsShip()
+        {
+            Ship ship = GunShip();
+            Assert.False(INTERIOR_RENDER.getInterior(ship, out _));
+            INTERIOR_RENDER.update();
+            object job = typeof(INTERIOR_RENDER).GetField("currentJob", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            var tiles = (ModTile[])job.GetType().GetField("tiles").GetValue(job);
+            INTERIOR_RENDER.update();
+            INTERIOR_RENDER.draw(null);
+            Assert.NotNull(tiles);
+            Assert.Equal(ship.botD.Length, tiles.Length);
+        }
+
+        [Fact]
         public void TheConsoleFiresAtATargetInItsTurretsArcAndNotAtOneOutsideIt()
         {
             Ship ship = GunShip();
