@@ -284,9 +284,8 @@ namespace CoOpSpRpG
                     near.X = screenCenter.X + (float)Math.Cos(angle) * 2 * screenCenter.X;
                     near.Y = screenCenter.Y + (float)Math.Sin(angle) * 2 * screenCenter.Y;
 
-                    // Unproject with the default depth of 0 gives a point on the near plane, and
-                    // only its X and Y are kept, so the respawned piece may not land exactly at
-                    // the chosen screen point at its own depth.
+                    // near still holds the projected depth, so Unproject gives the chosen screen
+                    // point at the piece's own depth; only X and Y are written back, keeping its Z.
                     near = SCREEN_MANAGER.Device.Viewport.Unproject(
                                 near,
                                 project, view, Matrix.Identity);
