@@ -7,7 +7,8 @@ namespace CoOpSpRpG
 {
     /// <summary>
     /// Cloud sprites at different depths, projected through a perspective camera to give parallax.
-    /// The deep layer is drawn in drawUnder, the near layer in draw.
+    /// Sprites deeper than Z 90000 would be drawn in drawUnder, the rest in draw; the depths made
+    /// here stay below about 58825, so every cloud is drawn in draw, over the scene.
     /// </summary>
     public class CloudsOver : ScrollingBackdrop
     {
@@ -139,8 +140,8 @@ namespace CoOpSpRpG
 
         private void createMatrix(int width, int height)
         {
-            // The very far plane keeps even the deepest layers, Z around 70000, inside the view
-            // volume.
+            // The very far plane keeps even the deepest layers, Z up to about 58825, inside the
+            // view volume.
             project = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), (float)width / (float)height, 1.0f, 1000000.0f);
         }
 
