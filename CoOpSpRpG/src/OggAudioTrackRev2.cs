@@ -152,6 +152,7 @@ namespace CoOpSpRpG
             //Waits for thread to finish
             if (thread != null && Thread.CurrentThread != thread) {
                 thread.Join();
+                thread = null;
             }
         }
 

@@ -71,5 +71,20 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(0.6f, track.volume, 3);
             SOUND.stopMusic();
         }
+
+        [Fact]
+        public void ATrackPlayedAgainAfterStopStreamsOnANewThread()
+        {
+            Directory.CreateDirectory("Music");
+            File.Copy(Path.Combine("Data", "silence.ogg"), Path.Combine("Music", "replayed.ogg"), true);
+            FieldInfo thread = typeof(OggAudioTrackRev2).GetField("thread", BindingFlags.NonPublic | BindingFlags.Instance);
+            var track = new OggAudioTrackRev2("replayed");
+
+            track.play();
+            track.stop();
+            track.play();
+            Assert.True(((System.Threading.Thread)thread.GetValue(track)).IsAlive);
+            track.Dispose();
+        }
     }
 }
