@@ -85,7 +85,12 @@ namespace CoOpSpRpG
         //Dispose method that disposes respective audio objects
         protected void Dispose(bool isDisposing)
         {
+            //Tells Thread to exit
+            exitThread = true;
             threadRunHandle.Set(); // make sure thread isnt sleeping
+            //Waits for thread to finish, so it never updates the disposed effect
+            if (thread != null && Thread.CurrentThread != thread)
+                thread.Join();
             if (effect != null)
                 effect.Dispose();
         }

@@ -86,5 +86,20 @@ namespace CoOpSpRpG.Tests
             Assert.True(((System.Threading.Thread)thread.GetValue(track)).IsAlive);
             track.Dispose();
         }
+
+        [Fact]
+        public void DisposingAPlayingTrackEndsItsStreamingThread()
+        {
+            Directory.CreateDirectory("Music");
+            File.Copy(Path.Combine("Data", "silence.ogg"), Path.Combine("Music", "disposed.ogg"), true);
+            FieldInfo thread = typeof(OggAudioTrackRev2).GetField("thread", BindingFlags.NonPublic | BindingFlags.Instance);
+            var track = new OggAudioTrackRev2("disposed");
+
+            track.play();
+            var streaming = (System.Threading.Thread)thread.GetValue(track);
+            Assert.True(streaming.IsAlive);
+            track.Dispose();
+            Assert.False(streaming.IsAlive);
+        }
     }
 }
