@@ -152,8 +152,8 @@ namespace CoOpSpRpG
                     CHARACTER_DATA.createCharacter(inputFieldList[0].inputFieldValue);
                 }));
 
-                // This can run SetProfiles before the background creation finishes, so the new
-                // profile may not be listed yet.
+                // loadingScreenThis returns only once the creation thread has ended, so SetProfiles
+                // lists the new profile.
                 CloseNewProfil(sender);
             }
         }
