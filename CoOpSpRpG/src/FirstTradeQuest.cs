@@ -191,10 +191,10 @@ namespace CoOpSpRpG
                 case 4:
                     if (this.overlayDetector && SCREEN_MANAGER.dialogue == null)
                     {
-                        this.doSecondConvo();
-                        // Read after doSecondConvo has already paused the session, so this is
-                        // normally true. In that case stage 5 does not unpause.
+                        // Read before doSecondConvo pauses the session, so stage 5 knows
+                        // whether the pause existed beforehand.
                         this.wasPaused = PLAYER.currentSession.paused;
+                        this.doSecondConvo();
                         this.stage++;
                     }
                     break;

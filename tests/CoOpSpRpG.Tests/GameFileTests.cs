@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace CoOpSpRpG.Tests
@@ -11,6 +15,13 @@ namespace CoOpSpRpG.Tests
     [Collection("Graphics")]
     public class GameFileTests
     {
+        readonly GraphicsFixture gfx;
+
+        public GameFileTests(GraphicsFixture gfx)
+        {
+            this.gfx = gfx;
+        }
+
         [Fact]
         public void AGameSavedByItsGameFileLoadsBackWithItsQuests()
         {
@@ -53,6 +64,52 @@ namespace CoOpSpRpG.Tests
             // The save resumes at the scrap stage; the running quest goes on with its dialogue.
             Assert.Equal(61u, loaded.activeQuests[0].stage);
             Assert.Equal(9999u, tutorial.stage);
+        }
+
+        [Fact]
+        public void ClosingTheTradeQuestsMarketTalkUnpausesTheSession()
+        {
+            Texture2D[] oldArt = SCREEN_MANAGER.GameArt;
+            SpriteFont old14 = SCREEN_MANAGER.FF14, old16 = SCREEN_MANAGER.FF16;
+            DialogueSelectRev2 oldDialogue = SCREEN_MANAGER.dialogue;
+            BattleSession oldSession = PLAYER.currentSession;
+            GameFile oldGame = PLAYER.currentGame;
+            SCREEN_MANAGER.GameArt = new[] { null, new Texture2D(gfx.Device, 1, 1) };
+            SCREEN_MANAGER.FF14 = gfx.Content.Load<SpriteFont>("Forgotten14");
+            SCREEN_MANAGER.FF16 = gfx.Content.Load<SpriteFont>("Forgotten16");
+            PLAYER.currentSession = new BattleSession();
+            PLAYER.currentGame = new GameFile();
+            PLAYER.currentGame.agentTracker = new AgentTracker();
+            OneAgent one = new OneAgent();
+            typeof(NPCAgent).GetField("loaded", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(one, true);
+            PLAYER.currentGame.agentTracker.addAgent(one);
+            // The talk names the map key: the default bindings, as a start without settings has them.
+            if (CONFIG.keyBindings[20] == null)
+                typeof(CONFIG).GetMethod("setDefaultBinds", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            FirstTradeQuest quest = new FirstTradeQuest();
+            try
+            {
+                // The player has looked at the market: the second conversation opens.
+                quest.stage = 4;
+                typeof(FirstTradeQuest).GetField("overlayDetector", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(quest, true);
+                SCREEN_MANAGER.dialogue = null;
+                quest.test(0.1f);
+                Assert.True(PLAYER.currentSession.paused);
+                SCREEN_MANAGER.dialogue.removeMe = true;
+                quest.test(0.1f);
+                Assert.Equal(6u, quest.stage);
+                Assert.False(PLAYER.currentSession.paused);
+            }
+            finally
+            {
+                quest.clearEventSubscriptions();
+                SCREEN_MANAGER.GameArt = oldArt;
+                SCREEN_MANAGER.FF14 = old14;
+                SCREEN_MANAGER.FF16 = old16;
+                SCREEN_MANAGER.dialogue = oldDialogue;
+                PLAYER.currentSession = oldSession;
+                PLAYER.currentGame = oldGame;
+            }
         }
     }
 }
