@@ -83,6 +83,8 @@ namespace CoOpSpRpG
         public GauntletChallengeRev2(PlanetGauntlet g, System.IO.BinaryReader r0, BattleSessionG session)
         {
             gauntlet = g;
+            // timers is not saved, so a boss battle loaded from a save restarts its escort timer.
+            timers = new float[1];
             // The saved block is length-prefixed, so it is first copied whole into a private
             // stream; a read that stops early inside the try still leaves the outer reader
             // positioned at the next record.
@@ -388,8 +390,8 @@ namespace CoOpSpRpG
                         }
                     }
                     // While fewer than two enemies remain, two escorts are respawned every 240
-                    // seconds. timers is created in generateBossBattle, so this stage must follow
-                    // spawn_boss.
+                    // seconds. timers is created in generateBossBattle or by the loading
+                    // constructor, so this stage must follow spawn_boss or a load.
                     if (enemiesToKill.Count < 2)
                     {
                         timers[0] += elapsed;
@@ -1352,8 +1354,7 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// Emptying stages while writing leaves the queue empty after a save. The field order here
-        /// is the format the loading constructor reads.
+        /// The field order here is the format the loading constructor reads.
         /// </summary>
         void write(System.IO.BinaryWriter w)
         {
@@ -1370,9 +1371,8 @@ namespace CoOpSpRpG
             w.Write(uniqueLootstring);
             w.Write((int)currentStage);
             w.Write(stages.Count);
-            while (stages.Count > 0)
+            foreach (GauntletChallengeStage s in stages)
             {
-                GauntletChallengeStage s = stages.Dequeue();
                 w.Write((int)s);
             }
             w.Write(effects.Count);

@@ -111,5 +111,48 @@ namespace CoOpSpRpG.Tests
                 PLAYER.currentGame = oldGame;
             }
         }
+
+        [Fact]
+        public void SavingAGauntletZoneKeepsItsPendingStages()
+        {
+            var zone = new GauntletChallengeRev2(null, 1, Vector2.Zero, "zone");
+            zone.stages.Enqueue(GauntletChallengeStage.spawn_boss);
+            zone.stages.Enqueue(GauntletChallengeStage.boss_battle);
+            MemoryStream save = new MemoryStream();
+            zone.writeData(new BinaryWriter(save));
+            save.Position = 0;
+
+            var loaded = new GauntletChallengeRev2(null, new BinaryReader(save), null);
+
+            Assert.Equal(new[] { GauntletChallengeStage.spawn_boss, GauntletChallengeStage.boss_battle }, zone.stages);
+            Assert.Equal(zone.stages, loaded.stages);
+        }
+
+        [Fact]
+        public void AGauntletBossBattleLoadedFromASaveGoesOn()
+        {
+            Ship oldShip = PLAYER.currentShip;
+            var zone = new GauntletChallengeRev2(null, 1, Vector2.Zero, "zone");
+            zone.currentStage = GauntletChallengeStage.boss_battle;
+            MemoryStream save = new MemoryStream();
+            zone.writeData(new BinaryWriter(save));
+            save.Position = 0;
+            var loaded = new GauntletChallengeRev2(null, new BinaryReader(save), null);
+            // The zone only runs while the player has a ship.
+            SCREEN_MANAGER.Device = gfx.Device;
+            if (ART_THREAD.art == null)
+                ART_THREAD.art = new System.Collections.Concurrent.ConcurrentQueue<Ship>();
+            PLAYER.currentShip = new Ship(new Color[1], new Color[1], (Texture2D)null, null, null, 1, 1);
+            try
+            {
+                // No enemies are left, so the battle ends.
+                loaded.update(0.1f, null);
+                Assert.Equal(GauntletChallengeStage.idle, loaded.currentStage);
+            }
+            finally
+            {
+                PLAYER.currentShip = oldShip;
+            }
+        }
     }
 }
