@@ -921,18 +921,25 @@ namespace CoOpSpRpG
             SQLiteDataReader myReader = requestCommand.ExecuteReader();
             if (myReader.Read())
             {
-                worldObj = (byte[])myReader["ship"];
+                worldObj = (byte[])myReader["wrecks"];
             }
             if (worldObj != null)
             {
                 using (MemoryStream ms = new MemoryStream(worldObj))
                 using (BinaryReader reader = new BinaryReader(ms))
                 {
-                    WorldActor w = new WorldActor(reader);
-                    if (!reservationChecker.Contains(w.id))
-                        w.id = IDBAG.getUID();
-                    else
-                        reservationChecker.Remove(w.id);
+                    // storeSession writes the wrecks one after another.
+                    while (ms.Position < ms.Length)
+                    {
+                        WorldActor w = new WorldActor(reader);
+                        if (!reservationChecker.Contains(w.id))
+                            w.id = IDBAG.getUID();
+                        else
+                            reservationChecker.Remove(w.id);
+                        Ship s = w.getShip();
+                        session.addLocalShip(s, SessionEntry.preexisting);
+                        s.cosm.init();
+                    }
                 }
             }
         }

@@ -340,5 +340,38 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(PathingRequestState.PathFound, pathfinding.RequestState);
             Assert.Equal(new[] { e, n, b, s }, pathfinding.CurrentPath);
         }
+
+        /// <summary>
+        /// The server's database stores a grid's wrecks with its session and reads them back into
+        /// a session of that grid.
+        /// </summary>
+        [Fact]
+        public void AWreckStoredWithItsSessionComesBackIntoTheSession()
+        {
+            // The database file lives in the working directory; it is removed afterwards.
+            File.Delete("serverdata.sqlite");
+            DatabaseHandler database = new DatabaseHandler();
+            try
+            {
+                BattleSession stored = new BattleSession();
+                stored.terrainInfo = new WaywardExtensions.SectorTerrainList(0);
+                Ship wreck = GunShip();
+                wreck.setFaction(CONFIG.deadShipFaction);
+                stored.addLocalShip(wreck, SessionEntry.preexisting);
+                database.storeSession(stored);
+
+                BattleSession loaded = new BattleSession();
+                database.getSessionContents(loaded);
+
+                Ship back = loaded.allShips.Values.Single();
+                Assert.Equal(CONFIG.deadShipFaction, back.faction);
+                Assert.Equal(wreck.Width, back.Width);
+            }
+            finally
+            {
+                database.shutdown();
+                File.Delete("serverdata.sqlite");
+            }
+        }
     }
 }
