@@ -1919,7 +1919,7 @@ namespace CoOpSpRpG
                             if (msg.ReadBoolean())
                             {
                                 float amount = msg.ReadSingle();
-                                if (PLAYER.currentShip.emitters != null && PLAYER.currentShip.emitters[i] != null)
+                                if (PLAYER.currentShip != null && PLAYER.currentShip.emitters != null && PLAYER.currentShip.emitters[i] != null)
                                 {
                                     foreach (EmitPoint e in PLAYER.currentShip.emitters[i])
                                     {

@@ -284,6 +284,44 @@ namespace CoOpSpRpG.Tests
         }
 
         [Fact]
+        public void ShipStatsArrivingWhileThePlayerHasNoShipAreRead()
+        {
+            NetPeer server = Host(CONFIG.serverPort);
+            BattleSessionSC session = Join();
+            Ship oldShip = PLAYER.currentShip;
+            try
+            {
+                NetConnection client = FromClient(server, session).SenderConnection;
+                PLAYER.currentShip = null;
+                // accelerations, no warp drive, drive inactive, strafe, no advanced lead, three
+                // ready launchers, then energy for the first emitter group only
+                NetOutgoingMessage stats = server.CreateMessage();
+                stats.Write((byte)ClientMessageType.ship_stats);
+                stats.Write(50f);
+                stats.Write(2f);
+                stats.Write(false);
+                stats.Write(TravelDriveStage.inactive);
+                stats.Write(10f);
+                stats.Write(false);
+                stats.Write((ushort)3);
+                stats.Write(true);
+                stats.Write(40f);
+                for (int i = 1; i < 8; i++)
+                {
+                    stats.Write(false);
+                }
+                server.SendMessage(stats, client, NetDeliveryMethod.ReliableOrdered);
+                Until(() => session.readyLaunchers == 3, session, null);
+            }
+            finally
+            {
+                PLAYER.currentShip = oldShip;
+                Leave(session);
+                server.Shutdown("test end");
+            }
+        }
+
+        [Fact]
         public void AWhisperWithoutANameIsAnsweredPlayerNotFound()
         {
             WidgetChat oldChat = SCREEN_MANAGER.widgetChat;
