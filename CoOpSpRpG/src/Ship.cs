@@ -2373,7 +2373,7 @@ namespace CoOpSpRpG {
                         if (topSpeed != 0) {
                             float decel = topSpeed * elapsed * 4;
                             if (velocity.Length() > decel) {
-                                velocity -= Vector2.Normalize(velocity * decel);
+                                velocity -= Vector2.Normalize(velocity) * decel;
                             }
                         }
                         foreach (ThrusterJet j in reverse)
@@ -3730,7 +3730,8 @@ namespace CoOpSpRpG {
                     if (top.A > 0 || bot.A > 0) {
                         bullet.position = currentHop;
                         collideSpot = currentHop;
-                        w = BULLETBAG.damageMaps[bullet.collisionMap].width;
+                        if (bullet.collisionMap != -1)
+                            w = BULLETBAG.damageMaps[bullet.collisionMap].width;
                         // No damage is applied here; the hit is reported in ship-local coordinates
                         // with both angles so the replay can rebuild it.
                         session.bulletHitReport(bullet.type, id, local, bullet.rotationAngle, rotationAngle);

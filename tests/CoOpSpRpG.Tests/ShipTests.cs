@@ -341,6 +341,18 @@ namespace CoOpSpRpG.Tests
             Assert.Equal(new[] { e, n, b, s }, pathfinding.CurrentPath);
         }
 
+        [Fact]
+        public void AShipAskedToFlyOffItsCourseBrakesByFourTopSpeedsASecond()
+        {
+            Ship ship = GunShip();
+            ship.topSpeed = 100;
+            ship.velocity = new Vector2(0, -100);
+            // Running ahead at top speed, asked to fly to the right.
+            ship.flyInDirection(new Vector2(1, 0));
+            ship.chooseAccelActions(0.05f, new BattleSession());
+            Assert.Equal(new Vector2(0, -80), ship.velocity);
+        }
+
         /// <summary>
         /// The server's database stores a grid's wrecks with its session and reads them back into
         /// a session of that grid.
