@@ -267,7 +267,7 @@ namespace CoOpSpRpG
     {
       if (isVisible)
       {
-        // While faded, only the base panel is drawn. The cell and the binding tip appear only at
+        // While faded, only the base panel is drawn. The cells and the binding tip appear only at
         // full alpha.
         if (alphaMultiplier != 1f)
         {
@@ -280,7 +280,7 @@ namespace CoOpSpRpG
         {
           spriteBatch.Draw(textureBase, region, baseColor);
           spriteBatch.Draw(textureBase, regionA, baseColorA);
-          
+          if (dualBinding) spriteBatch.Draw(textureBase, regionB, baseColorB);
         }
         if(font != null)
         {

@@ -92,5 +92,25 @@ namespace CoOpSpRpG.Tests
                 SCREEN_MANAGER.FFMed = oldFont;
             }
         }
+
+        [Fact]
+        public void ATwoBindingRowDrawsItsSecondCell()
+        {
+            var white = new Texture2D(gfx.Device, 1, 1);
+            white.SetData(new[] { Color.White });
+            var target = new RenderTarget2D(gfx.Device, 400, 32);
+            var batch = new SpriteBatch(gfx.Device);
+            // A 400 px row: the label column is x 0-119, the first cell x 120-258, the second x 262-399.
+            KeyBindEntry row = new KeyBindEntry("Inventory", white, 0, 0, 0, 0, 400, 32, s => { }, s => { }, null, Color.White, Color.White, new KeyBind(Keys.E), 8);
+            gfx.Device.SetRenderTarget(target);
+            gfx.Device.Clear(Color.Black);
+            batch.Begin();
+            row.Draw(batch);
+            batch.End();
+            gfx.Device.SetRenderTarget(null);
+            Color[] pixels = new Color[400 * 32];
+            target.GetData(pixels);
+            Assert.NotEqual(pixels[16 * 400 + 10], pixels[16 * 400 + 330]);
+        }
     }
 }
