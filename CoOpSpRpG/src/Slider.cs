@@ -176,10 +176,9 @@ namespace CoOpSpRpG
                 }
             }
 
-            // Alpha starts from baseColor.A, not the previous handle alpha, so the hover fade does
-            // not build up between frames; it only reaches 20 ± one frame's step, then clamps to
-            // 35..110.
-            int ElementAlpha = baseColor.A;
+            // Alpha starts from the previous handle alpha, so the hover fade builds up between
+            // frames toward 110 and falls back toward 35.
+            int ElementAlpha = handleColor.A;
             if (mouseOver)
             {
                 // The byte cast wraps for large elapsed values (over about 1.28 s per frame).
