@@ -385,6 +385,7 @@ namespace CoOpSpRpG {
                         } else {
                             this.shieldBarLength = 0;
                         }
+                        this.integrityBarLength = (int)((ts.integrity / ts.integrityCap) * 102);
 
                         // Distance, mass, stats and the pilot name are only refreshed once the
                         // lock completes. Until then the last computed strings remain in the

@@ -385,5 +385,31 @@ namespace CoOpSpRpG.Tests
                 File.Delete("serverdata.sqlite");
             }
         }
+
+        [Fact]
+        public void AStationTargetedAfterAShipShowsItsOwnIntegrity()
+        {
+            // The target box's bracket art, read when it is made.
+            Texture2D[] oldArt = SCREEN_MANAGER.MenuArt;
+            SCREEN_MANAGER.MenuArt = Enumerable.Range(0, 256).Select(i => new Texture2D(SCREEN_MANAGER.Device, 8, 8)).ToArray();
+            try
+            {
+                TargetOverlay box = new TargetOverlay();
+                Ship ship = new Ship(new Color[4], new Color[4], (Color[])null, null, null, 2, 2);
+                ship.integrity = ship.integrityCap = 100;
+                Station station = new Station(new Color[4], new Color[4], (Color[])null, null, null, 2, 2, null);
+                station.integrity = 25;
+                station.integrityCap = 100;
+                // The ship is targeted first, then the station, as the navigation screen updates the box.
+                foreach (Actor target in new Actor[] { ship, station })
+                    box.Update(new Vector2(100, 300), new Vector2(300, 300), new Vector2(100, 100), new Vector2(300, 100), 200, 200, 0.5f, false, target, false, false, Rectangle.Empty, 800, 600);
+                // A quarter of the 102 px bar.
+                Assert.Equal(25, (int)typeof(TargetOverlay).GetField("integrityBarLength", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+            }
+            finally
+            {
+                SCREEN_MANAGER.MenuArt = oldArt;
+            }
+        }
     }
 }
