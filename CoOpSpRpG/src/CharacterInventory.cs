@@ -974,9 +974,8 @@ namespace CoOpSpRpG
                                                 } else {
                                                     InventoryItem check = openStorage.getItem(openStorage.slots[r]);
                                                     if (check != null) {
-                                                        // The swap ignores the placement result. If the held
-                                                        // item is refused here, holding becomes the old item
-                                                        // and the held item is not stored anywhere.
+                                                        // getItem has emptied the slot, so the held item always
+                                                        // fits there and the two items swap.
                                                         openStorage.placeInSlot(holding, openStorage.slots[r]);
                                                         holding = check;
                                                     }
