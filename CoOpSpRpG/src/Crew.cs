@@ -1507,6 +1507,10 @@ namespace CoOpSpRpG
         {
             if (slot == 32)
             {
+                if (heldItem != null)
+                {
+                    inventory[heldSlot] = null;
+                }
                 heldItem = null;
             }
             else if (slot == 33)

@@ -298,5 +298,19 @@ namespace CoOpSpRpG.Tests
             // Nothing left to refine is worth nothing.
             Assert.Equal(0u, s.destroyFirstItem());
         }
+
+        [Fact]
+        public void RemovingTheHeldItemTakesItOutOfTheBag()
+        {
+            SKILLBAG.prepareSkills();
+            Crew crew = new Crew();
+            crew.heldItem = new Digger();
+            int slot = crew.heldSlot;
+
+            crew.removeItemAtSlot(32);
+
+            Assert.Null(crew.heldItem);
+            Assert.Null(crew.seeItem(slot));
+        }
     }
 }
