@@ -1235,14 +1235,18 @@ namespace CoOpSpRpG
         }
 
         /// <summary>
-        /// Builds storage for a background ship with no metadata, so counting can create data as a
-        /// side effect.
+        /// Creates metadata for an actor or background ship that has none (with storage for the
+        /// ship), so counting can create data as a side effect.
         /// </summary>
         public int countFreeInventorySlots()
         {
             int sum = 0;
             if (isActor)
             {
+                if (actor.data == null)
+                {
+                    actor.data = new CosmMetaData();
+                }
                 if (actor.data.storage != null)
                 {
                     foreach (Storage s in actor.data.storage)

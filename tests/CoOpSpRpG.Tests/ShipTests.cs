@@ -411,5 +411,15 @@ namespace CoOpSpRpG.Tests
                 SCREEN_MANAGER.MenuArt = oldArt;
             }
         }
+
+        [Fact]
+        public void FillingAnActorWithoutMetadataWithCargoAddsNothing()
+        {
+            NonPlayerShip ship = new NonPlayerShip(new Puppet(new Point(1, 1)));
+
+            ship.fillWithCargo(InventoryItemType.consumer_goods);
+
+            Assert.Equal(0, ship.countInventory(InventoryItemType.consumer_goods));
+        }
     }
 }
