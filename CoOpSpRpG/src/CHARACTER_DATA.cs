@@ -174,9 +174,23 @@ namespace CoOpSpRpG {
             sqlCommand = new SQLiteCommand(command, dBCon);
             sqlCommand.ExecuteNonQuery();
 
-            command = "create table IF NOT EXISTS gates (name varchar(20), gameid INT, gridx INT, gridy INT, positionx INT, positiony INT, PRIMARY KEY (name, gridx, gridy))";
+            // A gates table from before gameid was part of its key is rebuilt with the current key.
+            command = "select sql from sqlite_master where name = 'gates'";
+            sqlCommand = new SQLiteCommand(command, dBCon);
+            bool oldGates = Convert.ToString(sqlCommand.ExecuteScalar()).Contains("PRIMARY KEY (name, gridx, gridy)");
+            if (oldGates) {
+                sqlCommand = new SQLiteCommand("ALTER TABLE gates RENAME TO oldgates", dBCon);
+                sqlCommand.ExecuteNonQuery();
+            }
+            command = "create table IF NOT EXISTS gates (name varchar(20), gameid INT, gridx INT, gridy INT, positionx INT, positiony INT, PRIMARY KEY (name, gameid, gridx, gridy))";
             sqlCommand = new SQLiteCommand(command, dBCon);
             sqlCommand.ExecuteNonQuery();
+            if (oldGates) {
+                sqlCommand = new SQLiteCommand("INSERT INTO gates SELECT * FROM oldgates", dBCon);
+                sqlCommand.ExecuteNonQuery();
+                sqlCommand = new SQLiteCommand("DROP TABLE oldgates", dBCon);
+                sqlCommand.ExecuteNonQuery();
+            }
 
             command = "create table IF NOT EXISTS icons (name varchar(20), gridx INT, gridy INT, positionx INT, positiony INT, artx INT, arty INT, PRIMARY KEY (gridx, gridy, positionx, positiony))";
             sqlCommand = new SQLiteCommand(command, dBCon);
@@ -1093,8 +1107,8 @@ namespace CoOpSpRpG {
             return false;
         }
         public static void storeGate(Point grid, Vector2 location, int gameID) {
-            // "insert or ignore" keeps the first position recorded for a grid cell. Later calls
-            // for the same cell do not move the gate.
+            // "insert or ignore" keeps the first position recorded for a grid cell in a game. Later
+            // calls for the same cell and game do not move the gate.
             string command = "insert or ignore into gates (name, gameid, gridx, gridy, positionx, positiony) values (@name, @gameid, @gridx, @gridy, @positionx, @positiony)";
 
             SQLiteCommand sqlCommand = new SQLiteCommand(command, dBCon);

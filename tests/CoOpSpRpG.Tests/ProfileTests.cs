@@ -100,5 +100,19 @@ namespace CoOpSpRpG.Tests
             CHARACTER_DATA.select("Fixup Pilot");
             Assert.True(CHARACTER_DATA.hasModule(module));
         }
+
+        [Fact]
+        public void AGateFoundInAnotherGameInTheSameCellIsFoundInThatGame()
+        {
+            CHARACTER_DATA.init();
+            CHARACTER_DATA.select("Gate Pilot");
+            var cell = new Point(2, 1);
+            CHARACTER_DATA.storeGate(cell, Vector2.Zero, 1);
+
+            CHARACTER_DATA.storeGate(cell, new Vector2(100000, 50000), 2);
+
+            // The navigation map's list: the cell's corner (512,256) plus the position scaled 1/781.25.
+            Assert.Equal(new[] { new Vector2(640, 320) }, CHARACTER_DATA.unlockedGates(2));
+        }
     }
 }
