@@ -1282,7 +1282,9 @@ namespace CoOpSpRpG
             // is already present.
             if (everett_old != null)
             {
-                // old exists, new doesn't clear old, add new
+                // old exists, new doesn't clear old, add new. The old quest is unsubscribed too,
+                // or its scan handler would still spawn its own derelict.
+                everett_old.clearEventSubscriptions();
                 activeQuests.Remove(everett_old);
                 allQuests.Remove(everett_old);
                 PLAYER.removeGreenArrow(EverettsCoherenceQuest.staticName);

@@ -154,5 +154,28 @@ namespace CoOpSpRpG.Tests
                 PLAYER.currentShip = oldShip;
             }
         }
+
+        [Fact]
+        public void AnEverettQuestRetiredOnLoadNoLongerAnswersScans()
+        {
+            CHARACTER_DATA.init();
+            var game = new GameFile();
+            game.activeQuests = new List<TriggerEvent> { new EverettsCoherenceQuest() };
+            game.agentTracker = new AgentTracker();
+
+            var loaded = new GameFile(game.writeData());
+            game.cleanUpQuests();
+            try
+            {
+                // Only the quest that replaced it hears the far end being scanned.
+                var scanned = (IconScannedEvent)typeof(EVENTS).GetField("iconScanned", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.DoesNotContain(scanned.GetInvocationList(), h => h.Target is EverettsCoherenceQuest);
+                Assert.IsType<EverettsCoherenceQuestRev2>(Assert.Single(loaded.activeQuests));
+            }
+            finally
+            {
+                loaded.cleanUpQuests();
+            }
+        }
     }
 }
