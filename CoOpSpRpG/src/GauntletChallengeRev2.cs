@@ -513,8 +513,7 @@ namespace CoOpSpRpG
                         else if (dialogue.removeMe)
                         {
                             // Opcode 0 comes from the "not yet" path. It starts a 10 second
-                            // cooldown and leaves dialogue set, so the next pass sees removeMe
-                            // again until the player leaves range.
+                            // cooldown, after which boosting in range offers the choice again.
                             if (dialogue.opcode == 0)
                             {
                                 stageTimer = 10;
@@ -522,8 +521,8 @@ namespace CoOpSpRpG
                             else
                             {
                                 currentStage = GauntletChallengeStage.idle;
-                                dialogue = null;
                             }
+                            dialogue = null;
                             session.unpause();
                         }
                     }

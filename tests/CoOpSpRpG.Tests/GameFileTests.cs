@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
@@ -175,6 +176,55 @@ namespace CoOpSpRpG.Tests
             finally
             {
                 loaded.cleanUpQuests();
+            }
+        }
+
+        [Fact]
+        public void AGauntletExitPutOffIsOfferedAgainAfterTheCooldown()
+        {
+            Texture2D[] oldArt = SCREEN_MANAGER.GameArt;
+            SpriteFont old14 = SCREEN_MANAGER.FF14, old16 = SCREEN_MANAGER.FF16;
+            DialogueSelectRev2 oldDialogue = SCREEN_MANAGER.dialogue;
+            GameFile oldGame = PLAYER.currentGame;
+            Ship oldShip = PLAYER.currentShip;
+            SCREEN_MANAGER.GameArt = new[] { null, new Texture2D(gfx.Device, 1, 1) };
+            SCREEN_MANAGER.FF14 = gfx.Content.Load<SpriteFont>("Forgotten14");
+            SCREEN_MANAGER.FF16 = gfx.Content.Load<SpriteFont>("Forgotten16");
+            PLAYER.currentGame = new GameFile();
+            PLAYER.currentGame.agentTracker = new AgentTracker();
+            OneAgent one = new OneAgent();
+            typeof(NPCAgent).GetField("loaded", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(one, true);
+            PLAYER.currentGame.agentTracker.addAgent(one);
+            SCREEN_MANAGER.Device = gfx.Device;
+            if (ART_THREAD.art == null)
+                ART_THREAD.art = new System.Collections.Concurrent.ConcurrentQueue<Ship>();
+            // The player boosts at the zone's centre.
+            PLAYER.currentShip = new Ship(new Color[1], new Color[1], (Texture2D)null, null, null, 1, 1);
+            PLAYER.currentShip.boostStage = 2;
+            var session = (BattleSessionG)RuntimeHelpers.GetUninitializedObject(typeof(BattleSessionG));
+            var zone = new GauntletChallengeRev2((PlanetGauntlet)RuntimeHelpers.GetUninitializedObject(typeof(PlanetGauntlet)), 1, Vector2.Zero, "zone");
+            zone.currentStage = GauntletChallengeStage.next_stage_dialogue;
+            try
+            {
+                zone.update(0.1f, session);
+                DialogueSelectRev2 exit = SCREEN_MANAGER.dialogue;
+                // "There is still loot to collect here!", then "Okay".
+                exit.removeMe = true;
+                zone.update(0.1f, session);
+                zone.update(10f, session);
+                zone.update(0.1f, session);
+                Assert.NotSame(exit, SCREEN_MANAGER.dialogue);
+                Assert.True(session.paused);
+            }
+            finally
+            {
+                PROCESS_REGISTER.stop();
+                SCREEN_MANAGER.GameArt = oldArt;
+                SCREEN_MANAGER.FF14 = old14;
+                SCREEN_MANAGER.FF16 = old16;
+                SCREEN_MANAGER.dialogue = oldDialogue;
+                PLAYER.currentGame = oldGame;
+                PLAYER.currentShip = oldShip;
             }
         }
     }
