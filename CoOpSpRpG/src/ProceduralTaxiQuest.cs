@@ -155,8 +155,12 @@ namespace CoOpSpRpG
             {
                 passenger = r.ReadString();
 
-                // Consumes the trailing false that writeData always writes; it carries no data.
-                r.ReadBoolean();
+                // Older saves end with false here; newer ones with true and the passenger's last
+                // grid.
+                if (r.ReadBoolean())
+                {
+                    crewLastSector = new Point(r.ReadInt32(), r.ReadInt32());
+                }
             }
 
             tip = new ToolTip();
@@ -182,7 +186,8 @@ namespace CoOpSpRpG
         }
         /// <summary>
         /// Layout is fixed positional; any change must be mirrored in the BinaryReader constructor.
-        /// The passenger name is always written behind a true flag.
+        /// The passenger name is always written behind a true flag, and the passenger's last grid
+        /// behind another.
         /// </summary>
         public override void writeData(BinaryWriter w)
         {
@@ -207,7 +212,9 @@ namespace CoOpSpRpG
             w.Write(true);
             w.Write(passenger);
 
-            w.Write(false);
+            w.Write(true);
+            w.Write(crewLastSector.X);
+            w.Write(crewLastSector.Y);
         }
 
         /// <summary>

@@ -227,5 +227,53 @@ namespace CoOpSpRpG.Tests
                 PLAYER.currentShip = oldShip;
             }
         }
+
+        [Fact]
+        public void ATaxiPassengerAboardAShipInAnotherOpenSessionIsFoundAfterALoad()
+        {
+            CHARACTER_DATA.init();
+            var game = new GameFile();
+            // A passenger last seen aboard a ship in the open session at (3, -2).
+            var taxi = (ProceduralTaxiQuest)RuntimeHelpers.GetUninitializedObject(typeof(ProceduralTaxiQuest));
+            taxi.name = "Passenger delivery";
+            typeof(ProceduralTaxiQuest).GetField("passenger", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(taxi, "Ada");
+            typeof(ProceduralTaxiQuest).GetField("crewLastSector", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(taxi, new Point(3, -2));
+            game.activeQuests = new List<TriggerEvent> { taxi };
+            game.agentTracker = new AgentTracker();
+            World oldWorld = PLAYER.currentWorld;
+            GameFile oldGame = PLAYER.currentGame;
+            Ship oldShip = PLAYER.currentShip;
+            SCREEN_MANAGER.Device = gfx.Device;
+            if (ART_THREAD.art == null)
+                ART_THREAD.art = new System.Collections.Concurrent.ConcurrentQueue<Ship>();
+            var ferry = new Ship(new Color[1], new Color[1], (Texture2D)null, null, null, 1, 1);
+            bool rendering = CONFIG.rendering;
+            CONFIG.rendering = false; // no crew art is loaded here
+            ferry.data = new CosmMetaData { crew = new[] { new Crew { name = "Ada" } } };
+            CONFIG.rendering = rendering;
+            var session = new BattleSessionSP { grid = new Point(3, -2) };
+            session.allShips[7] = ferry;
+            var world = new WorldRev3("taxi", true);
+            world.openSessions.Add(session);
+            try
+            {
+                PLAYER.currentGame = new GameFile(game.writeData());
+                PLAYER.currentWorld = world;
+                // The player flies another ship than the one the passenger is aboard.
+                PLAYER.currentShip = new Ship(new Color[1], new Color[1], (Texture2D)null, null, null, 1, 1);
+                PLAYER.currentShip.setID(PLAYER.currentTeam.ownedShip + 1);
+                TriggerEvent loaded = PLAYER.currentGame.activeQuests[0];
+
+                Assert.False(loaded.test(0.1f));
+                Assert.Contains(loaded, PLAYER.currentGame.activeQuests);
+            }
+            finally
+            {
+                PLAYER.currentGame.cleanUpQuests();
+                PLAYER.currentWorld = oldWorld;
+                PLAYER.currentGame = oldGame;
+                PLAYER.currentShip = oldShip;
+            }
+        }
     }
 }
