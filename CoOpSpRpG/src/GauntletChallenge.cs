@@ -370,13 +370,13 @@ namespace CoOpSpRpG {
                                                         break;
                                                 }
                                         }
-                                        // free_loot and resurrect need no per-frame work here.
-                                        // Their rewards are handled at spawn time and through
-                                        // docking.
+                                        // free_loot needs no per-frame work here; its reward is
+                                        // handled at spawn time. resurrect watches for docking.
                                         switch (challengeType) {
                                                 case ChallengeType.free_loot:
                                                         break;
                                                 case ChallengeType.resurrect:
+                                                        ressurectCrewUpdate(elapsed, session);
                                                         break;
                                                 case ChallengeType.clear_enemies:
                                                         clearEnemiesChallengeUpdate(session);
@@ -411,6 +411,8 @@ namespace CoOpSpRpG {
                                                 } else {
                                                         timers[0] += elapsed;
                                                 }
+                                        } else if (challengeType == ChallengeType.resurrect) {
+                                                ressurectCrewUpdate(elapsed, session);
                                         }
                                 }
                         }
@@ -1002,6 +1004,7 @@ namespace CoOpSpRpG {
                                         break;
                                 case ChallengeType.resurrect:
                                         generateSoloStation(session);
+                                        started = true;
                                         break;
                                 case ChallengeType.clear_enemies:
                                         generateRandomEnemiesToClear(session);
@@ -1610,8 +1613,10 @@ namespace CoOpSpRpG {
                                 }
                                 tree.addOption("Done", option1);
                         }
-                        dialogue = new DialogueSelectRev2(PLAYER.currentGame.agentTracker.getAgent("One"), tree);
-                        SCREEN_MANAGER.dialogue = dialogue;
+                        // Shown through the gauntlet, like nextStageDialogue, so closing it does
+                        // not run generateEnemies again and spawn another station.
+                        gauntlet.dialogue = new DialogueSelectRev2(PLAYER.currentGame.agentTracker.getAgent("One"), tree);
+                        SCREEN_MANAGER.dialogue = gauntlet.dialogue;
                 }
 
                 void bossDialogue() {
